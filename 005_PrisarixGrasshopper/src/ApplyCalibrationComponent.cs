@@ -1,0 +1,159 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using Prisarix.Core.Data;
+using Prisarix.Core.Process;
+using Grasshopper.Kernel;
+using static Prisarix.Core.Data.Key;
+
+namespace Prisarix.Grasshopper
+{
+    /// <summary>
+    /// Grasshopper component that rebuilds a travel flow so each edge's population is re-summed
+    /// from the supplied OD matrix, using the calibration only to pick a branch.
+    /// </summary>
+    public class ApplyCalibrationComponent : GH_BeautifulComponent
+    {
+        public ApplyCalibrationComponent() : base(
+            $"{PrisarixName.Default}: Apply Calibration",
+            $"{PrisarixName.Default}: Apply Calibration",
+            $"{PrisarixName.Default}: Apply Calibration",
+            PrisarixDefalut.Category, PrisarixDefalut.SubCategoryMobility)
+        { }
+
+        public override GH_Exposure Exposure => GH_Exposure.tertiary;
+        protected override void RegisterInputParams(GH_InputParamManager pManager)
+        {
+            pManager.AddParameter(new CalibrationParam());
+            pManager.AddParameter(new OdMatrixParam());
+            pManager.AddParameter(new TravelFlowParam());
+            pManager.AddParameter(new BlockParam(), "Blocks", "Blocks", "Blocks", GH_ParamAccess.list);
+        }
+
+        protected override void RegisterOutputParams(GH_Component.GH_OutputParamManager pManager)
+        {
+            pManager.AddParameter(new TravelFlowParam());
+        }
+
+        /// <summary>
+        /// All three calibration branches below run the same loop and never read the cast
+        /// calibration, so the output depends only on the OD matrix and travel flow.
+        /// </summary>
+        protected override void SolveInstance(IGH_DataAccess DA)
+        {
+            // Stays null if input 0 gets no data, in which case the GetType calls below throw
+            // before any output is set.
+            var calibration = default(Calibration);
+            var odMatrix = new PrisarixODMatrix();
+            var travelFlow = new PrisarixTravelFlow();
+            var blocks = new List<Location>();
+
+            DA.GetData(0, ref calibration);
+            DA.GetData(1, ref odMatrix);
+            DA.GetData(2, ref travelFlow);
+            DA.GetDataList(3, blocks);
+
+            // Mode/time slots whose source population is null are never written, so they keep
+            // whatever a new travel flow holds by default.
+            var calibratedTf = new PrisarixTravelFlow();
+
+            // Exact type match: a subclass of ODCalibration would fall through every branch and
+            // yield an empty travel flow.
+            if (calibration.GetType() == new ODCalibration().GetType())
+            {
+                var cal = (ODCalibration)calibration;
+
+                for (int mode = 0; mode < COUNT_OF_MODE; mode++)
+                {
+                    for (int timePeriod = 0; timePeriod < COUNT_OF_TIME_PERIOD; timePeriod++)
+                    {
+                        // Read before the null check, so a missing mode/time key throws even when
+                        // that slot would be skipped.
+                        var edge_od = travelFlow.ModeTime_EdgeId_OdIndex[(mode,  timePeriod)];
+                        if (travelFlow.PopulationByModeTime[(mode, timePeriod)] != null)
+                        {
+                            // Cloned so the input travel flow is left untouched; edges absent from
+                            // the edge map keep their original population.
+                            var pps1 = (double[])travelFlow.PopulationByModeTime[(mode, timePeriod)].Clone();
+
+                            // Each edge key indexes pps1 directly, so every edge id must be below
+                            // the population array length.
+                            foreach (KeyValuePair<uint, List < (int, int)>> edgePopulation in edge_od)
+                            {
+                                // An edge with a null OD list keeps its cloned value; an empty
+                                // list yields a sum of zero.
+                                if (edgePopulation.Value != null)
+                                    pps1[edgePopulation.Key]
+                                        = edgePopulation.Value.Select(x => (double)odMatrix.Matrix[mode, timePeriod][x.Item1, x.Item2]).Sum();
+                            }
+
+                            // The edge map is cloned so later edits to the output do not reach
+                            // back into the input flow.
+                            calibratedTf.ModeTime_EdgeId_OdIndex[(mode, timePeriod)] = Utility.CloneDictionary(edge_od);
+                            calibratedTf.PopulationByModeTime[(mode, timePeriod)] = pps1;
+                        }
+                    }
+                }
+            }
+            else if (calibration.GetType() == new PopulationCalibration().GetType())
+            {
+                var cal = (PopulationCalibration)calibration;
+
+                for (int mode = 0; mode < COUNT_OF_MODE; mode++)
+                {
+                    for (int timePeriod = 0; timePeriod < COUNT_OF_TIME_PERIOD; timePeriod++)
+                    {
+                        var edge_od = travelFlow.ModeTime_EdgeId_OdIndex[(mode, timePeriod)];
+                        if (travelFlow.PopulationByModeTime[(mode, timePeriod)] != null)
+                        {
+                            var pps1 = (double[])travelFlow.PopulationByModeTime[(mode, timePeriod)].Clone();
+
+                            foreach (KeyValuePair<uint, List<(int, int)>> edgePopulation in edge_od)
+                            {
+                                if (edgePopulation.Value != null)
+                                    pps1[edgePopulation.Key]
+                                        = edgePopulation.Value.Select(x => (double)odMatrix.Matrix[mode, timePeriod][x.Item1, x.Item2]).Sum();
+                            }
+
+                            calibratedTf.ModeTime_EdgeId_OdIndex[(mode, timePeriod)] = Utility.CloneDictionary(edge_od);
+                            calibratedTf.PopulationByModeTime[(mode, timePeriod)] = pps1;
+                        }
+                    }
+                }
+            }
+            else if (calibration.GetType() == new ActivityCalibration().GetType())
+            {
+                var cal = (ActivityCalibration)calibration;
+
+                for (int mode = 0; mode < COUNT_OF_MODE; mode++)
+                {
+                    for (int timePeriod = 0; timePeriod < COUNT_OF_TIME_PERIOD; timePeriod++)
+                    {
+                        var edge_od = travelFlow.ModeTime_EdgeId_OdIndex[(mode, timePeriod)];
+                        if (travelFlow.PopulationByModeTime[(mode, timePeriod)] != null)
+                        {
+                            var pps1 = (double[])travelFlow.PopulationByModeTime[(mode, timePeriod)].Clone();
+
+                            foreach (KeyValuePair<uint, List<(int, int)>> edgePopulation in edge_od)
+                            {
+                                if (edgePopulation.Value != null)
+                                    pps1[edgePopulation.Key]
+                                        = edgePopulation.Value.Select(x => (double)odMatrix.Matrix[mode, timePeriod][x.Item1, x.Item2]).Sum();
+                            }
+
+                            calibratedTf.ModeTime_EdgeId_OdIndex[(mode, timePeriod)] = Utility.CloneDictionary(edge_od);
+                            calibratedTf.PopulationByModeTime[(mode, timePeriod)] = pps1;
+                        }
+                    }
+                }
+            }
+
+            DA.SetData(0, calibratedTf);
+        }
+
+        protected override System.Drawing.Bitmap Icon => Prisarix.Grasshopper.Resources.ApplyCalibration;
+
+        public override Guid ComponentGuid => new Guid("de13d810-417b-4598-a317-f9950806d7bb");
+    }
+}

@@ -1,0 +1,20 @@
+using GH_IO.Serialization;
+using Grasshopper.GUI.Gradient;
+using Grasshopper.Kernel;
+using Grasshopper.Kernel.Attributes;
+using Grasshopper.Kernel.Types;
+using Rhino;
+using Rhino.DocObjects;
+using Rhino.Geometry;
+using Prisarix.Core.Data;
+
+namespace Prisarix.Grasshopper
+{
+    /// <summary>
+    /// Grasshopper wrapper type for Calibration data and its description.
+    /// </summary>
+    public class GH_Calibration : GH_Entity<Calibration, CalibrationDescription>
+    {
+
+    }
+}
