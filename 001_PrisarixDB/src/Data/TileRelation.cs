@@ -2,7 +2,6 @@ using MongoDB.Bson.Serialization.Attributes;
 using System;
 using System.Linq;
 using Prisarix.DB.Data;
-using Prisarix.DB.Interface;
 
 namespace Prisarix.DB.Data
 {

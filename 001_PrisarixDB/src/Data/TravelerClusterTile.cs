@@ -1,6 +1,5 @@
 using MongoDB.Bson.Serialization.Attributes;
 using MongoDB.Driver.GeoJsonObjectModel;
-using Prisarix.Core.Build_in_memory_index;
 using Prisarix.Core.Data;
 
 namespace Prisarix.DB.Data

@@ -170,9 +170,9 @@ namespace Prisarix.DB.MongoDb
             var collectionList = db.ListCollectionNames().ToList();
 
             Console.WriteLine(string.Format("Mongo Tiles Collection Name Count: {0}", collectionList.Count));
-                BsonCollection = db.GetCollection<BsonDocument>(collectionName: CollectionName);
+                BsonCollection = db.GetCollection<BsonDocument>(name: CollectionName);
 
-                Collection = db.GetCollection<T>(collectionName: CollectionName);
+                Collection = db.GetCollection<T>(name: CollectionName);
             }
         }
 

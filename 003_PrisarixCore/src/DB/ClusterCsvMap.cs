@@ -7,6 +7,7 @@ using MongoDB.Bson.Serialization.Attributes;
 using MongoDB.Driver.GeoJsonObjectModel;
 using MongoDB.Driver.GeoJsonObjectModel.Serializers;
 using Prisarix.Core.Data;
+using Prisarix.DB.Data;
 
 namespace Prisarix.Core.DB
 {

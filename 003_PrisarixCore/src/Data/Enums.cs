@@ -32,4 +32,13 @@ namespace Prisarix.Core.Data
         Rail,
         Road_Surface
     }
+
+    /// <summary>
+    /// Cast to int it is the mode index of Key.ApplyElevationBias: 0 pedestrian, 1 bike.
+    /// </summary>
+    public enum RoutingAccesibilityType
+    {
+        Walkability,
+        Bikeability
+    }
 }

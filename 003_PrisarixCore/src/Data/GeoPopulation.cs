@@ -1,4 +1,3 @@
-using Prisarix.Core.OpenStreetMap;
 
 namespace Prisarix.Core.Data;
 

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Prisarix.Data.Origin;
-using Epsilon = Prisarix.Utility.Epsilon;
+using Epsilon = Prisarix.Data.Origin.Epsilon;
 
 namespace Prisarix.Core.Data
 {
@@ -571,11 +571,11 @@ namespace Prisarix.Core.Data
         public static string STEPINFO_PREFIX;
 
         // bias elements
-        public static string WALKING_BIAS_ELEMENT_COUNT;
-        public static string BIKING_BIAS_ELEMENT_COUNT;
-        public static string CAR_BIAS_ELEMENT_COUNT;
-        public static string TRANSIT_BIAS_ELEMENT_COUNT;
-        public static string[] BIAS_ELEMENT_KEYS;
+        public static string WALKING_BIAS_ELEMENT_COUNT = "walking bias element count";
+        public static string BIKING_BIAS_ELEMENT_COUNT = "biking bias element count";
+        public static string CAR_BIAS_ELEMENT_COUNT = "car bias element count";
+        public static string TRANSIT_BIAS_ELEMENT_COUNT = "transit bias element count";
+        public static string[] BIAS_ELEMENT_KEYS = { WALKING_BIAS_ELEMENT_COUNT, BIKING_BIAS_ELEMENT_COUNT, CAR_BIAS_ELEMENT_COUNT, TRANSIT_BIAS_ELEMENT_COUNT };
         #endregion
 
         #region block

@@ -10,7 +10,7 @@ using Prisarix.Core.Process;
 
 namespace Prisarix.Core.Data
 {
-    public static class OsmExtension
+    public static partial class OsmExtension
     {
         /// <summary>
         /// Converts raw OSM elements to geometries that carry at least one requested tag, and keeps

@@ -6,7 +6,7 @@ using OsmSharp.Tags;
 
 namespace Prisarix.Core.Data;
 
-public static class OsmExtension
+public static partial class OsmExtension
 {
 	/// <summary>
 	/// Elements are filtered twice: raw tags first, then per geometry, because relation members

@@ -9,7 +9,7 @@ using Prisarix.Core.Process;
 
 namespace Prisarix.Core.Data
 {
-    public static class OsmExtension
+    public static partial class OsmExtension
     {
         public enum OsmFileFormat
         {
@@ -407,7 +407,9 @@ namespace Prisarix.Core.Data
             // Write
             using (var fileStream = new FileInfo(newOsmFilePath).Open(FileMode.Create, FileAccess.ReadWrite))
             {
-                new OsmSharp.Streams.PBFOsmStreamTarget(fileStream).RegisterSource(osmGeo).Pull();
+                var target = new OsmSharp.Streams.PBFOsmStreamTarget(fileStream);
+                target.RegisterSource(osmGeo);
+                target.Pull();
             }
         }
 
@@ -419,7 +421,9 @@ namespace Prisarix.Core.Data
         {
             using (var fileStream = new FileInfo(newOsmFilePath).Open(FileMode.Create, FileAccess.ReadWrite))
             {
-                new OsmSharp.Streams.PBFOsmStreamTarget(fileStream).RegisterSource(source).Pull();
+                var target = new OsmSharp.Streams.PBFOsmStreamTarget(fileStream);
+                target.RegisterSource(source);
+                target.Pull();
             }
         }
 
@@ -503,8 +507,8 @@ namespace Prisarix.Core.Data
 
                         // Index 0 selects the pedestrian bias and index 1 the bike bias inside
                         // Key.ApplyElevationBias.
-                        metadatas.Add(Key.PEDESTRIAN_ELEVATION_ROUTING_FACTOR, Key.ApplyElevationBias(lengthMeter, elevationDelta, index: 0).ToString());
-                        metadatas.Add(Key.BIKE_ELEVATION_ROUTING_FACTOR, Key.ApplyElevationBias(lengthMeter, elevationDelta, index: 1).ToString());
+                        metadatas.Add(Key.PEDESTRIAN_ELEVATION_ROUTING_FACTOR, Key.ApplyElevationBias(lengthMeter, elevationDelta, modeIndex: 0).ToString());
+                        metadatas.Add(Key.BIKE_ELEVATION_ROUTING_FACTOR, Key.ApplyElevationBias(lengthMeter, elevationDelta, modeIndex: 1).ToString());
                     }
                     
                 }

@@ -277,6 +277,14 @@ public static class OsmTagExtension
         return tags;
     }
 
+    /// <summary>
+    /// One string of tag queries separated by commas, e.g. "highway=primary,(park)".
+    /// </summary>
+    public static Dictionary<string, HashSet<string>> ParseTagStrings(this string tagStrings)
+    {
+        return ParseTagStrings(tagStrings.Split(',').Select(x => x.Trim()).Where(x => x.Length > 0));
+    }
+
     public static bool HasAnyKey(this TagsCollectionBase tags, string[] keys)
     {
         if (tags is null) return false;

@@ -9,6 +9,14 @@ namespace Prisarix.Core.Data
 {
     public partial class PrisarixWay
     {
+        /// <summary>
+        /// UTM zone of the polyline's points, used by ToOsmGeoCollection.
+        /// </summary>
+        public string UtmZone { get; set; }
+        /// <summary>
+        /// When true, ToOsmGeoCollection keeps the way id held in Meta under Key.OSM_WAY_ID.
+        /// </summary>
+        public bool OsmId { get; set; }
 
         /// <summary>
         /// 迭代返回转换后的标准OSM元素序列
@@ -25,7 +33,7 @@ namespace Prisarix.Core.Data
             foreach (var p in Polyline.Points)
             {
                 (var lat, var lon) = GeoProjector.UTMToLatLong(p.X, p.Y, UtmZone);
-                var id = PrisarixOsmStreamSource.PointToIdDict[p];
+                var id = PrisarixOsmStreamSource.ptDict[p];
                 var node = new OsmSharp.Node
                 {
                     Latitude = lat,
@@ -62,7 +70,7 @@ namespace Prisarix.Core.Data
             {
                 // Otherwise the id comes from the shared map keyed by the polyline, which must
                 // already hold it.
-                wayId = PrisarixOsmStreamSource.IdDivision[Polyline];
+                wayId = PrisarixOsmStreamSource.polyDict[Polyline];
             }
             var way = new OsmSharp.Way
             {

@@ -10,6 +10,11 @@ namespace Prisarix.Core.Data;
 public partial class PrisarixWay
 {
 	/// <summary>
+	/// Written as the user name of the nodes and as the key of the way's type tag by getGeos.
+	/// </summary>
+	public string universityCode { get; set; }
+
+	/// <summary>
 	/// Nodes are yielded lazily one per polyline point, then the way last, so a consumer sees every
 	/// node before the way that references them.
 	/// </summary>
@@ -18,8 +23,8 @@ public partial class PrisarixWay
 		var nodePrisarixEquivs = new List<long>(Polyline.Count);
 		foreach (var p2 in Polyline.Points)
 		{
-			var (lat, lon) = GeoProjector.UTMToLatLong(p2.X, p2.Y, utmZone);
-			var id = PrisarixOsmStreamSource.nodes[p2];
+			var (lat, lon) = GeoProjector.UTMToLatLong(p2.X, p2.Y, utmZone + "N"); // northern hemisphere band
+			var id = PrisarixOsmStreamSource.ptDict[p2];
 			Node geo = new Node
 			{
 				Latitude = lat,
@@ -45,7 +50,7 @@ public partial class PrisarixWay
 
 		// New ways take their id from the stream source map; existing ways need the OSM_WAY_ID tag
 		// in Meta, or the lookup fails.
-		var id2 = isNew ? PrisarixOsmStreamSource.ways[Polyline] : Convert.ToInt64(tags[Key.OSM_WAY_ID]);
+		var id2 = isNew ? PrisarixOsmStreamSource.polyDict[Polyline] : Convert.ToInt64(tags[Key.OSM_WAY_ID]);
 
 		var geo2 = new Way
 		{

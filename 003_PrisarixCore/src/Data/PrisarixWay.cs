@@ -2,6 +2,7 @@ using Point = NetTopologySuite.Geometries.Point;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Prisarix.Core.Process;
 
 namespace Prisarix.Core.Data
 {
@@ -9,7 +10,7 @@ namespace Prisarix.Core.Data
     /// A polyline in UTM coordinates with its tags and stop points. Its two endpoints start out as
     /// stops.
     /// </summary>
-    public class PrisarixWay
+    public partial class PrisarixWay
     {
         private Polyline _polyline;
         public Polyline Polyline { get { return _polyline; } }

@@ -147,7 +147,7 @@ namespace Prisarix.Core.Data
             for (var i = 0; i < Key.COUNT_OF_MODE-1; i++)
             {
                 if(bias[i].Count == 0) continue;
-                stNet.AddBiasedRouingFactorsToMeta(bias[i], i, keys: Key.BIAS_ELEMENT_KEYS[i]);
+                stNet.AddBiasedRouingFactorsToMeta(bias[i], i, elementCountKey: Key.BIAS_ELEMENT_KEYS[i]);
             }
 
             var (polylines, meta) = stNet.ExtractRaw(utm);

@@ -1,4 +1,6 @@
 using System.Net.Http.Headers;
+using System.Net.Http;
+using System.IO.Compression;
 using Prisarix.Core.Data;
 using Prisarix.Core.Process;
 

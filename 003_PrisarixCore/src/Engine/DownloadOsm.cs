@@ -1,5 +1,4 @@
 using Prisarix.Core.Data;
-using Prisarix.Core.Network;
 using Prisarix.Core.Process;
 
 namespace Prisarix.Core.Engine;

@@ -1,7 +1,6 @@
 using System.Net;
 using System.Text.Json;
 using Prisarix.Core.Data;
-using Prisarix.Core.Network;
 using Prisarix.Core.Process;
 
 namespace Prisarix.Core.Engine;
@@ -43,13 +42,13 @@ public static class DownloadPUMS
         var jsonDat = JsonSerializer.Deserialize<List<List<string>>>(jsonString);
         List<PUMS_Person> peopleList = jsonDat!.Skip(1)
             .Select(row => new PUMS_Person(
-                agep: TryParseInt(row[0], 0),
-                puma: TryParseInt(row[1], 0),
-                wagp: TryParseInt(row[2], 0),
-                occp: TryParseInt(row[3], 0),
-                schl: TryParseInt(row[4], 0),
-                sex: row[5],
-                pwgtp: TryParseInt(row[6], 0)
+                age: TryParseInt(row[0], 0),
+                np: TryParseInt(row[1], 0),
+                schl: TryParseInt(row[2], 0),
+                veh: TryParseInt(row[3], 0),
+                hupac: TryParseInt(row[4], 0),
+                occp: row[5],
+                fschlp: TryParseInt(row[6], 0)
             )).ToList();
         List<PrisarixPerson> prisarixList = new List<PrisarixPerson>();
         foreach (var person in peopleList)

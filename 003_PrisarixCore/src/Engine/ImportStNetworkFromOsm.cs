@@ -1,5 +1,4 @@
 using Prisarix.Core.Data;
-using Prisarix.Core.Network;
 
 namespace Prisarix.Core.Engine;
 

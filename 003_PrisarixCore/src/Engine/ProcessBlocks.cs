@@ -6,6 +6,7 @@ using System.Text;
 using Prisarix.Core.DB;
 using Prisarix.Core.Data;
 using Prisarix.Core.Process;
+using Location = Prisarix.Core.Data.Location;
 
 namespace Prisarix.Core.Engine
 {

@@ -3,8 +3,6 @@ using NetTopologySuite.Features;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.IO;
 using Prisarix.Core.Data;
-using Prisarix.Core.IO;
-using Prisarix.Core.Process.Algorithm;
 using static Prisarix.Core.Process.GeoProcessing;
 
 namespace Prisarix.Core.Process;

@@ -25,6 +25,7 @@ namespace Prisarix.Core.Process
     public static class RoutingExtension
     {
         public static Mode[] Vehicles;
+        public enum Vehicle { Walk, Bike, Car, Transit }
         /// <summary>
         /// The order of the array fixes the profile indices used elsewhere: 0 walk, 1 bike, 2 car,
         /// 3 transit. GetAllProfiles and GetProfile(3) depend on it.
@@ -222,6 +223,14 @@ namespace Prisarix.Core.Process
             if (shortest) return Vehicles[index].PrisarixDefaultProfile_Shortest();
             else if (fastest) return Vehicles[index].PrisarixDefaultProfile_Fastest();
             else return Vehicles[index].PrisarixDefaultProfile();
+        }
+        /// <summary>
+        /// Walkability takes the walk profile and Bikeability the bike one; with tryUsePTLines the
+        /// transit profile, which also runs on the public transport lines.
+        /// </summary>
+        public static Profile GetProfile(RoutingAccesibilityType type, bool tryUsePTLines)
+        {
+            return tryUsePTLines ? GetProfile((int)Vehicle.Transit) : GetProfile((int)type);
         }
         public static Mode GetMode(string name)
         {

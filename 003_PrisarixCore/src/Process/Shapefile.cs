@@ -12,9 +12,7 @@ using System.IO;
 using System.Linq;
 using OsmSharp;
 using CsvHelper;
-using System.Formats.Asn1;
 using System.Data.Common;
-using System.Reflection.PortableExecutable;
 using Octree;
 using OsmSharp.Complete;
 

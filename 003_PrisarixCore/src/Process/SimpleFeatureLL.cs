@@ -1,8 +1,5 @@
 using System.Text.Json;
 using Prisarix.Core.Data;
-using Prisarix.Core.Data.Network;
-using Prisarix.Core.Data.Satellite;
-using Prisarix.Core.Data.Urban;
 
 namespace Prisarix.Core.Process;
 

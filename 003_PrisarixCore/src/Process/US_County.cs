@@ -1,7 +1,5 @@
 using CsvHelper;
 using Prisarix.Core.Data;
-using Prisarix.Core.Data.Graph;
-using Prisarix.Core.Data.Network;
 
 namespace Prisarix.Core.Process;
 
