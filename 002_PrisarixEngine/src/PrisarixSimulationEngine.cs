@@ -7,6 +7,7 @@ using System.Diagnostics;
 using System.Linq;
 using Prisarix.Core.Data;
 using Prisarix.Core.Process;
+using Prisarix.Core.Engine;
 
 namespace Prisarix.Engine
 {
@@ -24,7 +25,7 @@ namespace Prisarix.Engine
             if (reprocess)
             {
                 System.Console.WriteLine("Processing block relation...");
-                ProcessBlockRelation.Run(ct, allBlocks, streetNetwork.RouterDb, transitNetwork.RouterDb, stopLonLatPoints, runRoutingSimulation);
+                ProcessBlockRelation.Run(ct, allBlocks, streetNetwork.RouterDb, transitNetwork.RouterDb, transitNetwork.Stops.ToList(), runRoutingSimulation, updateAccValue);
             }
             Utility.UpdateEtoProgressBar(1);
 
@@ -32,7 +33,14 @@ namespace Prisarix.Engine
             Utility.UpdateEtoStepInfo("Simulating origin-destination trips...");
             if (ct.IsCancellationRequested) return (null, null);
             System.Console.WriteLine("Simulating O-D travels...");
-            var odMatrix = ODSimulation.Run(ct, allBlocks, season1based, isWeekday, letOutside, onnxModelPath, null);
+            // The trips are simulated with the models in the onnxModelPath folder, for every time of
+            // day and with every mode available; the OD matrix sums them.
+            OnnxExtensions.OnnxNameFromBlocks(allBlocks, out var stateName);
+            ODSimulation.Run(ct, allBlocks, season1based, isWeekday, letOutside, onnxModelPath,
+                System.IO.Path.Combine(onnxModelPath, Key.PRISARIX_ONNX_MODEL_FILENAME_MODEDURATION), odCalibration,
+                true, false, false, Enumerable.Range(0, Key.COUNT_OF_TIME_PERIOD).ToList(), new List<int>(), stateName, out var rawTrips);
+            if (ct.IsCancellationRequested) return (null, null);
+            var odMatrix = new PrisarixODMatrix(rawTrips, odCalibration);
             Utility.UpdateEtoProgressBar(1);
 
             Utility.UpdateEtoProgressBar(0.1);
@@ -97,16 +105,29 @@ namespace Prisarix.Engine
                         routerDbTemp = streetRouterDb;
                         edge_edgeId = streetEdge_edgeId;
                     }
-                    RoutingSimulation.Run(routerDbTemp, odMatrix, modeIndex, timeOfDayIndex, edge_edgeId, 
-                        ConsiderWalkingTripsFromToTransitStops,
-                        out var totalPopulationTravelMinute, out var edgeId_ODIndex, out var edgeId_Population);
+                    RoutingSimulation.Run(routerDbTemp, rawTrips, modeIndex, timeOfDayIndex, edge_edgeId, edge_edgeId.ToDictionary(x => x.Value, x => x.Key),
+                        ConsiderWalkingTripsFromToTransitStops, out var edgeId_FromTo_Population);
+                    // The routed trips of this mode and time carry their edges and travel times:
+                    // each edge gets the OD pairs (block indices) routed over it, once each.
+                    double totalPopulationTravelMinute = 0;
+                    var edgeId_ODIndex = new Dictionary<uint, List<(int originIndex, int destinationIndex)>>();
+                    foreach (var trip in rawTrips.Where(t => t.ModeIndex == modeIndex && t.TimeOfDay1Based - 1 == timeOfDayIndex && t.TravelTimeMinute >= 0))
+                    {
+                        totalPopulationTravelMinute += trip.Population * trip.TravelTimeMinute;
+                        var od = (trip.OriginLocation.Index, trip.DestinationLocation.Index);
+                        foreach (var edgeId in trip.RouteEdgeIds)
+                        {
+                            if (!edgeId_ODIndex.TryGetValue(edgeId, out var ods)) edgeId_ODIndex[edgeId] = ods = new List<(int, int)>();
+                            if (!ods.Contains(od)) ods.Add(od);
+                        }
+                    }
                     var edgePopulation = new Dictionary<uint, double>();
                     foreach (var kvp in edgeId_ODIndex)
                     {
                         // Sums the OD population over the pairs that crossed each edge. y.Item1
                         // and y.Item2 are Location.Index values used as positions in allBlocks, so
                         // the two must agree.
-                        edgePopulation[kvp.Key] = kvp.Value.Sum(y => odMatrix.ODMatrix[allBlocks[y.Item1]][allBlocks[y.Item2]].PopulationBy_Mode_Time[modeIndex][timeOfDayIndex]);
+                        edgePopulation[kvp.Key] = kvp.Value.Sum(y => odMatrix.ODMatrix[allBlocks[y.Item1]][allBlocks[y.Item2]].GetTotalPopulation([modeIndex], [timeOfDayIndex]));
                     }
                     prisarixTravelFlow.ModeTime_EdgeId_OdIndex[(modeIndex, timeOfDayIndex)] = Utility.CloneDictionary(edgeId_ODIndex);
                     // The array follows the edge-id order in edgeId_ODIndex and carries no ids.
@@ -124,8 +145,8 @@ namespace Prisarix.Engine
                             {
                                 // Each OD pair adds its population by starting activity
                                 // odTypeIndex plus its population by ending activity odType2Index.
-                                edgePopulation2[kvp.Key] = kvp.Value.Sum(y => odMatrix.ODMatrix[allBlocks[y.Item1]][allBlocks[y.Item2]].PopulationBy_ActivityStarting_Mode_Time[odTypeIndex][modeIndex][timeOfDayIndex]
-                                    + odMatrix.ODMatrix[allBlocks[y.Item1]][allBlocks[y.Item2]].PopulationBy_ActivityEnding_Mode_Time[odType2Index][modeIndex][timeOfDayIndex]);
+                                edgePopulation2[kvp.Key] = kvp.Value.Sum(y => odMatrix.ODMatrix[allBlocks[y.Item1]][allBlocks[y.Item2]].GetTotalPopulation([modeIndex], [timeOfDayIndex], [odTypeIndex])
+                                    + odMatrix.ODMatrix[allBlocks[y.Item1]][allBlocks[y.Item2]].GetTotalPopulation([modeIndex], [timeOfDayIndex], null, [odType2Index]));
                             }
                             prisarixTravelFlow.PopulationBy_Mode_Time_From_To[(modeIndex, timeOfDayIndex, odTypeIndex, odType2Index)] = edgePopulation2.Values.ToArray();
                         }

@@ -33,7 +33,7 @@ namespace Prisarix.Core.Data
 
         /// <summary>
         /// One input per TAZ, all sharing the same time, season, weekday, activity pair and
-        /// traveler cluster; only density and ACC vary by zone. Output order matches the TAZ list.
+        /// traveler cluster; only ACC and weather vary by zone. Output order matches the TAZ list.
         /// </summary>
         public static List<ModeDurationOnnxInput> GenerateModeDurationInputs(List<Location> TAZs, 
             int timeOfDay1based,
@@ -45,6 +45,9 @@ namespace Prisarix.Core.Data
         {
             var result = new List<ModeDurationOnnxInput>();
 
+            // The model has no density column; with no previous trip (-1, -1) it reads the zone's
+            // weather at the season and time of day instead.
+            int w = Key.ParseWeatherDataIndex(Key.SeasonOptions[season1based - 1], Key.TimeOfDayOptions[timeOfDay1based - 1]);
             foreach (var taz in TAZs)
             {
                 var input = new ModeDurationOnnxInput(
@@ -54,8 +57,10 @@ namespace Prisarix.Core.Data
                     weekday,
                     startAct0based,
                     destAct0based,
-                    Convert.ToSingle(taz.UrbanFeatures.PopulationDensity),
-                    taz.UrbanFeatures.ACC.Select(x => Convert.ToSingle(x)).ToArray()
+                    -1, -1,
+                    taz.UrbanFeatures.ACC.Select(x => Convert.ToSingle(x)).ToArray(),
+                    (float)taz.Temperature[w], (float)taz.WindSpeed[w], (float)taz.RelativeHumidity[w],
+                    (float)taz.GHI[w], (float)taz.DHI[w], (float)taz.DNI[w]
                 );
 
                 result.Add(input);
@@ -71,7 +76,9 @@ namespace Prisarix.Core.Data
             foreach (var trip in trips)
             {
                 // ClusterLabel is stored 1-based while the model takes a 0-based cluster, hence
-                // the minus one. Density and ACC come from the trip origin, not the destination.
+                // the minus one. ACC and weather come from the trip origin, not the destination.
+                int w = Key.ParseWeatherDataIndex(Key.SeasonOptions[trip.Season1Based - 1], Key.TimeOfDayOptions[trip.TimeOfDay1Based - 1]);
+                var origin = trip.OriginLocation;
                 var input = new ModeDurationOnnxInput(
                     trip.Traveler.ClusterLabel-1,
                     trip.TimeOfDay1Based,
@@ -79,8 +86,10 @@ namespace Prisarix.Core.Data
                     trip.IsWeekday,
                     Key.ParseActiviyTypeIndex(trip.OriginActivity),
                     Key.ParseActiviyTypeIndex(trip.DestinationActivity),
-                    Convert.ToSingle(trip.OriginLocation.UrbanFeatures.PopulationDensity),
-                    trip.OriginLocation.UrbanFeatures.ACC.Select(x => Convert.ToSingle(x)).ToArray()
+                    -1, -1,
+                    origin.UrbanFeatures.ACC.Select(x => Convert.ToSingle(x)).ToArray(),
+                    (float)origin.Temperature[w], (float)origin.WindSpeed[w], (float)origin.RelativeHumidity[w],
+                    (float)origin.GHI[w], (float)origin.DHI[w], (float)origin.DNI[w]
                 );
 
                 result.Add(input);

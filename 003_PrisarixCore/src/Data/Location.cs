@@ -54,6 +54,21 @@ namespace Prisarix.Core.Data
         public Dictionary<int, List<Location>> UnAccessibleLocations { get; set; } = new Dictionary<int, List<Location>>();
 
         /// <summary>
+        /// Blocks within 500 m, set by ProcessBlockRelation.UpdateBlocksWithin500m
+        /// </summary>
+        [ProtoIgnore]
+        public List<Location> LocationsWithin500m { get; set; } = new List<Location>();
+
+        /// <summary>
+        /// Baseline copies of LocationsWithin500m and AccessibleLocationsByMD, kept by
+        /// ProcessBlockRelation.ProcessInitialRelation for BlockModifier
+        /// </summary>
+        [ProtoIgnore]
+        public List<Location> InitialLocationsWithin500m { get; set; } = new List<Location>();
+        [ProtoIgnore]
+        public Dictionary<(int, int), List<Location>> InitialAccLocationsByMD { get; set; } = new Dictionary<(int, int), List<Location>>();
+
+        /// <summary>
         /// [from location, to location]
         /// </summary>
         [ProtoIgnore]

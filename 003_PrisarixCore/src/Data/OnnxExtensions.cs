@@ -78,8 +78,9 @@ public static class OnnxExtensions
         if (!string.IsNullOrWhiteSpace(countyBest))
         {
             // FirstOrDefault on a dictionary returns a default pair with a null Key when nothing
-            // matches, and the check below depends on that.
-            var pair = Key.CountyFIPSDict.FirstOrDefault(kv => string.Equals(kv.Value.FIPS, countyBest, System.StringComparison.Ordinal));
+            // matches, and the check below depends on that. The table holds county names (Item3),
+            // not FIPS codes, so a FIPS code finds no entry.
+            var pair = Key.CountyFIPSDict.FirstOrDefault(kv => string.Equals(kv.Value.Item3, countyBest, System.StringComparison.Ordinal));
             // Map state FIPS -> USPS via dictionary
             foreach (var kv in Key.StateFips_ShortName)
             {
@@ -227,27 +228,35 @@ public static class OnnxExtensions
 
             // Build the input item
             var item = new ModeDurationOnnxInput(
-                cluster: target.Traveler.ClusterLabel - 1,
-                timePeriod: target.TimeOfDay1Based,
-                season: target.Season1Based,
-                tdwknd: target.IsWeekday,
-                origin: Key.ParseActiviyTypeIndex(target.OriginActivity),
-                dest: Key.ParseActiviyTypeIndex(target.DestinationActivity),
-                prev_mode: prevModeIndex,
-                prev_relative_duration: prevDurationLevelIndex,
-                T_m1: target.OriginLocation.UrbanFeatures.ACC.Select(x => (float)x).ToArray(),
-                temp: (float)target.OriginLocation.Temperature[WeatherDataIndex],
+                cluster0based: target.Traveler.ClusterLabel - 1,
+                timeOfDay1based: target.TimeOfDay1Based,
+                season1based: target.Season1Based,
+                isweekday: target.IsWeekday,
+                originActivity0based: Key.ParseActiviyTypeIndex(target.OriginActivity),
+                destActivity0based: Key.ParseActiviyTypeIndex(target.DestinationActivity),
+                preModeIndex: prevModeIndex,
+                preDurationLevelIndex: prevDurationLevelIndex,
+                ACC: target.OriginLocation.UrbanFeatures.ACC.Select(x => (float)x).ToArray(),
+                temperature: (float)target.OriginLocation.Temperature[WeatherDataIndex],
                 wind_speed: (float)target.OriginLocation.WindSpeed[WeatherDataIndex],
-                rh: (float)target.OriginLocation.RelativeHumidity[WeatherDataIndex],
+                relative_humidity: (float)target.OriginLocation.RelativeHumidity[WeatherDataIndex],
                 ghi: (float)target.OriginLocation.GHI[WeatherDataIndex],
                 dhi: (float)target.OriginLocation.DHI[WeatherDataIndex],
-                dhn: (float)target.OriginLocation.DNI[WeatherDataIndex]
+                dni: (float)target.OriginLocation.DNI[WeatherDataIndex]
             );
 
             inputs.Add(item);
         }
 
         return inputs;
+    }
+
+    /// <summary>
+    /// The mode-duration model's pipeline, with the input columns of Key.OnnxInputFeatures_ModeDuration.
+    /// </summary>
+    public static ITransformer GetModeDurationPredictionPipeline(this MLContext mlContext, string onnxFilePath)
+    {
+        return GetPredictionPipeline<ModeDurationOnnxInput>(mlContext, onnxFilePath, Key.OnnxInputFeatures_ModeDuration);
     }
 
     /// <summary>

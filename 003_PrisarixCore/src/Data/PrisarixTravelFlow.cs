@@ -22,6 +22,22 @@ namespace Prisarix.Core.Data
         public Dictionary<(int, int, int, int), double[]> PopulationBy_Mode_Time_From_To = new();
 
         /// <summary>
+        /// [(mode, time)] edge id to the (origin, destination) block indices of the OD pairs routed
+        /// over that edge, as the calibration problems read it.
+        /// </summary>
+        [ProtoMember(2)]
+        public Dictionary<(int, int), Dictionary<uint, List<(int originIndex, int destinationIndex)>>> ModeTime_EdgeId_OdIndex = new();
+
+        /// <summary>
+        /// [(mode, time)] population per edge, in the edge order of ModeTime_EdgeId_OdIndex.
+        /// </summary>
+        [ProtoMember(3)]
+        public Dictionary<(int, int), double[]> PopulationByModeTime = new();
+
+        [ProtoMember(4)]
+        public Dictionary<(int, int), double> TotalPopulationTravelMinutesByModeTime = new();
+
+        /// <summary>
         /// Adds one null entry per key. That is COUNT_OF_MODE × COUNT_OF_TIME_PERIOD ×
         /// (COUNT_OF_ACTIVITY_TYPES + 1)² keys, with from and to each running over
         /// 0..COUNT_OF_ACTIVITY_TYPES.

@@ -1,6 +1,7 @@
 using BitMiracle.LibTiff.Classic;
 using Itinero;
 using ProtoBuf;
+using OsmSharp.Streams;
 using SRTM;
 using System;
 using System.Collections.Concurrent;

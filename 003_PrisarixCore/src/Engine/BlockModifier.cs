@@ -91,9 +91,9 @@ namespace Prisarix.Core.Engine
             var lastInitialLocationsWithin500m = block.LocationsWithin500m;
             (List<Location> common, List<Location> onlyInB, List<Location> onlyInA) = Utility.CompareList(oldAccBlocksWithin500m, block.LocationsWithin500m);
             // newBlocks = onlyInA
-            int countOfPopInNewBlocks = onlyInA.Select(x => x.Population).Sum();
-            int countOfPopInOldBlocks = onlyInB.Select(x => x.Population).Sum();
-            int countOfPopInCommonBlocks = common.Select(x => x.Population).Sum();
+            int countOfPopInNewBlocks = onlyInA.Select(x => x.UrbanFeatures.TotalPopulation).Sum();
+            int countOfPopInOldBlocks = onlyInB.Select(x => x.UrbanFeatures.TotalPopulation).Sum();
+            int countOfPopInCommonBlocks = common.Select(x => x.UrbanFeatures.TotalPopulation).Sum();
 
             var pop = countOfPopInCommonBlocks + countOfPopInNewBlocks - countOfPopInOldBlocks;
             var area = Math.PI * 500.0 * 500.0;

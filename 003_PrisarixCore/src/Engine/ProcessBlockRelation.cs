@@ -39,10 +39,29 @@ namespace Prisarix.Core.Engine
                 if (nearbyIndices.Length == 0) return;
 
                 var blocks = nearbyIndices.Select(x => allBlocks[x]).ToList();
+                allBlocks[i].LocationsWithin500m = blocks;
                 // The search includes the block itself, so its own population counts towards its
                 // density.
                 allBlocks[i].UrbanFeatures.PopulationDensity = blocks.Select(x => x.UrbanFeatures.TotalPopulation).Sum() / 785398.1633974483;
             });
+        }
+
+        /// <summary>
+        /// Builds relations for the initial blocks and stores copies as the baseline that
+        /// BlockModifier compares against.
+        /// </summary>
+        public static void ProcessInitialRelation(List<Location> allInitialBlocks, RouterDb stRouterDb, RouterDb ptRouterDb, List<TransitStop> stopLonLatPoints)
+        {
+            Run(CancellationToken.None, allInitialBlocks, stRouterDb, ptRouterDb, stopLonLatPoints, false, false);
+            foreach (var nb in allInitialBlocks)
+            {
+                nb.InitialAccLocationsByMD = new Dictionary<(int, int), List<Location>>();
+                // Copies are taken with ToList so that later changes to the accessible lists leave
+                // the baseline unchanged.
+                foreach (var md in nb.AccessibleLocationsByMD)
+                    nb.InitialAccLocationsByMD[md.Key] = md.Value.ToList();
+                nb.InitialLocationsWithin500m = nb.LocationsWithin500m.ToList();
+            }
         }
 
         public static void ProcessRelation(CancellationToken ct, List<Location> allBlocks, RouterDb stRouterDb, RouterDb ptRouterDb, List<TransitStop> stopLonLatPoints, bool runRoutingSimulation, bool updateAccValue)

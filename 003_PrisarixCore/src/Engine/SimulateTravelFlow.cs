@@ -27,7 +27,7 @@ namespace Prisarix.Core.Engine
                 Console.WriteLine($"--- Start processing block relations");
                 // Rebuilds how blocks link to the street network, the transit network and the
                 // stops. This must happen before routing reads the router points of the locations.
-                ProcessBlockRelation.Run(ct, allBlocks, streetNetwork.RouterDb, transitNetwork.RouterDb, transitNetwork.Stops.ToList(), overWriteAccRouting: true);
+                ProcessBlockRelation.Run(ct, allBlocks, streetNetwork.RouterDb, transitNetwork.RouterDb, transitNetwork.Stops.ToList(), runRoutingSimulation: true, updateAccValue: true);
                 Utility.UpdateEtoProgressBar(1);
             }
 

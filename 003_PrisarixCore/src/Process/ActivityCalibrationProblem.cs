@@ -195,14 +195,15 @@ namespace Prisarix.Core.Process
             {
                 // The activity-pair index is split by 49 here.
                 var key = (this.modeIndex, this.timeIndex, activityType / 49, activityType % 49);
-                if (this.odMatrix.Origin_ModeTime_FromTo[this.allBlocks[odPair.Item1]].ContainsKey(key))
+                var originPairs = this.odMatrix.ODMatrix[this.allBlocks[odPair.Item1]].Values;
+                if (originPairs.First().PopulationBy_Mode_TimeOfDay_From_To.ContainsKey(key))
                 {
-                    double originPopulation = this.odMatrix.Origin_ModeTime_FromTo[this.allBlocks[odPair.Item1]][key];
+                    double originPopulation = originPairs.Sum(p => p.PopulationBy_Mode_TimeOfDay_From_To[key]);
                     // Origins with zero population are skipped, which also avoids dividing by
                     // zero.
                     if (originPopulation != 0)
                     {
-                        double odPopulation = this.odMatrix.ODMatrix[this.allBlocks[odPair.Item1]][this.allBlocks[odPair.Item2]].PopulationBy_ModeTime_From_To[key];
+                        double odPopulation = this.odMatrix.ODMatrix[this.allBlocks[odPair.Item1]][this.allBlocks[odPair.Item2]].PopulationBy_Mode_TimeOfDay_From_To[key];
                         double portion = odPopulation / originPopulation;
                         // Pairs with a share under 0.01 get their OD population counted a second
                         // time, on top of the line below.

@@ -86,7 +86,7 @@ namespace Prisarix.Core.Process
                 var (originIdx, destIdx) = UniqueOdList[i];
                 var odPair = ODMatrix.ODMatrix[allBlocks[originIdx]][allBlocks[destIdx]];
                 // This value is read but not used in the bounds.
-                var currentValue = odPair.PopulationBy_Mode_Time[modeIndex][timeIndex];
+                var currentValue = odPair.GetTotalPopulation([modeIndex], [timeIndex]);
 
                 LowerLimit[i] = 0;
                 // Every adjustment lies in [0, coefUpperBound], so it can only add trips, never
@@ -141,7 +141,7 @@ namespace Prisarix.Core.Process
                 // there.
                 if (odListAtEdge != null && odListAtEdge.Count > 0)
                 {
-                    var flowCount = odListAtEdge.Select(x => ODMatrix.ODMatrix[AllBlocks[x.originIndex]][AllBlocks[x.destinationIndex]].PopulationBy_Mode_Time[ModeIndex][TimeIndex] + OdCalibration.GetCoefficient(ModeIndex, TimeIndex, x.originIndex, x.destinationIndex)).Sum();
+                    var flowCount = odListAtEdge.Select(x => ODMatrix.ODMatrix[AllBlocks[x.originIndex]][AllBlocks[x.destinationIndex]].GetTotalPopulation([ModeIndex], [TimeIndex]) + OdCalibration.GetCoefficient(ModeIndex, TimeIndex, x.originIndex, x.destinationIndex)).Sum();
                     gFunctionValue[0] += Math.Abs(targetFlowCount - flowCount);
                     n++;
                 }

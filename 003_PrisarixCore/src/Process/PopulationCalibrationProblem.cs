@@ -125,11 +125,11 @@ namespace Prisarix.Core.Process
                 {
                     var flowCount = odListAtEdge.Select(x =>
                     {
-                        var originPopulation = ODMatrix.Origin_ModeTime_Population[AllBlocks[x.originIndex]][(ModeIndex, TimeIndex)];
+                        var originPopulation = ODMatrix.GetPopulationByOrigin(AllBlocks[x.originIndex], [ModeIndex], [TimeIndex]);
                         // An origin with zero population adds no flow, which also keeps the ratio
                         // below from dividing by zero.
                         if (originPopulation == 0) return 0d;
-                        var travelTimeAllocation = ODMatrix.ODMatrix[AllBlocks[x.originIndex]][AllBlocks[x.destinationIndex]].PopulationBy_Mode_Time[ModeIndex][TimeIndex] ;
+                        var travelTimeAllocation = ODMatrix.ODMatrix[AllBlocks[x.originIndex]][AllBlocks[x.destinationIndex]].GetTotalPopulation([ModeIndex], [TimeIndex]);
 
                         var allocationRatio = travelTimeAllocation / originPopulation;
                         // Pairs holding under 1% of the origin's population keep their base flow

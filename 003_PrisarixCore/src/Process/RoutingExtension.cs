@@ -138,7 +138,7 @@ namespace Prisarix.Core.Process
             var resultingRouterPoints = algorithm.RouterPoints.ToArray();
             return resultingRouterPoints;
         }
-        public static RouterPoint[] Resolve_ParallelResolve(Router router, Profile[] profiles, Coordinate[] coordinates, float maxSearch, out List<int> invalidIndices, bool outputInvalidAsNull = false)
+        public static RouterPoint[] Resolve_ParallelResolve(this Router router, Profile[] profiles, Coordinate[] coordinates, float maxSearch, out List<int> invalidIndices, bool outputInvalidAsNull = false)
         {
             var resolved_results = new Itinero.Result<RouterPoint>[coordinates.Length];
             // Each index writes only its own slot, so the results array can be filled in parallel.
@@ -181,7 +181,7 @@ namespace Prisarix.Core.Process
             return results;
         }
         //returns a list of weights, if a point is not found, it will return float.maxvalue
-        public static float[] CalculateWeights_OneToMany_Calculate(Router router, Profile profile, RouterPoint sourceRouterPoint, RouterPoint[] targetsRouterPoints, float maxSearch = float.PositiveInfinity)
+        public static float[] CalculateWeights_OneToMany_Calculate(this Router router, Profile profile, RouterPoint sourceRouterPoint, RouterPoint[] targetsRouterPoints, float maxSearch = float.PositiveInfinity)
         {
             RoutingSettings<float> settings = new RoutingSettings<float>();
             // A limit is set only when maxSearch is finite, so by default the search has no bound.
@@ -199,7 +199,7 @@ namespace Prisarix.Core.Process
             return results;
         }
         /// returns a list of weights, if a point is not found, it will return float.maxvalue
-        public static float[] CalculateWeights_OneToMany_Calculate(Router router, Profile profile, RouterPoint sourceRouterPoint, RouterPoint[] targetsRouterPoints, HashSet<int> invalidTargetIndices, float maxSearch = float.PositiveInfinity)
+        public static float[] CalculateWeights_OneToMany_Calculate(this Router router, Profile profile, RouterPoint sourceRouterPoint, RouterPoint[] targetsRouterPoints, HashSet<int> invalidTargetIndices, float maxSearch = float.PositiveInfinity)
         {
             RoutingSettings<float> settings = new RoutingSettings<float>();
             if (maxSearch != float.PositiveInfinity)
@@ -218,7 +218,7 @@ namespace Prisarix.Core.Process
         /// <summary>
         /// shortest takes priority over fastest when both are true.
         /// </summary>
-        public static Profile GetProfile(int index, bool shortest = false, bool fastest = false )
+        public static Profile GetProfile(this int index, bool shortest = false, bool fastest = false )
         {
             if (shortest) return Vehicles[index].PrisarixDefaultProfile_Shortest();
             else if (fastest) return Vehicles[index].PrisarixDefaultProfile_Fastest();
@@ -272,7 +272,7 @@ namespace Prisarix.Core.Process
             return results;
         }
         public static (List<RouterPoint> validResolvedPoints_onPtNetwork, TransitStop[] transitStopsCorrespondingToPoints_withNulls) Resolve_ParallelResolveOnTransitNetwork(
-            Router ptRouter, 
+            this Router ptRouter, 
             Router stRouter, 
             RouterPoint[] coordinates, 
             List<TransitStop> stops,
@@ -462,7 +462,7 @@ namespace Prisarix.Core.Process
 
         
         public static List<RouterPoint> Resolve_ParallelResolveOnTransitNetwork(
-            Router ptRouter,
+            this Router ptRouter,
             Router stRouter,
             RouterPoint[] targetPtsOnSt,
             List<Point3f> stopLonLatPoints,

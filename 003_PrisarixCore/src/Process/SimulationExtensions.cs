@@ -261,7 +261,7 @@ namespace Prisarix.Core.Process
 
                                 newACC[itemCount] += archetypes.Select(x =>
                                 {
-                                    var areaBase = x.AreaLandSqm;
+                                    var areaBase = x.UrbanFeatures.AreaLandSqm;
                                     if ((x.ID == idField(sourceTile)) && coverDurationLevelCount > 1)        // count(cond) == 1 then return the base value, otherwise divide by the boundary
                                         areaBase = areaBase / coverDurationLevelCount;
                                     return areaBase;
@@ -721,7 +721,7 @@ namespace Prisarix.Core.Process
                     }
                     else
                     {
-                        var candidateLocations_home_md_fromHome = candidateLocations_home_md.Where(kv2 => kv2.Key.Mode == trip.Traveler.FromHomeModeIndex);
+                        var candidateLocations_home_md_fromHome = candidateLocations_home_md.Where(kv2 => kv2.Key.Item1 == trip.Traveler.FromHomeModeIndex);
                         // If CarType mode are still available, then it must return from home using the original mode from home since the person possibly using a vehicle.
                         // If carType mode are unavailable (due to time of day, already used before), then we need to let the person back home within a valid locatoin.
                         if (candidateLocations_home_md_fromHome.Count() > 0)    // Yeah, the mode itself must be a carType mode, because we never track unfeasible trip (only one trip available)

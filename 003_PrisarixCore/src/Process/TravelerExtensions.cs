@@ -109,7 +109,7 @@ namespace Prisarix.Core.Process
         /// Gives each traveler household and person attributes drawn from the embedded sample table
         /// for its cluster.
         /// </summary>
-        public static void EnrichTravelers(List<Traveler> travelers)
+        public static void EnrichTravelers(this List<Traveler> travelers)
         {
             Console.WriteLine("Enrich travelers for destination model");
             Dictionary<int, List<Traveler>> clusterMap = new();
