@@ -20,6 +20,7 @@ namespace Itinero
     {
         private const string FormatHeader = "Itinero stand-in RouterDb 1";
         private readonly HashSet<string> _contracted = new HashSet<string>();
+        private readonly List<Vehicle> _vehicles = new List<Vehicle>();
         private readonly ConcurrentDictionary<Profile, EdgeCosts> _costs = new ConcurrentDictionary<Profile, EdgeCosts>();
         private volatile EdgeIndex _index;
 
@@ -58,13 +59,20 @@ namespace Itinero
         /// </summary>
         public void LoadOsmData(IEnumerable<OsmGeo> source, params Vehicle[] vehicles)
         {
-            OsmLoader.Load(this, source, new LoadSettings(), vehicles);
+            LoadOsmData(source, new LoadSettings(), vehicles);
         }
 
         public void LoadOsmData(IEnumerable<OsmGeo> source, LoadSettings settings, params Vehicle[] vehicles)
         {
             OsmLoader.Load(this, source, settings, vehicles);
+            foreach (var vehicle in vehicles)
+                if (!_vehicles.Any(v => v.Name == vehicle.Name)) _vehicles.Add(vehicle);
         }
+
+        /// <summary>
+        /// The vehicles the data was loaded for.
+        /// </summary>
+        public IEnumerable<Vehicle> GetSupportedVehicles() => _vehicles;
 
         /// <summary>
         /// Marks the profile as prepared for fast routing. This stand-in routes every profile on the
@@ -134,6 +142,11 @@ namespace Itinero
             lock (_contracted) contracted = _contracted.ToArray();
             writer.Write(contracted.Length);
             foreach (var name in contracted) writer.Write(name);
+
+            // Lua vehicles are saved as their scripts and loaded again with the database.
+            var scripts = _vehicles.OfType<DynamicVehicle>().Select(v => v.Script).ToList();
+            writer.Write(scripts.Count);
+            foreach (var script in scripts) writer.Write(script);
             writer.Flush();
             return stream.CanSeek ? stream.Position - start : 0;
         }
@@ -172,6 +185,9 @@ namespace Itinero
 
             var contractedCount = reader.ReadInt32();
             for (var c = 0; c < contractedCount; c++) db._contracted.Add(reader.ReadString());
+
+            var scriptCount = reader.ReadInt32();
+            for (var v = 0; v < scriptCount; v++) db._vehicles.Add(DynamicVehicle.Load(reader.ReadString()));
             return db;
         }
 

@@ -162,6 +162,7 @@ namespace Prisarix.Tests
             Assert.Equal(before.TotalTime, after.TotalTime);
             Assert.Equal(before.Shape.Select(c => (c.Latitude, c.Longitude)), after.Shape.Select(c => (c.Latitude, c.Longitude)));
             Assert.Equal(11L, (long)loaded.EdgeData.Get("wayid").GetRaw(from.EdgeId));
+            Assert.Equal(new[] { "walk", "car" }, loaded.GetSupportedVehicles().Select(v => v.Name));
         }
 
         private sealed class Tolerance : System.Collections.Generic.IEqualityComparer<float>

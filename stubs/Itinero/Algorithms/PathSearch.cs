@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Itinero.Attributes;
 using Itinero.Data.Network;
 using Itinero.LocalGeo;
 using Itinero.Profiles;
@@ -190,6 +191,7 @@ namespace Itinero.Algorithms
             var network = db.Network;
             var costs = db.CostsFor(profile);
             var shape = new List<Coordinate>();
+            var shapeMeta = new List<Route.Meta>();
             double distance = 0, time = 0;
             foreach (var leg in legs)
             {
@@ -199,8 +201,11 @@ namespace Itinero.Algorithms
                 time += share * costs.Times[leg.Edge];
                 var piece = EdgeGeometry.Piece(network.GetShape(edge), leg.From, leg.To);
                 shape.AddRange(shape.Count == 0 ? piece : piece.Skip(1));
+                var attributes = new AttributeCollection(db.EdgeMeta.Get(edge.Data.MetaId));
+                attributes.AddOrReplace("edgeId", edge.Id.ToString());
+                shapeMeta.Add(new Route.Meta { Shape = shape.Count - 1, Attributes = attributes });
             }
-            return new Route(shape.ToArray(), (float)distance, (float)time, profile.FullName);
+            return new Route(shape.ToArray(), (float)distance, (float)time, profile.FullName, shapeMeta.ToArray());
         }
 
         /// <summary>

@@ -20,9 +20,10 @@ namespace Itinero.Profiles
         private readonly DynValue _edgeFunction;
         private readonly string _name;
 
-        private DynamicVehicle(Script script)
+        private DynamicVehicle(Script script, string source)
         {
             _script = script;
+            Script = source;
             _name = script.Globals.Get("name").CastToString()
                 ?? throw new ArgumentException("The vehicle script sets no name.");
             _edgeFunction = script.Globals.Get("edge");
@@ -43,13 +44,18 @@ namespace Itinero.Profiles
         public override string Name => _name;
 
         /// <summary>
+        /// The Lua text the vehicle was loaded from.
+        /// </summary>
+        public string Script { get; }
+
+        /// <summary>
         /// Runs the Lua script and builds the vehicle it describes.
         /// </summary>
         public static DynamicVehicle Load(string script)
         {
             var lua = new Script(CoreModules.Preset_SoftSandbox);
             lua.DoString(script);
-            return new DynamicVehicle(lua);
+            return new DynamicVehicle(lua, script);
         }
 
         private static ProfileMetric ParseMetric(string metric)
