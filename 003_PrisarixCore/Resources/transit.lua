@@ -1,7 +1,8 @@
 -- Public transit profile (Itinero stand-in format, see stubs/Itinero/Profiles/DynamicVehicle.cs).
 -- Transit networks built from OSM route relations carry "transittype" (the route type, or "link"
--- for walking links between nearby stops) and the speed factor "transpdfactor"; on them the speed
--- is the route type's speed times that factor. On street networks (highway tags) it walks.
+-- for the links between nearby stops) and the speed factor "transpdfactor" (Key.TransitSpeedFactor:
+-- 2.5 for subway, tram, funicular and rail, 0.65 for links, 1 otherwise); on them the speed is the
+-- transit speed times that factor. On street networks (highway tags only) it walks.
 name = "transit"
 
 profiles = {
@@ -10,23 +11,17 @@ profiles = {
   { name = "shortest", metric = "distance" },
 }
 
-route_speeds = {
-  bus = 20, trolleybus = 20, monorail_bus = 30, tram = 20, funicular = 10, subway = 35,
-  rail = 50, train = 50, light_rail = 35, ferry = 15, link = 5,
-}
-
+transit_speed = 20
 walk_speed = 5
 
 function edge(tags)
   if tags.access == "no" then
     return 0
   end
-  local transit = tags.transittype or tags.route
-  if transit ~= nil then
-    local speed = route_speeds[transit] or route_speeds.bus
-    return speed * (tonumber(tags.transpdfactor) or 1), 1
+  if tags.transittype ~= nil then
+    return transit_speed * (tonumber(tags.transpdfactor) or 1), 1
   end
-  if tags.highway ~= nil and tags.foot ~= "no" then
+  if tags.highway ~= nil and tags.highway ~= "motorway" and tags.foot ~= "no" then
     return walk_speed, 1
   end
   return 0

@@ -273,12 +273,18 @@ namespace Itinero
             var network = db.Network;
             Weights = new float[network.EdgeCount];
             Times = new float[network.EdgeCount];
+            // Per tag set, the weight and time of one metre.
+            var perMeter = new Dictionary<uint, (float weight, float time)>();
             for (uint e = 0; e < network.EdgeCount; e++)
             {
                 var edge = network.GetEdge(e);
-                var tags = db.EdgeMeta.Get(edge.Data.MetaId);
-                Weights[e] = profile.Weight(tags, edge.Data.Distance);
-                Times[e] = profile.Time(tags, edge.Data.Distance);
+                if (!perMeter.TryGetValue(edge.Data.MetaId, out var costs))
+                {
+                    var tags = db.EdgeMeta.Get(edge.Data.MetaId);
+                    perMeter[edge.Data.MetaId] = costs = (profile.Weight(tags, 1), profile.Time(tags, 1));
+                }
+                Weights[e] = float.IsInfinity(costs.weight) ? float.PositiveInfinity : costs.weight * edge.Data.Distance;
+                Times[e] = float.IsInfinity(costs.time) ? float.PositiveInfinity : costs.time * edge.Data.Distance;
             }
         }
 

@@ -29,7 +29,6 @@ namespace Itinero.Algorithms
 
     internal sealed class PathSearch
     {
-        private readonly RouterDb _db;
         private readonly RoutingNetwork _network;
         private readonly EdgeCosts _costs;
         private readonly RouterPoint _source;
@@ -40,7 +39,6 @@ namespace Itinero.Algorithms
 
         public PathSearch(RouterDb db, Profile profile, RouterPoint source, float maxWeight)
         {
-            _db = db;
             _network = db.Network;
             _costs = db.CostsFor(profile);
             _source = source;
