@@ -90,6 +90,8 @@ namespace Prisarix.Tests
             Assert.Equal(2 * North, walked.TotalDistance, 0.5);
             Assert.Equal(2 * North / (5 / 3.6f), walked.TotalTime, 0.5);
             Assert.Equal(3, walked.Shape.Length);
+            var partWay = router.TryCalculate(walk, router.Resolve(walk, new Coordinate(52.0012f, 5.000f)), router.Resolve(walk, C)).Value;
+            Assert.Equal(0.8f * North, partWay.TotalDistance, 0.5);
 
             var car = Car.PrisarixDefaultProfile();
             var driven = router.TryCalculate(car, router.Resolve(car, A), router.Resolve(car, C)).Value;
