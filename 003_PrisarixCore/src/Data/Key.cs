@@ -550,25 +550,27 @@ namespace Prisarix.Core.Data
             "public transport buildings such as ticket offices"
         };
 
-        public static List<string> OsmTags_Building;
-        public static List<string> OsmTags_GreenSpaces;
-        public static List<string> OsmTags_Street;
+        public static List<string> OsmTags_Building = new List<string>() { "building=*" };
+        public static List<string> OsmTags_GreenSpaces = new List<string>() { "leisure=park", "leisure=garden", "landuse=grass", "landuse=forest", "landuse=meadow", "natural=wood" };
+        public static List<string> OsmTags_Street = new List<string>() { "highway=*" };
         public static List<string> OsmTags_Amenity;
-        public static List<string> OsmTags_Transit;
-        public static List<string> OsmTags_TransitStops;
-        public static List<string> GeoTypes;
+        public static List<string> OsmTags_Transit = new List<string>() { "route=bus", "route=trolleybus", "route=tram", "route=light_rail", "route=subway", "route=train", "route=ferry" };
+        public static List<string> OsmTags_TransitStops = new List<string>() { "public_transport=stop_position", "public_transport=platform", "highway=bus_stop", "railway=station" };
+        public static List<string> GeoTypes = new List<string>() { "Point", "Polyline", "Polygon", "all" };
         public static List<string> OsmFeatureQueries;
         public static List<List<string>> OsmFeatureQueries_Real;
 
         // input options
-        public static List<string> ToActivities;
-        public static List<string> FromActivities;
-        public static List<string> TravelerTypesOptions;
+        // activity type index order of ParseActiviyType, then "all"
+        public static List<string> ToActivities = new List<string>() { "other", "home", "work", "school", "shoperr", "socialrec", "meal", "public_transit", "all" };
+        public static List<string> FromActivities = new List<string>() { "other", "home", "work", "school", "shoperr", "socialrec", "meal", "public_transit", "all" };
+        // cluster labels 1 to COUNT_OF_CLUSTER, then "all"
+        public static List<string> TravelerTypesOptions = new List<string>() { "traveler type 1", "traveler type 2", "traveler type 3", "traveler type 4", "traveler type 5", "traveler type 6", "traveler type 7", "traveler type 8", "all" };
         public static List<string> ServiceJobTypes;
 
         // progress messages
-        public static string PROGRESSBAR_PREFIX;
-        public static string STEPINFO_PREFIX;
+        public static string PROGRESSBAR_PREFIX = "progress: ";
+        public static string STEPINFO_PREFIX = "step: ";
 
         // bias elements
         public static string WALKING_BIAS_ELEMENT_COUNT = "walking bias element count";
@@ -638,7 +640,7 @@ namespace Prisarix.Core.Data
         public static string PRISARIX_METADATA_STREETTYPE = "streettype";
         public static string PRISARIX_METADATA_TRANSITTYPE = "transittype";
         public static string PRISARIX_METADATA_DATASOURCE = "data_source_overture";
-        public static string METADATA_GH;
+        public static string METADATA_GH = "prisarix metadata";
         #endregion
 
         // jobtype ratios
