@@ -1,9 +1,6 @@
 using DuckDB.NET.Data;
 using Eto.Drawing;
 using Prisarix.Core;
-using Prisarix.Core.Simulation;
-using Prisarix.LayoutGraph;
-using Prisarix.ParcelAndZoning;
 using System.Diagnostics;
 using System.Globalization;
 using System.Net.Http;
@@ -11,7 +8,6 @@ using System.Net.Http.Json;
 using System.Runtime.InteropServices;
 using System.Text.Json;
 using System.Text.Json.Nodes;
-using static System.Runtime.InteropServices.JavaScript.JSType;
 
 namespace ProjectSetup;
 #region  OVERTURE
