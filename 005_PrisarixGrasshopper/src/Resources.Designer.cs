@@ -49,7 +49,7 @@ namespace Prisarix.Grasshopper
             }
         }
 
-        private static global::System.Drawing.Bitmap GetEmbeddedResourceBitmap(string resourceName) {
+        internal static global::System.Drawing.Bitmap GetEmbeddedResourceBitmap(string resourceName) {
             Assembly assembly = Assembly.GetExecutingAssembly();
             string fullName = "Prisarix.Grasshopper.Resources." + resourceName;
             using (var stream = assembly.GetManifestResourceStream(fullName)) {
@@ -471,6 +471,50 @@ namespace Prisarix.Grasshopper
         
         internal static global::System.Drawing.Bitmap prisarix2_icon_PrisarixMeshParamComponent {
             get => GetEmbeddedResourceBitmap("prisarix2_icon_PrisarixMeshParam.png");
+        }
+        
+        internal static global::System.Drawing.Bitmap ApplyCalibration {
+            get => GetEmbeddedResourceBitmap("ApplyCalibration.png");
+        }
+        
+        internal static global::System.Drawing.Bitmap CalibrationIcon {
+            get => GetEmbeddedResourceBitmap("CalibrationIcon.png");
+        }
+        
+        internal static global::System.Drawing.Bitmap CalibrationParamIcon {
+            get => GetEmbeddedResourceBitmap("CalibrationParamIcon.png");
+        }
+        
+        internal static global::System.Drawing.Bitmap ExportToViewer_24 {
+            get => GetEmbeddedResourceBitmap("ExportToViewer_24.png");
+        }
+        
+        internal static global::System.Drawing.Bitmap FilterTripTemplate {
+            get => GetEmbeddedResourceBitmap("FilterTripTemplate.png");
+        }
+        
+        internal static global::System.Drawing.Bitmap Metadata_Street {
+            get => GetEmbeddedResourceBitmap("Metadata_Street.png");
+        }
+        
+        internal static global::System.Drawing.Bitmap Metadata_Transit {
+            get => GetEmbeddedResourceBitmap("Metadata_Transit.png");
+        }
+        
+        internal static global::System.Drawing.Bitmap PrisarixCalibration {
+            get => GetEmbeddedResourceBitmap("PrisarixCalibration.png");
+        }
+        
+        internal static global::System.Drawing.Bitmap PrisarixLine_TripVolumeOnStreets {
+            get => GetEmbeddedResourceBitmap("PrisarixLine_TripVolumeOnStreets.png");
+        }
+        
+        internal static global::System.Drawing.Bitmap PrisarixOriginDestinationGH {
+            get => GetEmbeddedResourceBitmap("PrisarixOriginDestinationGH.png");
+        }
+        
+        internal static global::System.Drawing.Bitmap PrisarixSaveODM {
+            get => GetEmbeddedResourceBitmap("PrisarixSaveODM.png");
         }
     }
 }
