@@ -621,7 +621,7 @@ public class MainForm : Dialog
                 {
                     // When the small download fails, the partial file at osmFilePath is deleted
                     // before the fallback download writes its own path.
-                    if (!DownloadOsm.TryDownloadSmall(filePath, top, bottom, right, left, ref osmFilePath))
+                    if (!DownloadOsm.TryDownloadSmall(filePath, top, bottom, right, left, out osmFilePath))
                     {
                         File.Delete(osmFilePath);
                         osmFilePath = DownloadOsm.Run(CancellationToken.None, new Prisarix.Core.ProgressBar('#', '-'), 0.2, filePath, top, bottom, right, left, true);
@@ -643,7 +643,7 @@ public class MainForm : Dialog
             {
                 currentStep++;
                 UpdateStatus($"({currentStep}/{totalSteps}) Downloading Climate...");
-                DownloadClimate.Run(CancellationToken.None, new Prisarix.Core.ProgressBar('#', '-'), 0.1, folder, Utility.GetEmbeddedResourceStream("Prisarix.Core.Resources.USA_TMYx_EPW.csv"), top, bottom, right, left, ref climateFilePath, true);
+                DownloadClimate.Run(CancellationToken.None, new Prisarix.Core.ProgressBar('#', '-'), 0.1, folder, Utility.GetEmbeddedResourceStream("Prisarix.Core.Resources.USA_TMYx_EPW.csv"), top, bottom, right, left, out climateFilePath, true);
                 SuccessfulLayers.Add("Climate");
             }
             catch (Exception ex)
