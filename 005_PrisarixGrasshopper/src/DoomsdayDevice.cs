@@ -8,9 +8,8 @@ namespace Prisarix.Grasshopper
         private static int Code = 236487329;
         public static bool TimeOver()
         {
-            // Always false, so the outdated-version error in GH_BeautifulComponent is never
-            // raised.
-            return false;
+            // From the Doomsday date on, GH_BeautifulComponent raises the outdated-version error.
+            return DateTime.Now >= Doomsday;
         }
 
         public static bool IsValid()

@@ -31,9 +31,16 @@ namespace Prisarix.UserAuth
 
         public static string TokenFilePath => Path.Combine(TokenFolderPath, "token.bin");
 
+        /// <summary>
+        /// The account server's address; the PRISARIX_ACCOUNT_SERVER environment variable points it
+        /// at another server. The shared client reads it once, when it is created.
+        /// </summary>
+        public static string AccountServer =>
+            Environment.GetEnvironmentVariable("PRISARIX_ACCOUNT_SERVER") ?? "https://api.prisarix.example/";
+
         private static readonly HttpClient _http = new HttpClient
         {
-            BaseAddress = new Uri("https://api.prisarix.example/"),
+            BaseAddress = new Uri(AccountServer),
             Timeout = TimeSpan.FromSeconds(20)
         };
 
@@ -265,7 +272,7 @@ namespace Prisarix.UserAuth
             // shared client's default headers untouched.
             using (var client = new HttpClient())
             {
-                client.BaseAddress = new Uri("https://api.prisarix.example/");
+                client.BaseAddress = new Uri(AccountServer);
                 client.Timeout = TimeSpan.FromSeconds(5);
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", tokenRecord.AccessToken);
 
@@ -405,13 +412,36 @@ namespace Prisarix.UserAuth
 
         public static TokenRecord TryLoadToken()
         {
-            return new TokenRecord();
+            if (!File.Exists(TokenFilePath)) return null;
+            try
+            {
+                using (var fs = new FileStream(TokenFilePath, FileMode.Open, FileAccess.Read, FileShare.Read))
+                using (var br = new BinaryReader(fs, Encoding.UTF8, leaveOpen: false))
+                {
+                    // Same order as SaveToken; a file in any other layout (e.g. poisoned at logout)
+                    // reads as no token.
+                    if (br.ReadInt32() != Magic) return null;
+                    int version = br.ReadInt32();
+                    if (version != 1 && version != 2) return null;
+                    var record = new TokenRecord
+                    {
+                        ExpiresAtUtc = new DateTime(br.ReadInt64(), DateTimeKind.Utc),
+                        AccessToken = br.ReadString()
+                    };
+                    if (version == 2) record.UserName = br.ReadString();
+                    return record;
+                }
+            }
+            catch
+            {
+                return null;
+            }
         }
 
 
         public static bool IsExpired(TokenRecord record, TimeSpan? skew = null)
         {
-            return false;
+            return record.ExpiresAtUtc - (skew ?? TimeSpan.Zero) <= DateTime.UtcNow;
         }
 
         public static string GetUserNameFromToken(string token)
