@@ -125,7 +125,7 @@ namespace Prisarix.Grasshopper
 
         public static string Run(CancellationToken ct)
         {
-            return DownloadOsm.Run(ct,
+            return DownloadOsm.Run(ct, new Core.ProgressBar(), 1,
                 _download_file_name, minLat, minLon, maxLon, maxLat, _redownload);
         }
     }

@@ -53,6 +53,17 @@ namespace Prisarix.Grasshopper
 
         protected virtual void Solve(IGH_DataAccess DA) { }
 
+        /// <summary>
+        /// Called when the user changes a toggle or dropdown input on the canvas.
+        /// </summary>
+        protected virtual void ValuesChanged() { }
+
+        internal void OnValuesChanged()
+        {
+            ValuesChanged();
+            ExpireSolution(true);
+        }
+
         protected override void SolveInstance(IGH_DataAccess DA)
         {
             if (HasDoomsdayDevice && DoomsdayDevice.TimeOver())

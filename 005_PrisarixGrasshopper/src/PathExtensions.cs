@@ -10,7 +10,7 @@ using Rhino.Geometry;
 
 namespace Prisarix.Grasshopper
 {
-    public static class PathExtensions
+    public static partial class PathExtensions
     {
         /// <summary>
         /// A missing or invalid folder gives an empty list instead of throwing. The extension

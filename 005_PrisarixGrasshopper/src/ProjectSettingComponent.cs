@@ -50,8 +50,8 @@ namespace Prisarix.Grasshopper
         public ProjectSettingComponent()
           : base("Project Setting", "Project Setting", "Project Setting", PrisarixDefault.Category, PrisarixDefault.SubCategoryDownloadImport)
         {
-            this.ButtonUI.SetButtonText(this, "Run Setup App");
-            this.ButtonUI.SetButtonClickHandler(this, ButtonClickHander);
+            ButtonUI.SetButtonText(this, "Run Setup App");
+            ButtonUI.SetButtonClickHandler(this, ButtonClickHander);
         }
 
         /// <summary>
@@ -187,7 +187,7 @@ namespace Prisarix.Grasshopper
                         if (!success)
                         {
                             File.Delete(osmFileName);
-                            osmFileName = DownloadOsm.Run(new CancellationToken(), new ProgressBar(), 0.2, locationFilePath, top, bottom, right, left);
+                            osmFileName = DownloadOsm.Run(new CancellationToken(), new Core.ProgressBar(), 0.2, locationFilePath, top, bottom, right, left);
                         }
                     }
                 }
@@ -201,7 +201,7 @@ namespace Prisarix.Grasshopper
             {
                 try
                 {
-                    DownloadClimate.Run(new CancellationToken(), new ProgressBar(), 0.1, folder, Utility.GetEmbeddedResourceStream("Prisarix.Core.Resources.USA_TMYx_EPW.csv"), top, bottom, right, left, out climateFileName);
+                    DownloadClimate.Run(new CancellationToken(), new Core.ProgressBar(), 0.1, folder, Utility.GetEmbeddedResourceStream("Prisarix.Core.Resources.USA_TMYx_EPW.csv"), top, bottom, right, left, out climateFileName);
                 }
                 catch (Exception e)
                 {
@@ -297,7 +297,7 @@ namespace Prisarix.Grasshopper
                         // Overture takes left before right, which differs from the other download
                         // calls.
                         Overture.Download(
-                            new ProgressBar(),
+                            new Core.ProgressBar(),
                             0.15,
                             top, bottom, left, right,
                             overtureFileName);

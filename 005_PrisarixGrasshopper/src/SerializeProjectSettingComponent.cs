@@ -44,7 +44,7 @@ namespace Prisarix.Grasshopper
                                 Key.PROJECTSETTING_DATA_LAYER_NAME_CLIMATE,
                                 Key.PROJECTSETTING_DATA_LAYER_NAME_OVERTURE,
                                 "All"},
-                "Data Layers", "Data Layers", "Data Layers", null, "All", true));
+                "Data Layers", "Data Layers", "Data Layers", null, null, "All", "All", true));
             pManager.AddParameter(new CoordinateReferenceParam());
             // Only the coordinate reference (index 4) is optional; the other inputs must be
             // supplied.

@@ -1,4 +1,5 @@
 using Grasshopper.Kernel;
+using Prisarix.Core.Data;
 
 namespace Prisarix.Grasshopper
 {
@@ -27,5 +28,15 @@ namespace Prisarix.Grasshopper
             : base(items, _description.TypeName, _description.TypeNickname, _description.TypeDescription, component,
                   multiple: multiple, access: multiple ? GH_ParamAccess.list : GH_ParamAccess.item)
         { }
+
+        /// <summary>
+        /// Every time of day, several selectable, starting with itemIndicateAll picked.
+        /// </summary>
+        public TimeOfDayParam(GH_BeautifulComponent component, string itemIndicateAll = null, bool optional = false)
+            : base(Key.TimeOfDayOptions, _description.TypeName, _description.TypeNickname, _description.TypeDescription, component,
+                  null, itemIndicateAll, itemIndicateAll, multiple: true, access: GH_ParamAccess.list)
+        {
+            Optional = optional;
+        }
     }
 }

@@ -1,4 +1,5 @@
 using Grasshopper.Kernel;
+using Prisarix.Core.Data;
 
 namespace Prisarix.Grasshopper
 {
@@ -12,10 +13,19 @@ namespace Prisarix.Grasshopper
     }
 
     /// <summary>
-    /// Dropdown for traveler type. Its only member is a static description.
+    /// Dropdown for traveler type.
     /// </summary>
     public class TravelerTypeParam : GH_DropdownParam
     {
         private static TravelerTypeParamDescription _description = new();
+
+        /// <summary>
+        /// Every option of Key.TravelerTypesOptions, several selectable, starting with
+        /// itemIndicateAll picked.
+        /// </summary>
+        public TravelerTypeParam(GH_BeautifulComponent component, string itemIndicateAll = null)
+            : base(Key.TravelerTypesOptions, _description.TypeName, _description.TypeNickname, _description.TypeDescription, component,
+                  null, itemIndicateAll, itemIndicateAll, multiple: true, access: GH_ParamAccess.list)
+        { }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
+using Prisarix.Core.Data;
 
 namespace Prisarix.Grasshopper
 {
@@ -64,6 +65,25 @@ namespace Prisarix.Grasshopper
         static WeekdayParam()
         {
             _description = new WeekdayParamDescription();
+        }
+
+        /// <summary>
+        /// With multiple set, the parameter takes a list and allows several selections; value is
+        /// picked first.
+        /// </summary>
+        public WeekdayParam(GH_BeautifulComponent component, List<string> items, bool multiple, string value)
+            : base(items, _description.TypeName, _description.TypeNickname, _description.TypeDescription, component,
+                  value: value, multiple: multiple, access: multiple ? GH_ParamAccess.list : GH_ParamAccess.item)
+        { }
+
+        /// <summary>
+        /// Every option of Key.WeekdayOptions, several selectable, starting with itemIndicateAll picked.
+        /// </summary>
+        public WeekdayParam(GH_BeautifulComponent component, string itemIndicateAll = null, bool optional = false)
+            : base(Key.WeekdayOptions, _description.TypeName, _description.TypeNickname, _description.TypeDescription, component,
+                  null, itemIndicateAll, itemIndicateAll, multiple: true, access: GH_ParamAccess.list)
+        {
+            Optional = optional;
         }
     }
 }

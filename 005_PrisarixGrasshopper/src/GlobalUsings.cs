@@ -1,0 +1,7 @@
+// Usings that files of the plug-in rely on without naming them (e.g. SimulateTravelFlowComponent,
+// StreetMetadataComponent, TransitMetadataComponent, TravelerClassificationComponent).
+global using Grasshopper.Kernel;
+global using Prisarix.Core;
+global using Prisarix.Core.Data;
+global using Bitmap = System.Drawing.Bitmap;
+global using RenderData = Prisarix.Grasshopper.PathExtensions.RenderData;
