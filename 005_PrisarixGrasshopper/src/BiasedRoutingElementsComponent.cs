@@ -9,7 +9,6 @@ using Prisarix.Core;
 using Prisarix.Core.Data;
 using Prisarix.Core.Engine;
 using Prisarix.Core.Process;
-using Prisarix.Core.Process.FlowProcessing;
 using Grasshopper.GUI.Canvas;
 using Grasshopper.GUI;
 using Grasshopper.Kernel;

@@ -4,9 +4,6 @@ using System.Drawing;
 using Grasshopper.Kernel;
 using Prisarix.Core.Data;
 using Prisarix.Core.Process;
-using Prisarix.Grasshopper.Helpers;
-using Prisarix.Grasshopper.Primitives;
-
 namespace Prisarix.Grasshopper
 {
     public class DeserializeProjectSettingComponent : GH_BeautifulComponent

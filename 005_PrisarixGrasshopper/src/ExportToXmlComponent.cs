@@ -8,8 +8,6 @@ using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
 using Prisarix.Core;
 using Prisarix.Core.Data;
-using Prisarix.Graph;
-using Prisarix.Grasshopper.Params;
 using Rhino.UI;
 
 namespace Prisarix.Grasshopper

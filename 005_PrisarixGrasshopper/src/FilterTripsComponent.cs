@@ -5,9 +5,6 @@ using System.Linq;
 using Grasshopper.Kernel;
 using Rhino.Geometry;
 using Prisarix.Core.Data;
-using Prisarix.Grasshopper.Params;
-using Prisarix.Graph;
-
 namespace Prisarix.Grasshopper
 {
   /// <summary>

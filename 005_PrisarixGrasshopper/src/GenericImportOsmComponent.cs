@@ -9,15 +9,10 @@ using System.IO;
 using System.Linq;
 using Prisarix.Core;
 using Prisarix.Core.Data;
-using Prisarix.Core.HelperModels;
 using Prisarix.Core.Process;
-using Prisarix.Extension;
 using OsmSharp.Streams;
 using Rhino.Geometry;
 using SRTM;
-using Prisarix.Core.Data.Models;
-using Prisarix.Core.Process.Contrains;
-
 namespace Prisarix.Grasshopper
 {
     /// <summary>

@@ -4,4 +4,4 @@ global using Grasshopper.Kernel;
 global using Prisarix.Core;
 global using Prisarix.Core.Data;
 global using Bitmap = System.Drawing.Bitmap;
-global using RenderData = Prisarix.Grasshopper.PathExtensions.RenderData;
+global using Prisarix.UI;

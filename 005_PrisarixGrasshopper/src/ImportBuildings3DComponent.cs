@@ -29,7 +29,6 @@ using ProtoBuf;
 
 // <Custom using>
 using SRTM;
-using Prisarix.Core.DataStructure;
 using FeatureImage;
 using Parallel = System.Threading.Tasks.Parallel;
 // </Custom using>

@@ -21,8 +21,6 @@ using Collection = System.Collections.Specialized.OrderedDictionary;
 
 using Prisarix.Core.Data;
 using System.IO;
-using Prisarix.Core.DataStructure.RTree;
-using Orientation = Prisarix.Core.DataStructure.RTree.Entry.Orientation;
 // <Custom usings>
 using SRTM;
 using ProtoBuf;
@@ -30,7 +28,6 @@ using static System.Net.Mime.MediaTypeNames;
 using GeoAPI.CoordinateSystems;
 using Prisarix.Core.Process;
 using static Prisarix.Core.Data.Key;
-using Prisarix.Core.DataStructure;
 // </Custom usings>
 
 namespace Prisarix.Grasshopper;

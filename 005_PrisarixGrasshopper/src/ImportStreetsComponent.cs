@@ -21,8 +21,6 @@ using Collection = System.Collections.Specialized.OrderedDictionary;
 
 using Prisarix.Core.Data;
 using System.IO;
-using Prisarix.Core.DataStructure.RTree;
-using Orientation = Prisarix.Core.DataStructure.RTree.Entry.Orientation;
 // <Custom usings>
 using SRTM;
 using ProtoBuf;

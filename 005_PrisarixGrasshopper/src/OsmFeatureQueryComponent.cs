@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using Grasshopper.Kernel;
-using Prisarix.Grasshopper.Helpers;
-using Prisarix.Grasshopper.Primitives;
-
 namespace Prisarix.Grasshopper
 {
     /// <summary>

@@ -8,34 +8,12 @@ namespace Prisarix.Grasshopper
 {
     /// <summary>
     /// Preview items the map components collect while solving and draw in DrawViewportWires and
-    /// DrawViewportMeshes; like PrisarixCustomPreviewItem, each holds the geometry, its shading and
-    /// wire colour, line weight and a label with its anchor point, under the names each caller uses.
+    /// DrawViewportMeshes; like PrisarixCustomPreviewItem (and cm), each holds the geometry, its
+    /// shading and wire colour, line weight and a label with its anchor point, under the names each
+    /// caller uses.
     /// </summary>
     public static partial class PathExtensions
     {
-        /// <summary>
-        /// A volume curve: TripVolumeOnTransit fills the first seven fields, TripVolumeOnStreets the
-        /// last seven.
-        /// </summary>
-        public struct cm
-        {
-            public GH_Curve lineString;
-            public DisplayMaterial materialRhino;
-            public Color materialColor;
-            public double lineWith;
-            public GH_Material material;
-            public string onMapText;
-            public Point3d anchorPoint;
-
-            public GH_Curve polylineCurve;
-            public DisplayMaterial previewMaterial;
-            public Color dColor;
-            public double lineStrength;
-            public GH_Material wireMaterial;
-            public string normalUnitizedVolumeText;
-            public Point3d midpoint;
-        }
-
         /// <summary>
         /// A shaded block mesh with its trip count label (TripVolumeFromBlocks).
         /// </summary>

@@ -36,7 +36,7 @@ namespace Prisarix.Grasshopper
         {
             get
             {
-                return Prisarix.Grasshopper.Inputs.Properties.Resources.prisarix2_icon_TAZParam;
+                return Resources.prisarix2_icon_TAZParam;
             }
         }
 

@@ -27,8 +27,6 @@ using Rhino.Geometry.Intersect;
 using Rhino.Geometry.Collections;
 using Prisarix.Core.Data;
 using Prisarix.Core.Process;
-using Prisarix.UserAuth.Grasshopper;
-using Prisarix.Grasshopper.Param;
 using Intersection = Rhino.Geometry.Intersect.Intersection;
 using Polyline = Rhino.Geometry.Polyline;
 using Point3f = Prisarix.Core.Data.Point3f;

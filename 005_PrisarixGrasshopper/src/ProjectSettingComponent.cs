@@ -16,7 +16,6 @@ using Prisarix.Core;
 using Prisarix.Core.Data;
 using Prisarix.Core.Engine;
 using Prisarix.Core.Process;
-using Prisarix.Core.Process.FlowProcessing;
 using Rhino.UI;
 using Prisarix.UserAuth;
 using System.Text.Json;

@@ -11,7 +11,6 @@ using System.Linq;
 using Prisarix.Core;
 using Prisarix.Core.Data;
 using Prisarix.Core.Process;
-using Prisarix.Core.Process.SDK;
 using static Prisarix.Core.Process.RoutingExtension;
 
 namespace Prisarix.Grasshopper

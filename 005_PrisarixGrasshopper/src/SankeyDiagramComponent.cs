@@ -29,16 +29,8 @@ using System.Data;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using Prisarix.Analysis.Temporary;
-using Prisarix.Core.Abstract;
 using Prisarix.Core.Data;
-using Prisarix.Core.Helpers;
-using Prisarix.Core.Interaction;
 using Prisarix.Grasshopper;
-using Prisarix.Modelling;
-using Prisarix.Physics.SolarPro;
-using Prisarix.Replicator.Street;
-using Prisarix.Scripting;
 using WeightedRandomizer;
 
 namespace Prisarix.Grasshopper

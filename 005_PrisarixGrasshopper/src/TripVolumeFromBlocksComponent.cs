@@ -14,7 +14,6 @@ using System.Drawing;
 using System.Linq;
 using Prisarix.Core;
 using Prisarix.Core.Data;
-using Prisarix.Core.OpenStreetMap;
 using Prisarix.Grasshopper;
 using static Prisarix.Grasshopper.PathExtensions;
 using Key = Prisarix.Core.Data.Key;

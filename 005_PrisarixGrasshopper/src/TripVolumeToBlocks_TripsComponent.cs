@@ -6,10 +6,7 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
 using Prisarix.Core.Process;
 using Prisarix.Core.Data;
-using Prisarix.Grasshopper.Parameter;
 using Rhino.Geometry;
-using PathExtensions;
-
 namespace Prisarix.Grasshopper
 {
     /// <summary>

@@ -9,12 +9,6 @@ using Eto.Forms;
 using Grasshopper.Kernel;
 using Rhino.Geometry;
 using Prisarix.Core.Data;
-using Prisarix.Grasshopper.External;
-using Prisarix.Grasshopper.Helpers;
-using Prisarix.Grasshopper.Primitives;
-using Prisarix.Grasshopper.Utilities;
-
-
 namespace Prisarix.Grasshopper
 {
     /// <summary>
