@@ -2,14 +2,12 @@ using System.Drawing;
 using System.Linq;
 using Grasshopper.GUI;
 using Grasshopper.Kernel.Attributes;
-using Accord.Math;
 using GH_IO.Serialization;
 using Microsoft.VisualBasic;
 using static Prisarix.Core.Data.Key;
 using Prisarix.Core.Data;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using CSharpFunctionalExtensions;
 using Prisarix.Core.Process;
 using Grasshopper.Kernel.Special;
 using Grasshopper.GUI.Canvas;
@@ -21,15 +19,12 @@ using Grasshopper.Kernel.Types.Transforms;
 using Rhino.Collections;
 using Rhino.Geometry;
 using Collection = System.Collections.Specialized.OrderedDictionary;
-using UnitsNet;
 using System.IO;
 using System.Threading.Tasks;
-using SkiaSharp;
 using ProtoBuf;
 
 // <Custom using>
 using SRTM;
-using FeatureImage;
 using Parallel = System.Threading.Tasks.Parallel;
 // </Custom using>
 

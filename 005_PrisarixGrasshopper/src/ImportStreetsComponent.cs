@@ -5,18 +5,12 @@ using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Types.Transforms;
 using Rhino.Collections;
 using Rhino.Geometry;
-using Accord.Math;
 using System.Drawing;
-using UnitsNet;
 using Microsoft.VisualBasic;
 using OsmSharp;
 using OsmSharp.Logging;
 using OsmSharp.Streams;
 using OsmSharp.Complete;
-using OsmDb.Roaring;
-using OsmDb.Storage;
-using OsmDb.MongoDb;
-using OsmDb.Json;
 using Collection = System.Collections.Specialized.OrderedDictionary;
 
 using Prisarix.Core.Data;
@@ -25,7 +19,6 @@ using System.IO;
 using SRTM;
 using ProtoBuf;
 using static System.Net.Mime.MediaTypeNames;
-using GeoAPI.CoordinateSystems;
 using Prisarix.Core.Process;
 using static Prisarix.Core.Data.Key;
 // </Custom usings>
