@@ -12,19 +12,38 @@ namespace Prisarix.Tests
         [Fact]
         public void OdCalibration_FillsTheGapToTheObservedCount()
         {
+            var (blocks, od, flow) = OnePairRoutedOverOneEdge((0, 0, 0, 0), 10);
+
+            CalibrationExtensions.RunOdCalibration(blocks, od, flow, 0, 0,
+                new List<int> { 0 }, new List<double> { 15 }, out var calibration);
+
+            Assert.Equal(5, calibration.GetCoefficient(0, 0, 0, 1), 2);
+        }
+
+        // Activity calibration: one coefficient per origin and activity pair (from * 7 + to); a
+        // home-to-work pair (1, 2) short of its count by 2 gets that coefficient at pair index 9.
+        [Fact]
+        public void ActivityCalibration_FitsTheCountedActivityPair()
+        {
+            var (blocks, od, flow) = OnePairRoutedOverOneEdge((0, 0, 1, 2), 10);
+
+            CalibrationExtensions.RunActivityCalibration(blocks, od, flow, 0, 0,
+                new List<int> { 0 }, new List<double> { 12 }, out var calibration);
+
+            Assert.Equal(2, calibration.GetCoefficient(0, 0, 0, 1 * Key.COUNT_OF_ACTIVITY_TYPES + 2), 2);
+        }
+
+        private static (List<Location>, PrisarixODMatrix, PrisarixTravelFlow) OnePairRoutedOverOneEdge((int, int, int, int) key, double population)
+        {
             var a = new Location { ID = "a", Index = 0 };
             var b = new Location { ID = "b", Index = 1 };
             var pair = new PrisarixODPair();
-            pair.PopulationBy_Mode_TimeOfDay_From_To[(0, 0, 0, 0)] = 10;
+            pair.PopulationBy_Mode_TimeOfDay_From_To[key] = population;
             var od = new PrisarixODMatrix();
             od.ODMatrix[a] = new Dictionary<Location, PrisarixODPair> { [b] = pair };
             var flow = new PrisarixTravelFlow();
             flow.ModeTime_EdgeId_OdIndex[(0, 0)] = new Dictionary<uint, List<(int, int)>> { [5u] = new List<(int, int)> { (0, 1) } };
-
-            CalibrationExtensions.RunOdCalibration(new List<Location> { a, b }, od, flow, 0, 0,
-                new List<int> { 0 }, new List<double> { 15 }, out var calibration);
-
-            Assert.Equal(5, calibration.GetCoefficient(0, 0, 0, 1), 0);
+            return (new List<Location> { a, b }, od, flow);
         }
     }
 }

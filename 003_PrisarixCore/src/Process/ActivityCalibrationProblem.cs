@@ -193,8 +193,8 @@ namespace Prisarix.Core.Process
             double population = 0.0;
             for (int activityType = 0; activityType < COUNT_OF_ACTIVITY_TYPES * COUNT_OF_ACTIVITY_TYPES; activityType++)
             {
-                // The activity-pair index is split by 49 here.
-                var key = (this.modeIndex, this.timeIndex, activityType / 49, activityType % 49);
+                // The activity-pair index is from * COUNT_OF_ACTIVITY_TYPES + to.
+                var key = (this.modeIndex, this.timeIndex, activityType / COUNT_OF_ACTIVITY_TYPES, activityType % COUNT_OF_ACTIVITY_TYPES);
                 var originPairs = this.odMatrix.ODMatrix[this.allBlocks[odPair.Item1]].Values;
                 if (originPairs.First().PopulationBy_Mode_TimeOfDay_From_To.ContainsKey(key))
                 {
