@@ -33,6 +33,24 @@ namespace Prisarix.Tests
             Assert.Equal(2, calibration.GetCoefficient(0, 0, 0, 1 * Key.COUNT_OF_ACTIVITY_TYPES + 2), 2);
         }
 
+        // Population calibration: one coefficient per origin, shared by its pairs in proportion to
+        // their share of the origin's population (here 30 of 40, so 30 + 0.75 c = 40).
+        [Fact]
+        public void PopulationCalibration_SharesTheOriginCoefficientByPairShare()
+        {
+            var (blocks, od, flow) = OnePairRoutedOverOneEdge((0, 0, 0, 0), 30);
+            var c = new Location { ID = "c", Index = 2 };
+            var other = new PrisarixODPair();
+            other.PopulationBy_Mode_TimeOfDay_From_To[(0, 0, 0, 0)] = 10;
+            od.ODMatrix[blocks[0]][c] = other;
+            blocks.Add(c);
+
+            CalibrationExtensions.RunPopulationCalibration(blocks, od, flow, 0, 0,
+                new List<int> { 0 }, new List<double> { 40 }, out var calibration);
+
+            Assert.Equal(40.0 / 3, calibration.GetCoefficient(0, 0, 0), 1);
+        }
+
         private static (List<Location>, PrisarixODMatrix, PrisarixTravelFlow) OnePairRoutedOverOneEdge((int, int, int, int) key, double population)
         {
             var a = new Location { ID = "a", Index = 0 };
