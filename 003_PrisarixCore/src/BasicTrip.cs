@@ -1,6 +1,5 @@
 using Itinero;
 using Itinero.LocalGeo;
-using Rhino.Render;
 using System;
 
 namespace Prisarix.Core

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Itinero;
+using Itinero.LocalGeo;
 using Itinero.Profiles;
 using Rhino.Geometry;
 
@@ -47,7 +48,7 @@ namespace Prisarix.Core
         {
             var latLong = CoordinateTransformer.UTMToLatLong(location);
             var profiles = SupportedVehicles.Select(vehicle => vehicle.Fastest()).ToArray();
-            var result = _router.TryResolve(profiles, (float)latLong.Y, (float)latLong.X);
+            var result = _router.TryResolve(profiles, new Coordinate((float)latLong.Y, (float)latLong.X));
             return result.IsError ? null : result.Value;
         }
 
