@@ -1,0 +1,752 @@
+// Stands in for RhinoCommon (the host CAD system's SDK): geometry objects and curves. Every
+// curve is held as a polyline (its control points); lengths, parameters, closed/planar tests and
+// point containment are computed for real on that polyline.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Rhino.Collections;
+using Rhino.DocObjects;
+
+namespace Rhino.Runtime
+{
+    public abstract class CommonObject : IDisposable
+    {
+        public virtual bool IsValid => true;
+        public bool IsDocumentControlled => false;
+        public void Dispose() { }
+        /// <summary>Writes this object as JSON (own format, read back by FromJSON).</summary>
+        public string ToJSON(Rhino.FileIO.SerializationOptions options) => Rhino.FileIO.GeometryJson.Write(this);
+        /// <summary>Reads an object written by ToJSON.</summary>
+        public static CommonObject FromJSON(string json) => Rhino.FileIO.GeometryJson.Read(json);
+        public static CommonObject FromJSON(IDictionary<string, string> jsonDictionary) => null;
+    }
+
+    public static class HostUtils
+    {
+        public static bool RunningOnWindows => Environment.OSVersion.Platform == PlatformID.Win32NT;
+        public static bool RunningOnOSX => false;
+        public static bool RunningInRhino => false;
+    }
+}
+
+namespace Rhino.FileIO
+{
+    public class SerializationOptions
+    {
+        public int RhinoVersion { get; set; } = 8;
+        public bool WriteUserData { get; set; } = true;
+    }
+}
+
+namespace Rhino.Geometry
+{
+    public enum PointContainment { Unset = 0, Inside = 1, Outside = 2, Coincident = 3 }
+    public enum CurveOrientation { Undefined = 0, Clockwise = -1, CounterClockwise = 1 }
+    public enum CurveEnd { None = 0, Start = 1, End = 2, Both = 3 }
+    public enum CurveExtensionStyle { Line = 0, Arc = 1, Smooth = 2 }
+    public enum CurveOffsetCornerStyle { None = 0, Sharp = 1, Round = 2, Smooth = 3, Chamfer = 4 }
+    public enum CurveKnotStyle { Uniform = 0, Chord = 1, ChordSquareRoot = 2, UniformPeriodic = 3, ChordPeriodic = 4, ChordSquareRootPeriodic = 5 }
+
+    public abstract class GeometryBase : Rhino.Runtime.CommonObject
+    {
+        ArchivableDictionary m_user;
+        public ArchivableDictionary UserDictionary => m_user ?? (m_user = new ArchivableDictionary());
+        public ObjectType ObjectType => ObjectTypeOf();
+        protected virtual ObjectType ObjectTypeOf() => ObjectType.None;
+        public bool HasBrepForm => false;
+        public abstract BoundingBox GetBoundingBox(bool accurate);
+        public BoundingBox GetBoundingBox(Transform xform)
+        {
+            var d = Duplicate(); d.Transform(xform); return d.GetBoundingBox(true);
+        }
+        public BoundingBox GetBoundingBox(Plane plane)
+        {
+            return GetBoundingBox(Rhino.Geometry.Transform.ChangeBasis(Plane.WorldXY, plane));
+        }
+        public abstract bool Transform(Transform xform);
+        public bool Translate(Vector3d v) => Transform(Rhino.Geometry.Transform.Translation(v));
+        public bool Translate(double x, double y, double z) => Transform(Rhino.Geometry.Transform.Translation(x, y, z));
+        public bool Rotate(double angle, Vector3d axis, Point3d center) => Transform(Rhino.Geometry.Transform.Rotation(angle, axis, center));
+        public bool Scale(double factor) => Transform(Rhino.Geometry.Transform.Scale(Point3d.Origin, factor));
+        public abstract GeometryBase Duplicate();
+        protected void CopyUserData(GeometryBase from)
+        {
+            if (from.m_user != null) { m_user = new ArchivableDictionary(); m_user.AddContentsFrom(from.m_user); }
+        }
+        public string GetUserString(string key) => UserDictionary.TryGetString("__us_" + key, out var s) ? s : null;
+        public bool SetUserString(string key, string value) { UserDictionary.Set("__us_" + key, value); return true; }
+    }
+
+    public class Point : GeometryBase
+    {
+        public Point3d Location { get; set; }
+        public Point(Point3d location) { Location = location; }
+        public Point(Point3f location) { Location = location; }
+        protected override ObjectType ObjectTypeOf() => ObjectType.Point;
+        public override BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(Location, Location);
+        public override bool Transform(Transform xform) { Location = xform * Location; return true; }
+        public override GeometryBase Duplicate() { var p = new Point(Location); p.CopyUserData(this); return p; }
+        public override bool IsValid => Location.IsValid;
+    }
+
+    /// <summary>A curve held as a polyline through its points; parameter i+f lies on segment i.</summary>
+    public abstract class Curve : GeometryBase
+    {
+        internal abstract List<Point3d> Pts { get; }
+        protected override ObjectType ObjectTypeOf() => ObjectType.Curve;
+        public override bool IsValid => Pts.Count >= 2 && Pts.All(p => p.IsValid);
+        public virtual Interval Domain { get => new Interval(0, Math.Max(1, Pts.Count - 1)); set { } }
+        public Point3d PointAtStart => Pts.Count > 0 ? Pts[0] : Point3d.Unset;
+        public Point3d PointAtEnd => Pts.Count > 0 ? Pts[Pts.Count - 1] : Point3d.Unset;
+        public virtual bool IsClosed => Pts.Count > 2 && Pts[0].DistanceTo(Pts[Pts.Count - 1]) <= RhinoMath.SqrtEpsilon;
+        public bool IsPeriodic => false;
+        public int Degree => 1;
+        public int SpanCount => Math.Max(0, Pts.Count - 1);
+        public int Dimension => 3;
+
+        internal double ParamScale { get { var d = Domain; var n = Math.Max(1, Pts.Count - 1); return d.Length == 0 ? 1 : n / d.Length; } }
+        internal double ToIndexParam(double t) => (t - Domain.T0) * ParamScale;
+        internal double FromIndexParam(double u) => Domain.T0 + u / ParamScale;
+
+        public Point3d PointAt(double t)
+        {
+            var p = Pts;
+            if (p.Count == 0) return Point3d.Unset;
+            if (p.Count == 1) return p[0];
+            var u = RhinoMath.Clamp(ToIndexParam(t), 0, p.Count - 1);
+            int i = Math.Min((int)Math.Floor(u), p.Count - 2);
+            return p[i] + (p[i + 1] - p[i]) * (u - i);
+        }
+        public Vector3d TangentAt(double t)
+        {
+            var p = Pts;
+            if (p.Count < 2) return Vector3d.Zero;
+            var u = RhinoMath.Clamp(ToIndexParam(t), 0, p.Count - 1);
+            int i = Math.Min((int)Math.Floor(u), p.Count - 2);
+            var v = p[i + 1] - p[i]; v.Unitize(); return v;
+        }
+        public Vector3d TangentAtStart => TangentAt(Domain.T0);
+        public Vector3d TangentAtEnd => TangentAt(Domain.T1);
+
+        public double GetLength()
+        {
+            double l = 0; var p = Pts;
+            for (int i = 1; i < p.Count; i++) l += p[i - 1].DistanceTo(p[i]);
+            return l;
+        }
+        public double GetLength(double fractionalTolerance) => GetLength();
+        public double GetLength(Interval subdomain)
+        {
+            return LengthToParam(subdomain.Max) - LengthToParam(subdomain.Min);
+        }
+        double LengthToParam(double t)
+        {
+            var p = Pts; var u = RhinoMath.Clamp(ToIndexParam(t), 0, Math.Max(0, p.Count - 1));
+            double l = 0;
+            for (int i = 1; i < p.Count; i++)
+            {
+                if (u >= i) l += p[i - 1].DistanceTo(p[i]);
+                else { l += p[i - 1].DistanceTo(p[i]) * (u - (i - 1)); break; }
+            }
+            return l;
+        }
+        public bool LengthParameter(double segmentLength, out double t)
+        {
+            var p = Pts; t = Domain.T0;
+            if (p.Count < 2 || segmentLength < 0) return false;
+            double acc = 0;
+            for (int i = 1; i < p.Count; i++)
+            {
+                var s = p[i - 1].DistanceTo(p[i]);
+                if (acc + s >= segmentLength)
+                {
+                    t = FromIndexParam(i - 1 + (s == 0 ? 0 : (segmentLength - acc) / s));
+                    return true;
+                }
+                acc += s;
+            }
+            t = Domain.T1;
+            return segmentLength <= acc + RhinoMath.SqrtEpsilon;
+        }
+        public bool NormalizedLengthParameter(double s, out double t) => LengthParameter(s * GetLength(), out t);
+        public Point3d PointAtLength(double length) => LengthParameter(length, out var t) ? PointAt(t) : Point3d.Unset;
+        public Point3d PointAtNormalizedLength(double length) => NormalizedLengthParameter(length, out var t) ? PointAt(t) : Point3d.Unset;
+
+        public bool ClosestPoint(Point3d testPoint, out double t)
+        {
+            var p = Pts; t = Domain.T0;
+            if (p.Count == 0) return false;
+            if (p.Count == 1) return true;
+            double best = double.MaxValue;
+            for (int i = 0; i + 1 < p.Count; i++)
+            {
+                var ln = new Line(p[i], p[i + 1]);
+                var f = RhinoMath.Clamp(ln.ClosestParameter(testPoint), 0, 1);
+                var d = ln.PointAt(f).DistanceTo(testPoint);
+                if (d < best) { best = d; t = FromIndexParam(i + f); }
+            }
+            return true;
+        }
+        public bool ClosestPoint(Point3d testPoint, out double t, double maximumDistance)
+        {
+            return ClosestPoint(testPoint, out t) && (maximumDistance <= 0 || PointAt(t).DistanceTo(testPoint) <= maximumDistance);
+        }
+
+        public double[] DivideByCount(int segmentCount, bool includeEnds)
+        {
+            if (segmentCount < 1) return null;
+            var len = GetLength(); var r = new List<double>();
+            for (int i = includeEnds ? 0 : 1; i <= (includeEnds ? segmentCount : segmentCount - 1); i++)
+                if (!(IsClosed && includeEnds && i == segmentCount)) { LengthParameter(len * i / segmentCount, out var t); r.Add(t); }
+            return r.ToArray();
+        }
+        public double[] DivideByCount(int segmentCount, bool includeEnds, out Point3d[] points)
+        {
+            var ts = DivideByCount(segmentCount, includeEnds);
+            points = ts?.Select(PointAt).ToArray();
+            return ts;
+        }
+        public double[] DivideByLength(double segmentLength, bool includeEnds)
+        {
+            if (segmentLength <= 0) return null;
+            var len = GetLength(); var r = new List<double>();
+            for (double s = includeEnds ? 0 : segmentLength; s <= len + RhinoMath.SqrtEpsilon; s += segmentLength)
+            { LengthParameter(Math.Min(s, len), out var t); r.Add(t); }
+            return r.Count == 0 ? null : r.ToArray();
+        }
+        public double[] DivideByLength(double segmentLength, bool includeEnds, out Point3d[] points)
+        {
+            var ts = DivideByLength(segmentLength, includeEnds);
+            points = ts?.Select(PointAt).ToArray();
+            return ts;
+        }
+
+        public bool IsPolyline() => true;
+        public bool TryGetPolyline(out Polyline polyline) { polyline = new Polyline(Pts); return Pts.Count >= 2; }
+        public bool IsPlanar() => IsPlanar(RhinoMath.SqrtEpsilon);
+        public bool IsPlanar(double tolerance) => TryGetPlane(out _, tolerance);
+        public bool TryGetPlane(out Plane plane) => TryGetPlane(out plane, RhinoMath.SqrtEpsilon);
+        /// <summary>Fits the plane through the first point and the best-spread pair of edge directions.</summary>
+        public bool TryGetPlane(out Plane plane, double tolerance)
+        {
+            plane = Plane.WorldXY;
+            var p = Pts;
+            if (p.Count < 2) return false;
+            var o = p[0];
+            Vector3d n = Vector3d.Zero;
+            // Newell's normal, robust for closed and open point runs
+            for (int i = 0; i < p.Count; i++)
+            {
+                var a = p[i] - o; var b = p[(i + 1) % p.Count] - o;
+                n += Vector3d.CrossProduct(a, b);
+            }
+            if (n.IsTiny(1e-14))
+            {
+                // straight line: any plane containing it
+                var d = p[p.Count - 1] - o;
+                if (d.IsTiny()) { plane = new Plane(o, Vector3d.ZAxis); return true; }
+                var z = new Vector3d(); z.PerpendicularTo(d);
+                if (d.IsParallelTo(Vector3d.ZAxis) == 0) z = Vector3d.CrossProduct(d, Vector3d.CrossProduct(Vector3d.ZAxis, d));
+                plane = new Plane(o, z);
+                return true;
+            }
+            if (n.Z < 0) n = -n;
+            plane = new Plane(o, n);
+            foreach (var q in p) if (Math.Abs(plane.DistanceTo(q)) > tolerance) return false;
+            return true;
+        }
+
+        /// <summary>Point in closed planar curve, by crossing count in the plane's coordinates.</summary>
+        public PointContainment Contains(Point3d testPoint) => Contains(testPoint, Plane.WorldXY, RhinoMath.SqrtEpsilon);
+        public PointContainment Contains(Point3d testPoint, Plane plane) => Contains(testPoint, plane, RhinoMath.SqrtEpsilon);
+        public PointContainment Contains(Point3d testPoint, Plane plane, double tolerance)
+        {
+            var p = Pts;
+            if (!IsClosed) return PointContainment.Unset;
+            var q = new List<Point2d>();
+            foreach (var v in p) { plane.ClosestParameter(v, out var s, out var t); q.Add(new Point2d(s, t)); }
+            plane.ClosestParameter(testPoint, out var x, out var y);
+            bool inside = false;
+            for (int i = 0, j = q.Count - 1; i < q.Count; j = i++)
+            {
+                var a = q[j]; var b = q[i];
+                var seg = new Line(new Point3d(a.X, a.Y, 0), new Point3d(b.X, b.Y, 0));
+                if (seg.DistanceTo(new Point3d(x, y, 0), true) <= tolerance) return PointContainment.Coincident;
+                if ((b.Y > y) != (a.Y > y) && x < (a.X - b.X) * (y - b.Y) / (a.Y - b.Y) + b.X) inside = !inside;
+            }
+            return inside ? PointContainment.Inside : PointContainment.Outside;
+        }
+        public static RegionContainment PlanarClosedCurveRelationship(Curve a, Curve b, Plane plane, double tolerance)
+        {
+            bool aInB = a.Pts.All(p => b.Contains(p, plane, tolerance) != PointContainment.Outside);
+            bool bInA = b.Pts.All(p => a.Contains(p, plane, tolerance) != PointContainment.Outside);
+            if (aInB) return RegionContainment.AInsideB;
+            if (bInA) return RegionContainment.BInsideA;
+            bool touch = a.Pts.Any(p => b.Contains(p, plane, tolerance) == PointContainment.Inside) || b.Pts.Any(p => a.Contains(p, plane, tolerance) == PointContainment.Inside);
+            return touch ? RegionContainment.MutualIntersection : RegionContainment.Disjoint;
+        }
+
+        internal double SignedArea(Plane plane)
+        {
+            var p = Pts; double a = 0;
+            for (int i = 0; i < p.Count; i++)
+            {
+                plane.ClosestParameter(p[i], out var x0, out var y0);
+                plane.ClosestParameter(p[(i + 1) % p.Count], out var x1, out var y1);
+                a += x0 * y1 - x1 * y0;
+            }
+            return a / 2;
+        }
+        public CurveOrientation ClosedCurveOrientation() => ClosedCurveOrientation(Plane.WorldXY);
+        public CurveOrientation ClosedCurveOrientation(Vector3d upDirection) => ClosedCurveOrientation(new Plane(Point3d.Origin, upDirection));
+        public CurveOrientation ClosedCurveOrientation(Plane plane)
+        {
+            if (!IsClosed) return CurveOrientation.Undefined;
+            var a = SignedArea(plane);
+            return a > 0 ? CurveOrientation.CounterClockwise : a < 0 ? CurveOrientation.Clockwise : CurveOrientation.Undefined;
+        }
+
+        public virtual bool Reverse() { Pts.Reverse(); return true; }
+        public override bool Transform(Transform xform)
+        {
+            var p = Pts; for (int i = 0; i < p.Count; i++) p[i] = xform * p[i]; return true;
+        }
+        public override BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(Pts);
+        public override GeometryBase Duplicate() => DuplicateCurve();
+        public virtual Curve DuplicateCurve() { var c = new PolylineCurve(Pts); c.CopyUserData(this); return c; }
+        public NurbsCurve ToNurbsCurve() { var c = new NurbsCurve(Pts); c.CopyUserData(this); return c; }
+        public PolylineCurve ToPolyline(double tolerance, double angleTolerance, double minimumLength, double maximumLength) => new PolylineCurve(Pts);
+        public PolylineCurve ToPolyline(int mainSegmentCount, int subSegmentCount, double maxAngleRadians, double maxChordLengthRatio, double maxAspectRatio, double tolerance, double minEdgeLength, double maxEdgeLength, bool keepStartPoint) => new PolylineCurve(Pts);
+
+        public bool MakeClosed(double tolerance)
+        {
+            if (IsClosed) return true;
+            var p = Pts;
+            if (p.Count < 3) return false;
+            if (tolerance > 0 && p[0].DistanceTo(p[p.Count - 1]) > tolerance) return false;
+            p.Add(p[0]);
+            return true;
+        }
+        public Curve[] DuplicateSegments()
+        {
+            var p = Pts; var r = new List<Curve>();
+            for (int i = 0; i + 1 < p.Count; i++) r.Add(new LineCurve(p[i], p[i + 1]));
+            return r.ToArray();
+        }
+        public Curve Trim(double t0, double t1) => Trim(new Interval(t0, t1));
+        public Curve Trim(Interval domain)
+        {
+            var a = ToIndexParam(domain.Min); var b = ToIndexParam(domain.Max);
+            if (b - a <= 0) return null;
+            var r = new List<Point3d> { PointAt(domain.Min) };
+            for (int i = (int)Math.Floor(a) + 1; i < b; i++) r.Add(Pts[i]);
+            r.Add(PointAt(domain.Max));
+            return new PolylineCurve(r);
+        }
+        public Curve[] Split(double t) => Split(new[] { t });
+        public Curve[] Split(IEnumerable<double> t)
+        {
+            var cuts = t.Where(x => x > Domain.T0 && x < Domain.T1).OrderBy(x => x).ToList();
+            cuts.Insert(0, Domain.T0); cuts.Add(Domain.T1);
+            var r = new List<Curve>();
+            for (int i = 0; i + 1 < cuts.Count; i++) { var c = Trim(cuts[i], cuts[i + 1]); if (c != null) r.Add(c); }
+            return r.ToArray();
+        }
+        public Curve Extend(CurveEnd side, double length, CurveExtensionStyle style)
+        {
+            var p = new List<Point3d>(Pts);
+            if (p.Count < 2) return null;
+            if (side == CurveEnd.Start || side == CurveEnd.Both) { var d = p[0] - p[1]; d.Unitize(); p[0] = p[0] + d * length; }
+            if (side == CurveEnd.End || side == CurveEnd.Both) { var n = p.Count; var d = p[n - 1] - p[n - 2]; d.Unitize(); p[n - 1] = p[n - 1] + d * length; }
+            return new PolylineCurve(p);
+        }
+        public bool ChangeClosedCurveSeam(double t) => true;
+        public Curve Simplify(CurveSimplifyOptions options, double distanceTolerance, double angleToleranceRadians) => DuplicateCurve();
+
+        /// <summary>Offsets a closed planar polyline by moving each edge along its in-plane normal.
+        /// Open curves are offset the same way edge by edge; corner styles are not modelled (sharp).</summary>
+        public Curve[] Offset(Plane plane, double distance, double tolerance, CurveOffsetCornerStyle cornerStyle)
+        {
+            var p = new List<Point3d>(Pts);
+            bool closed = IsClosed;
+            if (closed) p.RemoveAt(p.Count - 1);
+            int n = p.Count;
+            if (n < 2) return new Curve[0];
+            var z = plane.ZAxis;
+            Func<int, Line> edge = i =>
+            {
+                var a = p[i]; var b = p[(i + 1) % n];
+                var d = b - a; var nrm = Vector3d.CrossProduct(d, z); nrm.Unitize();
+                return new Line(a + nrm * distance, b + nrm * distance);
+            };
+            int edges = closed ? n : n - 1;
+            var lines = Enumerable.Range(0, edges).Select(edge).ToList();
+            var r = new List<Point3d>();
+            for (int i = 0; i < n; i++)
+            {
+                if (!closed && i == 0) { r.Add(lines[0].From); continue; }
+                if (!closed && i == n - 1) { r.Add(lines[edges - 1].To); continue; }
+                var l0 = lines[(i - 1 + edges) % edges]; var l1 = lines[i % edges];
+                r.Add(Intersect.Intersection.LineLine(l0, l1, out var ta, out _) ? l0.PointAt(ta) : l1.From);
+            }
+            if (closed) r.Add(r[0]);
+            return new Curve[] { new PolylineCurve(r) };
+        }
+        public Curve[] Offset(Point3d directionPoint, Vector3d normal, double distance, double tolerance, CurveOffsetCornerStyle cornerStyle)
+        {
+            return Offset(new Plane(Point3d.Origin, normal), distance, tolerance, cornerStyle);
+        }
+
+        /// <summary>Joins curves whose ends meet within tolerance into longer polylines.</summary>
+        public static Curve[] JoinCurves(IEnumerable<Curve> inputCurves) => JoinCurves(inputCurves, RhinoMath.SqrtEpsilon);
+        public static Curve[] JoinCurves(IEnumerable<Curve> inputCurves, double joinTolerance) => JoinCurves(inputCurves, joinTolerance, false);
+        public static Curve[] JoinCurves(IEnumerable<Curve> inputCurves, double joinTolerance, bool preserveDirection)
+        {
+            var pool = inputCurves.Where(c => c != null).Select(c => new List<Point3d>(c.Pts)).Where(l => l.Count >= 2).ToList();
+            var result = new List<Curve>();
+            while (pool.Count > 0)
+            {
+                var cur = pool[0]; pool.RemoveAt(0);
+                bool grew = true;
+                while (grew)
+                {
+                    grew = false;
+                    for (int i = 0; i < pool.Count; i++)
+                    {
+                        var o = pool[i];
+                        if (cur[cur.Count - 1].DistanceTo(o[0]) <= joinTolerance) { cur.AddRange(o.Skip(1)); }
+                        else if (!preserveDirection && cur[cur.Count - 1].DistanceTo(o[o.Count - 1]) <= joinTolerance) { o.Reverse(); cur.AddRange(o.Skip(1)); }
+                        else if (cur[0].DistanceTo(o[o.Count - 1]) <= joinTolerance) { o.RemoveAt(o.Count - 1); cur.InsertRange(0, o); }
+                        else if (!preserveDirection && cur[0].DistanceTo(o[0]) <= joinTolerance) { o.Reverse(); o.RemoveAt(o.Count - 1); cur.InsertRange(0, o); }
+                        else continue;
+                        pool.RemoveAt(i); grew = true; break;
+                    }
+                }
+                result.Add(new PolylineCurve(cur));
+            }
+            return result.ToArray();
+        }
+
+        /// <summary>Boolean union is not modelled: returns the closed input curves unchanged.</summary>
+        public static Curve[] CreateBooleanUnion(IEnumerable<Curve> curves) => curves.Where(c => c != null && c.IsClosed).Select(c => c.DuplicateCurve()).ToArray();
+        public static Curve[] CreateBooleanUnion(IEnumerable<Curve> curves, double tolerance) => CreateBooleanUnion(curves);
+        /// <summary>Boolean intersection is not modelled: returns curve A unchanged when B contains any of its points.</summary>
+        public static Curve[] CreateBooleanIntersection(Curve a, Curve b) => CreateBooleanIntersection(a, b, RhinoMath.SqrtEpsilon);
+        public static Curve[] CreateBooleanIntersection(Curve a, Curve b, double tolerance)
+            => a.Pts.Any(p => b.Contains(p, Plane.WorldXY, tolerance) != PointContainment.Outside) ? new[] { a.DuplicateCurve() } : new Curve[0];
+        /// <summary>Boolean difference is not modelled: returns curve A unchanged.</summary>
+        public static Curve[] CreateBooleanDifference(Curve a, Curve b) => new[] { a.DuplicateCurve() };
+        public static Curve[] CreateBooleanDifference(Curve a, Curve b, double tolerance) => new[] { a.DuplicateCurve() };
+        public static Curve CreateInterpolatedCurve(IEnumerable<Point3d> points, int degree) => new PolylineCurve(points);
+        public static Curve CreateControlPointCurve(IEnumerable<Point3d> points, int degree) => new PolylineCurve(points);
+        public static Curve ProjectToPlane(Curve curve, Plane plane)
+        {
+            var c = curve.DuplicateCurve(); c.Transform(Rhino.Geometry.Transform.PlanarProjection(plane)); return c;
+        }
+    }
+
+    public enum RegionContainment { Disjoint = 0, MutualIntersection = 1, AInsideB = 2, BInsideA = 3 }
+    [Flags] public enum CurveSimplifyOptions { None = 0, SplitAtFullyMultipleKnots = 1, RebuildLines = 2, RebuildArcs = 4, RebuildRationals = 8, AdjustG1 = 16, Merge = 32, All = 63 }
+
+    public class PolylineCurve : Curve
+    {
+        readonly List<Point3d> m_pts;
+        internal override List<Point3d> Pts => m_pts;
+        public PolylineCurve() { m_pts = new List<Point3d>(); }
+        public PolylineCurve(IEnumerable<Point3d> points) { m_pts = new List<Point3d>(points); }
+        public PolylineCurve(PolylineCurve other) { m_pts = new List<Point3d>(other.m_pts); CopyUserData(other); }
+        public int PointCount => m_pts.Count;
+        public Point3d Point(int index) => m_pts[index];
+        public void SetPoint(int index, Point3d p) { m_pts[index] = p; }
+        public Polyline ToPolyline() => new Polyline(m_pts);
+        public override Curve DuplicateCurve() => new PolylineCurve(this);
+    }
+
+    public class LineCurve : Curve
+    {
+        readonly List<Point3d> m_pts;
+        internal override List<Point3d> Pts => m_pts;
+        public LineCurve(Point3d from, Point3d to) { m_pts = new List<Point3d> { from, to }; }
+        public LineCurve(Line line) : this(line.From, line.To) { }
+        public Line Line { get => new Line(m_pts[0], m_pts[1]); set { m_pts[0] = value.From; m_pts[1] = value.To; } }
+        public override Curve DuplicateCurve() { var c = new LineCurve(m_pts[0], m_pts[1]); c.CopyUserData(this); return c; }
+    }
+
+    /// <summary>A NURBS curve is held as its control polygon (degree 1).</summary>
+    public class NurbsCurve : Curve
+    {
+        readonly List<Point3d> m_pts;
+        internal override List<Point3d> Pts => m_pts;
+        public NurbsCurve(IEnumerable<Point3d> points) { m_pts = new List<Point3d>(points); }
+        public NurbsCurve(int degree, int pointCount) { m_pts = Enumerable.Repeat(Point3d.Origin, pointCount).ToList(); }
+        public IList<Point3d> Points => m_pts;
+        public static NurbsCurve Create(bool periodic, int degree, IEnumerable<Point3d> points) => new NurbsCurve(points);
+        public override Curve DuplicateCurve() { var c = new NurbsCurve(m_pts); c.CopyUserData(this); return c; }
+    }
+
+    /// <summary>An arc or circle curve is held as a 64-segment polyline.</summary>
+    public class ArcCurve : Curve
+    {
+        readonly List<Point3d> m_pts;
+        internal override List<Point3d> Pts => m_pts;
+        public ArcCurve(Circle circle) { m_pts = circle.ToPolyline(64).ToList(); }
+        public ArcCurve(Arc arc) { m_pts = arc.ToPolyline(64).ToList(); }
+        ArcCurve(List<Point3d> p) { m_pts = p; }
+        public override Curve DuplicateCurve() { var c = new ArcCurve(new List<Point3d>(m_pts)); c.CopyUserData(this); return c; }
+    }
+
+    public struct Circle
+    {
+        public Plane Plane;
+        public double Radius;
+        public Circle(double radius) { Plane = Plane.WorldXY; Radius = radius; }
+        public Circle(Point3d center, double radius) { Plane = Plane.WorldXY; Plane.Origin = center; Radius = radius; }
+        public Circle(Plane plane, double radius) { Plane = plane; Radius = radius; }
+        public Point3d Center => Plane.Origin;
+        public double Circumference => 2 * Math.PI * Radius;
+        public double Diameter => 2 * Radius;
+        public bool IsValid => Radius > 0 && Plane.IsValid;
+        public Point3d PointAt(double t) => Plane.PointAt(Radius * Math.Cos(t), Radius * Math.Sin(t));
+        public NurbsCurve ToNurbsCurve() => new NurbsCurve(ToPolyline(64));
+        internal Polyline ToPolyline(int n)
+        {
+            var pl = new Polyline();
+            for (int i = 0; i <= n; i++) pl.Add(PointAt(2 * Math.PI * (i % n) / n));
+            return pl;
+        }
+    }
+
+    public struct Arc
+    {
+        public Plane Plane;
+        public double Radius;
+        public Interval AngleDomain;
+        public Arc(Circle circle, double angleRadians) { Plane = circle.Plane; Radius = circle.Radius; AngleDomain = new Interval(0, angleRadians); }
+        public Arc(Circle circle, Interval angleIntervalRadians) { Plane = circle.Plane; Radius = circle.Radius; AngleDomain = angleIntervalRadians; }
+        public Arc(Plane plane, double radius, double angleRadians) { Plane = plane; Radius = radius; AngleDomain = new Interval(0, angleRadians); }
+        public Point3d Center => Plane.Origin;
+        public double Length => Math.Abs(AngleDomain.Length) * Radius;
+        public bool IsValid => Radius > 0;
+        public Point3d PointAt(double t) => Plane.PointAt(Radius * Math.Cos(t), Radius * Math.Sin(t));
+        public Point3d StartPoint => PointAt(AngleDomain.T0);
+        public Point3d EndPoint => PointAt(AngleDomain.T1);
+        public NurbsCurve ToNurbsCurve() => new NurbsCurve(ToPolyline(64));
+        internal Polyline ToPolyline(int n)
+        {
+            var pl = new Polyline();
+            for (int i = 0; i <= n; i++) pl.Add(PointAt(AngleDomain.ParameterAt((double)i / n)));
+            return pl;
+        }
+    }
+
+    public struct Rectangle3d
+    {
+        public Plane Plane;
+        public Interval X, Y;
+        public Rectangle3d(Plane plane, double width, double height) { Plane = plane; X = new Interval(0, width); Y = new Interval(0, height); }
+        public Rectangle3d(Plane plane, Interval x, Interval y) { Plane = plane; X = x; Y = y; }
+        public Rectangle3d(Plane plane, Point3d cornerA, Point3d cornerB)
+        {
+            Plane = plane;
+            plane.ClosestParameter(cornerA, out var a0, out var a1);
+            plane.ClosestParameter(cornerB, out var b0, out var b1);
+            X = new Interval(a0, b0); Y = new Interval(a1, b1);
+        }
+        public double Width => Math.Abs(X.Length);
+        public double Height => Math.Abs(Y.Length);
+        public double Area => Width * Height;
+        public bool IsValid => Plane.IsValid && X.IsValid && Y.IsValid;
+        public Point3d Center => Plane.PointAt(X.Mid, Y.Mid);
+        public Point3d Corner(int index)
+        {
+            switch (index)
+            {
+                case 0: return Plane.PointAt(X.T0, Y.T0);
+                case 1: return Plane.PointAt(X.T1, Y.T0);
+                case 2: return Plane.PointAt(X.T1, Y.T1);
+                default: return Plane.PointAt(X.T0, Y.T1);
+            }
+        }
+        public BoundingBox BoundingBox => new BoundingBox(new[] { Corner(0), Corner(1), Corner(2), Corner(3) });
+        public Polyline ToPolyline() => new Polyline(new[] { Corner(0), Corner(1), Corner(2), Corner(3), Corner(0) });
+        public NurbsCurve ToNurbsCurve() => new NurbsCurve(ToPolyline());
+        public bool Contains(Point3d p) { Plane.ClosestParameter(p, out var s, out var t); return X.IncludesParameter(s) && Y.IncludesParameter(t); }
+    }
+
+    public class Polyline : Rhino.Collections.Point3dList
+    {
+        public Polyline() { }
+        public Polyline(int initialCapacity) : base(initialCapacity) { }
+        public Polyline(IEnumerable<Point3d> collection) : base(collection) { }
+        public bool IsValid => Count >= 2;
+        public bool IsClosed => Count > 2 && this[0].DistanceTo(this[Count - 1]) <= RhinoMath.SqrtEpsilon;
+        public bool IsClosedWithinTolerance(double tolerance) => Count > 2 && this[0].DistanceTo(this[Count - 1]) <= tolerance;
+        public double Length { get { double l = 0; for (int i = 1; i < Count; i++) l += this[i - 1].DistanceTo(this[i]); return l; } }
+        public int SegmentCount => Math.Max(0, Count - 1);
+        public Line SegmentAt(int index) => new Line(this[index], this[index + 1]);
+        public Line[] GetSegments() => Enumerable.Range(0, SegmentCount).Select(SegmentAt).ToArray();
+        public Point3d PointAt(double t) => new PolylineCurve(this).PointAt(t);
+        public double ClosestParameter(Point3d p) { new PolylineCurve(this).ClosestPoint(p, out var t); return t; }
+        public Point3d ClosestPoint(Point3d p) => PointAt(ClosestParameter(p));
+        public Point3d CenterPoint()
+        {
+            // length-weighted midpoint of the segments
+            double l = 0; var c = Vector3d.Zero;
+            foreach (var s in GetSegments()) { c += (Vector3d)(s.PointAt(0.5)) * s.Length; l += s.Length; }
+            if (l == 0) return Count > 0 ? this[0] : Point3d.Unset;
+            return new Point3d(c / l);
+        }
+        public Polyline Duplicate() => new Polyline(this);
+        public PolylineCurve ToPolylineCurve() => new PolylineCurve(this);
+        public NurbsCurve ToNurbsCurve() => new NurbsCurve(this);
+        public int CollapseShortSegments(double tolerance)
+        {
+            int removed = 0;
+            for (int i = Count - 2; i >= 0 && Count > 2; i--)
+                if (this[i].DistanceTo(this[i + 1]) <= tolerance) { RemoveAt(i == Count - 2 ? i : i + 1); removed++; }
+            return removed;
+        }
+        public int DeleteShortSegments(double tolerance) => CollapseShortSegments(tolerance);
+        public void RemoveNearlyEqualSubsequentPoints(double tolerance)
+        {
+            for (int i = Count - 1; i > 0; i--) if (this[i].DistanceTo(this[i - 1]) <= tolerance) RemoveAt(i);
+        }
+        public int MergeColinearSegments(double angleTolerance, bool includeSeam)
+        {
+            int removed = 0;
+            for (int i = Count - 2; i >= 1; i--)
+            {
+                var a = this[i] - this[i - 1]; var b = this[i + 1] - this[i];
+                if (a.IsParallelTo(b, angleTolerance) == 1) { RemoveAt(i); removed++; }
+            }
+            return removed;
+        }
+        public Line[] BreakAtAngles(double angle) => GetSegments();
+        public Polyline[] Explode() => GetSegments().Select(s => new Polyline(new[] { s.From, s.To })).ToArray();
+        public static Polyline CreateInscribedPolygon(Circle circle, int sideCount) => circle.ToPolyline(sideCount);
+    }
+}
+
+namespace Rhino.Geometry.Intersect
+{
+    public enum IntersectionEventType { Point = 1, Overlap = 2 }
+
+    public class IntersectionEvent
+    {
+        public bool IsPoint => true;
+        public bool IsOverlap => false;
+        public Point3d PointA { get; internal set; }
+        public Point3d PointB { get; internal set; }
+        public double ParameterA { get; internal set; }
+        public double ParameterB { get; internal set; }
+    }
+
+    public class CurveIntersections : List<IntersectionEvent>, IDisposable
+    {
+        public void Dispose() { }
+    }
+
+    public static class Intersection
+    {
+        /// <summary>Closest approach of two infinite lines; false when parallel.</summary>
+        public static bool LineLine(Line a, Line b, out double ta, out double tb)
+        {
+            var u = a.Direction; var v = b.Direction; var w = a.From - b.From;
+            double aa = u * u, bb = u * v, cc = v * v, dd = u * w, ee = v * w;
+            var den = aa * cc - bb * bb;
+            ta = tb = 0;
+            if (Math.Abs(den) <= 1e-14 * aa * cc) return false;
+            ta = (bb * ee - cc * dd) / den;
+            tb = (aa * ee - bb * dd) / den;
+            return true;
+        }
+        public static bool LineLine(Line a, Line b, out double ta, out double tb, double tolerance, bool finiteSegments)
+        {
+            if (!LineLine(a, b, out ta, out tb)) return false;
+            if (finiteSegments && (ta < -RhinoMath.ZeroTolerance || ta > 1 + RhinoMath.ZeroTolerance || tb < -RhinoMath.ZeroTolerance || tb > 1 + RhinoMath.ZeroTolerance)) return false;
+            return a.PointAt(ta).DistanceTo(b.PointAt(tb)) <= tolerance;
+        }
+        /// <summary>Segment-by-segment intersection of two polyline curves (point events only).</summary>
+        public static CurveIntersections CurveCurve(Curve curveA, Curve curveB, double tolerance, double overlapTolerance)
+        {
+            var r = new CurveIntersections();
+            var a = curveA.Pts; var b = curveB.Pts;
+            for (int i = 0; i + 1 < a.Count; i++)
+                for (int j = 0; j + 1 < b.Count; j++)
+                {
+                    var la = new Line(a[i], a[i + 1]); var lb = new Line(b[j], b[j + 1]);
+                    if (!LineLine(la, lb, out var ta, out var tb, tolerance, true)) continue;
+                    ta = RhinoMath.Clamp(ta, 0, 1); tb = RhinoMath.Clamp(tb, 0, 1);
+                    var pa = curveA.FromIndexParam(i + ta);
+                    if (r.Any(e => Math.Abs(e.ParameterA - pa) <= 1e-9)) continue;
+                    r.Add(new IntersectionEvent { PointA = la.PointAt(ta), PointB = lb.PointAt(tb), ParameterA = pa, ParameterB = curveB.FromIndexParam(j + tb) });
+                }
+            return r;
+        }
+        public static CurveIntersections CurveSelf(Curve curve, double tolerance) => new CurveIntersections();
+        public static bool CurveBrep(Curve curve, Brep brep, double tolerance, out Curve[] overlapCurves, out Point3d[] intersectionPoints)
+        {
+            overlapCurves = new Curve[0]; intersectionPoints = new Point3d[0]; return true;
+        }
+        public static CurveIntersections CurvePlane(Curve curve, Plane plane, double tolerance)
+        {
+            var r = new CurveIntersections(); var p = curve.Pts;
+            for (int i = 0; i + 1 < p.Count; i++)
+            {
+                double d0 = plane.DistanceTo(p[i]), d1 = plane.DistanceTo(p[i + 1]);
+                if ((d0 > 0) == (d1 > 0) && Math.Abs(d0) > tolerance && Math.Abs(d1) > tolerance) continue;
+                var f = d0 == d1 ? 0 : d0 / (d0 - d1);
+                var pt = p[i] + (p[i + 1] - p[i]) * f;
+                r.Add(new IntersectionEvent { PointA = pt, PointB = pt, ParameterA = curve.FromIndexParam(i + f) });
+            }
+            return r;
+        }
+        public static Point3d[] MeshLine(Mesh mesh, Line line, out int[] faceIds) => MeshLine(mesh, line, out faceIds, true);
+        /// <summary>Line against every triangle of the mesh (Moller-Trumbore), sorted along the line.</summary>
+        public static Point3d[] MeshLine(Mesh mesh, Line line, out int[] faceIds, bool sortAlongLine)
+        {
+            var hits = new List<Tuple<double, int>>();
+            var d = line.Direction;
+            for (int f = 0; f < mesh.Faces.Count; f++)
+            {
+                var face = mesh.Faces[f];
+                foreach (var tri in face.IsQuad ? new[] { new[] { face.A, face.B, face.C }, new[] { face.A, face.C, face.D } } : new[] { new[] { face.A, face.B, face.C } })
+                {
+                    Point3d v0 = mesh.Vertices[tri[0]], v1 = mesh.Vertices[tri[1]], v2 = mesh.Vertices[tri[2]];
+                    var e1 = v1 - v0; var e2 = v2 - v0; var h = Vector3d.CrossProduct(d, e2); var a = e1 * h;
+                    if (Math.Abs(a) < 1e-14) continue;
+                    var s = line.From - v0; var u = (s * h) / a;
+                    if (u < 0 || u > 1) continue;
+                    var q = Vector3d.CrossProduct(s, e1); var v = (d * q) / a;
+                    if (v < 0 || u + v > 1) continue;
+                    var t = (e2 * q) / a;
+                    if (t < 0 || t > 1) continue;
+                    hits.Add(Tuple.Create(t, f));
+                    break;
+                }
+            }
+            if (sortAlongLine) hits.Sort((x, y) => x.Item1.CompareTo(y.Item1));
+            faceIds = hits.Select(x => x.Item2).ToArray();
+            return hits.Select(x => line.PointAt(x.Item1)).ToArray();
+        }
+        public static Point3d[] MeshLine(Mesh mesh, Line line) => MeshLine(mesh, line, out _);
+        public static double MeshRay(Mesh mesh, Ray3d ray)
+        {
+            var l = new Line(ray.Position, ray.Position + ray.Direction * 1e9);
+            var pts = MeshLine(mesh, l, out _, true);
+            if (pts.Length == 0) return -1;
+            return pts[0].DistanceTo(ray.Position) / ray.Direction.Length;
+        }
+    }
+}
+
+namespace Rhino.Geometry
+{
+    public struct Ray3d
+    {
+        public Point3d Position;
+        public Vector3d Direction;
+        public Ray3d(Point3d position, Vector3d direction) { Position = position; Direction = direction; }
+        public Point3d PointAt(double t) => Position + Direction * t;
+    }
+}
