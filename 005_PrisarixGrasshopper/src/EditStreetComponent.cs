@@ -1,5 +1,4 @@
 using Grasshopper.Kernel;
-using Grasshopper.Kernel.Special;
 using System;
 using System.Drawing;
 using System.Linq;

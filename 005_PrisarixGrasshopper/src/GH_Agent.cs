@@ -3,7 +3,6 @@ using Rhino.Geometry;
 
 using Prisarix.Core;
 using Prisarix.Core.Data;
-using Grasshopper.Rhinoceros;
 
 namespace Prisarix.Grasshopper
 {

@@ -6,7 +6,6 @@ using System.Linq;
 using Grasshopper.Kernel;
 using OsmSharp.Streams;
 using Rhino.Geometry;
-using Rhino.Runtime.InteropWrappers;
 using Prisarix.Core;
 using Prisarix.Core.Data;
 using Prisarix.Core.Process;

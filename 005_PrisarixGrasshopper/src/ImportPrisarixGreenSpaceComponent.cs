@@ -2,7 +2,6 @@ using GH_IO.Serialization;
 using Grasshopper.GUI;
 using Grasshopper.Kernel.Attributes;
 using Grasshopper.Kernel.Parameters;
-using Grasshopper.Kernel.Types.Transforms;
 using Rhino.Collections;
 using Rhino.Geometry;
 using Accord.Math;

@@ -14,7 +14,6 @@ using OsmSharp.Tags;
 using Rhino;
 using Rhino.DocObjects;
 using Rhino.FileIO;
-using Rhino.UI.Controls;
 using SRTM;
 using System.Globalization;
 using System.Text.RegularExpressions;

@@ -5,10 +5,8 @@ using System.Linq;
 
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
-using Grasshopper.Kernel.Special;
 using Grasshopper.Kernel.Types;
 using Grasshopper.Kernel.Undo;
-using Grasshopper.Kernel.Undo.Actions;
 using Rhino;
 
 using Rhino.DocObjects;

@@ -5,13 +5,11 @@ using System.Windows.Forms;
 using NetTopologySuite.Geometries;
 using Grasshopper;
 using Grasshopper.Kernel;
-using Grasshopper.Kernel.Special;
 using Grasshopper.GUI.Canvas;
 using Eto.Forms;
 using Eto.Drawing;
 using Rhino;
 using Rhino.Geometry;
-using Grasshopper.Kernel.Geometry.SpatialTrees;
 
 namespace Prisarix.Grasshopper
 {

@@ -14,7 +14,6 @@ using Prisarix.Core.Process;
 using Color = System.Drawing.Color;
 using Material = Rhino.Display.DisplayMaterial;
 using System.Linq;
-using Rhino.Runtime.InteropWrappers;
 
 namespace Prisarix.Grasshopper
 {
