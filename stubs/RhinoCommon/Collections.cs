@@ -126,7 +126,8 @@ namespace Rhino.Collections
             return true;
         }
         public void ReplaceContentsWith(ArchivableDictionary source) { Clear(); AddContentsFrom(source); }
-        public object Clone() { var d = new ArchivableDictionary(Version, Name); d.AddContentsFrom(this); return d; }
+        public ArchivableDictionary Clone() { var d = new ArchivableDictionary(Version, Name); d.AddContentsFrom(this); return d; }
+        object ICloneable.Clone() => Clone();
 
         public bool TryGetValue(string key, out object value) => m_items.TryGetValue(key ?? "", out value);
         bool TryGet<T>(string key, out T value)
