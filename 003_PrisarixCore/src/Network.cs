@@ -42,7 +42,7 @@ namespace Prisarix.Core
         }
 
         /// <summary>
-        /// Null when no edge lies within the search distance for any supported vehicle.
+        /// Null when no edge that every supported vehicle can use lies within the search distance.
         /// </summary>
         public RouterPoint Resolve(Point3d location)
         {
