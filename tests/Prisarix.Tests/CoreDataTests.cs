@@ -7,6 +7,7 @@ using Prisarix.Core.Data;
 using Prisarix.Core.Engine;
 using Prisarix.Core.Process;
 using Xunit;
+using Key = Prisarix.Core.Data.Key;
 
 namespace Prisarix.Tests
 {
