@@ -17,11 +17,17 @@ namespace Weighted_Randomizer
     public class StaticWeightedRandomizer<TKey> : IWeightedRandomizer<TKey>
     {
         private static readonly Random Seeds = new Random();
-        private readonly Random random = new Random(Seeds.Next());
+        private readonly Random random = NewRandom();
         private readonly List<TKey> keys = new List<TKey>();
         private readonly List<int> weights = new List<int>();
         private readonly Dictionary<TKey, int> positions = new Dictionary<TKey, int>();
         private long totalWeight;
+
+        // Randomizers are made on many threads at once, and Random is not safe to share.
+        private static Random NewRandom()
+        {
+            lock (Seeds) return new Random(Seeds.Next());
+        }
 
         public int Count => keys.Count;
 
