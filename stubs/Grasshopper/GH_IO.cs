@@ -70,7 +70,10 @@ namespace GH_IO.Serialization
         GH_IReader FindChunk(string chunkName);
         GH_IReader FindChunk(string chunkName, int chunkIndex);
         bool ChunkExists(string chunkName);
+        void AddMessage(string message, GH_Message_Type type);
     }
+
+    public enum GH_Message_Type { info = 0, warning = 1, error = 2 }
 
     /// <summary>An in-memory chunk: items keyed by (name, index) and child chunks.</summary>
     public class GH_Chunk : GH_IWriter, GH_IReader
@@ -138,6 +141,10 @@ namespace GH_IO.Serialization
         public GH_IReader FindChunk(string chunkName) => m_chunks.FirstOrDefault(c => c.Name == chunkName);
         public GH_IReader FindChunk(string chunkName, int chunkIndex) => m_chunks.FirstOrDefault(c => c.Name == chunkName && c.Index == chunkIndex);
         public bool ChunkExists(string chunkName) => m_chunks.Any(c => c.Name == chunkName);
+        readonly List<string> m_messages = new List<string>();
+        /// <summary>Messages raised while reading (kept, and written to the console).</summary>
+        public void AddMessage(string message, GH_Message_Type type) { m_messages.Add(type + ": " + message); Console.WriteLine("GH_IO " + type + ": " + message); }
+        public IList<string> Messages => m_messages;
 
         /// <summary>Writes the chunk, its items and child chunks as XML.</summary>
         public string Serialize_Xml() => ToXml().ToString();

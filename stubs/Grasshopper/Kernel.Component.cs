@@ -16,7 +16,7 @@ using Rhino.Geometry;
 
 namespace Grasshopper.Kernel
 {
-    public interface IGH_Component : IGH_ActiveObject
+    public interface IGH_Component : IGH_ActiveObject, IGH_PreviewObject, IGH_BakeAwareObject
     {
         GH_ComponentParamServer Params { get; }
         string Message { get; set; }

@@ -90,6 +90,8 @@ namespace Grasshopper.Kernel
         void ExpireSolution(bool recompute);
         void CreateAttributes();
         bool AppendMenuItems(ToolStripDropDown menu);
+        void OnDisplayExpired(bool redraw);
+        void ExpirePreview(bool redraw);
     }
 
     public interface IGH_ActiveObject : IGH_DocumentObject

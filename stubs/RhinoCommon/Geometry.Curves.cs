@@ -639,6 +639,8 @@ namespace Rhino.Geometry.Intersect
         public Point3d PointB { get; internal set; }
         public double ParameterA { get; internal set; }
         public double ParameterB { get; internal set; }
+        public Interval OverlapA => new Interval(ParameterA, ParameterA);
+        public Interval OverlapB => new Interval(ParameterB, ParameterB);
     }
 
     public class CurveIntersections : List<IntersectionEvent>, IDisposable

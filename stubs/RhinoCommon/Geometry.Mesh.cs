@@ -106,6 +106,38 @@ namespace Rhino.Geometry
             foreach (var v in Vertices) { var d = ((Point3d)v).DistanceTo(testPoint); if (d < bd) { bd = d; best = v; } }
             return best;
         }
+        public Mesh Offset(double distance) => Offset(distance, false);
+        public Mesh Offset(double distance, bool solidify) => Offset(distance, solidify, Vector3d.Unset);
+        /// <summary>Moves every vertex by distance along the given direction (or its vertex normal);
+        /// with solidify, the original and the moved copy are joined by walls along the naked edges.</summary>
+        public Mesh Offset(double distance, bool solidify, Vector3d direction)
+        {
+            var moved = DuplicateMesh();
+            if (Normals.Count != Vertices.Count) Normals.ComputeNormals();
+            bool useDir = direction.IsValid && !direction.IsZero;
+            var d = direction; if (useDir) d.Unitize();
+            for (int i = 0; i < moved.Vertices.Count; i++)
+            {
+                var n = useDir ? d : (Vector3d)Normals[i];
+                moved.Vertices.SetVertex(i, moved.Vertices.Point3dAt(i) + n * distance);
+            }
+            moved.Normals.ComputeNormals();
+            if (!solidify) return moved;
+            int count = Vertices.Count;
+            var result = new Mesh();
+            var bottom = DuplicateMesh(); bottom.Flip(true, true, true);
+            result.Append(bottom); result.Append(moved);
+            var edges = TopologyEdges; var tv = TopologyVertices;
+            for (int e = 0; e < edges.Count; e++)
+            {
+                if (edges.GetConnectedFaces(e).Length != 1) continue;
+                var ends = edges.GetTopologyVertices(e);
+                int a = tv.MeshVertexIndices(ends.I)[0], b = tv.MeshVertexIndices(ends.J)[0];
+                result.Faces.AddFace(a, b, b + count, a + count);
+            }
+            result.Normals.ComputeNormals();
+            return result;
+        }
         public Mesh[] SplitDisjointPieces() => new[] { DuplicateMesh() };
         public Polyline[] GetNakedEdges()
         {
@@ -206,7 +238,7 @@ namespace Rhino.Geometry
         public static Mesh[] CreateBooleanUnion(IEnumerable<Mesh> meshes) { var m = new Mesh(); m.Append(meshes); return new[] { m }; }
     }
 
-    public class Box
+    public struct Box
     {
         public Plane Plane; public Interval X, Y, Z;
         public Box(Plane basePlane, Interval xSize, Interval ySize, Interval zSize) { Plane = basePlane; X = xSize; Y = ySize; Z = zSize; }
@@ -218,6 +250,16 @@ namespace Rhino.Geometry
         public Point3d Center => Plane.PointAt(X.Mid, Y.Mid, Z.Mid);
         public Brep ToBrep() => Brep.CreateFromBox(GetCorners());
         public double Volume => Math.Abs(X.Length * Y.Length * Z.Length);
+        public bool IsValid => Plane.IsValid && X.IsValid && Y.IsValid && Z.IsValid;
+        /// <summary>Rigid motions move the box frame; other transforms give the world-aligned box of the moved corners.</summary>
+        public bool Transform(Transform xform)
+        {
+            var o = xform * Plane.Origin;
+            var ex = (xform * (Plane.Origin + Plane.XAxis)) - o; var ey = (xform * (Plane.Origin + Plane.YAxis)) - o;
+            if (Math.Abs(ex.Length - 1) < 1e-9 && Math.Abs(ey.Length - 1) < 1e-9 && Math.Abs(ex * ey) < 1e-9) { Plane = new Plane(o, ex, ey); return true; }
+            this = new Box(new BoundingBox(GetCorners().Select(c => xform * c)));
+            return true;
+        }
     }
 
     public struct Sphere
