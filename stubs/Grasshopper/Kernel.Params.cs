@@ -199,7 +199,6 @@ namespace Grasshopper.Kernel
             m_persistent.Clear();
             foreach (var v in values) { var t = Convert(v); if (t != null) m_persistent.Append(t, new GH_Path(0)); }
         }
-        public void SetPersistentData(IEnumerable list) { m_persistent.Clear(); foreach (var v in list) { var t = Convert(v); if (t != null) m_persistent.Append(t, new GH_Path(0)); } }
         public void SetPersistentData(GH_Structure<T> tree) { m_persistent = tree.Duplicate(); }
         public void PersistentDataAppend(T value) => m_persistent.Append(value, new GH_Path(0));
         internal override void CollectPersistent()
