@@ -4,29 +4,20 @@ using Grasshopper.Kernel.Attributes;
 using Grasshopper.Kernel.Parameters;
 using Rhino.Collections;
 using Rhino.Geometry;
-using Accord.Math;
 using System.Drawing;
-using UnitsNet;
 using Microsoft.VisualBasic;
 using OsmSharp;
 using OsmSharp.Logging;
 using OsmSharp.Streams;
 using OsmSharp.Complete;
-using OsmDb.Roaring;
-using OsmDb.Storage;
-using OsmDb.MongoDb;
-using OsmDb.Json;
 using Collection = System.Collections.Specialized.OrderedDictionary;
 
 using Prisarix.Core.Data;
 using System.IO;
-using Prisarix.Core.DataStructure.RTree;
-using Orientation = Prisarix.Core.DataStructure.RTree.Entry.Orientation;
 // <Custom usings>
 using SRTM;
 using ProtoBuf;
 using static System.Net.Mime.MediaTypeNames;
-using GeoAPI.CoordinateSystems;
 using Prisarix.Core.Process;
 using static Prisarix.Core.Data.Key;
 // </Custom usings>

@@ -1,11 +1,11 @@
 using BitMiracle.LibTiff.Classic;
 using Itinero;
 using ProtoBuf;
+using OsmSharp.Streams;
 using SRTM;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Diagnostics.Metrics;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
