@@ -217,7 +217,7 @@ namespace Grasshopper.Kernel
             AppendAdditionalMenuItems(menu);
             return true;
         }
-        protected virtual void AppendAdditionalMenuItems(ToolStripDropDown menu) { }
+        public virtual void AppendAdditionalMenuItems(ToolStripDropDown menu) { }
         public static ToolStripMenuItem Menu_AppendItem(ToolStrip menu, string text) => Menu_AppendItem(menu, text, null, null, true, false);
         public static ToolStripMenuItem Menu_AppendItem(ToolStrip menu, string text, EventHandler click) => Menu_AppendItem(menu, text, click, null, true, false);
         public static ToolStripMenuItem Menu_AppendItem(ToolStrip menu, string text, EventHandler click, bool enabled) => Menu_AppendItem(menu, text, click, null, enabled, false);
@@ -232,6 +232,8 @@ namespace Grasshopper.Kernel
         }
         public static ToolStripSeparator Menu_AppendSeparator(ToolStrip menu) { var s = new ToolStripSeparator(); menu?.Items.Add(s); return s; }
         public ToolStripMenuItem Menu_AppendObjectName(ToolStripDropDown menu) => Menu_AppendItem(menu, NickName);
+        /// <summary>The help item; there is no help window here.</summary>
+        public ToolStripMenuItem Menu_AppendObjectHelp(ToolStripDropDown menu) => Menu_AppendItem(menu, "Help");
         public static ToolStripTextBox Menu_AppendTextItem(ToolStripDropDown menu, string text, KeyEventHandler keydown, EventHandler textchanged, bool enabled)
         { var t = new ToolStripTextBox { Text = text, Enabled = enabled }; menu?.Items.Add(t); return t; }
         public override string ToString() => Name;
