@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Itinero;
+using Itinero.LocalGeo;
 using Itinero.Profiles;
 using Rhino.Geometry;
 
@@ -41,13 +42,13 @@ namespace Prisarix.Core
         }
 
         /// <summary>
-        /// Null when no edge lies within the search distance for any supported vehicle.
+        /// Null when no edge that every supported vehicle can use lies within the search distance.
         /// </summary>
         public RouterPoint Resolve(Point3d location)
         {
             var latLong = CoordinateTransformer.UTMToLatLong(location);
             var profiles = SupportedVehicles.Select(vehicle => vehicle.Fastest()).ToArray();
-            var result = _router.TryResolve(profiles, (float)latLong.Y, (float)latLong.X);
+            var result = _router.TryResolve(profiles, new Coordinate((float)latLong.Y, (float)latLong.X));
             return result.IsError ? null : result.Value;
         }
 
