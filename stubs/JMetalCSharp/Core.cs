@@ -80,7 +80,6 @@ namespace JMetalCSharp.Core
         public int Count => solutions.Count;
         public Solution this[int i] => solutions[i];
         public void Add(Solution solution) => solutions.Add(solution);
-        public IEnumerable<Solution> Solutions => solutions;
 
         /// <summary>Each solution's objective values, one row per solution.</summary>
         public double[][] GetObjectives() => solutions.Select(s => (double[])s.Objective.Clone()).ToArray();
