@@ -1,4 +1,5 @@
 using Grasshopper.Kernel;
+using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
 using System;
 using System.Collections.Generic;
@@ -111,7 +112,7 @@ namespace Prisarix.Grasshopper
             SelectedItems = selection;
             PersistentData.Clear();
             foreach (var item in SelectedItems)
-                PersistentData.Append(new GH_String(item));
+                PersistentData.Append(new GH_String(item), new GH_Path(0));
         }
 
         /// <summary>

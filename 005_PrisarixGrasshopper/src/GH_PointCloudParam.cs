@@ -1,5 +1,5 @@
 using Grasshopper.Kernel;
-using Rhino.Geometry;
+using PointCloud = Rhino.Geometry.PointCloud;
 
 namespace Prisarix.Grasshopper
 {

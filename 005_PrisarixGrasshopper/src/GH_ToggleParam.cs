@@ -34,7 +34,6 @@ namespace Prisarix.Grasshopper
         {
             bool changed = value != Toggle;
             Toggle = value;
-            PersistentData.Clear();
             SetPersistentData(new GH_Boolean(value));
             if (changed)
                 Component?.OnValuesChanged();

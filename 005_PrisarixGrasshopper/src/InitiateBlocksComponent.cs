@@ -67,7 +67,7 @@ namespace Prisarix.Grasshopper
 			// for fast startup in GH environment
 			if (centroids.Any(x => x.Count == 0))
 			{
-				var transitStops = newTransitNetwork.Stops.Select(x => x.Point).ToList();
+				var transitStops = newTransitNetwork.Stops;
 				// Runs only when at least one block has a Count of zero; if every block already
 				// has entries the relation step is skipped.
 				ProcessBlockRelation.ProcessInitialRelation(centroids, newStreetNetwork.RouterDb, newTransitNetwork.RouterDb, transitStops);
