@@ -273,15 +273,20 @@ namespace Prisarix.Grasshopper
                 dataModes, modeSubstitution, dataTripPeriod, pythonEnviromentExist, null);
         }
 
+        /// <summary>
+        /// Runs the OD simulation and routing steps of Core's simulation engine, which itself
+        /// returns only the OD matrix and travel flow; the routed trips are the exact trips and no
+        /// further simulated trips are made.
+        /// </summary>
         public static (List<Trip>, List<Trip>) Run(CancellationToken ct)
         {
-            List<Trip> simulatedTrip;
-            List<Trip> exactTrip = PrisarixSimulationEngine.Run(ct,
-                dataPrisarix, dataStreet, dataTransit, dataModes,
-                dataSeason, dataWeekday, pythonEnviromentExist,
-                destinationNetworkFileName, originNetworkFileName, new[] { transitFeedFileName },
-                transitFeedFileName, solveShortestPath, modeSubstitution, multimodalSolver,
-                _debug, _purgeQuality, imperfectCognitionSolver, dataTripPeriod, modesCalibration, out simulatedTrip, calibration);
+            List<Trip> simulatedTrip = new List<Trip>();
+            OnnxExtensions.OnnxNameFromBlocks(dataPrisarix, out var stateName);
+            ODSimulation.Run(ct, dataPrisarix, dataSeason, dataWeekday, false,
+                PrisarixPath.Bin, Path.Combine(PrisarixPath.Bin, Key.PRISARIX_ONNX_MODEL_FILENAME_MODEDURATION), calibration,
+                true, false, false, dataTripPeriod, new List<int>(), stateName, out var rawTrips);
+            List<Trip> exactTrip = SimulateTravelFlow.Run(ct, rawTrips, dataPrisarix, dataStreet, dataTransit,
+                dataModes, multimodalSolver, dataTripPeriod, false, calibration);
             return (exactTrip, simulatedTrip);
         }
     }

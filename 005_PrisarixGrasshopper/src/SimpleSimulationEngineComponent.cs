@@ -269,22 +269,23 @@ namespace Prisarix.Grasshopper
         }
 
         /// <summary>
-        /// The tourist result comes through an out parameter and is returned as the second element
-        /// of the tuple.
+        /// Runs the steps of Core's simulation engine (block relations, OD simulation, routing);
+        /// the engine itself returns only the OD matrix and travel flow, so the steps are called
+        /// here to keep the routed trips. Tourist trips are among them, so the second list is
+        /// empty.
         /// </summary>
         public static (List<Trip> residentTrips, List<Trip> tourists) Run(CancellationToken ct)
         {
-            var linkTrips = PrisarixSimulationEngine.Run(ct, residencies,
-                stOffline, 
-                ptOffline,
-                simulationConfig.modeIndices,
-                simulationConfig.season1based,
-                simulationConfig.isWeekday,
-                simulationConfig.runRouting, onnxModelLocation, onnxModelLocation_HTAC, new[] { onnxModelLocation_TPTC }, onnxModelLocation_PETC, 
-                simulationConfig.reProcess, simulationConfig.letOutside, simulationConfig.recomputeAccValue,
-                simulationConfig.tripsToFromTransitStops, simulationConfig.includeResidents, simulationConfig.includeTourists, simulationConfig.overwriteTravelers,
-                simulationConfig.analyzedTimeOfDayIndices, simulationConfig.unavailableModeIndices,
-                out var linkCountsOnlyTourists);
+            if (simulationConfig.reProcess)
+                ProcessBlockRelation.Run(ct, residencies, stOffline.RouterDb, ptOffline.RouterDb, ptOffline.Stops, simulationConfig.runRouting, simulationConfig.recomputeAccValue);
+            OnnxExtensions.OnnxNameFromBlocks(residencies, out var stateName);
+            ODSimulation.Run(ct, residencies, simulationConfig.season1based, simulationConfig.isWeekday, simulationConfig.letOutside,
+                PrisarixPath.Bin, onnxModelLocation, null,
+                simulationConfig.includeResidents, simulationConfig.includeTourists, simulationConfig.overwriteTravelers,
+                simulationConfig.analyzedTimeOfDayIndices, simulationConfig.unavailableModeIndices, stateName, out var rawTrips);
+            var linkTrips = SimulateTravelFlow.Run(ct, rawTrips, residencies, stOffline, ptOffline, simulationConfig.modeIndices,
+                simulationConfig.tripsToFromTransitStops, simulationConfig.analyzedTimeOfDayIndices, false);
+            var linkCountsOnlyTourists = new List<Trip>();
 
             return (linkTrips, linkCountsOnlyTourists);
         }
