@@ -15,6 +15,7 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
 using Prisarix.UserAuth;
 using System.Buffers;
+using Point3f = Prisarix.Core.Data.Point3f;
 
 namespace Prisarix.Grasshopper
 {

@@ -5,6 +5,7 @@ using System;
 using System.Drawing;
 using System.Linq;
 using Prisarix.Grasshopper;
+using Polyline = Rhino.Geometry.Polyline;
 
 namespace Prisarix.Grasshopper;
 

@@ -7,7 +7,6 @@ using Grasshopper.Kernel;
 using Newtonsoft.Json;
 using System.IO;
 using Prisarix.Core.Data;
-using WeightedRandomizer;
 
 
 

@@ -8,6 +8,7 @@ using Rhino.Geometry;
 using RhinoMesh = Rhino.Geometry.Mesh;
 using ElevationExtensions = Prisarix.Core.Process.ElevationExtensions;
 using GeoProjector = Prisarix.Core.Process.GeoProjector;
+using Point3f = Rhino.Geometry.Point3f;
 
 namespace Prisarix.Grasshopper
 {

@@ -10,6 +10,7 @@ using Rhino.Geometry;
 using Prisarix.Core.Data;
 using Prisarix.Core.Process;
 using Prisarix.Grasshopper.Properties;
+using Location = Prisarix.Core.Data.Location;
 
 namespace Prisarix.Grasshopper
 {

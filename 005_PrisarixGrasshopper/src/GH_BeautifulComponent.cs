@@ -18,6 +18,12 @@ namespace Prisarix.Grasshopper
 
         public bool HasBeautifulParams;
 
+        /// <summary>
+        /// Appended to the description of outputs that are there to inspect a value, not to feed
+        /// other components.
+        /// </summary>
+        public const string ParameterParticipationHint_OutputOnly_Inspection = " (output for inspection only)";
+
         static GH_BeautifulComponent()
         {
             // An exception thrown here makes the type unusable for the rest of the session, since

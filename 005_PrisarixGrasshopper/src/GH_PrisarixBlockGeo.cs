@@ -2,6 +2,7 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
 using GH_IO.Serialization;
 using Rhino.Geometry;
+using Polyline = Rhino.Geometry.Polyline;
 
 namespace Prisarix.Grasshopper
 {

@@ -7,6 +7,7 @@ using Rhino.Runtime;
 using Rhino.Collections;
 using Prisarix.Core.Data;
 using System;
+using Polyline = Rhino.Geometry.Polyline;
 
 namespace Prisarix.Grasshopper
 {

@@ -4,6 +4,7 @@ using Rhino.Geometry;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
 using GH_IO.Serialization;
+using Polyline = Rhino.Geometry.Polyline;
 
 namespace Prisarix.Grasshopper
 {

@@ -13,6 +13,7 @@ using Prisarix.Core.Process;
 using OsmSharp.Streams;
 using Rhino.Geometry;
 using SRTM;
+using Polyline = Rhino.Geometry.Polyline;
 namespace Prisarix.Grasshopper
 {
     /// <summary>

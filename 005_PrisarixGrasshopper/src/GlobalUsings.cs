@@ -5,3 +5,4 @@ global using Prisarix.Core;
 global using Prisarix.Core.Data;
 global using Bitmap = System.Drawing.Bitmap;
 global using Prisarix.UI;
+global using Prisarix.Grasshopper;

@@ -164,7 +164,7 @@ public class ImportBuildings3DComponent : GH_BeautifulComponent
 
                 // The building type stays at the placeholder value unless the source tags a
                 // building value.
-                var type = PrisarixBuildingType._;
+                var type = PrisarixBuildingType.Other;
                 if (md.TryGetString(Key.META_KEY_BUILDING, out string bval))
                     type = Key.MapStringToBuildingType(bval);
 
@@ -205,7 +205,7 @@ public class ImportBuildings3DComponent : GH_BeautifulComponent
 
             Metadata md = PrisarixGhHelpers.EnsureMetadata(line);
 
-            var btype = PrisarixBuildingType._;
+            var btype = PrisarixBuildingType.Other;
             if (md.TryGetString(Key.META_KEY_BUILDING, out string bval))
                 btype = Key.MapStringToBuildingType(bval);
 

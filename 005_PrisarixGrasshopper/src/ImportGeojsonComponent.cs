@@ -11,6 +11,7 @@ using Prisarix.Core.Data;
 using Prisarix.Core.Process;
 using SRTM;
 using Rhino.Collections;
+using Polyline = Rhino.Geometry.Polyline;
 
 namespace Prisarix.Grasshopper
 {

@@ -12,6 +12,7 @@ using System.Linq;
 
 using Prisarix.Core.Data;
 using Prisarix.Core.Process;
+using Polyline = Rhino.Geometry.Polyline;
 
 namespace Prisarix.Grasshopper
 {

@@ -11,6 +11,7 @@ using Prisarix.Core;
 using Prisarix.Core.Data;
 using Prisarix.Core.Process;
 using Coordinate = NetTopologySuite.Geometries.Coordinate;
+using Polyline = Rhino.Geometry.Polyline;
 
 namespace Prisarix.Grasshopper
 {

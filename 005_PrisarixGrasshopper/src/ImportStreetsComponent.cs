@@ -93,8 +93,8 @@ public class ImportStreetsComponent : GH_BeautifulComponent
             foreach (PolylineCurve line in osmGeometries)
             {
                 var md = (Metadata)line.UserDictionary[Key.METADATA_GH];
-                var type = PrisarixStreetLevel.unclassified;
-                // Streets without a highway tag keep the unclassified level.
+                var type = PrisarixStreetLevel.Other;
+                // Streets without a highway tag keep the Other level.
                 if (md.TryGetString(Key.META_KEY_HIGHWAY, out string highwayValue))
                 {
                     type = Key.MapStringToStreetLevel(highwayValue);

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Text;
 using Prisarix.Core.Data;
+using PointCloud = Rhino.Geometry.PointCloud;
 
 namespace Prisarix.Grasshopper
 {

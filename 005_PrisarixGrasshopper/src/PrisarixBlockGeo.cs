@@ -54,7 +54,7 @@ namespace Prisarix.Grasshopper
             {
                 switch (Key.GetPopulationLevel(Convert.ToDouble(VisualizedValue)))
                 {
-                    case Key.PrisarixBlockPopulationLevel.NoPopulation:
+                    case Key.PrisarixBlockPopulationLevel.VeryLow:
                         return System.Drawing.Color.White;
                     case Key.PrisarixBlockPopulationLevel.Low:
                         return System.Drawing.Color.Yellow;

@@ -38,17 +38,17 @@ namespace Prisarix.Grasshopper
         /// <returns></returns>
         public System.Drawing.Color GetBuildingColor()
         {
-            // Unset and any value outside these cases, such as an unknown integer read from a
+            // Other and any value outside these cases, such as an unknown integer read from a
             // file, render white.
             switch (BuildingType)
             {
-                case Key.PrisarixBuildingType.Unset:
+                case Key.PrisarixBuildingType.Other:
                     return System.Drawing.Color.White;
                 case Key.PrisarixBuildingType.Residential:
                     return System.Drawing.Color.LightSkyBlue;
-                case Key.PrisarixBuildingType.Office:
+                case Key.PrisarixBuildingType.Industrial:
                     return System.Drawing.Color.DarkCyan;
-                case Key.PrisarixBuildingType.Education:
+                case Key.PrisarixBuildingType.Educational:
                     return System.Drawing.Color.DarkGray;
                 case Key.PrisarixBuildingType.Commercial:
                     return System.Drawing.Color.DarkBlue;

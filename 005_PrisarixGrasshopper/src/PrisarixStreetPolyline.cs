@@ -14,22 +14,22 @@ namespace Prisarix.Grasshopper
             StreetLevel = level;
         }
         /// <summary>
-        /// PRIMARY and UNCLASSIFIED share black, and RESIDENTIAL matches the default, so any
+        /// Primary and Express share black, and Other matches the default, so any
         /// unlisted level draws light grey.
         /// </summary>
         public System.Drawing.Color GetStreetLevelColor()
         {
             switch (this.StreetLevel)
             {
-                case (Key.PrisarixStreetLevel.PRIMARY):
+                case (Key.PrisarixStreetLevel.Primary):
                     return System.Drawing.Color.Black;
-                case (Key.PrisarixStreetLevel.UNCLASSIFIED):
+                case (Key.PrisarixStreetLevel.Express):
                     return System.Drawing.Color.Black;
-                case (Key.PrisarixStreetLevel.SECONDARY):
+                case (Key.PrisarixStreetLevel.Secondary):
                     return System.Drawing.Color.DarkGray;
-                case (Key.PrisarixStreetLevel.TERTIARY):
+                case (Key.PrisarixStreetLevel.Local):
                     return System.Drawing.Color.Gray;
-                case (Key.PrisarixStreetLevel.RESIDENTIAL):
+                case (Key.PrisarixStreetLevel.Other):
                     return System.Drawing.Color.LightGray;
                 default:
                     return System.Drawing.Color.LightGray;
@@ -38,14 +38,14 @@ namespace Prisarix.Grasshopper
 
 
         /// <summary>
-        /// Only PRIMARY streets get a 2-pixel line; every other level, including unknown values,
+        /// Only Primary streets get a 2-pixel line; every other level, including unknown values,
         /// gets 1 pixel.
         /// </summary>
         public int GetStreetLevelLineWeightPixel()
         {
             switch (StreetLevel)
             {
-                case Key.PrisarixStreetLevel.PRIMARY:
+                case Key.PrisarixStreetLevel.Primary:
                     return 2;
                 default:
                     return 1;

@@ -35,21 +35,21 @@ namespace Prisarix.Grasshopper
         public bool IsPoint => Pt != null && Curve == null;
 
         /// <summary>
-        /// Bake and preview colour per mode; unknown modes fall back to the Metro colour.
+        /// Bake and preview colour per mode; unknown modes fall back to the Rail colour.
         /// </summary>
         public Color GetTransitModeColor()
         {
             switch (TransitMode)
             {
-                case PrisarixTransitMode.Metro:
+                case PrisarixTransitMode.Rail:
                     return Color.Magenta;
-                case PrisarixTransitMode.MetroLigero:
+                case PrisarixTransitMode.Aerial:
                     return Color.Pink;
-                case PrisarixTransitMode.Tranvia:
+                case PrisarixTransitMode.Other:
                     return Color.Orange;
-                case PrisarixTransitMode.Cercanias:
+                case PrisarixTransitMode.Water:
                     return Color.Yellow;
-                case PrisarixTransitMode.RAM:
+                case PrisarixTransitMode.Road:
                     return Color.LightPink;
                 default:
                     return Color.Magenta;
@@ -57,22 +57,22 @@ namespace Prisarix.Grasshopper
         }
 
         /// <summary>
-        /// Line width in pixels; only MetroLigero differs, at 3, and every other mode, including
+        /// Line width in pixels; only Aerial differs, at 3, and every other mode, including
         /// unknown, gets 2.
         /// </summary>
         public int GetTransitModeLineWeightPixel()
         {
             switch (TransitMode)
             {
-                case PrisarixTransitMode.Metro:
+                case PrisarixTransitMode.Rail:
                     return 2;
-                case PrisarixTransitMode.MetroLigero:
+                case PrisarixTransitMode.Aerial:
                     return 3;
-                case PrisarixTransitMode.Tranvia:
+                case PrisarixTransitMode.Other:
                     return 2;
-                case PrisarixTransitMode.Cercanias:
+                case PrisarixTransitMode.Water:
                     return 2;
-                case PrisarixTransitMode.RAM:
+                case PrisarixTransitMode.Road:
                     return 2;
                 default:
                     return 2;

@@ -31,7 +31,6 @@ using System.Linq;
 using System.Windows.Forms;
 using Prisarix.Core.Data;
 using Prisarix.Grasshopper;
-using WeightedRandomizer;
 
 namespace Prisarix.Grasshopper
 {

@@ -29,7 +29,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using Prisarix.Core.Data;
 using Prisarix.Grasshopper;
-using WeightedRandomizer;
 
 namespace Prisarix.Grasshopper
 {

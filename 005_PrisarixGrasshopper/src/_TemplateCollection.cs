@@ -336,13 +336,13 @@ namespace Prisarix.Grasshopper
                 {
                     Metadata data = (Metadata)curve.UserDictionary[Key.METADATA_GH];
                     var tags = new List<Key.PrisarixTransitMode>();
-                    var tag = Key.PrisarixTransitMode.Unknown;
+                    var tag = Key.PrisarixTransitMode.Other;
                     foreach (var kv in data)
                     {
                         var pair = string.Format("{0}={1}", kv.Key.ToString(), kv.Value.ToString());
                         if (Key.TryGetTransitMode(pair, out var mode))
                         {
-                            if (mode != Key.PrisarixTransitMode.Unknown)
+                            if (mode != Key.PrisarixTransitMode.Other)
                                 tags.Add(mode.Value);
                         }
                     }
@@ -369,13 +369,13 @@ namespace Prisarix.Grasshopper
                 {
                     Metadata data = (Metadata)point.UserDictionary[Key.METADATA_GH];
                     var tags = new List<Key.PrisarixTransitMode>();
-                    var tag = Key.PrisarixTransitMode.Unknown;
+                    var tag = Key.PrisarixTransitMode.Other;
                     foreach (var kv in data)
                     {
                         var pair = string.Format("{0}={1}", kv.Key.ToString(), kv.Value.ToString());
                         if (Key.TryGetTransitMode(pair, out var mode))
                         {
-                            if (mode != Key.PrisarixTransitMode.Unknown)
+                            if (mode != Key.PrisarixTransitMode.Other)
                                 tags.Add(mode.Value);
                         }
                     }

@@ -8,6 +8,7 @@ using System.Drawing;
 using System.Linq;
 using System.Numerics;
 using Prisarix.Core.Data;
+using PointCloud = Rhino.Geometry.PointCloud;
 
 namespace Lorsalix {
     /// <summary>

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
 using Prisarix.Core.Process;
+using Polyline = Rhino.Geometry.Polyline;
 
 namespace Prisarix.Grasshopper._5_Utilities
 {
