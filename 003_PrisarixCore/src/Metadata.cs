@@ -24,6 +24,22 @@ namespace Prisarix.Core
 
         public Metadata() { }
 
+        /// <summary>
+        /// Text metadata, e.g. the tags of a map feature.
+        /// </summary>
+        public Metadata(IDictionary<string, string> dict)
+        {
+            foreach (var kv in dict) SetValue(kv.Key, kv.Value);
+        }
+
+        /// <summary>
+        /// Keys and values paired by position.
+        /// </summary>
+        public Metadata((List<string> keys, List<string> values) pairs)
+        {
+            for (int i = 0; i < pairs.keys.Count; i++) SetValue(pairs.keys[i], pairs.values[i]);
+        }
+
         public override string ToString()
         {
             return string.Format("Metadata (keys={0})", Count);

@@ -85,7 +85,7 @@ namespace Prisarix.Grasshopper
                                 // list yields a sum of zero.
                                 if (edgePopulation.Value != null)
                                     pps1[edgePopulation.Key]
-                                        = edgePopulation.Value.Select(x => (double)odMatrix.Matrix[mode, timePeriod][x.Item1, x.Item2]).Sum();
+                                        = edgePopulation.Value.Select(x => odMatrix.ODMatrix_ByIndex.TryGetValue((x.Item1, x.Item2), out var pair) ? pair.GetTotalPopulation(new List<int> { mode }, new List<int> { timePeriod }) : 0).Sum();
                             }
 
                             // The edge map is cloned so later edits to the output do not reach
@@ -113,7 +113,7 @@ namespace Prisarix.Grasshopper
                             {
                                 if (edgePopulation.Value != null)
                                     pps1[edgePopulation.Key]
-                                        = edgePopulation.Value.Select(x => (double)odMatrix.Matrix[mode, timePeriod][x.Item1, x.Item2]).Sum();
+                                        = edgePopulation.Value.Select(x => odMatrix.ODMatrix_ByIndex.TryGetValue((x.Item1, x.Item2), out var pair) ? pair.GetTotalPopulation(new List<int> { mode }, new List<int> { timePeriod }) : 0).Sum();
                             }
 
                             calibratedTf.ModeTime_EdgeId_OdIndex[(mode, timePeriod)] = Utility.CloneDictionary(edge_od);
@@ -139,7 +139,7 @@ namespace Prisarix.Grasshopper
                             {
                                 if (edgePopulation.Value != null)
                                     pps1[edgePopulation.Key]
-                                        = edgePopulation.Value.Select(x => (double)odMatrix.Matrix[mode, timePeriod][x.Item1, x.Item2]).Sum();
+                                        = edgePopulation.Value.Select(x => odMatrix.ODMatrix_ByIndex.TryGetValue((x.Item1, x.Item2), out var pair) ? pair.GetTotalPopulation(new List<int> { mode }, new List<int> { timePeriod }) : 0).Sum();
                             }
 
                             calibratedTf.ModeTime_EdgeId_OdIndex[(mode, timePeriod)] = Utility.CloneDictionary(edge_od);

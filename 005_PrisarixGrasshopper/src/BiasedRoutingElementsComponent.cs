@@ -80,8 +80,8 @@ namespace Prisarix.Grasshopper
                 // coordinates.
                 var point = new Point3f
                 {
-                    X = (float)latLong.lon,
-                    Y = (float)latLong.lat,
+                    X = (float)latLong.longitude,
+                    Y = (float)latLong.latitude,
                 };
 
                 DA.SetData(0, new BiasedRoutingElement(point, deltaDistance, mode));
@@ -107,8 +107,8 @@ namespace Prisarix.Grasshopper
                 var latLong = GeoProjector.UTMToLatLong(pt.X, pt.Y, utm);
                 var point = new Point3f
                 {
-                    X = (float)latLong.lon,
-                    Y = (float)latLong.lat,
+                    X = (float)latLong.longitude,
+                    Y = (float)latLong.latitude,
                 };
                 DA.SetData(0, new BiasedRoutingElement(point, deltaDistance, mode));
 
@@ -124,8 +124,8 @@ namespace Prisarix.Grasshopper
                 var latLong = GeoProjector.UTMToLatLong(pt.X, pt.Y, utm);
                 var point = new Point3f
                 {
-                    X = (float)latLong.lon,
-                    Y = (float)latLong.lat,
+                    X = (float)latLong.longitude,
+                    Y = (float)latLong.latitude,
                 };
                 DA.SetData(0, new BiasedRoutingElement(point, deltaDistance, mode));
 

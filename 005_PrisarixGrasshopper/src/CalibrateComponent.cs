@@ -86,17 +86,17 @@ namespace Prisarix.Grasshopper
 
             if (calibrationType == "OD")
             {
-                solution = blocks.RunOdCalibration(od, travelFlow, mode, odLevel, debugMode, costFunction, out ODCalibration c);
+                solution = CalibrationExtensions.RunOdCalibration(blocks, od, travelFlow, mode, odLevel, debugMode, costFunction, out ODCalibration c);
                 calibration = c;
             }
             else if (calibrationType == "Population")
             {
-                solution = blocks.RunPopulationCalibration(od, travelFlow, mode, odLevel, debugMode, costFunction, out PopulationCalibration c);
+                solution = CalibrationExtensions.RunPopulationCalibration(blocks, od, travelFlow, mode, odLevel, debugMode, costFunction, out PopulationCalibration c);
                 calibration = c;
             }
             else if (calibrationType == "Activity")
             {
-                solution = blocks.RunActivityCalibration(od, travelFlow, mode, odLevel, debugMode, costFunction, out ActivityCalibration c);
+                solution = CalibrationExtensions.RunActivityCalibration(blocks, od, travelFlow, mode, odLevel, debugMode, costFunction, out ActivityCalibration c);
                 calibration = c;
             }
 

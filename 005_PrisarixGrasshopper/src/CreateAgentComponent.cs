@@ -68,7 +68,7 @@ namespace Prisarix.Grasshopper
             newAgent.HaveChild = childcount;
             newAgent.Education = education;
             newAgent.VehicleCount = vehiclecount;
-            newAgent.JobIndex = jobindex;
+            newAgent.OccupationIndex = jobindex;
             DA.SetData(0, newAgent);
         }
 

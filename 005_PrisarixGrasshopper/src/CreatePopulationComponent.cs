@@ -57,7 +57,7 @@ namespace Prisarix.Grasshopper
                 var newInput = new TravelerClassificationOnnxInput(
                     traveler.Age,
                     traveler.Education,
-                    traveler.JobIndex,
+                    traveler.OccupationIndex,
                     traveler.HouseholdSize,
                     traveler.VehicleCount,
                     traveler.HaveChild);

@@ -202,7 +202,7 @@ namespace Prisarix.Grasshopper
             Console.WriteLine($"Generating links between nearby stops ...");
             // Links join matched stops lying within 200 units of each other; in UTM that is 200
             // metres.
-            var linkWays = points.GenerateLinks(points, 200);
+            var linkWays = PublicTransitExtension.GenerateLinks(points, points, 200);
             Console.WriteLine($"Generated {linkWays.Count()} links.");
             Ways.AddRange(linkWays);
             Utility.UpdateEtoProgressBar(0.9);

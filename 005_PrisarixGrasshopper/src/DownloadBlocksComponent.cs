@@ -78,18 +78,18 @@ namespace Prisarix.Grasshopper
             var blocksToKeep = DownloadBlocks.Run(countyFips, stateFips, bg, cacheFolder);
 
             // Find the extent of the blocks for both setting and selecting
-            var xCRS = from location in blocksToKeep select location.CenterPoint.X;
+            var xCRS = from location in blocksToKeep select location.Pt.X;
             // Max and Min throw on an empty sequence, so a download that returns no blocks stops
             // the solve here.
             double maxX = xCRS.Max();
             double minX = xCRS.Min();
-            var yCRS = from location in blocksToKeep select location.CenterPoint.Y;
+            var yCRS = from location in blocksToKeep select location.Pt.Y;
             double maxY = yCRS.Max();
             double minY = yCRS.Min();
 
             // The returned bound string is discarded here; only the one computed for the scaled
             // rectangle is output.
-            PrisarixGhHelpers.GetBoundString(maxY, minY, maxX, minX);
+            GeoProcessing.GetBoundString(maxY, minY, maxX, minX);
             // The world origin takes the minimum X and Y of the block centres plus the maximum X.
             var wo = new WorldOrigin(minX, minY, maxX);
             
@@ -102,7 +102,7 @@ namespace Prisarix.Grasshopper
                 // This second download goes by the scaled bounds and state only, not by the county
                 // list or cache folder.
                 var cutBlocks = DownloadBlocks.Run(maxY, minY, maxX, minX, stateFips, bg);
-                var boundString = PrisarixGhHelpers.GetBoundString(maxY, minY, maxX, minX);
+                var boundString = GeoProcessing.GetBoundString(maxY, minY, maxX, minX);
                 DA.SetDataList(1, cutBlocks);
                 DA.SetData(2, boundString);
             }

@@ -108,7 +108,7 @@ namespace Prisarix.Grasshopper
             var boundLBTR = setting.Left;
             // The four bound values from the project setting name the file, so different bounds
             // write to different files.
-            var boundString = PrisarixGhHelpers.GetBoundString(boundTL, boundBR, boundLTRB, boundLBTR);
+            var boundString = Prisarix.Core.Process.GeoProcessing.GetBoundString(boundTL, boundBR, boundLTRB, boundLBTR);
 
 
             // An existing file with the same bounds name in the folder is overwritten.

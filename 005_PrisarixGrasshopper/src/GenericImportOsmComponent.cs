@@ -149,9 +149,9 @@ namespace Prisarix.Grasshopper
                 // The query result is enumerated here and again below, so any lazy source is read
                 // twice.
                 foreach (var item in geometries) {
-                    minLons.Add(item.Points.Select(x => x.Longitude).Min());
-                    minLats.Add(item.Points.Select(x => x.Latitude).Min());
-                    maxLats.Add(item.Points.Select(x => x.Latitude).Max());
+                    minLons.Add(item.Points.Select(x => x.X).Min());
+                    minLats.Add(item.Points.Select(x => x.Y).Min());
+                    maxLats.Add(item.Points.Select(x => x.Y).Max());
                 }
 
                 // Min and Max throw when the query returned no features.
@@ -200,7 +200,7 @@ namespace Prisarix.Grasshopper
                     // The box test uses strict inequalities. A feature is kept when at least one
                     // of its points lies strictly inside, so it is not trimmed. The test is
                     // skipped when no box string was given.
-                    if (inString != String.Empty && item.Points.Where(x => x.Longitude > minLon && x.Longitude < maxLon && x.Latitude > minLat && x.Latitude < maxLat).Count() == 0)
+                    if (inString != String.Empty && item.Points.Where(x => x.X > minLon && x.X < maxLon && x.Y > minLat && x.Y < maxLat).Count() == 0)
                     {
                         continue;
                     }
@@ -238,7 +238,7 @@ namespace Prisarix.Grasshopper
                         var pt = GeoProjector.LatLongToUTM(oriPt, zone).ToPoint3d();
                         pt.Transform(trans0);
                         if (srtm != null) {
-                            var elevation = PrisarixGhHelpers.QueryElevation(srtm, oriPt, zone);
+                            var elevation = ElevationExtensions.QueryElevation(srtm, oriPt);
                             pt.Z = elevation;
                         }
                         
@@ -261,10 +261,10 @@ namespace Prisarix.Grasshopper
                 // The extent covers every feature that passed the box and clip tests, including
                 // closed curves that matched neither output list. If nothing passed, Min throws on
                 // the empty queue.
-                float clipMinLon = vs.Select(x => x.Longitude).Min();
-                float clipMinLat = vs.Select(x => x.Latitude).Min();
-                float clipMaxLon = vs.Select(x => x.Longitude).Max();
-                float clipMaxLat = vs.Select(x => x.Latitude).Max();
+                float clipMinLon = vs.Select(x => x.X).Min();
+                float clipMinLat = vs.Select(x => x.Y).Min();
+                float clipMaxLon = vs.Select(x => x.X).Max();
+                float clipMaxLat = vs.Select(x => x.Y).Max();
                 // The output order is max lat, min lon, max lon, min lat, which differs from the
                 // input box order (min lon, min lat, max lon, max lat).
                 string clipOut = string.Join(",", new[] { clipMaxLat.ToString(), clipMinLon.ToString(), clipMaxLon.ToString(), clipMinLat.ToString() });

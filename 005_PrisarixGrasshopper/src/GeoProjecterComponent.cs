@@ -70,8 +70,8 @@ public class GeoProjecterComponent : GH_BeautifulComponent
         if (proj == projectionParamOptions[0])
         {
             // to UTM
-            (ptNew.X, ptNew.Y) = (GeoProjector.LatLongToUTM(pt.Y, pt.X, utm).X,
-                GeoProjector.LatLongToUTM(pt.Y, pt.X, utm).Y);
+            (ptNew.X, ptNew.Y) = (GeoProjector.LatLongToUTM(pt.Y, pt.X, utm).dx,
+                GeoProjector.LatLongToUTM(pt.Y, pt.X, utm).dy);
 
             // UTM coordinates are shifted into the model frame around the origin.
             ptNew.Transform(fromUTM);

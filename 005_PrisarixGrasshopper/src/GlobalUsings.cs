@@ -6,3 +6,4 @@ global using Prisarix.Core.Data;
 global using Bitmap = System.Drawing.Bitmap;
 global using Prisarix.UI;
 global using Prisarix.Grasshopper;
+global using Grasshopper.Kernel.Types;

@@ -91,7 +91,7 @@ namespace Prisarix.Grasshopper
             // maps to its position, and an unknown name maps to -1.
             if (!timeOfDays.Contains(Key.TimeOfDayOptions.Last()))
             {
-                timeOfDayIndices = timeOfDays.Select(x => Array.IndexOf(Key.TimeOfDayOptions, x)).ToList();
+                timeOfDayIndices = timeOfDays.Select(x => Key.TimeOfDayOptions.IndexOf(x)).ToList();
             }
             else
             {
@@ -101,7 +101,7 @@ namespace Prisarix.Grasshopper
             var fromIndices = new List<int>();
             if (!fromActivities.Contains(Key.FromActivities.Last()))
             {
-                fromIndices = fromActivities.Select(x => Array.IndexOf(Key.FromActivities, x)).ToList();
+                fromIndices = fromActivities.Select(x => Key.FromActivities.IndexOf(x)).ToList();
             }
             else
             {
@@ -111,7 +111,7 @@ namespace Prisarix.Grasshopper
             var toIndices = new List<int>();
             if (!toActivities.Contains(Key.ToActivities.Last()))
             {
-                toIndices = toActivities.Select(x => Array.IndexOf(Key.ToActivities, x)).ToList();
+                toIndices = toActivities.Select(x => Key.ToActivities.IndexOf(x)).ToList();
             }
             else
             {

@@ -197,7 +197,7 @@ namespace Prisarix.Grasshopper
                         {
                             // The elevation replaces Z outright rather than adding to the
                             // transformed Z.
-                            float elevation = PrisarixGhHelpers.QueryElevation(srtmData, latLon, utmZone);
+                            float elevation = ElevationExtensions.QueryElevation(srtmData, latLon);
                             point3d.Z = elevation;
 
                         }

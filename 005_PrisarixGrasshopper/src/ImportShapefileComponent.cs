@@ -105,7 +105,7 @@ namespace Prisarix.Grasshopper
                 var info = new System.IO.FileInfo(filePath);
                 var dirInfo = info.Directory;
                 // Terrain tiles are downloaded into the folder that holds the .shp file.
-                terrain = dirInfo.FullName.DownloadSrtmData();
+                terrain = ElevationExtensions.DownloadSrtmData(dirInfo.FullName);
             }
             // Import Shapefile
             Shapefile shp = new Shapefile(filePath);

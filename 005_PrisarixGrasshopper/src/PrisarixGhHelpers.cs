@@ -14,7 +14,6 @@ using OsmSharp.Tags;
 using Rhino;
 using Rhino.DocObjects;
 using Rhino.FileIO;
-using Rhino.UI.Controls;
 using SRTM;
 using System.Globalization;
 using System.Text.RegularExpressions;
@@ -31,7 +30,6 @@ using Intersection = Rhino.Geometry.Intersect.Intersection;
 using Polyline = Rhino.Geometry.Polyline;
 using Point3f = Prisarix.Core.Data.Point3f;
 using Coordinate = NetTopologySuite.Geometries.Coordinate;
-using PrisarixPolyline = Prisarix.Core.Data.Polyline;
 using PrisarixLocation = Prisarix.Core.Data.Location;
 using GH_Types = Grasshopper.Kernel.Types;
 
@@ -64,11 +62,11 @@ public static class PrisarixGhHelpers
 
         var boundary = new PolylineCurve(new[]
         {
-            new Point3d(bottomLeft.X, bottomLeft.Y, 0),
-            new Point3d(topRight.X,   bottomLeft.Y, 0),
-            new Point3d(topRight.X,   topRight.Y,   0),
-            new Point3d(bottomLeft.X, topRight.Y,   0),
-            new Point3d(bottomLeft.X, bottomLeft.Y, 0)
+            new Point3d(bottomLeft.dx, bottomLeft.dy, 0),
+            new Point3d(topRight.dx,   bottomLeft.dy, 0),
+            new Point3d(topRight.dx,   topRight.dy,   0),
+            new Point3d(bottomLeft.dx, topRight.dy,   0),
+            new Point3d(bottomLeft.dx, bottomLeft.dy, 0)
         });
         boundary.MakeClosed(RhinoDoc.ActiveDoc?.ModelAbsoluteTolerance ?? 1e-3);
         // The corners are built in raw UTM and then moved into model space with the same transform
@@ -426,12 +424,12 @@ public static class PrisarixGhHelpers
         // All rings (polygons, polylines)
         var lons = features
             .SelectMany(f => f.Rings)
-            .SelectMany(r => r.Select(p => p.lon))
+            .SelectMany(r => r.Select(p => p.Item1))
             .ToList();
 
         var lats = features
             .SelectMany(f => f.Rings)
-            .SelectMany(r => r.Select(p => p.lat))
+            .SelectMany(r => r.Select(p => p.Item2))
             .ToList();
 
         if (lons.Count == 0 || lats.Count == 0)
@@ -523,13 +521,13 @@ public static class PrisarixGhHelpers
                     {
                         // LatLongToUTM takes latitude first, while rings store (lon, lat).
                         var res = GeoProjector.LatLongToUTM(lat, lon, utm);
-                        var pt = new Point3d(res.X, res.Y, 0.0);
+                        var pt = new Point3d(res.dx, res.dy, 0.0);
 
                         if (terrain && grid != null)
                         {
                             // Grid lookup uses raw UTM XY because the shift into model space
                             // happens later, at the end. Samples that are not finite leave Z at 0.
-                            double z = grid.SampleGridBilinear(pt.X, pt.Y);
+                            double z = ElevationExtensions.SampleGridBilinear(grid, pt.X, pt.Y);
                             if (double.IsFinite(z)) pt.Z = z;
                         }
 
@@ -555,11 +553,11 @@ public static class PrisarixGhHelpers
             foreach (var (lon, lat) in f.Points)
             {
                 var res = GeoProjector.LatLongToUTM(lat, lon, utm);
-                var pt = new Point3d(res.X, res.Y, 0.0);
+                var pt = new Point3d(res.dx, res.dy, 0.0);
 
                 if (terrain && grid != null)
                 {
-                    double z = grid.SampleGridBilinear(pt.X, pt.Y);
+                    double z = ElevationExtensions.SampleGridBilinear(grid, pt.X, pt.Y);
                     if (double.IsFinite(z)) pt.Z = z;
                 }
 
@@ -708,7 +706,7 @@ public static class PrisarixGhHelpers
         // 0 means no usable height was found.
         return 0.0;
     }
-    public static NetTopologySuite.Geometries.Geometry GetGeometry(PrisarixPolyline polyline)
+    public static NetTopologySuite.Geometries.Geometry GetGeometry(Prisarix.Core.Data.Polyline polyline)
     {
         var x = polyline.Points;
         IEnumerable<Coordinate> coordinates;
@@ -1131,10 +1129,10 @@ public static class PrisarixGhHelpers
         for (int i = 0; i < mesh.Vertices.Count; i++)
         {
             var v = mesh.Vertices[i]; // v.X=UTM X, v.Y=UTM Y
-            double z = g.SampleGridBilinear(v.X, v.Y);
+            double z = ElevationExtensions.SampleGridBilinear(g, v.X, v.Y);
             // Falls back from bilinear to nearest sampling, then to 0, so vertices outside the
             // grid drop to 0. Mesh XY must be in the grid's UTM frame.
-            if (double.IsNaN(z)) z = g.SampleGridNearest(v.X, v.Y);
+            if (double.IsNaN(z)) z = ElevationExtensions.SampleGridNearest(g, v.X, v.Y);
             if (double.IsNaN(z)) z = 0.0; // nearest fallback had none, or all NaN
             mesh.Vertices.SetVertex(i, v.X, v.Y, (float)z);
         }
@@ -1221,10 +1219,10 @@ public static class PrisarixGhHelpers
         return (CropCrv.Contains(Pt, Plane.WorldXY, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance) == PointContainment.Inside);
     }
 
-    public static (string, Transform, Transform) GetUtmVector(WorldOrigin origin)
+    public static (string, Transform, Transform) GetUtmVector(this WorldOrigin origin)
     {
-        var bottomLeftUTM = new Vector3d(origin.BottomLeftUtm.X, origin.BottomLeftUtm.Y, 0);
-        var bottomRightUTm = new Vector3d(origin.BottomRightUtm.X, origin.BottomRightUtm.Y, 0);
+        var bottomLeftUTM = new Vector3d(origin.BottomLeftUtm.Item1, origin.BottomLeftUtm.Item2, 0);
+        var bottomRightUTm = new Vector3d(origin.BottomRightUtm.Item1, origin.BottomRightUtm.Item2, 0);
         // The model origin is the bottom-left UTM corner: geometry is shifted by its negative,
         // then rotated so the bottom-left to bottom-right edge lies on world +X. Rotation is about
         // the world origin, so it must come after the translation.
@@ -1243,7 +1241,7 @@ public static class PrisarixGhHelpers
         return (origin.Utm, combinedMatrix, invertedTransformation);
     }
 
-    public static (string, Transform, Transform) GetUtmVector(string worldOriginText)
+    public static (string, Transform, Transform) GetUtmVector(this string worldOriginText)
     {
         var list = worldOriginText.Split(',').Select(x => Convert.ToDouble(x)).ToArray();
         WorldOrigin origin = new WorldOrigin(list[0], list[1], list[2]);
@@ -1256,11 +1254,11 @@ public static class PrisarixGhHelpers
         return source.Select(x => EqualityComparer<T>.Default.Equals(x, oldValue) ? newValue : x);
     }
 
-    public static PrisarixPolyline UtmToLatLon(this Polyline poly, string UTM, Transform fromOrigin, int scaleUpNumber = 1)
+    public static Prisarix.Core.Data.Polyline UtmToLatLon(this Polyline poly, string UTM, Transform fromOrigin, int scaleUpNumber = 1)
     {
         // This transforms the caller's polyline in place, since Polyline is a reference type.
         poly.Transform(fromOrigin);
-        return new PrisarixPolyline(GeoProjector.UTMToLatLong(poly.Select(x => x.ToPoint3f()), UTM, scaleUpNumber));
+        return new Prisarix.Core.Data.Polyline(GeoProjector.UTMToLatLong(poly.Select(x => x.ToPoint3f()), UTM, scaleUpNumber));
     }
 
     /// <summary>
@@ -1341,7 +1339,7 @@ public static class PrisarixGhHelpers
         return new Point3d(coordiate.X, coordiate.Y, coordiate.Z);
     }
 
-    public static Polyline ParsePolyline(this PrisarixPolyline poly)
+    public static Polyline ParsePolyline(this Prisarix.Core.Data.Polyline poly)
     {
         return new Polyline(poly.Select(x => x.ToPoint3d()));
     }
@@ -1364,10 +1362,10 @@ public static class PrisarixGhHelpers
         return res;
     }
 
-    public static PrisarixPolyline ToPrisarixPolyline(this Polyline polyline)
+    public static Prisarix.Core.Data.Polyline ToPrisarixPolyline(this Polyline polyline)
     {
         var points = polyline.Select(pt => pt.ToPoint3f());
-        return new PrisarixPolyline(points);
+        return new Prisarix.Core.Data.Polyline(points);
     }
 
     /// <summary>
@@ -1396,12 +1394,12 @@ public static class PrisarixGhHelpers
     /// <param name="toOrigin"></param>
     /// <param name="srtmData"></param>
     /// <returns></returns>
-    public static PolylineCurve ToRhinoCurve(this PrisarixPolyline latlonPolyline, string UTM, Transform toOrigin, SRTMData srtmData = null)
+    public static PolylineCurve ToRhinoCurve(this Prisarix.Core.Data.Polyline latlonPolyline, string UTM, Transform toOrigin, SRTMData srtmData = null)
     {
         return new PolylineCurve(latlonPolyline.Select(ptLonLat =>
         {
             var pt = GeoProjector.LatLongToUTM(ptLonLat.Y, ptLonLat.X, UTM);
-            var ptUTM = new Point3d(pt.X, pt.Y, 0);
+            var ptUTM = new Point3d(pt.dx, pt.dy, 0);
             if (srtmData != null)
             {
                 // Elevation is looked up with the original lon/lat point and applied before the
@@ -1420,7 +1418,7 @@ public static class PrisarixGhHelpers
     /// <param name="UtmPolyline"></param>
     /// <param name="toOrigin"></param>
     /// <returns></returns>
-    public static PolylineCurve ToRhinoCurve(this PrisarixPolyline UtmPolyline, Transform toOrigin)
+    public static PolylineCurve ToRhinoCurve(this Prisarix.Core.Data.Polyline UtmPolyline, Transform toOrigin)
     {
         return new PolylineCurve(UtmPolyline.Select(point3f =>
         {

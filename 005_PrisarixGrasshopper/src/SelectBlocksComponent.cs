@@ -62,7 +62,7 @@ namespace Prisarix.Grasshopper
             // reference.
             grid = new SelectionGrid<Location>(
                 selectionBlocks, //blocks
-                selectionBlocks.Select(x => x.Center.GetTransformPoint(M, zone)).ToList()); // points
+                selectionBlocks.Select(x => x.Pt.GetTransformPoint(M, zone)).ToList()); // points
 
             // useSearialized
             if (UseSerializedBlocks && searializedBlocks != null)
