@@ -15,6 +15,7 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
 using Prisarix.UserAuth;
 using System.Buffers;
+using Point3f = Prisarix.Core.Data.Point3f;
 
 namespace Prisarix.Grasshopper
 {
@@ -79,8 +80,8 @@ namespace Prisarix.Grasshopper
                 // coordinates.
                 var point = new Point3f
                 {
-                    X = (float)latLong.lon,
-                    Y = (float)latLong.lat,
+                    X = (float)latLong.longitude,
+                    Y = (float)latLong.latitude,
                 };
 
                 DA.SetData(0, new BiasedRoutingElement(point, deltaDistance, mode));
@@ -106,8 +107,8 @@ namespace Prisarix.Grasshopper
                 var latLong = GeoProjector.UTMToLatLong(pt.X, pt.Y, utm);
                 var point = new Point3f
                 {
-                    X = (float)latLong.lon,
-                    Y = (float)latLong.lat,
+                    X = (float)latLong.longitude,
+                    Y = (float)latLong.latitude,
                 };
                 DA.SetData(0, new BiasedRoutingElement(point, deltaDistance, mode));
 
@@ -123,8 +124,8 @@ namespace Prisarix.Grasshopper
                 var latLong = GeoProjector.UTMToLatLong(pt.X, pt.Y, utm);
                 var point = new Point3f
                 {
-                    X = (float)latLong.lon,
-                    Y = (float)latLong.lat,
+                    X = (float)latLong.longitude,
+                    Y = (float)latLong.latitude,
                 };
                 DA.SetData(0, new BiasedRoutingElement(point, deltaDistance, mode));
 

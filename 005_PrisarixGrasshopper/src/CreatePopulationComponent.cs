@@ -7,7 +7,6 @@ using Grasshopper.Kernel;
 using Newtonsoft.Json;
 using System.IO;
 using Prisarix.Core.Data;
-using WeightedRandomizer;
 
 
 
@@ -58,7 +57,7 @@ namespace Prisarix.Grasshopper
                 var newInput = new TravelerClassificationOnnxInput(
                     traveler.Age,
                     traveler.Education,
-                    traveler.JobIndex,
+                    traveler.OccupationIndex,
                     traveler.HouseholdSize,
                     traveler.VehicleCount,
                     traveler.HaveChild);
