@@ -1,0 +1,56 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Grasshopper.Kernel.Data;
+using Grasshopper.Kernel.Parameters;
+using Prisarix.Grasshopper;
+using Xunit;
+
+namespace Prisarix.Tests
+{
+    public class LasTests
+    {
+        // A LAS 1.2 file of three points (format 0, scale 0.01, offset 1000/2000/0): the Load LAS
+        // component gives one cloud per classification, at the scaled and offset coordinates.
+        [Fact]
+        public void LoadLas_GroupsThePointsByClassification()
+        {
+            var path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".las");
+            using (var w = new BinaryWriter(File.Create(path)))
+            {
+                var header = new byte[227];
+                Encoding.ASCII.GetBytes("LASF").CopyTo(header, 0);
+                header[24] = 1; header[25] = 2;
+                BitConverter.GetBytes((ushort)227).CopyTo(header, 94);
+                BitConverter.GetBytes(227u).CopyTo(header, 96);
+                BitConverter.GetBytes((ushort)20).CopyTo(header, 105);
+                BitConverter.GetBytes(3u).CopyTo(header, 107);
+                double[] scaleOffsetMaxMin = { 0.01, 0.01, 0.01, 1000, 2000, 0, 1001, 1000, 2002, 2000, 3, 0 };
+                for (int i = 0; i < scaleOffsetMaxMin.Length; i++) BitConverter.GetBytes(scaleOffsetMaxMin[i]).CopyTo(header, 131 + 8 * i);
+                w.Write(header);
+                foreach (var (x, y, z, cls) in new[] { (100, 200, 300, 2), (50, 60, 70, 6), (0, 0, 10, 2) })
+                {
+                    var record = new byte[20];
+                    BitConverter.GetBytes(x).CopyTo(record, 0);
+                    BitConverter.GetBytes(y).CopyTo(record, 4);
+                    BitConverter.GetBytes(z).CopyTo(record, 8);
+                    record[15] = (byte)cls;
+                    w.Write(record);
+                }
+            }
+
+            var component = new LoadLAS_Component();
+            ((Param_String)component.Params.Input[0]).SetPersistentData(path);
+            component.CollectData();
+            component.ComputeData();
+
+            var clouds = component.Params.Output[0].VolatileData;
+            var ground = ((GH_PointCloud)clouds.get_Branch(new GH_Path(2))[0]).Value.GetPoints();
+            var building = ((GH_PointCloud)clouds.get_Branch(new GH_Path(6))[0]).Value.GetPoints();
+            Assert.Equal(new[] { (1001.0, 2002.0, 3.0), (1000.0, 2000.0, 0.1) }, ground.Select(p => (Math.Round(p.X, 6), Math.Round(p.Y, 6), Math.Round(p.Z, 6))));
+            Assert.Equal((1000.5, 2000.6, 0.7), (Math.Round(building.Single().X, 6), Math.Round(building.Single().Y, 6), Math.Round(building.Single().Z, 6)));
+            File.Delete(path);
+        }
+    }
+}
