@@ -65,19 +65,34 @@ namespace Grasshopper.Kernel
         public IGH_DocumentObject FindObject(Guid id, bool topLevelOnly) => m_objects.FirstOrDefault(o => o.InstanceGuid == id);
         public IEnumerable<IGH_ActiveObject> ActiveObjects() => m_objects.OfType<IGH_ActiveObject>();
 
-        /// <summary>Solves every expired object in document order.</summary>
+        bool m_solving, m_again;
+        public bool IsSolving => m_solving;
+
+        /// <summary>Solves every expired object in document order. A solution asked for while one
+        /// runs (an object expiring itself) is run once the current one ends.</summary>
         public void NewSolution(bool expireAllObjects)
         {
             if (!Enabled) return;
-            SolutionStart?.Invoke(this, new GH_SolutionEventArgs(this));
-            if (expireAllObjects) foreach (var o in ActiveObjects()) o.ClearData();
-            foreach (var o in ActiveObjects())
+            if (m_solving) { m_again = true; return; }
+            m_solving = true;
+            try
             {
-                if (o.Phase == GH_SolutionPhase.Computed || o.Phase == GH_SolutionPhase.Failed) continue;
-                o.CollectData();
-                o.ComputeData();
+                if (expireAllObjects) foreach (var o in ActiveObjects()) o.ClearData();
+                int rounds = 0;
+                do
+                {
+                    m_again = false;
+                    SolutionStart?.Invoke(this, new GH_SolutionEventArgs(this));
+                    foreach (var o in ActiveObjects().ToList())
+                    {
+                        if (o.Phase == GH_SolutionPhase.Computed || o.Phase == GH_SolutionPhase.Failed) continue;
+                        o.CollectData();
+                        o.ComputeData();
+                    }
+                    SolutionEnd?.Invoke(this, new GH_SolutionEventArgs(this));
+                } while (m_again && ++rounds < 10);
             }
-            SolutionEnd?.Invoke(this, new GH_SolutionEventArgs(this));
+            finally { m_solving = false; m_again = false; }
         }
         public void ScheduleSolution(int delay) => NewSolution(false);
         public void ScheduleSolution(int delay, GH_ScheduleDelegate callback) { callback?.Invoke(this); NewSolution(false); }

@@ -277,6 +277,9 @@ namespace Grasshopper.Kernel
         /// <summary>Clears this object's results; with recompute, the document solves again.</summary>
         public override void ExpireSolution(bool recompute)
         {
+            var d = OnPingDocument();
+            // an object may not expire itself while it is being solved (Grasshopper ignores it too)
+            if (d != null && d.IsSolving && Phase == GH_SolutionPhase.Computing) return;
             ClearData();
             RaiseSolutionExpired(recompute);
             var doc = OnPingDocument();
