@@ -1,5 +1,4 @@
 using Grasshopper.Kernel;
-using Grasshopper.Kernel.Parameters.Hints;
 using Rhino.Geometry;
 using System;
 using System.Drawing;

@@ -2,7 +2,6 @@ using Grasshopper;
 using Grasshopper.GUI;
 using Grasshopper.GUI.Gradient;
 using Grasshopper.Kernel;
-using Grasshopper.Kernel.Parameters.Hints;
 using Grasshopper.Kernel.Types;
 using Rhino;
 using Rhino.Display;

@@ -86,7 +86,6 @@ namespace GH_IO.Serialization
         public int Index { get; }
         public int ItemCount => m_items.Count;
         public int ChunkCount => m_chunks.Count;
-        public IEnumerable<GH_Chunk> Chunks => m_chunks;
         static string K(string name, int index) => index < 0 ? name : name + "\u0001" + index;
         void Set(string name, int index, object v) => m_items[K(name, index)] = v;
         T Get<T>(string name, int index)
@@ -216,12 +215,4 @@ namespace GH_IO.Serialization
         public GH_LooseChunk(string name) : base(name) { }
     }
 
-    /// <summary>Holds a root chunk; objects are written into it and read back.</summary>
-    public class GH_Archive
-    {
-        GH_Chunk m_root = new GH_Chunk("Archive");
-        public bool AppendObject(GH_ISerializable obj, string name) { var c = (GH_IWriter)m_root.CreateChunk(name); return obj.Write(c); }
-        public bool ExtractObject(GH_ISerializable obj, string name) { var c = m_root.FindChunk(name); return c != null && obj.Read(c); }
-        public GH_Chunk GetRootNode => m_root;
-    }
 }

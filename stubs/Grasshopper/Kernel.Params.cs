@@ -25,7 +25,6 @@ namespace Grasshopper.Kernel
         GH_DataMapping DataMapping { get; set; }
         bool Reverse { get; set; }
         bool Simplify { get; set; }
-        GH_ParamWireDisplay WireDisplay { get; set; }
         IList<IGH_Param> Sources { get; }
         IList<IGH_Param> Recipients { get; }
         int SourceCount { get; }
@@ -61,7 +60,6 @@ namespace Grasshopper.Kernel
         public GH_DataMapping DataMapping { get; set; }
         public bool Reverse { get; set; }
         public bool Simplify { get; set; }
-        public GH_ParamWireDisplay WireDisplay { get; set; }
         public IList<IGH_Param> Sources => m_sources;
         public IList<IGH_Param> Recipients => m_recipients;
         public int SourceCount => m_sources.Count;
@@ -80,7 +78,6 @@ namespace Grasshopper.Kernel
         public void RemoveSource(IGH_Param source) { if (m_sources.Remove(source)) source.Recipients.Remove(this); }
         public void RemoveSource(Guid source_id) { var s = m_sources.FirstOrDefault(x => x.InstanceGuid == source_id); if (s != null) RemoveSource(s); }
         public void RemoveAllSources() { foreach (var s in m_sources.ToList()) RemoveSource(s); }
-        public void ReplaceSource(IGH_Param old_source, IGH_Param new_source) { var i = m_sources.IndexOf(old_source); RemoveSource(old_source); AddSource(new_source, i < 0 ? m_sources.Count : i); }
 
         /// <summary>Makes a fresh T for conversions; override for goo without a public default constructor.</summary>
         protected virtual T InstantiateT() { try { return Activator.CreateInstance<T>(); } catch { return null; } }
@@ -125,7 +122,6 @@ namespace Grasshopper.Kernel
         {
             foreach (var p in tree.Paths) foreach (var o in tree.get_Branch(p)) { ConvertReport(o, out var t); m_data.Append(t, p); }
         }
-        public void SetVolatileData(GH_Structure<T> data) { m_data = data; }
 
         public override void ClearData() { base.ClearData(); m_data = new GH_Structure<T>(); }
 
@@ -192,15 +188,12 @@ namespace Grasshopper.Kernel
         protected GH_PersistentParam(string name, string nickname, string description, string category, string subcategory, GH_ParamAccess access)
             : base(name, nickname, description, category, subcategory, access) { }
         public GH_Structure<T> PersistentData => m_persistent;
-        public int PersistentDataCount => m_persistent.DataCount;
-        public void ClearPersistentData() => m_persistent.Clear();
         public void SetPersistentData(params object[] values)
         {
             m_persistent.Clear();
             foreach (var v in values) { var t = Convert(v); if (t != null) m_persistent.Append(t, new GH_Path(0)); }
         }
         public void SetPersistentData(GH_Structure<T> tree) { m_persistent = tree.Duplicate(); }
-        public void PersistentDataAppend(T value) => m_persistent.Append(value, new GH_Path(0));
         internal override void CollectPersistent()
         {
             m_data = new GH_Structure<T>();
@@ -290,7 +283,6 @@ namespace Grasshopper.Kernel
         public List<IGH_Param> Output => m_output;
         public int InputWidth { get; set; } = 40;
         public int OutputWidth { get; set; } = 40;
-        public IGH_Param Owner_Param(int index) => m_input[index];
         public int IndexOfInputParam(string name) => m_input.FindIndex(p => p.Name == name);
         public int IndexOfOutputParam(string name) => m_output.FindIndex(p => p.Name == name);
         public int IndexOfInputParam(Guid id) => m_input.FindIndex(p => p.InstanceGuid == id);
@@ -299,10 +291,6 @@ namespace Grasshopper.Kernel
         public bool RegisterInputParam(IGH_Param param, int index) { Adopt(param, GH_ParamKind.input); m_input.Insert(Math.Min(index, m_input.Count), param); return true; }
         public bool RegisterOutputParam(IGH_Param param) => RegisterOutputParam(param, m_output.Count);
         public bool RegisterOutputParam(IGH_Param param, int index) { Adopt(param, GH_ParamKind.output); m_output.Insert(Math.Min(index, m_output.Count), param); return true; }
-        public bool UnregisterInputParameter(IGH_Param param) { param.RemoveAllSources(); return m_input.Remove(param); }
-        public bool UnregisterOutputParameter(IGH_Param param) { foreach (var r in param.Recipients.ToList()) r.RemoveSource(param); return m_output.Remove(param); }
-        public void OnParametersChanged() { }
-        public void ClearInputData() { foreach (var p in m_input) p.ClearData(); }
         internal void Adopt(IGH_Param param, GH_ParamKind kind)
         {
             SetKind(param, kind);

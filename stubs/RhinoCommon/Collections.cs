@@ -29,28 +29,9 @@ namespace Rhino.Collections
         public double[] X => this.Select(p => p.X).ToArray();
         public double[] Y => this.Select(p => p.Y).ToArray();
         public double[] Z => this.Select(p => p.Z).ToArray();
-        public int ClosestIndex(Point3d testPoint) => ClosestIndexInList(this, testPoint);
         public void Transform(Transform xform) { for (int i = 0; i < Count; i++) this[i] = xform * this[i]; }
-        public void SetAllX(double x) { for (int i = 0; i < Count; i++) { var p = this[i]; p.X = x; this[i] = p; } }
-        public void SetAllY(double y) { for (int i = 0; i < Count; i++) { var p = this[i]; p.Y = y; this[i] = p; } }
-        public void SetAllZ(double z) { for (int i = 0; i < Count; i++) { var p = this[i]; p.Z = z; this[i] = p; } }
-        public static int ClosestIndexInList(IList<Point3d> list, Point3d testPoint)
-        {
-            int best = -1; double bd = double.MaxValue;
-            for (int i = 0; i < list.Count; i++) { var d = list[i].DistanceToSquared(testPoint); if (d < bd) { bd = d; best = i; } }
-            return best;
-        }
-        public static Point3d ClosestPointInList(IEnumerable<Point3d> list, Point3d testPoint)
-        {
-            var l = list.ToList(); var i = ClosestIndexInList(l, testPoint); return i < 0 ? Point3d.Unset : l[i];
-        }
     }
 
-    public class CurveList : RhinoList<Curve>
-    {
-        public CurveList() { }
-        public CurveList(IEnumerable<Curve> collection) : base(collection) { }
-    }
 
     /// <summary>Keyed store of values (strings, numbers, bools, geometry, nested dictionaries),
     /// kept in insertion order.</summary>
@@ -125,7 +106,6 @@ namespace Rhino.Collections
             foreach (var kv in source) SetValue(kv.Key, kv.Value is ArchivableDictionary d ? d.Clone() : kv.Value);
             return true;
         }
-        public void ReplaceContentsWith(ArchivableDictionary source) { Clear(); AddContentsFrom(source); }
         public ArchivableDictionary Clone() { var d = new ArchivableDictionary(Version, Name); d.AddContentsFrom(this); return d; }
         object ICloneable.Clone() => Clone();
 
@@ -140,8 +120,6 @@ namespace Rhino.Collections
         public bool TryGetDouble(string key, out double value) => TryGet(key, out value);
         public bool TryGetFloat(string key, out float value) => TryGet(key, out value);
         public bool TryGetBool(string key, out bool value) => TryGet(key, out value);
-        public bool TryGetGuid(string key, out Guid value) => TryGet(key, out value);
-        public bool TryGetPoint3d(string key, out Point3d value) => TryGet(key, out value);
         public bool TryGetDictionary(string key, out ArchivableDictionary value) => TryGet(key, out value);
 
         public string GetString(string key) => (string)m_items[key];
@@ -150,7 +128,6 @@ namespace Rhino.Collections
         public int GetInteger(string key, int defaultValue) => TryGetInteger(key, out var v) ? v : defaultValue;
         public double GetDouble(string key) => (double)m_items[key];
         public double GetDouble(string key, double defaultValue) => TryGetDouble(key, out var v) ? v : defaultValue;
-        public float GetFloat(string key) => (float)m_items[key];
         public bool GetBool(string key) => (bool)m_items[key];
         public bool GetBool(string key, bool defaultValue) => TryGetBool(key, out var v) ? v : defaultValue;
         public Guid GetGuid(string key) => (Guid)m_items[key];

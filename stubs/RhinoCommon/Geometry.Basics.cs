@@ -59,7 +59,6 @@ namespace Rhino.Geometry
         public static Point3d Add(Point3d a, Vector3d v) => a + v;
         public static Vector3d Subtract(Point3d a, Point3d b) => a - b;
         public static Point3d Multiply(Point3d a, double t) => a * t;
-        public static Point3d Divide(Point3d a, double t) => a / t;
         public bool Equals(Point3d o) => this == o;
         public override bool Equals(object obj) => obj is Point3d p && this == p;
         public override int GetHashCode() => X.GetHashCode() ^ (Y.GetHashCode() * 397) ^ (Z.GetHashCode() * 7919);
@@ -76,17 +75,6 @@ namespace Rhino.Geometry
                 if (!double.TryParse(parts[i].Trim(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out c[i])) return false;
             p = new Point3d(c[0], c[1], c[2]);
             return true;
-        }
-        public static Point3d[] CullDuplicates(IEnumerable<Point3d> points, double tolerance)
-        {
-            var kept = new List<Point3d>();
-            foreach (var p in points)
-            {
-                bool dup = false;
-                foreach (var k in kept) if (k.DistanceTo(p) <= tolerance) { dup = true; break; }
-                if (!dup) kept.Add(p);
-            }
-            return kept.ToArray();
         }
     }
 
@@ -119,27 +107,11 @@ namespace Rhino.Geometry
     }
 
     [Serializable]
-    public struct Point2f
-    {
-        public float X, Y;
-        public Point2f(float x, float y) { X = x; Y = y; }
-        public Point2f(double x, double y) { X = (float)x; Y = (float)y; }
-    }
-
-    [Serializable]
     public struct Vector3f
     {
         public float X, Y, Z;
         public Vector3f(float x, float y, float z) { X = x; Y = y; Z = z; }
         public static implicit operator Vector3d(Vector3f v) => new Vector3d(v.X, v.Y, v.Z);
-    }
-
-    [Serializable]
-    public struct Vector2d
-    {
-        public double X, Y;
-        public Vector2d(double x, double y) { X = x; Y = y; }
-        public double Length => Math.Sqrt(X * X + Y * Y);
     }
 
     [Serializable]
@@ -159,7 +131,6 @@ namespace Rhino.Geometry
         public bool IsValid => RhinoMath.IsValidDouble(X) && RhinoMath.IsValidDouble(Y) && RhinoMath.IsValidDouble(Z);
         public bool IsZero => X == 0 && Y == 0 && Z == 0;
         public bool IsTiny(double tolerance = RhinoMath.ZeroTolerance) => Math.Abs(X) <= tolerance && Math.Abs(Y) <= tolerance && Math.Abs(Z) <= tolerance;
-        public bool IsUnitVector => Math.Abs(Length - 1.0) <= RhinoMath.SqrtEpsilon;
         public double this[int i]
         {
             get => i == 0 ? X : i == 1 ? Y : Z;
@@ -219,7 +190,6 @@ namespace Rhino.Geometry
         public static Vector3d Multiply(Vector3d a, double t) => a * t;
         public static Vector3d Add(Vector3d a, Vector3d b) => a + b;
         public static Vector3d Subtract(Vector3d a, Vector3d b) => a - b;
-        public static Vector3d Negate(Vector3d a) => -a;
         public static double VectorAngle(Vector3d a, Vector3d b)
         {
             var l = a.Length * b.Length;
@@ -266,24 +236,11 @@ namespace Rhino.Geometry
         public double Mid => (T0 + T1) / 2.0;
         public double Length => T1 - T0;
         public bool IsValid => RhinoMath.IsValidDouble(T0) && RhinoMath.IsValidDouble(T1);
-        public bool IsIncreasing => T0 < T1;
-        public bool IsDecreasing => T0 > T1;
-        public bool IsSingleton => T0 == T1;
         public static Interval Unset => new Interval(RhinoMath.UnsetValue, RhinoMath.UnsetValue);
         public double this[int i] { get => i == 0 ? T0 : T1; set { if (i == 0) T0 = value; else T1 = value; } }
         public double ParameterAt(double normalized) => T0 + normalized * (T1 - T0);
-        public double NormalizedParameterAt(double t) => T1 == T0 ? 0 : (t - T0) / (T1 - T0);
         public bool IncludesParameter(double t) => t >= Min && t <= Max;
         public bool IncludesParameter(double t, bool strict) => strict ? (t > Min && t < Max) : IncludesParameter(t);
-        public void Grow(double t) { if (t < Min) { if (T0 <= T1) T0 = t; else T1 = t; } else if (t > Max) { if (T0 <= T1) T1 = t; else T0 = t; } }
-        public void Swap() { var t = T0; T0 = T1; T1 = t; }
-        public void MakeIncreasing() { if (T0 > T1) Swap(); }
-        public static Interval FromUnion(Interval a, Interval b) => new Interval(Math.Min(a.Min, b.Min), Math.Max(a.Max, b.Max));
-        public static Interval FromIntersection(Interval a, Interval b)
-        {
-            var lo = Math.Max(a.Min, b.Min); var hi = Math.Min(a.Max, b.Max);
-            return lo <= hi ? new Interval(lo, hi) : Unset;
-        }
         public static bool operator ==(Interval a, Interval b) => a.T0 == b.T0 && a.T1 == b.T1;
         public static bool operator !=(Interval a, Interval b) => !(a == b);
         public bool Equals(Interval o) => this == o;
@@ -380,12 +337,6 @@ namespace Rhino.Geometry
         public Vector3d Direction => To - From;
         public Vector3d UnitTangent { get { var d = Direction; d.Unitize(); return d; } }
         public bool IsValid => From.IsValid && To.IsValid && From != To;
-        public double FromX { get => From.X; set => From.X = value; }
-        public double FromY { get => From.Y; set => From.Y = value; }
-        public double FromZ { get => From.Z; set => From.Z = value; }
-        public double ToX { get => To.X; set => To.X = value; }
-        public double ToY { get => To.Y; set => To.Y = value; }
-        public double ToZ { get => To.Z; set => To.Z = value; }
         public BoundingBox BoundingBox => new BoundingBox(new[] { From, To });
         public Point3d PointAt(double t) => From + (To - From) * t;
         public Point3d PointAtLength(double length) { var l = Length; return l == 0 ? From : PointAt(length / l); }
@@ -402,7 +353,6 @@ namespace Rhino.Geometry
             return PointAt(t);
         }
         public double DistanceTo(Point3d p, bool limitToFiniteSegment) => ClosestPoint(p, limitToFiniteSegment).DistanceTo(p);
-        public double MinimumDistanceTo(Point3d p) => DistanceTo(p, true);
         public void Flip() { var t = From; From = To; To = t; }
         public bool Transform(Transform xform) { From = xform * From; To = xform * To; return true; }
         public bool Extend(double startLength, double endLength)
@@ -442,14 +392,9 @@ namespace Rhino.Geometry
         public Plane(Point3d origin, Point3d xPoint, Point3d yPoint) : this(origin, xPoint - origin, yPoint - origin) { }
         public Plane(Plane other) { this = other; }
         public static Plane WorldXY => new Plane { Origin = Point3d.Origin, XAxis = Vector3d.XAxis, YAxis = Vector3d.YAxis, ZAxis = Vector3d.ZAxis };
-        public static Plane WorldYZ => new Plane { Origin = Point3d.Origin, XAxis = Vector3d.YAxis, YAxis = Vector3d.ZAxis, ZAxis = Vector3d.XAxis };
-        public static Plane WorldZX => new Plane { Origin = Point3d.Origin, XAxis = Vector3d.ZAxis, YAxis = Vector3d.XAxis, ZAxis = Vector3d.YAxis };
         public static Plane Unset => new Plane { Origin = Point3d.Unset, XAxis = Vector3d.Unset, YAxis = Vector3d.Unset, ZAxis = Vector3d.Unset };
         public Vector3d Normal => ZAxis;
         public bool IsValid => Origin.IsValid && ZAxis.IsValid && !ZAxis.IsZero;
-        public double OriginX { get => Origin.X; set => Origin.X = value; }
-        public double OriginY { get => Origin.Y; set => Origin.Y = value; }
-        public double OriginZ { get => Origin.Z; set => Origin.Z = value; }
         public Point3d PointAt(double u, double v) => Origin + XAxis * u + YAxis * v;
         public Point3d PointAt(double u, double v, double w) => Origin + XAxis * u + YAxis * v + ZAxis * w;
         public bool ClosestParameter(Point3d p, out double s, out double t)
@@ -458,10 +403,6 @@ namespace Rhino.Geometry
         }
         public Point3d ClosestPoint(Point3d p) { ClosestParameter(p, out var s, out var t); return PointAt(s, t); }
         public double DistanceTo(Point3d p) => (p - Origin) * ZAxis;
-        public bool RemapToPlaneSpace(Point3d p, out Point3d mapped)
-        {
-            var d = p - Origin; mapped = new Point3d(d * XAxis, d * YAxis, d * ZAxis); return true;
-        }
         public bool Transform(Transform xform)
         {
             var o = xform * Origin;
@@ -488,7 +429,6 @@ namespace Rhino.Geometry
         public static Transform ZeroTransformation => new Transform();
         public static Transform Unset { get { var t = new Transform(); for (int r = 0; r < 4; r++) for (int c = 0; c < 4; c++) t[r, c] = RhinoMath.UnsetValue; return t; } }
         public bool IsValid { get { for (int r = 0; r < 4; r++) for (int c = 0; c < 4; c++) if (!RhinoMath.IsValidDouble(this[r, c])) return false; return true; } }
-        public bool IsIdentity => this == Identity;
         public double this[int row, int col]
         {
             get
@@ -542,8 +482,6 @@ namespace Rhino.Geometry
             if (axis.IsTiny()) { if (angle < 1) return Identity; axis = new Vector3d(); axis.PerpendicularTo(startDirection); }
             return Rotation(angle, axis, center);
         }
-        /// <summary>Maps plane space coordinates of 'from' into world coordinates of 'to' (plane to plane).</summary>
-        public static Transform PlaneToPlane(Plane from, Plane to) => ChangeBasis(to, Plane.WorldXY) * ChangeBasis(Plane.WorldXY, from);
         /// <summary>Takes world coordinates into the coordinates of plane1 as seen from plane0 frame.</summary>
         public static Transform ChangeBasis(Plane plane0, Plane plane1)
         {
@@ -570,17 +508,6 @@ namespace Rhino.Geometry
             t.M20 = -n.Z * n.X; t.M21 = -n.Z * n.Y; t.M22 = 1 - n.Z * n.Z;
             var d = (Vector3d)plane.Origin * n;
             t.M03 = d * n.X; t.M13 = d * n.Y; t.M23 = d * n.Z;
-            return t;
-        }
-        public static Transform Mirror(Plane plane)
-        {
-            var n = plane.ZAxis; n.Unitize();
-            var t = Identity;
-            t.M00 = 1 - 2 * n.X * n.X; t.M01 = -2 * n.X * n.Y; t.M02 = -2 * n.X * n.Z;
-            t.M10 = -2 * n.Y * n.X; t.M11 = 1 - 2 * n.Y * n.Y; t.M12 = -2 * n.Y * n.Z;
-            t.M20 = -2 * n.Z * n.X; t.M21 = -2 * n.Z * n.Y; t.M22 = 1 - 2 * n.Z * n.Z;
-            var d = (Vector3d)plane.Origin * n;
-            t.M03 = 2 * d * n.X; t.M13 = 2 * d * n.Y; t.M23 = 2 * d * n.Z;
             return t;
         }
         public static Transform Multiply(Transform a, Transform b) => a * b;

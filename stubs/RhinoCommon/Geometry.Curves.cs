@@ -12,7 +12,6 @@ namespace Rhino.Runtime
     public abstract class CommonObject : IDisposable
     {
         public virtual bool IsValid => true;
-        public bool IsDocumentControlled => false;
         public void Dispose() { }
         /// <summary>Writes this object as JSON (own format, read back by FromJSON).</summary>
         public string ToJSON(Rhino.FileIO.SerializationOptions options) => Rhino.FileIO.GeometryJson.Write(this);
@@ -21,20 +20,12 @@ namespace Rhino.Runtime
         public static CommonObject FromJSON(IDictionary<string, string> jsonDictionary) => null;
     }
 
-    public static class HostUtils
-    {
-        public static bool RunningOnWindows => Environment.OSVersion.Platform == PlatformID.Win32NT;
-        public static bool RunningOnOSX => false;
-        public static bool RunningInRhino => false;
-    }
 }
 
 namespace Rhino.FileIO
 {
     public class SerializationOptions
     {
-        public int RhinoVersion { get; set; } = 8;
-        public bool WriteUserData { get; set; } = true;
     }
 }
 
@@ -42,10 +33,6 @@ namespace Rhino.Geometry
 {
     public enum PointContainment { Unset = 0, Inside = 1, Outside = 2, Coincident = 3 }
     public enum CurveOrientation { Undefined = 0, Clockwise = -1, CounterClockwise = 1 }
-    public enum CurveEnd { None = 0, Start = 1, End = 2, Both = 3 }
-    public enum CurveExtensionStyle { Line = 0, Arc = 1, Smooth = 2 }
-    public enum CurveOffsetCornerStyle { None = 0, Sharp = 1, Round = 2, Smooth = 3, Chamfer = 4 }
-    public enum CurveKnotStyle { Uniform = 0, Chord = 1, ChordSquareRoot = 2, UniformPeriodic = 3, ChordPeriodic = 4, ChordSquareRootPeriodic = 5 }
 
     public abstract class GeometryBase : Rhino.Runtime.CommonObject
     {
@@ -53,7 +40,6 @@ namespace Rhino.Geometry
         public ArchivableDictionary UserDictionary => m_user ?? (m_user = new ArchivableDictionary());
         public ObjectType ObjectType => ObjectTypeOf();
         protected virtual ObjectType ObjectTypeOf() => ObjectType.None;
-        public bool HasBrepForm => false;
         public abstract BoundingBox GetBoundingBox(bool accurate);
         public BoundingBox GetBoundingBox(Transform xform)
         {
@@ -99,7 +85,6 @@ namespace Rhino.Geometry
         public Point3d PointAtStart => Pts.Count > 0 ? Pts[0] : Point3d.Unset;
         public Point3d PointAtEnd => Pts.Count > 0 ? Pts[Pts.Count - 1] : Point3d.Unset;
         public virtual bool IsClosed => Pts.Count > 2 && Pts[0].DistanceTo(Pts[Pts.Count - 1]) <= RhinoMath.SqrtEpsilon;
-        public bool IsPeriodic => false;
         public int Degree => 1;
         public int SpanCount => Math.Max(0, Pts.Count - 1);
         public int Dimension => 3;
@@ -117,16 +102,6 @@ namespace Rhino.Geometry
             int i = Math.Min((int)Math.Floor(u), p.Count - 2);
             return p[i] + (p[i + 1] - p[i]) * (u - i);
         }
-        public Vector3d TangentAt(double t)
-        {
-            var p = Pts;
-            if (p.Count < 2) return Vector3d.Zero;
-            var u = RhinoMath.Clamp(ToIndexParam(t), 0, p.Count - 1);
-            int i = Math.Min((int)Math.Floor(u), p.Count - 2);
-            var v = p[i + 1] - p[i]; v.Unitize(); return v;
-        }
-        public Vector3d TangentAtStart => TangentAt(Domain.T0);
-        public Vector3d TangentAtEnd => TangentAt(Domain.T1);
 
         public double GetLength()
         {
@@ -276,15 +251,6 @@ namespace Rhino.Geometry
             }
             return inside ? PointContainment.Inside : PointContainment.Outside;
         }
-        public static RegionContainment PlanarClosedCurveRelationship(Curve a, Curve b, Plane plane, double tolerance)
-        {
-            bool aInB = a.Pts.All(p => b.Contains(p, plane, tolerance) != PointContainment.Outside);
-            bool bInA = b.Pts.All(p => a.Contains(p, plane, tolerance) != PointContainment.Outside);
-            if (aInB) return RegionContainment.AInsideB;
-            if (bInA) return RegionContainment.BInsideA;
-            bool touch = a.Pts.Any(p => b.Contains(p, plane, tolerance) == PointContainment.Inside) || b.Pts.Any(p => a.Contains(p, plane, tolerance) == PointContainment.Inside);
-            return touch ? RegionContainment.MutualIntersection : RegionContainment.Disjoint;
-        }
 
         internal double SignedArea(Plane plane)
         {
@@ -327,12 +293,6 @@ namespace Rhino.Geometry
             p.Add(p[0]);
             return true;
         }
-        public Curve[] DuplicateSegments()
-        {
-            var p = Pts; var r = new List<Curve>();
-            for (int i = 0; i + 1 < p.Count; i++) r.Add(new LineCurve(p[i], p[i + 1]));
-            return r.ToArray();
-        }
         public Curve Trim(double t0, double t1) => Trim(new Interval(t0, t1));
         public Curve Trim(Interval domain)
         {
@@ -352,50 +312,7 @@ namespace Rhino.Geometry
             for (int i = 0; i + 1 < cuts.Count; i++) { var c = Trim(cuts[i], cuts[i + 1]); if (c != null) r.Add(c); }
             return r.ToArray();
         }
-        public Curve Extend(CurveEnd side, double length, CurveExtensionStyle style)
-        {
-            var p = new List<Point3d>(Pts);
-            if (p.Count < 2) return null;
-            if (side == CurveEnd.Start || side == CurveEnd.Both) { var d = p[0] - p[1]; d.Unitize(); p[0] = p[0] + d * length; }
-            if (side == CurveEnd.End || side == CurveEnd.Both) { var n = p.Count; var d = p[n - 1] - p[n - 2]; d.Unitize(); p[n - 1] = p[n - 1] + d * length; }
-            return new PolylineCurve(p);
-        }
-        public bool ChangeClosedCurveSeam(double t) => true;
-        public Curve Simplify(CurveSimplifyOptions options, double distanceTolerance, double angleToleranceRadians) => DuplicateCurve();
 
-        /// <summary>Offsets a closed planar polyline by moving each edge along its in-plane normal.
-        /// Open curves are offset the same way edge by edge; corner styles are not modelled (sharp).</summary>
-        public Curve[] Offset(Plane plane, double distance, double tolerance, CurveOffsetCornerStyle cornerStyle)
-        {
-            var p = new List<Point3d>(Pts);
-            bool closed = IsClosed;
-            if (closed) p.RemoveAt(p.Count - 1);
-            int n = p.Count;
-            if (n < 2) return new Curve[0];
-            var z = plane.ZAxis;
-            Func<int, Line> edge = i =>
-            {
-                var a = p[i]; var b = p[(i + 1) % n];
-                var d = b - a; var nrm = Vector3d.CrossProduct(d, z); nrm.Unitize();
-                return new Line(a + nrm * distance, b + nrm * distance);
-            };
-            int edges = closed ? n : n - 1;
-            var lines = Enumerable.Range(0, edges).Select(edge).ToList();
-            var r = new List<Point3d>();
-            for (int i = 0; i < n; i++)
-            {
-                if (!closed && i == 0) { r.Add(lines[0].From); continue; }
-                if (!closed && i == n - 1) { r.Add(lines[edges - 1].To); continue; }
-                var l0 = lines[(i - 1 + edges) % edges]; var l1 = lines[i % edges];
-                r.Add(Intersect.Intersection.LineLine(l0, l1, out var ta, out _) ? l0.PointAt(ta) : l1.From);
-            }
-            if (closed) r.Add(r[0]);
-            return new Curve[] { new PolylineCurve(r) };
-        }
-        public Curve[] Offset(Point3d directionPoint, Vector3d normal, double distance, double tolerance, CurveOffsetCornerStyle cornerStyle)
-        {
-            return Offset(new Plane(Point3d.Origin, normal), distance, tolerance, cornerStyle);
-        }
 
         /// <summary>Joins curves whose ends meet within tolerance into longer polylines.</summary>
         public static Curve[] JoinCurves(IEnumerable<Curve> inputCurves) => JoinCurves(inputCurves, RhinoMath.SqrtEpsilon);
@@ -437,16 +354,8 @@ namespace Rhino.Geometry
         /// <summary>Boolean difference is not modelled: returns curve A unchanged.</summary>
         public static Curve[] CreateBooleanDifference(Curve a, Curve b) => new[] { a.DuplicateCurve() };
         public static Curve[] CreateBooleanDifference(Curve a, Curve b, double tolerance) => new[] { a.DuplicateCurve() };
-        public static Curve CreateInterpolatedCurve(IEnumerable<Point3d> points, int degree) => new PolylineCurve(points);
-        public static Curve CreateControlPointCurve(IEnumerable<Point3d> points, int degree) => new PolylineCurve(points);
-        public static Curve ProjectToPlane(Curve curve, Plane plane)
-        {
-            var c = curve.DuplicateCurve(); c.Transform(Rhino.Geometry.Transform.PlanarProjection(plane)); return c;
-        }
     }
 
-    public enum RegionContainment { Disjoint = 0, MutualIntersection = 1, AInsideB = 2, BInsideA = 3 }
-    [Flags] public enum CurveSimplifyOptions { None = 0, SplitAtFullyMultipleKnots = 1, RebuildLines = 2, RebuildArcs = 4, RebuildRationals = 8, AdjustG1 = 16, Merge = 32, All = 63 }
 
     public class PolylineCurve : Curve
     {
@@ -457,7 +366,6 @@ namespace Rhino.Geometry
         public PolylineCurve(PolylineCurve other) { m_pts = new List<Point3d>(other.m_pts); CopyUserData(other); }
         public int PointCount => m_pts.Count;
         public Point3d Point(int index) => m_pts[index];
-        public void SetPoint(int index, Point3d p) { m_pts[index] = p; }
         public Polyline ToPolyline() => new Polyline(m_pts);
         public override Curve DuplicateCurve() => new PolylineCurve(this);
     }
@@ -503,8 +411,6 @@ namespace Rhino.Geometry
         public Circle(Point3d center, double radius) { Plane = Plane.WorldXY; Plane.Origin = center; Radius = radius; }
         public Circle(Plane plane, double radius) { Plane = plane; Radius = radius; }
         public Point3d Center => Plane.Origin;
-        public double Circumference => 2 * Math.PI * Radius;
-        public double Diameter => 2 * Radius;
         public bool IsValid => Radius > 0 && Plane.IsValid;
         public Point3d PointAt(double t) => Plane.PointAt(Radius * Math.Cos(t), Radius * Math.Sin(t));
         public NurbsCurve ToNurbsCurve() => new NurbsCurve(ToPolyline(64));
@@ -528,8 +434,6 @@ namespace Rhino.Geometry
         public double Length => Math.Abs(AngleDomain.Length) * Radius;
         public bool IsValid => Radius > 0;
         public Point3d PointAt(double t) => Plane.PointAt(Radius * Math.Cos(t), Radius * Math.Sin(t));
-        public Point3d StartPoint => PointAt(AngleDomain.T0);
-        public Point3d EndPoint => PointAt(AngleDomain.T1);
         public NurbsCurve ToNurbsCurve() => new NurbsCurve(ToPolyline(64));
         internal Polyline ToPolyline(int n)
         {
@@ -580,7 +484,6 @@ namespace Rhino.Geometry
         public Polyline(IEnumerable<Point3d> collection) : base(collection) { }
         public bool IsValid => Count >= 2;
         public bool IsClosed => Count > 2 && this[0].DistanceTo(this[Count - 1]) <= RhinoMath.SqrtEpsilon;
-        public bool IsClosedWithinTolerance(double tolerance) => Count > 2 && this[0].DistanceTo(this[Count - 1]) <= tolerance;
         public double Length { get { double l = 0; for (int i = 1; i < Count; i++) l += this[i - 1].DistanceTo(this[i]); return l; } }
         public int SegmentCount => Math.Max(0, Count - 1);
         public Line SegmentAt(int index) => new Line(this[index], this[index + 1]);
@@ -606,30 +509,12 @@ namespace Rhino.Geometry
                 if (this[i].DistanceTo(this[i + 1]) <= tolerance) { RemoveAt(i == Count - 2 ? i : i + 1); removed++; }
             return removed;
         }
-        public int DeleteShortSegments(double tolerance) => CollapseShortSegments(tolerance);
-        public void RemoveNearlyEqualSubsequentPoints(double tolerance)
-        {
-            for (int i = Count - 1; i > 0; i--) if (this[i].DistanceTo(this[i - 1]) <= tolerance) RemoveAt(i);
-        }
-        public int MergeColinearSegments(double angleTolerance, bool includeSeam)
-        {
-            int removed = 0;
-            for (int i = Count - 2; i >= 1; i--)
-            {
-                var a = this[i] - this[i - 1]; var b = this[i + 1] - this[i];
-                if (a.IsParallelTo(b, angleTolerance) == 1) { RemoveAt(i); removed++; }
-            }
-            return removed;
-        }
-        public Line[] BreakAtAngles(double angle) => GetSegments();
         public Polyline[] Explode() => GetSegments().Select(s => new Polyline(new[] { s.From, s.To })).ToArray();
-        public static Polyline CreateInscribedPolygon(Circle circle, int sideCount) => circle.ToPolyline(sideCount);
     }
 }
 
 namespace Rhino.Geometry.Intersect
 {
-    public enum IntersectionEventType { Point = 1, Overlap = 2 }
 
     public class IntersectionEvent
     {
@@ -639,7 +524,6 @@ namespace Rhino.Geometry.Intersect
         public Point3d PointB { get; internal set; }
         public double ParameterA { get; internal set; }
         public double ParameterB { get; internal set; }
-        public Interval OverlapA => new Interval(ParameterA, ParameterA);
         public Interval OverlapB => new Interval(ParameterB, ParameterB);
     }
 
@@ -685,24 +569,6 @@ namespace Rhino.Geometry.Intersect
                 }
             return r;
         }
-        public static CurveIntersections CurveSelf(Curve curve, double tolerance) => new CurveIntersections();
-        public static bool CurveBrep(Curve curve, Brep brep, double tolerance, out Curve[] overlapCurves, out Point3d[] intersectionPoints)
-        {
-            overlapCurves = new Curve[0]; intersectionPoints = new Point3d[0]; return true;
-        }
-        public static CurveIntersections CurvePlane(Curve curve, Plane plane, double tolerance)
-        {
-            var r = new CurveIntersections(); var p = curve.Pts;
-            for (int i = 0; i + 1 < p.Count; i++)
-            {
-                double d0 = plane.DistanceTo(p[i]), d1 = plane.DistanceTo(p[i + 1]);
-                if ((d0 > 0) == (d1 > 0) && Math.Abs(d0) > tolerance && Math.Abs(d1) > tolerance) continue;
-                var f = d0 == d1 ? 0 : d0 / (d0 - d1);
-                var pt = p[i] + (p[i + 1] - p[i]) * f;
-                r.Add(new IntersectionEvent { PointA = pt, PointB = pt, ParameterA = curve.FromIndexParam(i + f) });
-            }
-            return r;
-        }
         public static Point3d[] MeshLine(Mesh mesh, Line line, out int[] faceIds) => MeshLine(mesh, line, out faceIds, true);
         /// <summary>Line against every triangle of the mesh (Moller-Trumbore), sorted along the line.</summary>
         public static Point3d[] MeshLine(Mesh mesh, Line line, out int[] faceIds, bool sortAlongLine)
@@ -732,23 +598,9 @@ namespace Rhino.Geometry.Intersect
             return hits.Select(x => line.PointAt(x.Item1)).ToArray();
         }
         public static Point3d[] MeshLine(Mesh mesh, Line line) => MeshLine(mesh, line, out _);
-        public static double MeshRay(Mesh mesh, Ray3d ray)
-        {
-            var l = new Line(ray.Position, ray.Position + ray.Direction * 1e9);
-            var pts = MeshLine(mesh, l, out _, true);
-            if (pts.Length == 0) return -1;
-            return pts[0].DistanceTo(ray.Position) / ray.Direction.Length;
-        }
     }
 }
 
 namespace Rhino.Geometry
 {
-    public struct Ray3d
-    {
-        public Point3d Position;
-        public Vector3d Direction;
-        public Ray3d(Point3d position, Vector3d direction) { Position = position; Direction = direction; }
-        public Point3d PointAt(double t) => Position + Direction * t;
-    }
 }
