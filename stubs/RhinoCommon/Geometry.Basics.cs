@@ -335,7 +335,6 @@ namespace Rhino.Geometry
         }
         public double Length => From.DistanceTo(To);
         public Vector3d Direction => To - From;
-        public Vector3d UnitTangent { get { var d = Direction; d.Unitize(); return d; } }
         public bool IsValid => From.IsValid && To.IsValid && From != To;
         public BoundingBox BoundingBox => new BoundingBox(new[] { From, To });
         public Point3d PointAt(double t) => From + (To - From) * t;
@@ -355,12 +354,6 @@ namespace Rhino.Geometry
         public double DistanceTo(Point3d p, bool limitToFiniteSegment) => ClosestPoint(p, limitToFiniteSegment).DistanceTo(p);
         public void Flip() { var t = From; From = To; To = t; }
         public bool Transform(Transform xform) { From = xform * From; To = xform * To; return true; }
-        public bool Extend(double startLength, double endLength)
-        {
-            var d = UnitTangent;
-            From = From - d * startLength; To = To + d * endLength;
-            return true;
-        }
         public LineCurve ToNurbsCurve() => new LineCurve(this);
         public static bool operator ==(Line a, Line b) => a.From == b.From && a.To == b.To;
         public static bool operator !=(Line a, Line b) => !(a == b);
