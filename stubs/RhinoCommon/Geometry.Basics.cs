@@ -151,15 +151,6 @@ namespace Rhino.Geometry
             var z = xform.M20 * X + xform.M21 * Y + xform.M22 * Z;
             X = x; Y = y; Z = z;
         }
-        /// <summary>Rotates this vector by angle (radians) about axis (Rodrigues' formula).</summary>
-        public bool Rotate(double angleRadians, Vector3d axis)
-        {
-            if (!axis.Unitize()) return false;
-            var c = Math.Cos(angleRadians); var s = Math.Sin(angleRadians);
-            var v = this;
-            this = v * c + CrossProduct(axis, v) * s + axis * ((axis * v) * (1 - c));
-            return true;
-        }
         public bool PerpendicularTo(Vector3d v)
         {
             // any vector perpendicular to v
@@ -450,12 +441,6 @@ namespace Rhino.Geometry
         {
             var t = Identity; t.M03 = dx; t.M13 = dy; t.M23 = dz; return t;
         }
-        public static Transform Scale(Point3d anchor, double factor) => Scale(new Plane(anchor, Vector3d.XAxis, Vector3d.YAxis), factor, factor, factor);
-        public static Transform Scale(Plane plane, double x, double y, double z)
-        {
-            var t = Identity; t.M00 = x; t.M11 = y; t.M22 = z;
-            return ChangeBasis(plane, Plane.WorldXY) * t * ChangeBasis(Plane.WorldXY, plane);
-        }
         /// <summary>Rotation by angle (radians) about an axis through a center point.</summary>
         public static Transform Rotation(double angleRadians, Vector3d axis, Point3d center)
         {
@@ -474,22 +459,6 @@ namespace Rhino.Geometry
             var angle = Vector3d.VectorAngle(startDirection, endDirection);
             if (axis.IsTiny()) { if (angle < 1) return Identity; axis = new Vector3d(); axis.PerpendicularTo(startDirection); }
             return Rotation(angle, axis, center);
-        }
-        /// <summary>Takes world coordinates into the coordinates of plane1 as seen from plane0 frame.</summary>
-        public static Transform ChangeBasis(Plane plane0, Plane plane1)
-        {
-            // world -> plane1 local coordinates, then plane0 local -> world
-            var toLocal = Identity;
-            toLocal.M00 = plane1.XAxis.X; toLocal.M01 = plane1.XAxis.Y; toLocal.M02 = plane1.XAxis.Z;
-            toLocal.M10 = plane1.YAxis.X; toLocal.M11 = plane1.YAxis.Y; toLocal.M12 = plane1.YAxis.Z;
-            toLocal.M20 = plane1.ZAxis.X; toLocal.M21 = plane1.ZAxis.Y; toLocal.M22 = plane1.ZAxis.Z;
-            toLocal = toLocal * Translation(-plane1.Origin.X, -plane1.Origin.Y, -plane1.Origin.Z);
-            var toWorld = Identity;
-            toWorld.M00 = plane0.XAxis.X; toWorld.M10 = plane0.XAxis.Y; toWorld.M20 = plane0.XAxis.Z;
-            toWorld.M01 = plane0.YAxis.X; toWorld.M11 = plane0.YAxis.Y; toWorld.M21 = plane0.YAxis.Z;
-            toWorld.M02 = plane0.ZAxis.X; toWorld.M12 = plane0.ZAxis.Y; toWorld.M22 = plane0.ZAxis.Z;
-            toWorld.M03 = plane0.Origin.X; toWorld.M13 = plane0.Origin.Y; toWorld.M23 = plane0.Origin.Z;
-            return toWorld * toLocal;
         }
         /// <summary>Orthogonal projection onto a plane.</summary>
         public static Transform PlanarProjection(Plane plane)

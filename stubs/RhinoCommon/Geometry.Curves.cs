@@ -45,15 +45,9 @@ namespace Rhino.Geometry
         {
             var d = Duplicate(); d.Transform(xform); return d.GetBoundingBox(true);
         }
-        public BoundingBox GetBoundingBox(Plane plane)
-        {
-            return GetBoundingBox(Rhino.Geometry.Transform.ChangeBasis(Plane.WorldXY, plane));
-        }
         public abstract bool Transform(Transform xform);
         public bool Translate(Vector3d v) => Transform(Rhino.Geometry.Transform.Translation(v));
         public bool Translate(double x, double y, double z) => Transform(Rhino.Geometry.Transform.Translation(x, y, z));
-        public bool Rotate(double angle, Vector3d axis, Point3d center) => Transform(Rhino.Geometry.Transform.Rotation(angle, axis, center));
-        public bool Scale(double factor) => Transform(Rhino.Geometry.Transform.Scale(Point3d.Origin, factor));
         public abstract GeometryBase Duplicate();
         protected void CopyUserData(GeometryBase from)
         {
@@ -376,6 +370,8 @@ namespace Rhino.Geometry
         internal override List<Point3d> Pts => m_pts;
         public LineCurve(Point3d from, Point3d to) { m_pts = new List<Point3d> { from, to }; }
         public LineCurve(Line line) : this(line.From, line.To) { }
+        /// <summary>A line curve is parameterized by length, from 0 to its length.</summary>
+        public override Interval Domain { get { var l = m_pts[0].DistanceTo(m_pts[1]); return new Interval(0, l > 0 ? l : 1); } set { } }
         public Line Line { get => new Line(m_pts[0], m_pts[1]); set { m_pts[0] = value.From; m_pts[1] = value.To; } }
         public override Curve DuplicateCurve() { var c = new LineCurve(m_pts[0], m_pts[1]); c.CopyUserData(this); return c; }
     }
