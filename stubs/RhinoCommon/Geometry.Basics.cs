@@ -154,7 +154,7 @@ namespace Rhino.Geometry
         public bool PerpendicularTo(Vector3d v)
         {
             // any vector perpendicular to v
-            if (Math.Abs(v.X) <= Math.Abs(v.Z) && Math.Abs(v.Y) <= Math.Abs(v.Z)) this = new Vector3d(-v.Z, 0, v.X);
+            if (Math.Abs(v.X) <= Math.Abs(v.Z) && Math.Abs(v.Y) <= Math.Abs(v.Z)) this = new Vector3d(v.Z, 0, -v.X);
             else this = new Vector3d(-v.Y, v.X, 0);
             return !IsZero;
         }
