@@ -81,7 +81,7 @@ namespace Prisarix.Grasshopper
             {
                 // A route whose metadata has no PRISARIX_TRANSIT_TYPE key is dropped as well, not
                 // only those marked "link".
-                if (inputMetas[i].TryGetValue(Key.PRISARIX_TRANSIT_TYPE, out string transitType))
+                if (inputMetas[i].TryGetString(Key.PRISARIX_TRANSIT_TYPE, out string transitType))
                 {
                     // Incoming "link" curves are discarded because links between nearby stops are
                     // regenerated further down.
@@ -125,7 +125,7 @@ namespace Prisarix.Grasshopper
             Parallel.For(0, curves.Count, i =>
             {
                 // route meta
-                metas[i].TryGetValue(Key.OSM_ROUTE_ID, out string osmId);
+                metas[i].TryGetString(Key.OSM_ROUTE_ID, out string osmId);
 
                 // A missing OSM_ROUTE_ID leaves osmId null, which converts to 0; routes sharing an
                 // id overwrite one another in the dictionary, whichever finishes last.

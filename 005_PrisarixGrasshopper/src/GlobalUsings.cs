@@ -7,3 +7,6 @@ global using Bitmap = System.Drawing.Bitmap;
 global using Prisarix.UI;
 global using Prisarix.Grasshopper;
 global using Grasshopper.Kernel.Types;
+global using Grasshopper.Kernel.Data;
+global using Itinero;
+global using Itinero.Profiles;

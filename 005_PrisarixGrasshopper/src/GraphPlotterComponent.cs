@@ -210,6 +210,13 @@ namespace Prisarix.Grasshopper
 
         internal OxyPlot.IPlotModel plotModel;
         public System.Drawing.Bitmap Bitmap; //drawing
+
+        /// <summary>
+        /// Size of the plot area that ResultsPlotterAttributes makes room for: the plot image's
+        /// size, or none before a plot is drawn.
+        /// </summary>
+        public float LabelXSpace => Bitmap?.Width ?? 0;
+        public float LabelYSpace => Bitmap?.Height ?? 0;
         internal int plotWidth = 400;
         internal int plotHeight = 400;
 

@@ -42,8 +42,8 @@ namespace Prisarix.Grasshopper
 
         protected override void RegisterOutputParams(GH_Component.GH_OutputParamManager pManager)
         {
-            _ = pManager.Register_CurveParam("Cleaned Streets", "StrC", "Streets", GH_ParamAccess.list);
-            _ = pManager.RegisterParam(new MetadataParam());
+            pManager.Register_CurveParam("Cleaned Streets", "StrC", "Streets", GH_ParamAccess.list);
+            pManager.RegisterParam(new MetadataParam());
         }
 
         protected override void Solve(IGH_DataAccess DA)

@@ -111,7 +111,18 @@ namespace Prisarix.Grasshopper
             /// </summary>
             public static string DEFAULT_CLUSTER_PERCENT => string.Join(",", Enumerable.Repeat((1.0 / Prisarix.Core.Data.Key.COUNT_OF_CLUSTER).ToString(System.Globalization.CultureInfo.InvariantCulture), Prisarix.Core.Data.Key.COUNT_OF_CLUSTER));
 
+            public static string HIGHWAY_TYPE_LINK => "motorway_link";
+            public static string HIGHWAY_TYPE_MAJOR_ROAD => "motorway";
+            public static string META_VALUE_YES => "yes";
+            public static string META_VALUE_NO => "no";
+            public static string Name => "name";
+            public static string TRAVELER => "Traveler";
+            public static string WEBVIEWER => "Web Viewer";
+            public static string SHOW_WEB_VIEWER => "Show Web Viewer";
+            public static string RETURN => "Return";
+
             // Files
+            public static string SP_HTML => "map.html";
             public static string OSM_SUFFIX_PBF => ".pbf";
             public static string OSM_SUFFIX_XML => ".osm";
             public static string DEFAULT_MODEL_NAME => "ModelHumanActivity.onnx";

@@ -28,8 +28,8 @@ namespace Prisarix.Grasshopper
         }
 
         public static int HeightPerLine = 15;
-        public static Color BackgroundColor = Color.FromArgb(GH_Canvas.ZoomFadeLow, 35, 35, 35);
-        public static Color TextColor = Color.FromArgb(GH_Canvas.ZoomFadeLow, 248, 248, 248);
+        public static Color BackgroundColor = Color.FromArgb((int)GH_Canvas.ZoomFadeLow, 35, 35, 35);
+        public static Color TextColor = Color.FromArgb((int)GH_Canvas.ZoomFadeLow, 248, 248, 248);
 
         public static void Render(GH_ComponentUIAttributes attributes, Graphics graphics)
         {
@@ -51,7 +51,7 @@ namespace Prisarix.Grasshopper
             {
                 // if possible then make the font smaller to fit
                 font2 = GH_FontServer.NewFont(GH_FontServer.Standard, proportion * max_block_width / width);
-                width = GH_FontServer.StringWidth(labels, font2);
+                width = GH_FontServer.StringWidth(longest_string, font2);
             }
             // The block can still end up wider than the component if the smaller font does not
             // fit.

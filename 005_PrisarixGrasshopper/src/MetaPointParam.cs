@@ -183,7 +183,7 @@ namespace Prisarix.Grasshopper
             values = new List<GH_MetaPoint>();
             for (int i = 0; i < value.Length; i++)
             {
-                values.Add(new GH_MetaPoint(value[i]));
+                values.Add(new GH_MetaPoint(value[i].Point()));
             }
 
             // Values are already filled in before this check, so on a non-success result the

@@ -67,7 +67,7 @@ namespace Prisarix.Grasshopper
             var router = new Itinero.Router(graph.RouterDb);
             List<int> invalidPoints = null;
             var nearby = Prisarix.Core.Process.RoutingExtension.Resolve_ParallelResolve( 
-                router, new[] { profiles[0], profiles[1], profiles[2] }, targets, 500, ref invalidPoints, false).ToList();
+                router, new[] { profiles[0], profiles[1], profiles[2] }, targets.Select(p => new Itinero.LocalGeo.Coordinate(p.Y, p.X)).ToArray(), 500, out invalidPoints, false).ToList();
 
             List<Itinero.RouterPoint> res_temp = new List<Itinero.RouterPoint>();
             res_temp.AddRange(nearby);

@@ -8,6 +8,7 @@ using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
 using OxyPlot;
 using Grasshopper;
+using Point = System.Drawing.Point;
 
 namespace Prisarix.Grasshopper
 {

@@ -290,7 +290,7 @@ public static class PrisarixGhHelpers
         return mesh;
     }
 
-    public static void ApplyMeshColor(Mesh mesh, double depthMeters, Func<double, Color> ramp = null)
+    public static void ApplyMeshColor(this Mesh mesh, double depthMeters, Func<double, Color> ramp = null)
     {
         // default ramp
         if (ramp == null) ramp = ElevationExtensions.SampleDefaultRamp;

@@ -14,6 +14,7 @@ using Rhino.DocObjects;
 using Rhino.Input;
 
 using Rhino.Geometry;
+using Polyline = Rhino.Geometry.Polyline;
 
 namespace Prisarix.Grasshopper;
 

@@ -13,6 +13,7 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using Prisarix.Core.Data;
+using Polyline = Rhino.Geometry.Polyline;
 
 namespace Prisarix.Grasshopper
 {

@@ -94,13 +94,13 @@ namespace Prisarix.Grasshopper
                 // Points move back to world space before UTM-to-latitude/longitude conversion.
                 br.Transform(toWorld);
                 var latlongb = Prisarix.Core.Process.GeoProjector.UTMToLatLong(br.X, br.Y, utmCode);
-                var north = latlongb.Latitude;
-                var east = latlongb.Longitude;
+                var north = latlongb.latitude;
+                var east = latlongb.longitude;
 
                 bl.Transform(toWorld);
                 latlongb = Prisarix.Core.Process.GeoProjector.UTMToLatLong(bl.X, bl.Y, utmCode);
-                var south = latlongb.Latitude;
-                var west = latlongb.Longitude;
+                var south = latlongb.latitude;
+                var west = latlongb.longitude;
                 bound = GeoProcessing.GetBoundString(north, south, east, west);
             }
 

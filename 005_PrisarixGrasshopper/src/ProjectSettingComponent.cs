@@ -270,7 +270,7 @@ namespace Prisarix.Grasshopper
                     {
                         // The bounds tuple order here is (left, right, bottom, top), which differs
                         // from the top, bottom, right, left order used elsewhere.
-                        string tiffPath = TiffExtensions.DownloadTiffFile.DownloadUsgs3DepTiffForBounds((left, right, bottom, top), 2.0, folder);
+                        string tiffPath = TiffExtensions.DownloadTiffFile.DownloadUsgs3DepTiffForBounds((left, right, bottom, top), 2.0, folder, Key.ELEVATION_GRID_CELL_SIZE);
                         elevationGrid = ElevationExtensions.BuildElevationGridFromTiff((left, right, bottom, top), Key.ELEVATION_GRID_CELL_SIZE, wo.Utm, tiffPath);
 
                         using (var file = File.Create(elevationFileName))
@@ -322,7 +322,7 @@ namespace Prisarix.Grasshopper
                     BlockFilePath = blockFileName,
                     ElevationFilePath = elevationFileName,
                     OvertureFilePath = overtureFileName,
-                    CoordinateReference = wo.Utm,
+                    CoordinateReference = wo,
                 };
 
                 string jsonString = ps.ToJson();

@@ -31,7 +31,7 @@ namespace Prisarix.Grasshopper
         {
             pManager.AddGeometryParameter("Origin", "Orig", "Origin Point/Building", GH_ParamAccess.item);
             pManager.AddGeometryParameter("Destination", "Dest", "Destination Point/Building", GH_ParamAccess.item);
-            pManager.AddParameter(new ModeParam(this, Key.ModeOptions.GetRange(0, Key.COUNT_OF_MODE)));
+            pManager.AddParameter(new ModeParam(this, modes: Key.ModeOptions.GetRange(0, Key.COUNT_OF_MODE)));
             pManager.AddParameter(new StreetNetworkParam());
             pManager.AddParameter(new PublicTransitNetworkParam());
             pManager.AddParameter(new CoordinateReferenceParam());
@@ -106,7 +106,7 @@ namespace Prisarix.Grasshopper
             var profile = index.GetProfile();
             // These strings must match the dropdown entries exactly. Renaming an entry there
             // without changing it here falls back to the comprehensive profile.
-            if (routingMetric == "Aggressive Shortest") profile = index.GetProfile(aggresiveShortest: true);
+            if (routingMetric == "Aggressive Shortest") profile = index.GetProfile(shortest: true);
             if (routingMetric == "Aggressive Fastest") profile = index.GetProfile(false, true);
 
             var routerDB = streetNetwork.RouterDb;
@@ -176,10 +176,10 @@ namespace Prisarix.Grasshopper
                 (List<RouterPoint> routerPointsWithStops, TransitStop[] unSortedStops) =
                     routerWithStops.Resolve_ParallelResolveOnTransitNetwork(router, 
                     new List<RouterPoint>() { geometryOrigin, geometryDestination }.ToArray(), publicTransitNetwork.Stops.ToList(), maxDistance,
-                    ref transitInternalRoadVertexSnappedTo,
-                    ref distanceBetweenStopAndInternalRoadVertex,
-                    ref routerPointsOnTransitInternalRoad,
-                    originAreaKpiComponent: true);
+                    out transitInternalRoadVertexSnappedTo,
+                    out distanceBetweenStopAndInternalRoadVertex,
+                    out routerPointsOnTransitInternalRoad,
+                    routeToTransitStops: true);
                 // Fewer than two resolved stops means there is no transit leg to build.
                 if (routerPointsWithStops.Count < 2)
                     return;

@@ -47,7 +47,7 @@ namespace Prisarix.Grasshopper
             }
             else if(overWrite || !File.Exists(path))
             {
-                trips.SaveToFile(path);
+                TripExtension.SaveToFile(trips, path);
                 DA.SetData(0, true);
                 DA.SetData(1, path);
             }

@@ -74,7 +74,7 @@ namespace Prisarix.Grasshopper
 
             if (DA.GetData(1, ref location))
             {
-                UOG.GeoProcessing.GetBounds(location, ref min_lat, ref min_lng, ref max_lat, ref max_lng);
+                UOG.GeoProcessing.GetBounds(location, out min_lat, out min_lng, out max_lat, out max_lng);
                 // Top takes the minimum latitude and Bottom the maximum, the reverse of the
                 // GeoBoundary input tooltips; any consumer must read them this way.
                 setting.Top = min_lat;

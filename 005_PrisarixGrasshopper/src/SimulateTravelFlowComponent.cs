@@ -24,7 +24,7 @@ namespace Prisarix.Grasshopper
 		protected override void RegisterInputParams(GH_InputParamManager pManager)
 		{
 			pManager.AddParameter(new TripParam(), Key.CSC008, Key.CSC008, Key.CSC008, GH_ParamAccess.list);
-			pManager.AddParameter(new ModeParam(this, [.. Key.ModeOptions][^1], default, true, Key.ModeOptions));
+			pManager.AddParameter(new ModeParam(this, Key.ModeOptions[^1], default, true, Key.ModeOptions));
 			pManager.AddParameter(new StreetNetworkParam());
 			pManager.AddParameter(new PublicTransitNetworkParam());
 			pManager.AddBooleanParameter(Key.CSC010, Key.CSC010, Key.CSC010, GH_ParamAccess.item, false);
@@ -97,7 +97,7 @@ namespace Prisarix.Grasshopper
 			// also chosen.
 			if (!timeOfDays.Contains(Key.TimeOfDayOptions[^1]))
 			{
-				timeOfDayIndices = [.. timeOfDays.Select(Key.TimeOfDayOptions.IndexOf)];
+				timeOfDayIndices = [.. timeOfDays.Select(x => Key.TimeOfDayOptions.IndexOf(x))];
 			}
 			else
 			{
@@ -109,7 +109,7 @@ namespace Prisarix.Grasshopper
 			// 1.
 			if (!modes.Contains(Key.ModeOptions[^1]))
 			{
-				modeIndices = [.. modes.Select(Key.ModeOptions.IndexOf)];
+				modeIndices = [.. modes.Select(x => Key.ModeOptions.IndexOf(x))];
 			}
 			else
 			{
@@ -134,24 +134,24 @@ namespace Prisarix.Grasshopper
 			Router router4WR = new(streetNetwork.RouterDb);
 			Router routerTr = new(transitNetwork.RouterDb);
 
-			Profile carProfile = Process.RoutingExtension.GetProfile(0);
-			Profile bicycleProfile = Process.RoutingExtension.GetProfile(1);
-			Profile pedestrianProfile = Process.RoutingExtension.GetProfile(2);
-			Profile motorcycleProfile = Process.RoutingExtension.GetProfile(3);
+			Profile carProfile = Core.Process.RoutingExtension.GetProfile(0);
+			Profile bicycleProfile = Core.Process.RoutingExtension.GetProfile(1);
+			Profile pedestrianProfile = Core.Process.RoutingExtension.GetProfile(2);
+			Profile motorcycleProfile = Core.Process.RoutingExtension.GetProfile(3);
 
 			Profile[] modeProfiles = [carProfile, bicycleProfile, pedestrianProfile, motorcycleProfile];
 			// Pedestrian and bicycle street snapping uses only the first three profiles, so
 			// motorcycle is left out.
 			Profile[] profiles4West = [carProfile, bicycleProfile, pedestrianProfile];
 
-			Coordinate[] locations = [.. allLocations.Select(x => x.Coordinate)];
+			Itinero.LocalGeo.Coordinate[] locations = [.. allLocations.Select(x => new Itinero.LocalGeo.Coordinate(x.Pt.Y, x.Pt.X))];
 
 			if (ct.IsCancellationRequested)
 			{
 				return null!;
 			}
 
-			List<RouterPoint> tr = Process.RoutingExtension.Resolve_ParallelResolve(router4WR, profiles4West, locations, Key.MaxResolveSearch, out List<int> range, false).ToList();
+			List<RouterPoint> tr = Core.Process.RoutingExtension.Resolve_ParallelResolve(router4WR, profiles4West, locations, Key.MaxResolveSearch, out List<int> range, false).ToList();
 			List<RouterPoint> st4West = [];
 			st4West.AddRange(tr);
 			// The resolver returns only the points it found, plus the indices it missed. Inserting
@@ -177,7 +177,7 @@ namespace Prisarix.Grasshopper
 				{
 					return null!;
 				}
-				var (result, point) = Process.RoutingExtension.Resolve_ParallelResolveOnTransitNetwork(routerTr, router4WR, [.. st4West], transitNetwork.Stops, Key.MaxResolveSearch, out additionalNoneIndex, out minDistances, out near_osmWays);
+				var (result, point) = Core.Process.RoutingExtension.Resolve_ParallelResolveOnTransitNetwork(routerTr, router4WR, [.. st4West], transitNetwork.Stops, Key.MaxResolveSearch, out additionalNoneIndex, out minDistances, out near_osmWays);
 				osmWays = result;
 				targetStop = point;
 
@@ -202,7 +202,7 @@ namespace Prisarix.Grasshopper
 				location.StRouterPoint = routePoint;
 			}
 
-			List<Trip> output = Engine.SimulateTravelFlow.Run(ct, trips, allLocations, streetNetwork, transitNetwork, modeIndices, simulationFlag, timeOfDayIndices);
+			List<Trip> output = Core.Engine.SimulateTravelFlow.Run(ct, trips, allLocations, streetNetwork, transitNetwork, modeIndices, simulationFlag, timeOfDayIndices, false);
 			// Simulated trips are appended after the input trips, so the output holds both.
 			trips.AddRange(output);
 			return trips;
