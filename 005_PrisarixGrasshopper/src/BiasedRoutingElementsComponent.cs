@@ -135,7 +135,7 @@ namespace Prisarix.Grasshopper
         }
 
 
-        protected override System.Drawing.Bitmap Icon => Properties.Resources.prisarix2_icon_BiasElementComponent;
+        protected override System.Drawing.Bitmap Icon => Resources.prisarix2_icon_BiasElementComponent;
 
         public override Guid ComponentGuid => new Guid("D1D75B0F-B37D-4E2C-BB77-BBF5ACE6E8B9");
     }

@@ -142,7 +142,7 @@ namespace Prisarix.Grasshopper
             DA.SetData(0, location);
         }
 
-        protected override System.Drawing.Bitmap Icon => Properties.Resources.prisarix2_icon_CreateBlockComponent;
+        protected override System.Drawing.Bitmap Icon => Resources.prisarix2_icon_CreateBlockComponent;
 
         public override Guid ComponentGuid => new Guid("2F105672-D06E-4A94-93BA-175296A5FBA8");
     }

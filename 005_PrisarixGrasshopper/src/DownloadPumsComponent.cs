@@ -98,7 +98,7 @@ namespace Prisarix.Grasshopper
             
             // Put people data into data tables
             var dt = JsonSerializer.Deserialize<List<List<string>>>(downloaded)
-                .Skip(1).Select(list => new PUMS_Person(list)).ToList();
+                .Skip(1).Select(list => new PUMS_Person(Convert.ToInt32(list[0]), Convert.ToInt32(list[1]), Convert.ToInt32(list[2]), Convert.ToInt32(list[3]), Convert.ToInt32(list[4]), list[5], Convert.ToInt32(list[6]))).ToList();
             // Reclassify the data into cateogies
             foreach (var person in dt)
             {

@@ -149,9 +149,7 @@ public class ImportBuildings3DComponent : GH_BeautifulComponent
                 isTerrain,
                 simple,                          // <-- simplified features
                 grid,
-                samplesX, samplesY,
-                minArea: 200.0,
-                chaikinSmooth: true
+                samplesX, samplesY
             );
 
             var lines = geoms.OfType<PolylineCurve>().ToList();

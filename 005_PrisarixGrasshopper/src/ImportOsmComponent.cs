@@ -118,22 +118,22 @@ namespace Prisarix.Grasshopper
                 {
                     geometryTypes = new List<GeometryType>();
                     // The second-to-last GeoTypes entry requests closed curves. Closed curves are
-                    // stored as MultiPolyline too, so the open/closed split is made later from the
+                    // stored as Polyline too, so the open/closed split is made later from the
                     // converted curve.
                     if (geoTypes.Contains(Key.GeoTypes[Key.GeoTypes.Count - 2]))
                     {
                         includingClosedCurve = true;
                         geometryTypes.Add(
-                            (GeometryType)Enum.Parse(typeof(GeometryType), GeometryType.MultiPolyline.ToString()));
+                            (GeometryType)Enum.Parse(typeof(GeometryType), GeometryType.Polyline.ToString()));
                     }
 
-                    // Open lines add MultiPolyline again. If closed curves are also selected, the
+                    // Open lines add Polyline again. If closed curves are also selected, the
                     // list holds a duplicate entry, and the flags decide which results are kept.
-                    if (geoTypes.Contains(GeometryType.MultiPolyline.ToString()))
+                    if (geoTypes.Contains(GeometryType.Polyline.ToString()))
                     {
                         includingAreaLines = true;
                         geometryTypes.Add(
-                            (GeometryType)Enum.Parse(typeof(GeometryType), GeometryType.MultiPolyline.ToString()));
+                            (GeometryType)Enum.Parse(typeof(GeometryType), GeometryType.Polyline.ToString()));
                     }
 
                     if (geoTypes.Contains(GeometryType.Point.ToString()))

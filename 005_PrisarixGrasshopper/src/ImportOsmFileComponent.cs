@@ -143,7 +143,7 @@ namespace Prisarix.Grasshopper
                     }
                 }
 
-                osmGeometries = source.GetFeautreByType(osmFeatures.ToArray(), geometryTypes: geometryTypes?.ToArray());
+                osmGeometries = source.GetFeautreByType(osmFeatures.ToArray(), allowedGeoTypes: geometryTypes?.ToArray());
 
                 var xCoordinates = new List<float>();
                 var yCoordinates = new List<float>();
@@ -169,7 +169,7 @@ namespace Prisarix.Grasshopper
                 {
                     // Without an input reference, the origin falls back to the data's lower-left
                     // corner, with maxXValue passed as z.
-                    worldOrigin = new WorldOrigin(x:minX,y:minY,z:maxXValue);
+                    worldOrigin = new WorldOrigin(minX, minY, maxXValue);
                 }
 
                 // The same zone, shift and scale are used to project every feature and to map the

@@ -78,7 +78,7 @@ namespace Prisarix.Grasshopper
                 curve.Transform(utmVector);
                 return curve;
             }).ToList();
-            var metaPoints = metaDatas.Select(meta => meta.ToMetadata()).ToList();
+            var metaPoints = metaDatas.Select(meta => new Metadata(meta)).ToList();
 
             for (int i = 0; i < formNotes.Count; i++)
             {

@@ -65,10 +65,10 @@ namespace Prisarix.Grasshopper
 			var newTransitNetwork = new TransitNetwork(transitNetwork);
 
 			// for fast startup in GH environment
-			if (centroids.Any(x => x.Count == 0))
+			if (centroids.Any(x => x.InitialLocationsWithin500m.Count == 0))
 			{
 				var transitStops = newTransitNetwork.Stops;
-				// Runs only when at least one block has a Count of zero; if every block already
+				// Runs only when at least one block has no initial neighbours yet; if every block already
 				// has entries the relation step is skipped.
 				ProcessBlockRelation.ProcessInitialRelation(centroids, newStreetNetwork.RouterDb, newTransitNetwork.RouterDb, transitStops);
 			}

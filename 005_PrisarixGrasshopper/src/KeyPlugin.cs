@@ -140,6 +140,7 @@ namespace Prisarix.Grasshopper
             // Option names by index
             public static List<string> ActivityTypes => new List<string> { "other", "home", "work", "school", "shop/errand", "social/recreation", "meal", "public transit" };
             public static List<string> ModeTypes => Keywords.prisarixModeArray.ToList();
+            public static List<string> ActivityTypes1Based => Prisarix.Core.Data.Key.ActivityTypes.Skip(1).ToList();
             public static string from_dut(int index) => Prisarix.Core.Data.Key.ActivityTypes[index];
             public static string to_dut(int index) => Prisarix.Core.Data.Key.ActivityTypes[index];
             public static string time_dut(int index) => Prisarix.Core.Data.Key.TimeOfDayOptions[index];

@@ -127,7 +127,7 @@ namespace Prisarix.Grasshopper
 
                         // Deferred so the tab switch runs after the message box has returned and
                         // the busy scope has closed.
-                        Eto.Forms.Application.Instance.AsyncInvoke(() => {  dialog.GoToLoginTab(req.Email, prefillTabToo: true); });
+                        Eto.Forms.Application.Instance.AsyncInvoke(() => {  dialog.GoToLoginTab(req.Email, true); });
                     }
                     catch (Exception ex)
                     {
@@ -185,7 +185,7 @@ dialog.ResetPasswordRequested += async (email, otp, newPass) =>
             Eto.Forms.Application.Instance.AsyncInvoke(() =>
             {
                 // prefillTabToo is false here, unlike after registration.
-                dialog.GoToLoginTab(email, prefillTabToo: false);
+                dialog.GoToLoginTab(email, false);
             });
         }
         catch (Exception ex)

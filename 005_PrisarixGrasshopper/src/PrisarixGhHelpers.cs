@@ -34,7 +34,7 @@ using PrisarixLocation = Prisarix.Core.Data.Location;
 using GH_Types = Grasshopper.Kernel.Types;
 
 namespace Prisarix.Grasshopper;
-public static class PrisarixGhHelpers
+public static partial class PrisarixGhHelpers
 {
     /// <summary>
     /// Yields values in ascending order. A value is dropped when it lies within tol of the last
@@ -1165,7 +1165,7 @@ public static class PrisarixGhHelpers
         return e;
     }
 
-    public static double Percentile(double[] sequence, double excelPercentile)
+    public static double Percentile(this double[] sequence, double excelPercentile)
     {
         Array.Sort(sequence);
         int N = sequence.Length;

@@ -437,7 +437,7 @@ namespace Prisarix.Grasshopper
             }
         }
 
-        protected override System.Drawing.Bitmap Icon => Properties.Resources.prisarix2_icon_ProjectSettingComponent;
+        protected override System.Drawing.Bitmap Icon => Resources.prisarix2_icon_ProjectSettingComponent;
 
         public override Guid ComponentGuid => new Guid("97424642-ee79-4800-a3ff-45ecbb965dc7");
 

@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using OsmSharp;
 using OsmSharp.Complete;
-using OsmSharp.Geo;
 using OsmSharp.Streams;
 using OsmSharp.Streams.Filters;
 using OsmSharp.Tags;

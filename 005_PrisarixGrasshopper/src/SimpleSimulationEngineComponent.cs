@@ -104,7 +104,7 @@ namespace Prisarix.Grasshopper
 
             // Both of these dereference projectSetting, so input 0 must be present.
             string modelFolder = projectSetting.Folder;
-            string backBoneName = PrisarixGhHelpers.GetBoundString(projectSetting.Top, projectSetting.Bottom, projectSetting.Right, projectSetting.Left);            
+            string backBoneName = GeoProcessing.GetBoundString(projectSetting.Top, projectSetting.Bottom, projectSetting.Right, projectSetting.Left);            
 
             // Reads the config left over from the previous solve, before input 4 is read below, so
             // a saveAsFileName from the last run names the files.
@@ -139,7 +139,7 @@ namespace Prisarix.Grasshopper
             stOffline = null;
 
             if (!DA.GetData(1, ref stOffline))
-                stOffline = ImportStNetworkFromOsm.Run(projectSetting.OsmFilePath, utmZone, terrainData);
+                stOffline = ImportStNetworkFromOsm.Run(projectSetting.OsmFilePath, utmZone, terrainData, null);
 
             if(stOffline == null)
             {

@@ -60,7 +60,7 @@ namespace Prisarix.Grasshopper
             // The model output is flattened across travelers and then per-traveler values, so the
             // result has one value per class for each traveler in turn. The 8-slot array above is
             // replaced here, and its size does not limit the result.
-            result = OnnxExtensions.PredictFromOnnxModel(onnxModelLocation, inputFeatures, Key.OnnxInputFeatures_TravelerClassification).SelectMany(x => x.SelectMany(z => z.Values)).ToArray();
+            result = OnnxExtensions.PredictFromOnnxModel(onnxModelLocation, inputFeatures, Key.OnnxInputFeatures_TravelerClassification).SelectMany(x => x.OutputProbability.SelectMany(z => z.Values)).ToArray();
             DA.SetDataList(0, result);
         }
 

@@ -304,7 +304,7 @@ namespace Prisarix.Grasshopper
 
             // Meshes are made for every zone, with planar tolerance 0.01, so the mesh output keeps
             // one item per block.
-            var meshList = zone.Select(t => new GH_Mesh(Mesh.CreateFromBrep(Brep.CreatePlanarBreps(t, .01), MeshingParameters.QualityRenderMesh))).ToList();
+            var meshList = zone.Select(t => new GH_Mesh(PrisarixGhHelpers.ToRhinoBlockMesh(t))).ToList();
 
             for (int i = 0; i < zone.Count; i++)
             {

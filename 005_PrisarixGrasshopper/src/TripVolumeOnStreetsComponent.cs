@@ -158,7 +158,7 @@ namespace Prisarix.Grasshopper
             fromActivityIndices = nonZeroFromActivityIndices;
             toActivityIndices = nonZeroToActivityIndices;
 
-            var (rhinoStreets, metas) = n.RouterDb.ExtractWaysToRhinoCurves(epsgAuthorityCodeName, utmTransfrom, extractedMeta: n.ExtractedMeta);
+            var (rhinoStreets, metas) = n.RouterDb.ExtractWaysToRhinoCurves(epsgAuthorityCodeName, utmTransfrom, extraMetadatas: n.ExtractedMeta);
 
             double[] wayVolumes = new double[rhinoStreets.Count()];
             for (int c = 0; c < trips.Count; c++)

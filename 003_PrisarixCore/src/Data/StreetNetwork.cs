@@ -11,6 +11,10 @@ namespace Prisarix.Core.Data
     public class StreetNetwork
     {
         public Guid Guid;
+        /// <summary>
+        /// Set by Initiate Blocks once the blocks' initial relations are built on this network.
+        /// </summary>
+        public bool Initiated { get; set; }
         public RouterDb RouterDb { get; set; }
         public Dictionary<long, Dictionary<string, string>> ExtractedMeta { get; set; }
 

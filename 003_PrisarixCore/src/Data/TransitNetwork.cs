@@ -17,6 +17,10 @@ namespace Prisarix.Core.Data
     {
         // just to check if there's data
         [ProtoIgnore] public bool IsEmpty => RouterDb == null;
+        /// <summary>
+        /// Set by Initiate Blocks once the blocks' initial relations are built on this network.
+        /// </summary>
+        [ProtoIgnore] public bool Initiated { get; set; }
 
         [ProtoIgnore] public RouterDb RouterDb = null; // path for all vehicles
 
