@@ -2,6 +2,10 @@ using Rhino.Geometry;
 using Prisarix.Core.Data;
 using Prisarix.Core.Process;
 using Point3f = Prisarix.Core.Data.Point3f;
+using Polyline = Rhino.Geometry.Polyline;
+using Geometry = NetTopologySuite.Geometries.Geometry;
+using Coordinate = NetTopologySuite.Geometries.Coordinate;
+using LineString = NetTopologySuite.Geometries.LineString;
 
 namespace Prisarix.Grasshopper;
 
@@ -41,5 +45,50 @@ public static partial class PrisarixGhHelpers
         foreach (var brep in Brep.CreatePlanarBreps(outline, 0.01))
             mesh.Append(Mesh.CreateFromBrep(brep, MeshingParameters.QualityRenderMesh));
         return mesh;
+    }
+
+    /// <summary>
+    /// The point as a GeoJSON geometry, X and Y as they are (longitude and latitude for a block).
+    /// </summary>
+    public static Geometry ToGeometry(this Point3f pt) => pt.ToPoint();
+
+    /// <summary>
+    /// The curve's vertices as a GeoJSON line string, coordinates as they are.
+    /// </summary>
+    public static Geometry ToGeometry(this PolylineCurve curve)
+    {
+        var pts = curve.ToPolyline();
+        return new LineString(pts.Select(p => new Coordinate(p.X, p.Y)).ToArray());
+    }
+
+    /// <summary>
+    /// A GeoJSON geometry's vertices as a polyline.
+    /// </summary>
+    public static Polyline ToPolyline(this Geometry geometry) => new Polyline(geometry.Coordinates.Select(c => new Point3d(c.X, c.Y, 0)));
+
+    /// <summary>
+    /// A longitude/latitude polyline back in the UTM zone's metres.
+    /// </summary>
+    public static PolylineCurve ReverseOrientation(this Polyline lonLat, string utm) =>
+        new PolylineCurve(lonLat.Select(p => { var (x, y) = GeoProjector.LatLongToUTM(p.Y, p.X, utm); return new Point3d(x, y, 0); }));
+
+    /// <summary>
+    /// A block's features as metadata, under the keys Import Blocks writes.
+    /// </summary>
+    public static Metadata ToMeta(this UrbanFeatures uf)
+    {
+        var metadata = new Metadata();
+        metadata[Key.BLOCK_RESIDENTIAL_POPULATION] = uf.TotalPopulation;
+        metadata[Key.BLOCK_TOURIST_POPULATION] = uf.TouristPopulation;
+        metadata[Key.BLOCK_AREALANDSQM] = uf.AreaLandSqm;
+        metadata[Key.BLOCK_AREAPARKSQM] = uf.AreaLeisureParkSqm;
+        metadata[Key.BLOCK_TOTAL_JOBS] = uf.TotalJobCount;
+        metadata[Key.BLOCK_POI_SHOP] = uf.PoiCount_Shop;
+        metadata[Key.BLOCK_POI_LEISURE] = uf.PoiCount_Leisure;
+        metadata[Key.BLOCK_POI_FOOD] = uf.PoiCount_Food;
+        metadata[Key.BLOCK_POI_SCHOOL] = uf.PoiCount_School;
+        metadata[Key.BLOCK_POI_HOTEL] = uf.PoiCount_Hotel;
+        metadata[Key.BLOCK_POI_PARKING] = uf.PoiCount_Parking;
+        return metadata;
     }
 }
