@@ -144,6 +144,16 @@ namespace Prisarix.Grasshopper
             Component?.OnValuesChanged();
         }
 
+        /// <summary>
+        /// The picks saved in a file are the persistent values read back.
+        /// </summary>
+        public override bool Read(GH_IO.Serialization.GH_IReader reader)
+        {
+            bool read = base.Read(reader);
+            SelectedItems = PersistentData.AllData(true).Select(x => ((GH_String)x).Value).ToList();
+            return read;
+        }
+
         public override void CreateAttributes()
         {
             m_attributes = new GH_FloatingDropdownParamAttributes(this);

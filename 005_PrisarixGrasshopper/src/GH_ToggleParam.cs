@@ -39,6 +39,16 @@ namespace Prisarix.Grasshopper
                 Component?.OnValuesChanged();
         }
 
+        /// <summary>
+        /// The toggle saved in a file is the persistent value read back.
+        /// </summary>
+        public override bool Read(GH_IO.Serialization.GH_IReader reader)
+        {
+            bool read = base.Read(reader);
+            Toggle = PersistentData.AllData(true).Select(x => ((GH_Boolean)x).Value).FirstOrDefault();
+            return read;
+        }
+
         public override Guid ComponentGuid => new Guid("6f0a6a59-3a0e-4f38-8d67-2f4d1c9e5b71");
 
         public override GH_Exposure Exposure => GH_Exposure.hidden;

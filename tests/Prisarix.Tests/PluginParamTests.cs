@@ -60,5 +60,23 @@ namespace Prisarix.Tests
 
             Assert.Equal(Key.META_DEFAULT_VALUE_NO, meta[Key.META_KEY_FOOT]);
         }
+
+        // A saved definition keeps the dropdown's picks: written and read back, the picks are the
+        // same and a further pick builds on them.
+        [Fact]
+        public void DropdownPicksSurviveSavingAndLoading()
+        {
+            var all = Key.TimeOfDayOptions.Last();
+            var saved = new TimeOfDayParam(null, all, true);
+            saved.ToggleItem(Key.TimeOfDayOptions[1]);
+            var archive = new GH_IO.Serialization.GH_Archive();
+            archive.AppendObject(saved, "param");
+
+            var loaded = new TimeOfDayParam(null, all, true);
+            archive.ExtractObject(loaded, "param");
+            loaded.ToggleItem(Key.TimeOfDayOptions[2]);
+
+            Assert.Equal(new[] { Key.TimeOfDayOptions[1], Key.TimeOfDayOptions[2] }, loaded.SelectedItems);
+        }
     }
 }
