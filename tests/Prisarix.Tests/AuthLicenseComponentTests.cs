@@ -7,7 +7,7 @@ using Xunit;
 namespace Prisarix.Tests
 {
     [Collection("token file")]
-    public class AuthComponentTests
+    public class AuthLicenseComponentTests
     {
         const string NoToken = "No token found. Click the button to Login/Register.";
 
@@ -21,18 +21,6 @@ namespace Prisarix.Tests
 
             Assert.Equal(NoToken, license.Params.Output[0].VolatileData.AllData(true).Single().ToString());
             Assert.Contains(NoToken, license.RuntimeMessages(GH_RuntimeMessageLevel.Remark));
-        }
-
-        [Fact]
-        public void ProjectSettingWithoutATokenStopsWithAnError()
-        {
-            File.Delete(AuthSetup.TokenFile());
-            var setting = new ProjectSettingComponent();
-            setting.CollectData();
-            setting.ComputeData();
-
-            Assert.Contains(NoToken, setting.RuntimeMessages(GH_RuntimeMessageLevel.Error));
-            Assert.Equal(0, setting.Params.Output[0].VolatileDataCount);
         }
     }
 }

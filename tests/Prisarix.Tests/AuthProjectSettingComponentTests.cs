@@ -1,0 +1,25 @@
+using System.IO;
+using Grasshopper.Kernel;
+using Prisarix.Grasshopper;
+using Xunit;
+
+namespace Prisarix.Tests
+{
+    [Collection("token file")]
+    public class AuthProjectSettingComponentTests
+    {
+        const string NoToken = "No token found. Click the button to Login/Register.";
+
+        [Fact]
+        public void ProjectSettingWithoutATokenStopsWithAnError()
+        {
+            File.Delete(AuthSetup.TokenFile());
+            var setting = new ProjectSettingComponent();
+            setting.CollectData();
+            setting.ComputeData();
+
+            Assert.Contains(NoToken, setting.RuntimeMessages(GH_RuntimeMessageLevel.Error));
+            Assert.Equal(0, setting.Params.Output[0].VolatileDataCount);
+        }
+    }
+}
