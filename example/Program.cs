@@ -82,32 +82,13 @@ namespace Prisarix.Example
             var dir = Path.GetDirectoryName(Path.GetFullPath(file));
             var placed = new List<KeyValuePair<string, GH_Component>>();
             var values = new Dictionary<IGH_Param, List<object>>();
-            int n = 0;
-            foreach (var raw in File.ReadAllLines(file))
+            var lines = File.ReadAllLines(file);
+            for (int n = 0; n < lines.Length; n++)
             {
-                n++;
-                var line = raw.Trim();
+                var line = lines[n].Trim();
                 if (line.Length == 0 || line.StartsWith("#")) continue;
-                DefinitionException Fail(string why) => new DefinitionException($"{file}:{n}: {why}: {line}");
-                var word = line.Split(' ')[0];
-                var rest = line.Substring(word.Length).Trim();
-                if (word == "place" && rest.Split(new[] { '=' }, 2) is var pl && pl.Length == 2)
-                {
-                    var name = pl[1].Trim();
-                    var proxy = proxies.OfType<GH_Component>().FirstOrDefault(c => c.Name == name || c.NickName == name)
-                        ?? proxies.OfType<GH_Component>().FirstOrDefault(c => string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase) || string.Equals(c.NickName, name, StringComparison.OrdinalIgnoreCase));
-                    if (proxy == null) throw Fail("no component named " + name + " (see --list)");
-                    placed.Add(new KeyValuePair<string, GH_Component>(pl[0].Trim(), (GH_Component)Activator.CreateInstance(proxy.GetType())));
-                }
-                else if (word == "set" && rest.Split(new[] { '=' }, 2) is var st && st.Length == 2)
-                {
-                    var p = Find(placed, st[0], true) ?? throw Fail("no such input");
-                    if (!values.TryGetValue(p, out var list)) values[p] = list = new List<object>();
-                    list.Add(Parse(st[1].Trim(), dir));
-                }
-                else if (word == "wire" && rest.Split(new[] { "->" }, 2, StringSplitOptions.None) is var wr && wr.Length == 2)
-                    (Find(placed, wr[1], true) ?? throw Fail("no such input")).AddSource(Find(placed, wr[0], false) ?? throw Fail("no such output"));
-                else throw Fail("expected place, set or wire");
+                try { Step(line, proxies, placed, values, dir); }
+                catch (DefinitionException e) { throw new DefinitionException($"{file}:{n + 1}: {e.Message}: {line}"); }
             }
             foreach (var kv in values)
             {
@@ -134,14 +115,44 @@ namespace Prisarix.Example
             return 0;
         }
 
+        /// <summary>One line: place A = Component, set A.Input = value, or wire A.Output -> B.Input.</summary>
+        static void Step(string line, List<IGH_DocumentObject> proxies, List<KeyValuePair<string, GH_Component>> placed, Dictionary<IGH_Param, List<object>> values, string dir)
+        {
+            var word = line.Split(' ')[0];
+            var rest = line.Substring(word.Length).Trim();
+            if (word == "place" && rest.Split(new[] { '=' }, 2) is var pl && pl.Length == 2)
+            {
+                var name = pl[1].Trim();
+                var proxy = proxies.OfType<GH_Component>().FirstOrDefault(c => c.Name == name || c.NickName == name)
+                    ?? proxies.OfType<GH_Component>().FirstOrDefault(c => string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase) || string.Equals(c.NickName, name, StringComparison.OrdinalIgnoreCase))
+                    ?? throw new DefinitionException("no component named " + name + " (see --list)");
+                placed.Add(new KeyValuePair<string, GH_Component>(pl[0].Trim(), (GH_Component)Activator.CreateInstance(proxy.GetType())));
+            }
+            else if (word == "set" && rest.Split(new[] { '=' }, 2) is var st && st.Length == 2)
+            {
+                var p = Find(placed, st[0], true);
+                if (!values.TryGetValue(p, out var list)) values[p] = list = new List<object>();
+                list.Add(Parse(st[1].Trim(), dir));
+            }
+            else if (word == "wire" && rest.Split(new[] { "->" }, 2, StringSplitOptions.None) is var wr && wr.Length == 2)
+            {
+                IGH_Param to = Find(placed, wr[1], true), from = Find(placed, wr[0], false);
+                if (placed.FindIndex(kv => kv.Value.Params.Output.Contains(from)) > placed.FindIndex(kv => kv.Value.Params.Input.Contains(to)))
+                    throw new DefinitionException("components solve in the order they are placed: place the wire's source first");
+                to.AddSource(from);
+            }
+            else throw new DefinitionException("expected place, set or wire");
+        }
+
         /// <summary>A.Param: the input or output of placed component A, by name or nickname.</summary>
         static IGH_Param Find(List<KeyValuePair<string, GH_Component>> placed, string text, bool input)
         {
             var parts = text.Trim().Split(new[] { '.' }, 2);
-            var c = placed.LastOrDefault(kv => kv.Key == parts[0]).Value;
-            if (c == null || parts.Length < 2) return null;
+            var c = placed.LastOrDefault(kv => kv.Key == parts[0]).Value ?? throw new DefinitionException("nothing placed as " + parts[0]);
             var ps = input ? c.Params.Input : c.Params.Output;
-            return ps.FirstOrDefault(p => p.Name == parts[1]) ?? ps.FirstOrDefault(p => p.NickName == parts[1]);
+            var name = parts.Length < 2 ? "" : parts[1].Trim();
+            return ps.FirstOrDefault(p => p.Name == name) ?? ps.FirstOrDefault(p => p.NickName == name)
+                ?? throw new DefinitionException($"{c.Name} has no {(input ? "input" : "output")} '{name}' (it has {string.Join(", ", ps.Select(p => p.Name))})");
         }
 
         static object Parse(string v, string dir)
