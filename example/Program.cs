@@ -98,7 +98,7 @@ namespace Prisarix.Example
                 else kv.Key.AddVolatileDataList(new GH_Path(0), kv.Value);
             }
 
-            var doc = new GH_Document();
+            var doc = new GH_Document { FilePath = Path.GetFullPath(file) }; // the definition stands for the saved .gh file
             foreach (var kv in placed) doc.AddObject(kv.Value, false);
             doc.NewSolution(false);
 
