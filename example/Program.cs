@@ -7,9 +7,9 @@
 //   mono Prisarix.Example.exe [Prisarix.Grasshopper.dll] definition.txt
 //
 // Definition lines (# starts a comment; components solve in the order they are placed):
-//   place A = LoadOdMatrix               a component by name or nickname, called A from here on
-//   set A.Path = file:od.csv             a value on an input; a repeated line makes a list
-//   wire A.OdMatrix -> B.OD              an output to an input
+//   place M = Create Metadata            a component by name or nickname, called M from here on
+//   set M.Keys = height                  a value on an input; a repeated line makes a list
+//   wire M.Metadata -> D.Metadata        an output to an input
 // Values: true/false, 12 (integer), 1.5 (number), {1,2,3} (point), "text", file:path (relative
 // to the definition file); anything else is text.
 using System.Collections;
