@@ -24,7 +24,6 @@ using System.Linq;
 using System.Windows.Forms;
 using Prisarix.Core.Data;
 using Prisarix.Grasshopper;
-using WeightedRandomizer;
 
 namespace Prisarix.Grasshopper
 {
