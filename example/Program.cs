@@ -57,7 +57,7 @@ namespace Prisarix.Example
             foreach (var t in types.Where(t => typeof(IGH_DocumentObject).IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters && t.GetConstructor(Type.EmptyTypes) != null))
             {
                 try { proxies.Add((IGH_DocumentObject)Activator.CreateInstance(t)); }
-                catch (Exception e) { Console.WriteLine($"  cannot create {t.FullName}: {(e.InnerException ?? e).Message}"); }
+                catch (Exception e) { Console.Error.WriteLine($"  cannot create {t.FullName}: {(e.InnerException ?? e).Message}"); }
             }
             return proxies;
         }
@@ -177,7 +177,7 @@ namespace Prisarix.Example
                 for (int i = 0; i < branch.Count; i++)
                 {
                     if (i == 20) { Console.WriteLine($"    {path}  ... {branch.Count - 20} more"); break; }
-                    Console.WriteLine($"    {path}[{i}] {(branch[i] as object)?.ToString() ?? "<null>"}");
+                    Console.WriteLine($"    {path}[{i}] {((branch[i] as object)?.ToString() ?? "<null>").Replace("\n", "\n      ")}");
                 }
             }
         }
