@@ -69,11 +69,11 @@ namespace Prisarix.Tests
             var all = Key.TimeOfDayOptions.Last();
             var saved = new TimeOfDayParam(null, all, true);
             saved.ToggleItem(Key.TimeOfDayOptions[1]);
-            var archive = new GH_IO.Serialization.GH_Archive();
-            archive.AppendObject(saved, "param");
+            var chunk = new GH_IO.Serialization.GH_LooseChunk("param");
+            saved.Write(chunk);
 
             var loaded = new TimeOfDayParam(null, all, true);
-            archive.ExtractObject(loaded, "param");
+            loaded.Read(chunk);
             loaded.ToggleItem(Key.TimeOfDayOptions[2]);
 
             Assert.Equal(new[] { Key.TimeOfDayOptions[1], Key.TimeOfDayOptions[2] }, loaded.SelectedItems);
