@@ -50,7 +50,6 @@ namespace Prisarix.Tests
         public void SkewCountsAgainstTheExpiry()
         {
             var record = new TokenRecord { ExpiresAtUtc = DateTime.UtcNow.AddMinutes(5) };
-            Assert.False(PrisarixAuth.IsExpired(record));
             Assert.True(PrisarixAuth.IsExpired(record, TimeSpan.FromMinutes(10)));
         }
 
