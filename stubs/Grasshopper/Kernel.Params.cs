@@ -193,6 +193,12 @@ namespace Grasshopper.Kernel
             m_persistent.Clear();
             foreach (var v in values) { var t = Convert(v); if (t != null) m_persistent.Append(t, new GH_Path(0)); }
         }
+        /// <summary>Every item of the list becomes a value; a single text is one value, not its characters.</summary>
+        public void SetPersistentData(IEnumerable list)
+        {
+            if (list is string s) { SetPersistentData((object)s); return; }
+            SetPersistentData(list.Cast<object>().ToArray());
+        }
         public void SetPersistentData(GH_Structure<T> tree) { m_persistent = tree.Duplicate(); }
         internal override void CollectPersistent()
         {
