@@ -270,7 +270,7 @@ namespace Prisarix.Grasshopper
                     {
                         // The bounds tuple order here is (left, right, bottom, top), which differs
                         // from the top, bottom, right, left order used elsewhere.
-                        string tiffPath = TiffExtensions.DownloadTiffFile.DownloadUsgs3DepTiffForBounds((left, right, bottom, top), 2.0, folder);
+                        string tiffPath = TiffExtensions.DownloadTiffFile.DownloadUsgs3DepTiffForBounds((left, right, bottom, top), 2.0, folder, Key.ELEVATION_GRID_CELL_SIZE);
                         elevationGrid = ElevationExtensions.BuildElevationGridFromTiff((left, right, bottom, top), Key.ELEVATION_GRID_CELL_SIZE, wo.Utm, tiffPath);
 
                         using (var file = File.Create(elevationFileName))
@@ -322,7 +322,7 @@ namespace Prisarix.Grasshopper
                     BlockFilePath = blockFileName,
                     ElevationFilePath = elevationFileName,
                     OvertureFilePath = overtureFileName,
-                    CoordinateReference = wo.Utm,
+                    CoordinateReference = wo,
                 };
 
                 string jsonString = ps.ToJson();
@@ -437,7 +437,7 @@ namespace Prisarix.Grasshopper
             }
         }
 
-        protected override System.Drawing.Bitmap Icon => Properties.Resources.prisarix2_icon_ProjectSettingComponent;
+        protected override System.Drawing.Bitmap Icon => Resources.prisarix2_icon_ProjectSettingComponent;
 
         public override Guid ComponentGuid => new Guid("97424642-ee79-4800-a3ff-45ecbb965dc7");
 
