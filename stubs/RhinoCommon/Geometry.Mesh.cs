@@ -116,15 +116,17 @@ namespace Rhino.Geometry
             if (!solidify) return moved;
             int count = Vertices.Count;
             var result = new Mesh();
-            var bottom = DuplicateMesh(); bottom.Flip(true, true, true);
-            result.Append(bottom); result.Append(moved);
+            // the original keeps its faces, the moved copy faces the other way, so a base facing
+            // away from the offset direction gives a solid with outward faces
+            var top = moved.DuplicateMesh(); top.Flip(true, true, true);
+            result.Append(this); result.Append(top);
             var edges = TopologyEdges; var tv = TopologyVertices;
             for (int e = 0; e < edges.Count; e++)
             {
                 if (edges.GetConnectedFaces(e).Length != 1) continue;
                 var ends = edges.GetTopologyVertices(e);
                 int a = tv.MeshVertexIndices(ends.I)[0], b = tv.MeshVertexIndices(ends.J)[0];
-                result.Faces.AddFace(a, b, b + count, a + count);
+                result.Faces.AddFace(b, a, a + count, b + count);
             }
             result.Normals.ComputeNormals();
             return result;
