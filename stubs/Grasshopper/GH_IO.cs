@@ -210,14 +210,6 @@ namespace GH_IO.Serialization
         }
     }
 
-    /// <summary>Holds a root chunk; objects are written into it and read back.</summary>
-    public class GH_Archive
-    {
-        readonly GH_Chunk m_root = new GH_Chunk("Archive");
-        public bool AppendObject(GH_ISerializable obj, string name) => obj.Write(m_root.CreateChunk(name));
-        public bool ExtractObject(GH_ISerializable obj, string name) { var c = m_root.FindChunk(name); return c != null && obj.Read(c); }
-    }
-
     public class GH_LooseChunk : GH_Chunk
     {
         public GH_LooseChunk(string name) : base(name) { }
