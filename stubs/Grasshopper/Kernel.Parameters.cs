@@ -1,5 +1,5 @@
 // Stands in for Grasshopper (the host's visual scripting system): the built-in parameters made
-// by the Add*Parameter calls, and parameter hints.
+// by the Add*Parameter calls.
 using System;
 using System.Collections.Generic;
 using Grasshopper.Kernel.Types;
