@@ -73,12 +73,8 @@ namespace Grasshopper.Kernel
                 {
                     m_again = false;
                     SolutionStart?.Invoke(this, new GH_SolutionEventArgs(this));
-                    foreach (var o in ActiveObjects().ToList())
-                    {
-                        if (o.Phase == GH_SolutionPhase.Computed || o.Phase == GH_SolutionPhase.Failed) continue;
-                        o.CollectData();
-                        o.ComputeData();
-                    }
+                    var visiting = new HashSet<IGH_ActiveObject>();
+                    foreach (var o in ActiveObjects().ToList()) Solve(o, visiting);
                     SolutionEnd?.Invoke(this, new GH_SolutionEventArgs(this));
                 } while (m_again && ++rounds < 10);
             }
@@ -88,6 +84,21 @@ namespace Grasshopper.Kernel
         public void ScheduleSolution(int delay, GH_ScheduleDelegate callback) { callback?.Invoke(this); NewSolution(false); }
         public void ExpireSolution() { foreach (var o in ActiveObjects()) o.ClearData(); }
         public void ExpirePreview(bool redraw) { }
+
+        /// <summary>Solves the objects obj takes data from first (upstream before downstream).</summary>
+        void Solve(IGH_ActiveObject o, HashSet<IGH_ActiveObject> visiting)
+        {
+            if (o.Phase == GH_SolutionPhase.Computed || o.Phase == GH_SolutionPhase.Failed || !visiting.Add(o)) return;
+            var inputs = o is GH_Component c ? c.Params.Input : o is IGH_Param p ? new List<IGH_Param> { p } : new List<IGH_Param>();
+            foreach (var i in inputs)
+                foreach (var s in i.Sources)
+                {
+                    var up = m_objects.OfType<GH_Component>().FirstOrDefault(k => k.Params.Output.Contains(s));
+                    if (up != null) Solve(up, visiting);
+                }
+            o.CollectData();
+            o.ComputeData();
+        }
 
         /// <summary>Clears every object that takes data, directly or indirectly, from obj.</summary>
         internal void ExpireDownstream(IGH_ActiveObject obj)
