@@ -6,7 +6,7 @@
 //   mono Prisarix.Example.exe [Prisarix.Grasshopper.dll] --list
 //   mono Prisarix.Example.exe [Prisarix.Grasshopper.dll] definition.txt
 //
-// Definition lines (# starts a comment; components solve in the order they are placed):
+// Definition lines (# starts a comment):
 //   place M = Create Metadata            a component by name or nickname, called M from here on
 //   set M.Keys = height                  a value on an input; a repeated line makes a list
 //   wire M.Metadata -> D.Metadata        an output to an input
@@ -135,12 +135,7 @@ namespace Prisarix.Example
                 list.Add(Parse(st[1].Trim(), dir));
             }
             else if (word == "wire" && rest.Split(new[] { "->" }, 2, StringSplitOptions.None) is var wr && wr.Length == 2)
-            {
-                IGH_Param to = Find(placed, wr[1], true), from = Find(placed, wr[0], false);
-                if (placed.FindIndex(kv => kv.Value.Params.Output.Contains(from)) > placed.FindIndex(kv => kv.Value.Params.Input.Contains(to)))
-                    throw new DefinitionException("components solve in the order they are placed: place the wire's source first");
-                to.AddSource(from);
-            }
+                Find(placed, wr[1], true).AddSource(Find(placed, wr[0], false));
             else throw new DefinitionException("expected place, set or wire");
         }
 
