@@ -23,7 +23,7 @@ namespace Prisarix.Tests
     /// </summary>
     public class ItineroRoutingTests
     {
-        private const string Osm = @"<?xml version='1.0' encoding='UTF-8'?>
+        internal const string Osm = @"<?xml version='1.0' encoding='UTF-8'?>
 <osm version='0.6'>
   <node id='1' lat='52.000' lon='5.000' version='1'/>
   <node id='2' lat='52.001' lon='5.000' version='1'/>
