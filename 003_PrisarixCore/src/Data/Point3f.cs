@@ -9,7 +9,7 @@ using System;
 
 namespace Prisarix.Core.Data
 {
-    [ProtoContract(SkipConstructor = true)]
+    [ProtoContract]
     public struct Point3f
     {
         [ProtoMember(1)]
