@@ -10,6 +10,7 @@
 //   place M = Create Metadata            a component by name or nickname, called M from here on
 //   set M.Keys = height                  a value on an input; a repeated line makes a list
 //   wire M.Metadata -> D.Metadata        an output to an input
+//   menu S = Select All                  a context-menu item clicked after the first solve
 // Values: true/false, 12 (integer), 1.5 (number), {1,2,3} (point), "text", file:path (relative
 // to the definition file); anything else is text.
 using System.Collections;
@@ -100,11 +101,12 @@ namespace Prisarix.Example
             var dir = Path.GetDirectoryName(Path.GetFullPath(file));
             var placed = new List<KeyValuePair<string, GH_Component>>();
             var values = new Dictionary<IGH_Param, List<object>>();
+            var clicks = new List<KeyValuePair<GH_Component, string>>();
             for (int n = 0; n < lines.Length; n++)
             {
                 var line = lines[n].Trim();
                 if (line.Length == 0 || line.StartsWith("#")) continue;
-                try { Step(line, proxies, placed, values, dir); }
+                try { Step(line, proxies, placed, values, clicks, dir); }
                 catch (DefinitionException e) { throw new DefinitionException($"{file}:{n + 1}: {e.Message}: {line}"); }
             }
             foreach (var kv in values)
@@ -118,11 +120,26 @@ namespace Prisarix.Example
             var doc = new GH_Document { FilePath = Path.GetFullPath(file) }; // the definition stands for the saved .gh file
             foreach (var kv in placed) doc.AddObject(kv.Value, false);
             doc.NewSolution(false);
+            foreach (var click in clicks) Click(click.Key, click.Value);
             return placed;
         }
 
-        /// <summary>One line: place A = Component, set A.Input = value, or wire A.Output -> B.Input.</summary>
-        static void Step(string line, List<IGH_DocumentObject> proxies, List<KeyValuePair<string, GH_Component>> placed, Dictionary<IGH_Param, List<object>> values, string dir)
+        /// <summary>Opens the component's context menu, as a right click on the canvas does, and
+        /// clicks the item with that text (in a submenu too); the component re-solves as it asks.</summary>
+        static void Click(GH_Component c, string text)
+        {
+            var menu = new System.Windows.Forms.ContextMenuStrip();
+            c.AppendMenuItems(menu);
+            IEnumerable<System.Windows.Forms.ToolStripMenuItem> All(System.Windows.Forms.ToolStripItemCollection items) =>
+                items.OfType<System.Windows.Forms.ToolStripMenuItem>().SelectMany(i => new[] { i }.Concat(All(i.DropDownItems)));
+            var item = All(menu.Items).LastOrDefault(i => i.Text == text) // the last: the first item is the object's name
+                ?? throw new DefinitionException($"{c.Name} has no menu item '{text}' (it has {string.Join(", ", All(menu.Items).Select(i => i.Text))})");
+            item.PerformClick();
+        }
+
+        /// <summary>One line: place A = Component, set A.Input = value, wire A.Output -> B.Input, or
+        /// menu A = Item text (clicked after the first solve, in order).</summary>
+        static void Step(string line, List<IGH_DocumentObject> proxies, List<KeyValuePair<string, GH_Component>> placed, Dictionary<IGH_Param, List<object>> values, List<KeyValuePair<GH_Component, string>> clicks, string dir)
         {
             var word = line.Split(' ')[0];
             var rest = line.Substring(word.Length).Trim();
@@ -142,7 +159,9 @@ namespace Prisarix.Example
             }
             else if (word == "wire" && rest.Split(new[] { "->" }, 2, StringSplitOptions.None) is var wr && wr.Length == 2)
                 Find(placed, wr[1], true).AddSource(Find(placed, wr[0], false));
-            else throw new DefinitionException("expected place, set or wire");
+            else if (word == "menu" && rest.Split(new[] { '=' }, 2) is var mn && mn.Length == 2)
+                clicks.Add(new KeyValuePair<GH_Component, string>(placed.LastOrDefault(kv => kv.Key == mn[0].Trim()).Value ?? throw new DefinitionException("nothing placed as " + mn[0].Trim()), mn[1].Trim()));
+            else throw new DefinitionException("expected place, set, wire or menu");
         }
 
         /// <summary>A.Param: the input or output of placed component A, by name or nickname.</summary>
