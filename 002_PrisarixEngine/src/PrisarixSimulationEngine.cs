@@ -143,10 +143,9 @@ namespace Prisarix.Engine
                             var edgePopulation2 = new Dictionary<uint, double>();
                             foreach (var kvp in edgeId_ODIndex)
                             {
-                                // Each OD pair adds its population by starting activity
-                                // odTypeIndex plus its population by ending activity odType2Index.
-                                edgePopulation2[kvp.Key] = kvp.Value.Sum(y => odMatrix.ODMatrix[allBlocks[y.Item1]][allBlocks[y.Item2]].GetTotalPopulation([modeIndex], [timeOfDayIndex], [odTypeIndex])
-                                    + odMatrix.ODMatrix[allBlocks[y.Item1]][allBlocks[y.Item2]].GetTotalPopulation([modeIndex], [timeOfDayIndex], null, [odType2Index]));
+                                // Each OD pair adds its population going from activity odTypeIndex
+                                // to activity odType2Index.
+                                edgePopulation2[kvp.Key] = kvp.Value.Sum(y => odMatrix.ODMatrix[allBlocks[y.Item1]][allBlocks[y.Item2]].GetTotalPopulation([modeIndex], [timeOfDayIndex], [odTypeIndex], [odType2Index]));
                             }
                             prisarixTravelFlow.PopulationBy_Mode_Time_From_To[(modeIndex, timeOfDayIndex, odTypeIndex, odType2Index)] = edgePopulation2.Values.ToArray();
                         }

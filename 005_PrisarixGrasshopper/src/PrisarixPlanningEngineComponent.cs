@@ -151,8 +151,8 @@ namespace Prisarix.Grasshopper
             WorldOrigin worldOrigin = null;
 
             // Retrieve inputs
-            DA.GetData(1, ref outDir);
-            DA.GetData(0, ref fileName);
+            DA.GetData(0, ref outDir);
+            DA.GetData(1, ref fileName);
             DA.GetDataList(2, dataPrisarix);
             DA.GetData(3, ref dataStreet);
             DA.GetData(4, ref dataTransit);
@@ -176,9 +176,10 @@ namespace Prisarix.Grasshopper
             if (DA.GetData(13, ref agentRepresent)) Key.AGENT_REPRESENT_POPULATION = agentRepresent;
             if (DA.GetData(14, ref agentPerBlock)) Key.MAX_AGENT_SAMPLE_PER_BLOCK = agentPerBlock;
             DA.GetDataList(15, skipIndices);
-            DA.GetData(16, ref utmZone);
+            utmZone = worldOrigin?.Utm ?? utmZone;
             DA.GetData(17, ref savingOutput);
-            DA.GetData(18, ref overwrite);
+            // Saving recomputes, so a saved file never comes from an earlier load.
+            overwrite = savingOutput;
             DA.GetData(19, ref performCalibration);
 
             LabelUI.SetLabel(this, Key.CurrentWorkingJob + fileName);
@@ -275,8 +276,8 @@ namespace Prisarix.Grasshopper
 
         /// <summary>
         /// Runs the OD simulation and routing steps of Core's simulation engine, which itself
-        /// returns only the OD matrix and travel flow; the routed trips are the exact trips and no
-        /// further simulated trips are made.
+        /// returns only the OD matrix and travel flow; the routed trips, followed by their walking
+        /// legs to and from transit stops, are the exact trips and no further simulated trips are made.
         /// </summary>
         public static (List<Trip>, List<Trip>) Run(CancellationToken ct)
         {
@@ -285,9 +286,9 @@ namespace Prisarix.Grasshopper
             ODSimulation.Run(ct, dataPrisarix, dataSeason, dataWeekday, false,
                 PrisarixPath.Bin, Path.Combine(PrisarixPath.Bin, Key.PRISARIX_ONNX_MODEL_FILENAME_MODEDURATION), calibration,
                 true, false, false, dataTripPeriod, new List<int>(), stateName, out var rawTrips);
-            List<Trip> exactTrip = SimulateTravelFlow.Run(ct, rawTrips, dataPrisarix, dataStreet, dataTransit,
-                dataModes, multimodalSolver, dataTripPeriod, false, calibration);
-            return (exactTrip, simulatedTrip);
+            rawTrips.AddRange(SimulateTravelFlow.Run(ct, rawTrips, dataPrisarix, dataStreet, dataTransit,
+                dataModes, multimodalSolver, dataTripPeriod, false, calibration));
+            return (rawTrips, simulatedTrip);
         }
     }
 

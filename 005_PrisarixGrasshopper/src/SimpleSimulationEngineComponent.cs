@@ -88,14 +88,14 @@ namespace Prisarix.Grasshopper
             bool toggle = false;
             bool recalculate = false;
 
-            // Input 6 is the run toggle. When it is off, nothing is computed and no outputs are
+            // Input 5 is the run toggle. When it is off, nothing is computed and no outputs are
             // set.
-            DA.GetData(6, ref toggle);
+            DA.GetData(5, ref toggle);
             if (!toggle) return;
 
             bool saveFilely = true;
-            DA.GetData(5, ref saveFilely);
-            // Input 5 is the save toggle. Saving also forces a recalculation, so the saved files
+            DA.GetData(6, ref saveFilely);
+            // Input 6 (Recalculate) is the save toggle. Saving also forces a recalculation, so the saved files
             // never come from an earlier load.
             if (saveFilely) recalculate = true;
 
@@ -271,7 +271,8 @@ namespace Prisarix.Grasshopper
         /// <summary>
         /// Runs the steps of Core's simulation engine (block relations, OD simulation, routing);
         /// the engine itself returns only the OD matrix and travel flow, so the steps are called
-        /// here to keep the routed trips. Tourist trips are among them, so the second list is
+        /// here to keep the routed trips, followed by their walking legs to and from transit stops,
+        /// as Simulate Travel Flow gives them. Tourist trips are among them, so the second list is
         /// empty.
         /// </summary>
         public static (List<Trip> residentTrips, List<Trip> tourists) Run(CancellationToken ct)
@@ -285,9 +286,10 @@ namespace Prisarix.Grasshopper
                 simulationConfig.analyzedTimeOfDayIndices, simulationConfig.unavailableModeIndices, stateName, out var rawTrips);
             var linkTrips = SimulateTravelFlow.Run(ct, rawTrips, residencies, stOffline, ptOffline, simulationConfig.modeIndices,
                 simulationConfig.tripsToFromTransitStops, simulationConfig.analyzedTimeOfDayIndices, false);
+            rawTrips.AddRange(linkTrips);
             var linkCountsOnlyTourists = new List<Trip>();
 
-            return (linkTrips, linkCountsOnlyTourists);
+            return (rawTrips, linkCountsOnlyTourists);
         }
     }
 }

@@ -177,7 +177,7 @@ namespace Prisarix.Grasshopper
 				{
 					return null!;
 				}
-				var (result, point) = Core.Process.RoutingExtension.Resolve_ParallelResolveOnTransitNetwork(routerTr, router4WR, [.. st4West], transitNetwork.Stops, Key.MaxResolveSearch, out additionalNoneIndex, out minDistances, out near_osmWays);
+				var (result, point) = Core.Process.RoutingExtension.Resolve_ParallelResolveOnTransitNetwork(routerTr, router4WR, [.. st4West], transitNetwork.Stops, Key.MaxResolveSearch, out additionalNoneIndex, out minDistances, out near_osmWays, routeToTransitStops: true);
 				osmWays = result;
 				targetStop = point;
 

@@ -674,7 +674,7 @@ namespace Prisarix.Core.Data
         public static float MAX_DURATION_BIKE = 120f;
 
         //trip purpose
-        public static int[] ONE_DAY_TIME_PERIODS = Enumerable.Range(0, 24).ToArray();//0- 24
+        public static int[] ONE_DAY_TIME_PERIODS = Enumerable.Range(1, COUNT_OF_TIME_PERIOD).ToArray();//1- 6
 
         public static string ACTIVITY_HOME = "home";
         public static string ACTIVITY_WORK = "work";
@@ -1450,9 +1450,6 @@ namespace Prisarix.Core.Data
         {
             int modeIndex = (int)(modeDurationPredictedIndex / Key.COUNT_OF_DURATION_LEVELS);
             int durationIndex = (int)(modeDurationPredictedIndex % Key.COUNT_OF_DURATION_LEVELS);
-
-            if (modeIndex >= 1 && modeIndex <= Key.COUNT_OF_MODE)
-                modeIndex--;
 
             return (modeIndex, durationIndex);
         }

@@ -51,10 +51,9 @@ namespace Prisarix.Core.Engine
             foreach (var trip in trips)
             {
                 // A trip whose mode is the last mode index gets walking legs added to the mode 0
-                // run, one to the origin's transit stop and one from the destination's stop. This
-                // check does not look at the time of day, so these legs are added on every
-                // time-of-day pass for mode 0.
-                if (trip.ModeIndex == Key.COUNT_OF_MODE - 1 && modeIndex == 0 && ConsiderWalkingTripsFromToTransitStops)
+                // run of its own time of day, one to the origin's transit stop and one from the
+                // destination's stop.
+                if (trip.ModeIndex == Key.COUNT_OF_MODE - 1 && modeIndex == 0 && trip.TimeOfDay1Based - 1 == timeOfDayIndex && ConsiderWalkingTripsFromToTransitStops)
                 {
                     // P1 or P2 to Non-mode
                     if (trip.OriginLocation != null && trip.OriginLocation.StRouterPoint != null && trip.OriginLocation.PtStopOnStNetwork != null) pseudoTrips.Add(new Trip() { Traveler = trip.Traveler, Population = trip.Population, OriginActivity = trip.OriginActivity, OriginLocationIndex = trip.OriginLocationIndex, DestinationActivity = Key.ACTIVITY_TRANSIT, DestinationLocationIndex = trip.DestinationLocationIndex, ModeIndex = modeIndex, OriginLocation = trip.OriginLocation, DestinationLocation = trip.DestinationLocation, Order = trip.Order, Season1Based = trip.Season1Based, IsWeekday = trip.IsWeekday, TimeOfDay1Based = trip.TimeOfDay1Based, DestinationTransitStop = trip.OriginLocation.PtStopOnStNetwork, TripCount = trip.TripCount, StartHour = trip.StartHour });
