@@ -405,7 +405,7 @@ namespace Prisarix.Grasshopper
                         int count = dict[odIndex];
                         var originDict = layerMetaDict; originDict[Strings.OD_TOTAL] += trip.Population * factor;
                         var destinationDict = metaDicts[count]; destinationDict[Strings.OD_TOTAL] += trip.Population * factor;
-                        // Mode indexes are compared as bare numbers here (0, 1, 3), unlike the
+                        // Mode indexes are compared as bare numbers here (0, 1, 2), unlike the
                         // edge branch, which uses Key.ParseModeIndex. A trip with any other mode
                         // counts only toward OD_TOTAL.
                         if (trip.ModeIndex == 0)
@@ -418,7 +418,7 @@ namespace Prisarix.Grasshopper
                             var originDictBike = layerMetaDict; originDictBike[Strings.OD_BIKE] += trip.Population * factor;
                             var destinationDictBike = metaDicts[count]; destinationDictBike[Strings.OD_BIKE] += trip.Population * factor;
                         }
-                        if (trip.ModeIndex == 3)
+                        if (trip.ModeIndex == 2)
                         {
                             var originDictCar = layerMetaDict; originDictCar[Strings.OD_CAR] += trip.Population * factor;
                             var destinationDictCar = metaDicts[count]; destinationDictCar[Strings.OD_CAR] += trip.Population * factor;

@@ -192,14 +192,14 @@ namespace Prisarix.Grasshopper
 
       var modes = Key.ParseModeIndices(modeOptions);
       var durationLevels = Key.ParseDurationLevelIndices(durationLevelOptions);
-      // Parsed season indices are shifted down by one before being compared with Season1Based.
+      // Parsed season indices are shifted up by one before being compared with Season1Based.
       var seasons = Key.ParseSeasonIndices(seasonOptions)
-          .Select(s => s - 1)
+          .Select(s => s + 1)
           .ToList();
       var weekDays = Key.ParseWeekdayIndices(weekdayOptions);
       // Time-of-day indices get the same shift of one before being compared with TimeOfDay1Based.
       var timeOfDays = Key.ParseTimeOfDayIndices(timeOfDayOptions)
-          .Select(s => s - 1)
+          .Select(s => s + 1)
           .ToList();
       var fromActivities = Key.ParseFromActivityIndices(fromActivityOptions);
       var toActivities = Key.ParseToActivityIndices(toActivityOptions);

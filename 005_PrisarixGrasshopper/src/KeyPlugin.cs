@@ -35,8 +35,8 @@ namespace Prisarix.Grasshopper
             // Parameter names and descriptions
             public static string AGE => "AGE";
             public static string AGE2 => "Age";
-            public static string AIR => "air";
-            public static string BICYCLE => "bicycle";
+            public static string AIR => "walk";
+            public static string BICYCLE => "bike";
             public static string BLOCKS => "Blocks";
             public static string BLOCKS_TO_NOT_SIMULATE => "Blocks Not To Simulate";
             public static string BLOCK_BEDS_OFFERED => "Beds Offered";
@@ -46,8 +46,8 @@ namespace Prisarix.Grasshopper
             public static string BeautifulCurveParamName => "Curves";
             public static string BeautifulCurveParamNameAlias => "Crv";
             public static string DECIDER_MODEL => "Decider Model";
-            public static string DEFAULT_MODE => "default";
-            public static string DRIVE => "drive";
+            public static string DEFAULT_MODE => "all";
+            public static string DRIVE => "car";
             public static string EDUC => "EDUC";
             public static string EDUCATION => "Education level";
             public static string HAVE_CHILD => "Have Child";
@@ -74,7 +74,7 @@ namespace Prisarix.Grasshopper
             public static string SIMULATION_CONFIG => "Simulation Config";
             public static string TOGGLE_ADD_ELEVATION => "Add Elevation";
             public static string TOGGLE_RUN => "Run";
-            public static string TRAIN => "train";
+            public static string TRAIN => "transit";
             public static string TripParamName => "Trips";
             public static string TripParamDescription => "Prisarix trips";
             public static string VEHICLES => "VEHICLES";

@@ -81,9 +81,7 @@ namespace Prisarix.Grasshopper
 
             bool usingPublicNetwork = false;
             int index = Key.ModeOptions.IndexOf(mode);
-            // Index 4 of Key.ModeOptions is the public transit mode. Reordering ModeOptions
-            // changes which mode uses the transit network.
-            if (index == 4)
+            if (index == Key.ParseModeIndex(Key.MODE_TRANSIT))
                 usingPublicNetwork = true;
 
             if (usingPublicNetwork && !DA.GetData(4, ref publicTransitNetwork))

@@ -486,7 +486,7 @@ namespace Prisarix.Core.Data
         public static List<string> SeasonOptions = new List<string>() { "spring", "summer", "fall", "winter", "all" };
         public static List<string> WeekdayOptions = new List<string>() { "weekday", "weekend", "all" };
         public static List<string> TimeOfDayOptions = Keywords.PrisarixTimeOfDays.ToList();
-        public static List<string> ModeOptions = new List<string>() { "walk", "bike", "transit", "car", "all" };
+        public static List<string> ModeOptions = new List<string>() { "walk", "bike", "car", "transit", "all" };
         #endregion
 
         #region OSM
