@@ -59,7 +59,7 @@ namespace Prisarix.Grasshopper
             // Clearing replaces any metadata the curve already carried; metadata is cloned so
             // later edits to the input do not reach the curve.
             curve.UserDictionary.Clear();
-            curve.UserDictionary.Set(Core.Data.Key.METADATA_GH, metadata.Clone());
+            curve.UserDictionary.Set(Core.Data.Key.METADATA_GH, new Metadata(metadata));
 
             DA.SetData(0, curve);
         }

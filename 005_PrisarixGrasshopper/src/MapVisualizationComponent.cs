@@ -176,7 +176,7 @@ namespace Prisarix.Grasshopper
                 GeometryBase geom = geomList[i];
                 if (geom == null || !geom.IsValid) continue;
                 double? value = valueList[i];
-                Color color = MinValue!=MaxValue ? gradient.ColourAt((double)(value - MinValue) / MaxValue) : gradient.ColourAt(1);
+                Color color = MinValue!=MaxValue ? gradient.ColourAt((double)(value - MinValue) / (MaxValue - MinValue)) : gradient.ColourAt(1);
                 // With a legend bound given, the clipping box comes only from the geometry here
                 // and does not grow with it otherwise.
                 if (MapSettings.LegendBound==null)

@@ -20,6 +20,17 @@ namespace Prisarix.Grasshopper
         public GH_Metadata() { }
 
         public GH_Metadata(Metadata metadata) : base(metadata) { }
+
+        /// <summary>
+        /// Also takes the metadata a curve or a meta point carries under METADATA_GH.
+        /// </summary>
+        public override bool CastFrom(object source)
+        {
+            var geo = source is GH_MetaPoint mp ? mp.Value?.Point : (source as IGH_Goo)?.ScriptVariable() as Rhino.Geometry.GeometryBase;
+            if (geo?.UserDictionary[Core.Data.Key.METADATA_GH] is not Rhino.Collections.ArchivableDictionary dict) return base.CastFrom(source);
+            Value = new Metadata(dict);
+            return true;
+        }
     }
 
     public class MetadataParam : PrisarixParam<GH_Metadata, MetadataDescription>

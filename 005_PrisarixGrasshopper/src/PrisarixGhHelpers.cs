@@ -645,7 +645,8 @@ public static partial class PrisarixGhHelpers
             featuresIn: featureList,
             precomputedGrid: precomputedGrid,
             xcount: xcount,
-            ycount: ycount
+            ycount: ycount,
+            ensureClosed: false // closed OSM ways already end on their first node; lines stay open
         );
     }
     public static Mesh BuildBuildingMesh(PolylineCurve crv, ElevationGrid gridOrNull, double heightMeters, out ArchivableDictionary updatedMeta, out PolylineCurve plCurve)
@@ -1190,9 +1191,9 @@ public static partial class PrisarixGhHelpers
         if (value < minValue)
             return 0;
 
-        // The value is scaled by maxValue, not by (maxValue - minValue). Values below minValue
-        // return 0 instead of minLineweight, and only the top of the range is clamped.
-        double width = (value - minValue) / maxValue * (maxLineweight - minLineweight) + minLineweight;
+        // Values below minValue return 0 instead of minLineweight, and only the top of the range
+        // is clamped.
+        double width = (value - minValue) / (maxValue - minValue) * (maxLineweight - minLineweight) + minLineweight;
         if (width > maxLineweight)
             width = maxLineweight;
 

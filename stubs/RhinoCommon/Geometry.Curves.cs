@@ -308,12 +308,14 @@ namespace Rhino.Geometry
         }
 
 
-        /// <summary>Joins curves whose ends meet within tolerance into longer polylines.</summary>
+        /// <summary>Joins curves whose ends meet within tolerance: as in Rhino, a chain of several
+        /// curves comes back as a PolyCurve of (copies of) them, a curve joined to nothing as its copy.</summary>
         public static Curve[] JoinCurves(IEnumerable<Curve> inputCurves) => JoinCurves(inputCurves, RhinoMath.SqrtEpsilon);
         public static Curve[] JoinCurves(IEnumerable<Curve> inputCurves, double joinTolerance) => JoinCurves(inputCurves, joinTolerance, false);
         public static Curve[] JoinCurves(IEnumerable<Curve> inputCurves, double joinTolerance, bool preserveDirection)
         {
-            var pool = inputCurves.Where(c => c != null).Select(c => new List<Point3d>(c.Pts)).Where(l => l.Count >= 2).ToList();
+            var pool = inputCurves.Where(c => c != null && c.Pts.Count >= 2).Select(c => new List<Curve> { c.DuplicateCurve() }).ToList();
+            List<Curve> Flip(List<Curve> l) { l.Reverse(); l.ForEach(c => c.Reverse()); return l; }
             var result = new List<Curve>();
             while (pool.Count > 0)
             {
@@ -325,15 +327,19 @@ namespace Rhino.Geometry
                     for (int i = 0; i < pool.Count; i++)
                     {
                         var o = pool[i];
-                        if (cur[cur.Count - 1].DistanceTo(o[0]) <= joinTolerance) { cur.AddRange(o.Skip(1)); }
-                        else if (!preserveDirection && cur[cur.Count - 1].DistanceTo(o[o.Count - 1]) <= joinTolerance) { o.Reverse(); cur.AddRange(o.Skip(1)); }
-                        else if (cur[0].DistanceTo(o[o.Count - 1]) <= joinTolerance) { o.RemoveAt(o.Count - 1); cur.InsertRange(0, o); }
-                        else if (!preserveDirection && cur[0].DistanceTo(o[0]) <= joinTolerance) { o.Reverse(); o.RemoveAt(o.Count - 1); cur.InsertRange(0, o); }
+                        Point3d s = cur[0].PointAtStart, e = cur[cur.Count - 1].PointAtEnd, os = o[0].PointAtStart, oe = o[o.Count - 1].PointAtEnd;
+                        if (e.DistanceTo(os) <= joinTolerance) cur.AddRange(o);
+                        else if (!preserveDirection && e.DistanceTo(oe) <= joinTolerance) cur.AddRange(Flip(o));
+                        else if (s.DistanceTo(oe) <= joinTolerance) cur.InsertRange(0, o);
+                        else if (!preserveDirection && s.DistanceTo(os) <= joinTolerance) cur.InsertRange(0, Flip(o));
                         else continue;
                         pool.RemoveAt(i); grew = true; break;
                     }
                 }
-                result.Add(new PolylineCurve(cur));
+                if (cur.Count == 1) { result.Add(cur[0]); continue; }
+                var poly = new PolyCurve();
+                cur.ForEach(c => poly.Append(c));
+                result.Add(poly);
             }
             return result.ToArray();
         }

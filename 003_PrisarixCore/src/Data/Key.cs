@@ -497,8 +497,8 @@ namespace Prisarix.Core.Data
         public static int GH_DISPLAY_ORDER_GREEN_SPACE = 20;
 
         //building height/level keys
-        public static List<string> OsmKey_Building_Height = new List<string>() { "building_height", "height" };
-        public static List<string> OsmKey_Building_Levels = new List<string>() { "building_levels", "levels" };
+        public static List<string> OsmKey_Building_Height = new List<string>() { "building:height", "height" };
+        public static List<string> OsmKey_Building_Levels = new List<string>() { "building:levels", "levels" };
 
         //stories to meters
         public static Dictionary<PrisarixBuildingType, double> ASSUMED_BUILDING_LEVEL_HEIGHT = new Dictionary<PrisarixBuildingType, double>() {
@@ -551,13 +551,13 @@ namespace Prisarix.Core.Data
         };
 
         public static List<string> OsmTags_Building = new List<string>() { "building=*" };
-        public static List<string> OsmTags_GreenSpaces = new List<string>() { "leisure=park", "leisure=garden", "landuse=grass", "landuse=forest", "landuse=meadow", "natural=wood" };
+        public static List<string> OsmTags_GreenSpaces = new List<string>() { "leisure=park", "leisure=garden", "landuse=grass", "landuse=forest", "landuse=meadow", "natural=wood", "natural=tree" };
         public static List<string> OsmTags_Street = new List<string>() { "highway=*" };
         public static List<string> OsmTags_Amenity;
         public static List<string> OsmTags_Transit = new List<string>() { "route=bus", "route=trolleybus", "route=tram", "route=light_rail", "route=subway", "route=train", "route=ferry" };
         public static List<string> OsmTags_TransitStops = new List<string>() { "public_transport=stop_position", "public_transport=platform", "highway=bus_stop", "railway=station" };
         public static List<string> GeoTypes = new List<string>() { "Point", "Polyline", "Polygon", "all" };
-        public static List<string> OsmFeatureQueries;
+        public static List<string> OsmFeatureQueries = OsmTags_Street.Concat(OsmTags_Building).Concat(OsmTags_GreenSpaces).Concat(OsmTags_Transit).Concat(OsmTags_TransitStops).ToList();
         public static List<List<string>> OsmFeatureQueries_Real;
 
         // input options
