@@ -102,21 +102,15 @@ namespace Prisarix.Grasshopper
 
         /// <summary>
         /// Estimates Pr(targetVar | state) by counting the survey records that match the state on
-        /// all six attributes. Categories are read as array indices, so each stored value must lie
+        /// every attribute it holds. Categories are read as array indices, so each stored value must lie
         /// in 0..length-1 of PERSON_ATTRIBUTES for that variable.
         /// </summary>
         public static float[] ConditionalDistribution(List<PersonData> data, string targetVar, Dictionary<string, int> state)
         {
-            // The state passed in leaves out the target variable, so looking it up in the state
-            // throws KeyNotFoundException for the excluded key.
+            // The state passed in leaves out the target variable, so only its other attributes are
+            // matched.
             var query = data.Where(person =>
-                (GetPropertyValue(person, Key.HHSIZE).Equals(state[Key.HHSIZE])
-                 && GetPropertyValue(person, Key.AGE).Equals(state[Key.AGE])
-                 && GetPropertyValue(person, Key.EDUC).Equals(state[Key.EDUC])
-                 && GetPropertyValue(person, Key.OCCUPATION).Equals(state[Key.OCCUPATION])
-                 && GetPropertyValue(person, Key.VEHICLES).Equals(state[Key.VEHICLES])
-                 && GetPropertyValue(person, Key.HHCHILD).Equals(state[Key.HHCHILD])
-                     )).ToList();
+                state.All(s => GetPropertyValue(person, s.Key).Equals(s.Value))).ToList();
             var categories = new float[Key.PERSON_ATTRIBUTES[targetVar].Length];
 
             foreach (var person in query)

@@ -62,7 +62,7 @@ namespace Prisarix.Grasshopper
             public static string MAX_AGENTS_GENERATE_PER_BLOCK => "Max Agents Per Block";
             public static string METADATA => "Metadata";
             public static string MODE => "Mode";
-            public static string OCCUPATION => "OCCUPATION";
+            public static string OCCUPATION => "OCCAT";
             public static string OVERWRITE_AGENTS => "Overwrite Agents";
             public static string POINTS => "Points";
             public static string POPULATION => "Population";
@@ -77,7 +77,7 @@ namespace Prisarix.Grasshopper
             public static string TRAIN => "train";
             public static string TripParamName => "Trips";
             public static string TripParamDescription => "Prisarix trips";
-            public static string VEHICLES => "VEHICLES";
+            public static string VEHICLES => "HHVEHCNT";
             public static string VEHICLE_COUNT => "Vehicle Count";
 
             // Labels and messages
@@ -125,8 +125,8 @@ namespace Prisarix.Grasshopper
             public static string SP_HTML => "map.html";
             public static string OSM_SUFFIX_PBF => ".pbf";
             public static string OSM_SUFFIX_XML => ".osm";
-            public static string DEFAULT_MODEL_NAME => "ModelHumanActivity.onnx";
-            public static string TRAVELER_CLASSIFICATION_MODEL => "traveler_classification.onnx";
+            public static string DEFAULT_MODEL_NAME => "ModelHumanActivity";
+            public static string TRAVELER_CLASSIFICATION_MODEL => "traveler_labels.onnx";
             public static string GTFSFeedFileName => "gtfs_feed_{0}.zip";
             public static string GTFSStopFileName => "gtfs_stops_{0}.csv";
             public static string GTFSTagFileName => "gtfs_tags_{0}.csv";

@@ -21,7 +21,7 @@ namespace Prisarix.Grasshopper
 
         public List<int> analyzedTimeOfDayIndices = [0, 1, 2, 3, 4, 5];
         public List<int> unavailableModeIndices = [];
-        public string onnxModelLocation = "ModelHumanActivity.onnx";
+        public string onnxModelLocation = "ModelHumanActivity";
 
         public bool tripsToFromTransitStops;
         public bool overwriteTravelers;

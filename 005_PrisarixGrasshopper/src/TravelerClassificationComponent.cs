@@ -53,7 +53,7 @@ namespace Prisarix.Grasshopper
             // extra entries are ignored.
             for (int i = 0; i < agesInput.Count; i++)
             {
-                TravelerClassificationOnnxInput inputFeature = new(agesInput[i], occpationInput[i], carAvailabilityInput[i], genderInput[i], transitPassInput[i], educationLevelInput[i]);
+                TravelerClassificationOnnxInput inputFeature = new(agesInput[i], educationLevelInput[i], occpationInput[i], genderInput[i], carAvailabilityInput[i], transitPassInput[i]);
                 inputFeatures.Add(inputFeature);
             }
 
