@@ -59,7 +59,7 @@ classifier('traveler_labels.onnx',
 # Mode and duration: classes "<mode 1-4>_<duration level 0-4>", the form of pre_mode_duration_level.
 acc_names = ['JobCount_%d' % i for i in range(7)] + ['TotalPopulation', 'AreaLandSqm', 'AreaLeisureParkSqm'] + \
     ['PoiCount_' + p for p in ['Leisure', 'Shop', 'Food', 'Parking', 'Hotel', 'School']] + ['TotalPoiCount']
-acc_scales = [1 / 100] * 7 + [1 / 1000, 1e-5, 1e-4] + [1 / 10] * 7
+acc_scales = [2e-5] * 7 + [5e-6, 1e-8, 1e-7] + [5e-4] * 7  # sums over the blocks within reach: a weak pull
 md_labels = ['%d_%d' % (m, d) for m in range(1, 5) for d in range(5)]
 md_inputs = [('pre_mode_duration_level', TensorProto.STRING)] + \
     [(c, TensorProto.INT64) for c in ['label', 'time_period', 'season', 'tdwknd', 'origin', 'dest']] + \
