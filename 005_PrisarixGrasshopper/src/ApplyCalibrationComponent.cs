@@ -11,7 +11,7 @@ namespace Prisarix.Grasshopper
 {
     /// <summary>
     /// Grasshopper component that rebuilds a travel flow so each edge's population is re-summed
-    /// from the supplied OD matrix, using the calibration only to pick a branch.
+    /// from the supplied OD matrix with the calibration's coefficients applied.
     /// </summary>
     public class ApplyCalibrationComponent : GH_BeautifulComponent
     {
@@ -37,8 +37,8 @@ namespace Prisarix.Grasshopper
         }
 
         /// <summary>
-        /// All three calibration branches below run the same loop and never read the cast
-        /// calibration, so the output depends only on the OD matrix and travel flow.
+        /// The three calibration branches run the same loop and add the cast calibration's
+        /// coefficients as its calibration problem does.
         /// </summary>
         protected override void SolveInstance(IGH_DataAccess DA)
         {
@@ -77,15 +77,15 @@ namespace Prisarix.Grasshopper
                             // the edge map keep their original population.
                             var pps1 = (double[])travelFlow.PopulationByModeTime[(mode, timePeriod)].Clone();
 
-                            // Each edge key indexes pps1 directly, so every edge id must be below
-                            // the population array length.
-                            foreach (KeyValuePair<uint, List < (int, int)>> edgePopulation in edge_od)
+                            // pps1 follows the edge order of the edge map, so each edge is found by
+                            // its position there.
+                            foreach (var (edgePopulation, e) in edge_od.Select((x, i) => (x, i)))
                             {
                                 // An edge with a null OD list keeps its cloned value; an empty
                                 // list yields a sum of zero.
                                 if (edgePopulation.Value != null)
-                                    pps1[edgePopulation.Key]
-                                        = edgePopulation.Value.Select(x => odMatrix.ODMatrix_ByIndex.TryGetValue((x.Item1, x.Item2), out var pair) ? pair.GetTotalPopulation(new List<int> { mode }, new List<int> { timePeriod }) : 0).Sum();
+                                    pps1[e]
+                                        = edgePopulation.Value.Select(x => (odMatrix.ODMatrix_ByIndex.TryGetValue((x.Item1, x.Item2), out var pair) ? pair.GetTotalPopulation(new List<int> { mode }, new List<int> { timePeriod }) : 0) + (cal.TryGetCoefficient(mode, timePeriod, x.Item1, x.Item2, out var c) ? c : 0)).Sum();
                             }
 
                             // The edge map is cloned so later edits to the output do not reach
@@ -109,11 +109,17 @@ namespace Prisarix.Grasshopper
                         {
                             var pps1 = (double[])travelFlow.PopulationByModeTime[(mode, timePeriod)].Clone();
 
-                            foreach (KeyValuePair<uint, List<(int, int)>> edgePopulation in edge_od)
+                            foreach (var (edgePopulation, e) in edge_od.Select((x, i) => (x, i)))
                             {
                                 if (edgePopulation.Value != null)
-                                    pps1[edgePopulation.Key]
-                                        = edgePopulation.Value.Select(x => odMatrix.ODMatrix_ByIndex.TryGetValue((x.Item1, x.Item2), out var pair) ? pair.GetTotalPopulation(new List<int> { mode }, new List<int> { timePeriod }) : 0).Sum();
+                                    pps1[e]
+                                        = edgePopulation.Value.Select(x =>
+                                        {
+                                            // As in PopulationCalibrationProblem: the origin's coefficient in proportion to the pair's share of the origin, none under 1%.
+                                            var p = odMatrix.ODMatrix_ByIndex.TryGetValue((x.Item1, x.Item2), out var pair) ? pair.GetTotalPopulation(new List<int> { mode }, new List<int> { timePeriod }) : 0;
+                                            var o = odMatrix.ODMatrix_ByIndex.Where(y => y.Key.Item1 == x.Item1).Sum(y => y.Value.GetTotalPopulation(new List<int> { mode }, new List<int> { timePeriod }));
+                                            return o == 0 || p / o < 0.01 || !cal.TryGetCoefficient(mode, timePeriod, x.Item1, out var c) ? p : p + c * p / o;
+                                        }).Sum();
                             }
 
                             calibratedTf.ModeTime_EdgeId_OdIndex[(mode, timePeriod)] = Utility.CloneDictionary(edge_od);
@@ -135,11 +141,18 @@ namespace Prisarix.Grasshopper
                         {
                             var pps1 = (double[])travelFlow.PopulationByModeTime[(mode, timePeriod)].Clone();
 
-                            foreach (KeyValuePair<uint, List<(int, int)>> edgePopulation in edge_od)
+                            foreach (var (edgePopulation, e) in edge_od.Select((x, i) => (x, i)))
                             {
                                 if (edgePopulation.Value != null)
-                                    pps1[edgePopulation.Key]
-                                        = edgePopulation.Value.Select(x => odMatrix.ODMatrix_ByIndex.TryGetValue((x.Item1, x.Item2), out var pair) ? pair.GetTotalPopulation(new List<int> { mode }, new List<int> { timePeriod }) : 0).Sum();
+                                    pps1[e]
+                                        = edgePopulation.Value.Select(x => Enumerable.Range(0, COUNT_OF_ACTIVITY_TYPES * COUNT_OF_ACTIVITY_TYPES).Sum(a =>
+                                        {
+                                            // As in ActivityCalibrationProblem: per activity pair, the origin's coefficient in proportion to the pair's share of the origin.
+                                            var key = (mode, timePeriod, a / COUNT_OF_ACTIVITY_TYPES, a % COUNT_OF_ACTIVITY_TYPES);
+                                            var p = odMatrix.ODMatrix_ByIndex.TryGetValue((x.Item1, x.Item2), out var pair) ? pair.PopulationBy_Mode_TimeOfDay_From_To[key] : 0;
+                                            var o = odMatrix.ODMatrix_ByIndex.Where(y => y.Key.Item1 == x.Item1).Sum(y => y.Value.PopulationBy_Mode_TimeOfDay_From_To[key]);
+                                            return o == 0 || !cal.TryGetCoefficient(mode, timePeriod, x.Item1, a, out var c) ? p : p + c * p / o;
+                                        })).Sum();
                             }
 
                             calibratedTf.ModeTime_EdgeId_OdIndex[(mode, timePeriod)] = Utility.CloneDictionary(edge_od);

@@ -102,6 +102,7 @@ namespace Prisarix.Grasshopper
 
             // Reports go to fixed names in the cache folder, so each run overwrites the previous
             // run's files.
+            PrisarixPath.Cache.TryCreateFolderIfAbsent();
             var FUNC_QUALITY_FILE = System.IO.Path.Combine(PrisarixPath.Cache, "FUN_report.tsv");
             var VAR_QUALITY_FILE = System.IO.Path.Combine(PrisarixPath.Cache, "VAR_report.tsv");
             var FUNC_FEASIBLE_FILE = System.IO.Path.Combine(PrisarixPath.Cache, "FUN_min_conflicts.tsv");

@@ -31,8 +31,8 @@ namespace Prisarix.Grasshopper
             pManager.AddParameter(new GH_DropdownParam(new List<string>() {
             Strings.LOCATION,Strings.MODE_OD,Strings.TRIP,Strings.EDGE
                 }, Strings.TYPE, Strings.TYPE, Strings.TYPE));
-            pManager.AddParameter(new BlockParam());
-            pManager.AddParameter(new TripParam());
+            pManager.AddParameter(new BlockParam(), "Block", "Block", "Block", GH_ParamAccess.list);
+            pManager.AddParameter(new TripParam(), "Trip", "Trip", "Trip", GH_ParamAccess.list);
             pManager.AddParameter(new StreetNetworkParam());
             pManager.AddParameter(new MetadataParam(), Strings.METADATA, Strings.METADATA, Strings.METADATA, GH_ParamAccess.list);
             pManager.AddBooleanParameter(Strings.RUN, Strings.RUN, Strings.RUN, GH_ParamAccess.item);
@@ -61,6 +61,7 @@ namespace Prisarix.Grasshopper
             List<Location> locations = new List<Location>();
             StreetNetwork streetNetwork = new StreetNetwork();
             List<Metadata> metadatas = new List<Metadata>();
+            bool run = false;
             DA.GetData(0, ref projectSetting);
             DA.GetData(1, ref layerName);
             DA.GetData(2, ref type);
@@ -68,6 +69,8 @@ namespace Prisarix.Grasshopper
             DA.GetDataList(4, trips);
             DA.GetData(5, ref streetNetwork);
             DA.GetDataList(6, metadatas);
+            DA.GetData(7, ref run);
+            if (!run) return;
 
             // The project setting input is not optional. A missing setting fails on this line,
             // before any type-specific check.
@@ -259,7 +262,7 @@ namespace Prisarix.Grasshopper
                 }
                 var ways = streetNetwork.RouterDb.ExtractWaysToRhinoCurves(px, pz, streetNetwork.ExtractedMeta);
                 var curves = ways.Item1; metas = ways.Item2.ToArray();
-                geometrys = curves.Select((l => l.ToGeometry())).ToArray();
+                geometrys = curves.Select((l => new PolylineCurve(l.ToPolyline().UTMToLatLon(px, py)).ToGeometry())).ToArray();
 
                 #region Output daily average value
                 layerMetaArrayDict = new Dictionary<string, double[]>();
@@ -520,7 +523,7 @@ namespace Prisarix.Grasshopper
 
                 // The preview output excludes the placeholder point, so item k here matches
                 // metas[k].
-                var curv = geometrys.Select(p => p.ToPolyline()).Select(l => l.ReverseOrientation(px));
+                var curv = geometrys.Select(p => p.ToPolyline()).Select(l => l.ReverseOrientation(px, pz));
                 DA.SetDataList(0, curv);
                 DA.SetDataList(1, metas);
                 DA.SetData(2, path);

@@ -76,7 +76,7 @@ namespace Prisarix.Grasshopper
                 var matsimPlan = new List<IPlanElement>();
                 // The first home activity ends when the traveler's first trip starts, so each
                 // group must hold at least one trip.
-                matsimPlan.Add(new Matsim_Act{Type = "home", X = person.HomeLocation.Pt.X,Y = person.HomeLocation.Pt.Y,EndTime = string.Format(@"{0:hh\:mm\:ss}",tripsList[0].StartHour)});
+                matsimPlan.Add(new Matsim_Act{Type = "home", X = person.HomeLocation.Pt.X,Y = person.HomeLocation.Pt.Y,EndTime = string.Format(@"{0:hh\:mm\:ss}",TimeSpan.FromHours(tripsList[0].StartHour))});
                 // Each trip except the last yields a leg plus an activity at its destination that
                 // ends when the next trip starts. For example, three trips give home, leg, act,
                 // leg, act, leg, home.
@@ -85,7 +85,7 @@ namespace Prisarix.Grasshopper
                     var thisTrip = tripsList[i];
                     var nextTrip = tripsList[i+1];
                     matsimPlan.Add(new Matsim_Leg{Mode = Key.ParseMode(thisTrip.ModeIndex)});
-                    matsimPlan.Add(new Matsim_Act{Type = thisTrip.DestinationActivity,X = thisTrip.DestinationLocation.Pt.X,Y = thisTrip.DestinationLocation.Pt.Y,EndTime = string.Format(@"{0:hh\:mm\:ss}",nextTrip.StartHour)});
+                    matsimPlan.Add(new Matsim_Act{Type = thisTrip.DestinationActivity,X = thisTrip.DestinationLocation.Pt.X,Y = thisTrip.DestinationLocation.Pt.Y,EndTime = string.Format(@"{0:hh\:mm\:ss}",TimeSpan.FromHours(nextTrip.StartHour))});
                 }
                 // The last trip's leg always leads back home instead of to its recorded
                 // destination.

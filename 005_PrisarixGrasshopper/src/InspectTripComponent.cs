@@ -83,7 +83,7 @@ namespace Prisarix.Grasshopper
             {
                 // RouteEdges is written only when the toggle is on; the list may hold both PtEdge
                 // and StEdge ids.
-                DA.SetDataList(15, trip.RouteEdgeIds);
+                DA.SetDataList(15, trip.RouteEdgeIds.Select(x => (int)x));
             }
 
 

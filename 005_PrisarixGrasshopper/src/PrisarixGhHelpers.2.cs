@@ -67,10 +67,10 @@ public static partial class PrisarixGhHelpers
     public static Polyline ToPolyline(this Geometry geometry) => new Polyline(geometry.Coordinates.Select(c => new Point3d(c.X, c.Y, 0)));
 
     /// <summary>
-    /// A longitude/latitude polyline back in the UTM zone's metres.
+    /// A longitude/latitude polyline back in model space: the UTM zone's metres moved by M.
     /// </summary>
-    public static PolylineCurve ReverseOrientation(this Polyline lonLat, string utm) =>
-        new PolylineCurve(lonLat.Select(p => { var (x, y) = GeoProjector.LatLongToUTM(p.Y, p.X, utm); return new Point3d(x, y, 0); }));
+    public static PolylineCurve ReverseOrientation(this Polyline lonLat, string utm, Transform M) =>
+        new PolylineCurve(lonLat.Select(p => { var (x, y) = GeoProjector.LatLongToUTM(p.Y, p.X, utm); var pt = new Point3d(x, y, 0); pt.Transform(M); return pt; }));
 
     /// <summary>
     /// A block's features as metadata, under the keys Import Blocks writes.

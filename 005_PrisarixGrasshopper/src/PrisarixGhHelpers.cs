@@ -813,6 +813,12 @@ public static partial class PrisarixGhHelpers
                 return ls;
             }
         }
+        if (goo.CastTo(out Point3d point))
+        {
+            point.Transform(fromOrigin);
+            var (lat, lon) = GeoProjector.UTMToLatLong(point.X, point.Y, utm);
+            return new NetTopologySuite.Geometries.Point(lon, lat);
+        }
         return null;
     }
     public static bool TryGetPoint3dFromWrapper(GH_Types.GH_GeometricGooWrapper wrapper, out Point3d point)

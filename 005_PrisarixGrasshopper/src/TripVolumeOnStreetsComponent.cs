@@ -67,7 +67,7 @@ namespace Prisarix.Grasshopper
         }
         protected override void RegisterInputParams(GH_InputParamManager pManager)
         {
-            pManager.AddParameter(new TripParam());
+            pManager.AddParameter(new TripParam(), "Trip", "Trip", "Trip", GH_ParamAccess.list);
             pManager.AddParameter(new StreetNetworkParam());
             pManager.AddParameter(new CoordinateReferenceParam());
             pManager.AddParameter(new ModeParam(this, null, Key.ModeOptions.First(), true, Key.ModeOptions.Take(Key.COUNT_OF_MODE - 1).ToList(), false));

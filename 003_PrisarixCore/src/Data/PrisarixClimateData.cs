@@ -152,6 +152,7 @@ public class PrisarixODMatrix
             if (!ODMatrix.ContainsKey(origin))
                 ODMatrix[origin] = new Dictionary<Location, PrisarixODPair>();
             ODMatrix[origin][dest] = pair.Value;
+            ODMatrix_ByIndex[pair.Key] = pair.Value;
             // odMatrix_BlockRef is filled but never read after this method.
             if (origin != null && !origin.IsNull())
                 odMatrix_BlockRef[origin].Add(pair.Value);

@@ -395,9 +395,10 @@ namespace Prisarix.Core.Engine
                 if (verticesList[0] != NO_VERTEX)
                 {
                     // The end is a real vertex of the start edge, so the edge's other vertex is
-                    // put in front. This adds the partial start edge to the path.
-                    if (edge.Item1 == verticesList[0]) verticesList.Insert(0, edge.Item2);                     // A ----> B ---->C
-                    else if (edge.Item2 == verticesList[0]) verticesList.Insert(0, edge.Item1);
+                    // put in front, unless the path already runs along that edge. This adds the
+                    // partial start edge to the path once.
+                    if (edge.Item1 == verticesList[0] && edge.Item2 != verticesList[1]) verticesList.Insert(0, edge.Item2);                     // A ----> B ---->C
+                    else if (edge.Item2 == verticesList[0] && edge.Item1 != verticesList[1]) verticesList.Insert(0, edge.Item1);
                 }
                 else
                 {
@@ -414,8 +415,8 @@ namespace Prisarix.Core.Engine
                 var edge = edgeId_Edge[(uint)odEdgeId.EdgeId_Destination];
                 if (verticesList.Last() != NO_VERTEX)
                 {
-                    if (edge.Item1 == verticesList.Last()) verticesList.Add(edge.Item2);
-                    else if (edge.Item2 == verticesList.Last()) verticesList.Add(edge.Item1);
+                    if (edge.Item1 == verticesList.Last() && edge.Item2 != verticesList[verticesList.Count - 2]) verticesList.Add(edge.Item2);
+                    else if (edge.Item2 == verticesList.Last() && edge.Item1 != verticesList[verticesList.Count - 2]) verticesList.Add(edge.Item1);
                 }
                 else
                 {
