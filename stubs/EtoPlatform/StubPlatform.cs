@@ -2,7 +2,7 @@
 // here, so every Eto handler interface gets a plain handler that keeps its properties and draws
 // nothing. Only what the plug-in's windows rest on behaves: a UI loop (a SynchronizationContext)
 // that Application.Invoke/AsyncInvoke and Dialog.ShowModal run, Close with Closing and Closed,
-// TextArea.Append and MessageBox (written to stderr, answered Ok).
+// TextChanged when a text is set, TextArea.Append and MessageBox (written to stderr, answered Ok).
 using System.Collections;
 using System.Collections.Concurrent;
 using System.ComponentModel;
@@ -92,7 +92,12 @@ namespace Eto.Stub
             var m = call.Method;
             var args = call.Arguments;
             bool Is<T>(string name) => m.DeclaringType == typeof(T) && m.Name == name;
-            if (m.Name.StartsWith("set_") && args.Length == 1) values[m.Name.Substring(4)] = args[0];
+            if (m.Name.StartsWith("set_") && args.Length == 1)
+            {
+                values[m.Name.Substring(4)] = args[0];
+                if (m.Name == "set_Text" && values.TryGetValue("Widget", out var w) && w is TextControl text) // as typing would
+                    ((TextControl.ICallback)((ICallbackSource)text).Callback).OnTextChanged(text, EventArgs.Empty);
+            }
             else if (m.Name.StartsWith("get_") && args.Length == 0) call.ReturnValue = Get(m.Name.Substring(4), m.ReturnType);
             else if (Is<Window.IHandler>("Close")) Close();
             else if (Is<Form.IHandler>("Show")) Show();
