@@ -22,7 +22,7 @@ wire G.Coordinate Reference -> BD.Coordinate Reference
 
         // Create Metadata makes one dictionary from keys and values; Merge Metadata joins two;
         // Deconstruct Metadata lists them back; Search Metadata gives the keys of both; Embed
-        // Metadata into Point / Curve carry it on the geometry.
+        // Metadata into Point / Curve carry it on the geometry, where Lookup Metadata finds it.
         [Fact]
         public void MetadataIsMadeMergedListedAndEmbedded()
         {
@@ -48,16 +48,19 @@ set P.Point = {1, 2, 3}
 wire A.Metadata -> P.Metadata
 place C = Embed Metadata into Curve
 wire BD.Geometry -> C.Curve
-wire A.Metadata -> C.Metadata");
+wire A.Metadata -> C.Metadata
+place LC = Lookup Metadata
+wire C.Curve with metadata -> LC.Metadata / Geometry
+set LC.Search Key = name
+place LP = Lookup Metadata
+wire P.Prisarix Pt -> LP.Metadata / Geometry
+set LP.Search Key = height");
 
             Assert.Equal(new object[] { "height", "name", "levels" }, c["D"].Out("Keys"));
             Assert.Equal(new[] { "12", "Copley", "5" }, c["D"].Out("Values").Select(v => v.ToString()));
             Assert.Equal(new object[] { "height", "name", "levels" }, c["S"].Out("Unique Keys"));
-            var curve = (Curve)c["C"].Out("Curve with metadata").Single();
-            Assert.Equal("Copley", ((Metadata)curve.UserDictionary[Prisarix.Core.Data.Key.METADATA_GH])["name"].ToString());
-            var point = (Point)c["P"].Out("Prisarix Pt").Single();
-            Assert.Equal(new Point3d(1, 2, 3), point.Location);
-            Assert.Equal("Copley", ((Metadata)point.UserDictionary[Prisarix.Core.Data.Key.METADATA_GH])["name"].ToString());
+            Assert.Equal("Copley", c["LC"].Out("Value").Single().ToString());
+            Assert.Equal("12", c["LP"].Out("Value").Single().ToString());
         }
 
         // Deconstruct Boundary gives the box back; Project Geographic Boundary / Point put it and

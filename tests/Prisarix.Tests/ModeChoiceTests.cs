@@ -135,7 +135,7 @@ set S.Path = file:grid_ST.geojson
         {
             var dir = World.Value.Replace("\\", "/");
             var c = Run($"place J = Create Project Setting\nset J.Directory = {dir}\nwire G.Boundary -> J.Boundary\nwire G.Coordinate Reference -> J.Coordinate Reference\n" +
-                "place E = ExportToPrisarixViewerComponent\nwire J.Json -> E.Project Setting\nset E.Layer Name = od\nset E.Type = Mode OD\nwire B.Blocks -> E.Block\nwire T.Trips -> E.Trip");
+                "place E = ExportToPrisarixViewerComponent\nwire J.Json -> E.Project Setting\nset E.Layer Name = od\nset E.Type = Mode OD\nwire B.Blocks -> E.Block\nwire T.Trips -> E.Trip\nset E.Run = true");
             var lines = c["E"].Out("Metadata").Cast<Metadata>().ToList();
             Assert.NotEmpty(lines);
             Assert.All(lines, l => Assert.Equal(Convert.ToDouble(l["OD Total"]) == 60 ? 60.0 : 0, Convert.ToDouble(l["OD Car"])));
