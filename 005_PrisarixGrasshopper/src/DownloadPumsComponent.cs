@@ -84,7 +84,7 @@ namespace Prisarix.Grasshopper
             try
             {
                 using var client = new WebClient();
-                downloaded = client.DownloadString(url);
+                downloaded = client.DownloadString(Prisarix.Core.Process.DataServer.Map(url));
 
                 message_download = DictionaryEn.SamplesSuccessfullyDownloaded;
             }

@@ -200,7 +200,7 @@ public class ImportPrisarixTemplateComponent : GH_BeautifulComponent
             {
                 using (HttpClient client = new HttpClient())
                 {
-                    var response = client.GetAsync(url).Result;
+                    var response = client.GetAsync(Prisarix.Core.Process.DataServer.Map(url)).Result;
                     response.EnsureSuccessStatusCode();
                     var bytes = response.Content.ReadAsByteArrayAsync().Result;
                     string localTemp = Path.Combine(Path.GetTempPath(), Path.GetFileName(url));

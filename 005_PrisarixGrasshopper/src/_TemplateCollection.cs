@@ -103,7 +103,7 @@ namespace Prisarix.Grasshopper
                 {
                     // The GitHub API rejects requests that send no User-Agent header.
                     client.DefaultRequestHeaders.Add("User-Agent", "Prisarix2-Grasshopper-Plugin");
-                    var response = await client.GetAsync(url);
+                    var response = await client.GetAsync(Prisarix.Core.Process.DataServer.Map(url));
 
                     // A failed status leaves the cache and the dictionary as they were.
                     if (response.IsSuccessStatusCode)

@@ -96,7 +96,7 @@ public static class DownloadClimate
 
                 // 发送 GET 请求并读取响应（通常一次性发送）
 
-                byte[] data = httpClient .GetByteArrayAsync(url).Result;
+                byte[] data = httpClient .GetByteArrayAsync(DataServer.Map(url)).Result;
             
             File.WriteAllBytes(savePath, data);
                 

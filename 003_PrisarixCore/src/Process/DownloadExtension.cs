@@ -39,7 +39,7 @@ namespace Prisarix.Core.Process
                 // error.
                 try
                 {
-                    var request = new HttpRequestMessage(HttpMethod.Head, url);
+                    var request = new HttpRequestMessage(HttpMethod.Head, DataServer.Map(url));
                     var response = client.Send(request);
 
                     if (response.IsSuccessStatusCode)
@@ -268,7 +268,7 @@ namespace Prisarix.Core.Process
                 // thread.
                 try
                 {
-                    var request = new HttpRequestMessage(HttpMethod.Head, url);
+                    var request = new HttpRequestMessage(HttpMethod.Head, DataServer.Map(url));
                     var response = client.Send(request);
                     if (response.IsSuccessStatusCode)
                     {

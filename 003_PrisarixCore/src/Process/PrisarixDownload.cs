@@ -27,7 +27,7 @@ public class PrisarixDownload {
     /// </summary>
     public JObject ResultJson { get { return JObject.Parse(_resultString); } }
     public PrisarixDownload(string uri) {
-        _uri = uri;
+        _uri = DataServer.Map(uri);
     }
     public void StartDownloadToFile(string localPath) {
         try {

@@ -629,7 +629,7 @@ public static class TiffExtensions
 
 				// 4) Download the TIFF
 				using var http = new HttpClient() { Timeout = TimeSpan.FromMinutes(5) };
-				using var resp = http.GetAsync(url, HttpCompletionOption.ResponseHeadersRead).GetAwaiter().GetResult();
+				using var resp = http.GetAsync(DataServer.Map(url), HttpCompletionOption.ResponseHeadersRead).GetAwaiter().GetResult();
 				if (!resp.IsSuccessStatusCode)
 				throw new IOException($"USGS exportImage failed: {(int)resp.StatusCode} {resp.ReasonPhrase}");
 
