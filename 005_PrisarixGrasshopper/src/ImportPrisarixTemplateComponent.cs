@@ -127,7 +127,7 @@ public class ImportPrisarixTemplateComponent : GH_BeautifulComponent
         _templatesMenu    = CreateTemplatesMenu(_activeCollection);
 
         // Outputs:
-        DA.SetDataList(0, _activeCollection.AllTemplates().Select(x=>Path.GetDirectoryName(x)).Distinct());
+        DA.SetDataList(0, _activeCollection.AllTemplates().Select(x=>x.Contains("://") ? x.Substring(0, x.LastIndexOf('/')) : Path.GetDirectoryName(x)).Distinct());
         DA.SetDataList(1, _activeCollection.AllTemplates());
     }
 

@@ -41,12 +41,17 @@ namespace DataServer
         /// <summary>Services by "host/path"; every other request is a file (Files.Get).</summary>
         public static readonly Dictionary<string, Func<Request, Answer>> Services = new Dictionary<string, Func<Request, Answer>>
         {
+            ["www.openstreetmap.org/api/0.6/map"] = Osm.Map,
+            ["api.openstreetmap.org/api/0.6/map"] = Osm.Map,
+            ["geocoding.geo.census.gov/geocoder/geographies/coordinates"] = Geocoder.Coordinates,
+            ["elevation.nationalmap.gov/arcgis/rest/services/3DEPElevation/ImageServer/exportImage"] = Elevation.ExportImage,
         };
 
         /// <summary>Services whose path holds names (owner/repository): the key is matched as a pattern.</summary>
         public static readonly List<(System.Text.RegularExpressions.Regex Pattern, Func<Request, Answer> Serve)> Patterns =
             new List<(System.Text.RegularExpressions.Regex, Func<Request, Answer>)>
         {
+            (GitHub.Contents, GitHub.Listing),
         };
 
         /// <summary>The data folder: data/ beside the program (copied there by the build).</summary>
