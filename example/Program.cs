@@ -133,8 +133,21 @@ namespace Prisarix.Example
             IEnumerable<System.Windows.Forms.ToolStripMenuItem> All(System.Windows.Forms.ToolStripItemCollection items) =>
                 items.OfType<System.Windows.Forms.ToolStripMenuItem>().SelectMany(i => new[] { i }.Concat(All(i.DropDownItems)));
             var item = All(menu.Items).LastOrDefault(i => i.Text == text) // the last: the first item is the object's name
+                ?? ButtonMenu(c).SelectMany(m => All(m.Items)).LastOrDefault(i => i.Text == text)
                 ?? throw new DefinitionException($"{c.Name} has no menu item '{text}' (it has {string.Join(", ", All(menu.Items).Select(i => i.Text))})");
             item.PerformClick();
+        }
+
+        /// <summary>The menus the component's button opens: a left click at the foot of its box (where
+        /// the button is drawn), as on the canvas; the menus it made visible are the component's own.</summary>
+        static IEnumerable<System.Windows.Forms.ToolStripDropDown> ButtonMenu(GH_Component c)
+        {
+            c.Attributes.PerformLayout();
+            var b = c.Attributes.Bounds;
+            c.Attributes.RespondToMouseDown(global::Grasshopper.Instances.ActiveCanvas, new global::Grasshopper.GUI.Canvas.GH_CanvasMouseEvent(
+                new System.Drawing.PointF(b.X + b.Width / 2, b.Bottom - 4), System.Windows.Forms.MouseButtons.Left));
+            return c.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Select(f => f.GetValue(c))
+                .OfType<System.Windows.Forms.ToolStripDropDown>().Where(m => m.Visible);
         }
 
         /// <summary>One line: place A = Component, set A.Input = value, wire A.Output -> B.Input, or
