@@ -61,7 +61,7 @@ namespace DataServer
                     tif.SetField(TiffTag.PHOTOMETRIC, Photometric.MINISBLACK);
                     tif.SetField(TiffTag.PLANARCONFIG, PlanarConfig.CONTIG);
                     tif.SetField(TiffTag.COMPRESSION, Compression.ADOBE_DEFLATE);
-                    tif.SetField(TiffTag.ROWSPERSTRIP, 16);
+                    tif.SetField(TiffTag.ROWSPERSTRIP, 1); // one row a strip: rows can be read in any order
                     tif.SetField(TiffTag.GEOTIFF_MODELPIXELSCALETAG, 3, new[] { dx, dy, 0.0 });
                     tif.SetField(TiffTag.GEOTIFF_MODELTIEPOINTTAG, 6, new[] { 0.0, 0.0, 0.0, b[0], b[3], 0.0 });
                     var row = new byte[w * 4];
