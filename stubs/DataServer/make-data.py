@@ -45,7 +45,7 @@ for r in range(1201):
         d2 = ((-72 + c / 1200 + 71.08) ** 2 + (la - 42.35) ** 2) / 0.02 ** 2
         rows += struct.pack('>h', 5 + round(40 * math.exp(-d2)) if d2 < 25 else 5)
 with zipfile.ZipFile(path('files.example', 'public', 'SRTM_KOREA_USA_251.zipN42W072.hgt.zip'), 'w', zipfile.ZIP_DEFLATED) as z:
-    z.writestr('N42W072.hgt', bytes(rows))
+    z.writestr(zipfile.ZipInfo('N42W072.hgt', (2024, 1, 1, 0, 0, 0)), bytes(rows), zipfile.ZIP_DEFLATED)
 
 # EPW for Boston Logan: 8 header lines, 8760 hours; each month repeats one day
 name = 'USA_MA_Boston-Logan.Intl.AP.725090_TMYx.2009-2023'
@@ -66,14 +66,19 @@ for m, n in enumerate(days, 1):
             epw.write(','.join(map(str, row)) + '\n')
 with zipfile.ZipFile(path('climate.onebuilding.org', 'WMO_Region_4_North_and_Central_America', 'USA_United_States_of_America',
                           'MA_Massachusetts', name + '.zip'), 'w', zipfile.ZIP_DEFLATED) as z:
-    z.writestr(name + '.epw', epw.getvalue())
+    z.writestr(zipfile.ZipInfo(name + '.epw', (2024, 1, 1, 0, 0, 0)), epw.getvalue(), zipfile.ZIP_DEFLATED)
 
-# County subdivisions (geocoder): Boston city as a box around the area
+# County subdivisions (geocoder): Boston city as a box around the area, and around it a made-up
+# rest of the state (a box with Boston as its hole), so that boxes too large for the map API still
+# lie in Massachusetts (the regional extract's path)
 props = {'GEOID': '2502507000', 'STATE': '25', 'COUNTY': '025', 'COUSUB': '07000', 'NAME': 'Boston city', 'BASENAME': 'Boston'}
-box = [[-71.2, 42.22], [-70.95, 42.22], [-70.95, 42.4], [-71.2, 42.4], [-71.2, 42.22]]
+rest = {'GEOID': '2501799999', 'STATE': '25', 'COUNTY': '017', 'COUSUB': '99999', 'NAME': 'Rest of the state (made-up)', 'BASENAME': 'Rest'}
+def ring(w, s, e, n): return [[w, s], [e, s], [e, n], [w, n], [w, s]]
+boston = ring(-71.2, 42.22, -70.95, 42.4)
 with open(path('geocoding.geo.census.gov', 'county-subdivisions.geojson'), 'w') as f:
-    json.dump({'type': 'FeatureCollection', 'features': [{'type': 'Feature', 'properties': props,
-               'geometry': {'type': 'Polygon', 'coordinates': [box]}}]}, f, indent=1)
+    json.dump({'type': 'FeatureCollection', 'features': [
+        {'type': 'Feature', 'properties': props, 'geometry': {'type': 'Polygon', 'coordinates': [boston]}},
+        {'type': 'Feature', 'properties': rest, 'geometry': {'type': 'Polygon', 'coordinates': [ring(-73.5, 41.2, -69.9, 42.9), boston]}}]}, f, indent=1)
 
 # Workflow templates of the plug-in's version (the stand-in host reads no .gh: made-up bytes)
 for name in ('Street Network.gh', 'Travel Flow.gh'):
