@@ -11,15 +11,15 @@ namespace Prisarix.Tests
 {
     internal static class DataServerSetup
     {
-        internal static DataServer.Program Server;
+        internal static readonly DataServer.Program Server = new DataServer.Program();
 
         // Every outside data request of the tests goes to the stand-in on this machine.
+        static DataServerSetup() => System.Environment.SetEnvironmentVariable("PRISARIX_DATA_SERVER", Server.Address);
+
+        // Started with the test module; the data tests touch Server too, since Mono may still be
+        // running the module initializer when the first tests start.
         [ModuleInitializer]
-        internal static void StartDataServer()
-        {
-            Server = new DataServer.Program();
-            System.Environment.SetEnvironmentVariable("PRISARIX_DATA_SERVER", Server.Address);
-        }
+        internal static void StartDataServer() => RuntimeHelpers.RunClassConstructor(typeof(DataServerSetup).TypeHandle);
     }
 
     // The download jobs against the data server's made-up area around lon -71.08 lat 42.35 (a 40 m
@@ -34,6 +34,7 @@ set G.Top = 42.355
 set G.Right = -71.07
 set G.Bottom = 42.345
 ";
+        public DataServiceTests() => Assert.NotNull(DataServerSetup.Server);
         static string NewDir() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "prisarix-data-" + Guid.NewGuid())).FullName;
         static float Top(object mesh) => ((Mesh)mesh).Vertices.Max(v => v.Z);
 
