@@ -127,7 +127,7 @@ public class ImportPrisarixTemplateComponent : GH_BeautifulComponent
         _templatesMenu    = CreateTemplatesMenu(_activeCollection);
 
         // Outputs:
-        DA.SetDataList(0, _activeCollection.AllTemplates().Select(x=>Path.GetDirectoryName(x)).Distinct());
+        DA.SetDataList(0, _activeCollection.AllTemplates().Select(x=>x.Contains("://") ? x.Substring(0, x.LastIndexOf('/')) : Path.GetDirectoryName(x)).Distinct());
         DA.SetDataList(1, _activeCollection.AllTemplates());
     }
 
@@ -200,7 +200,7 @@ public class ImportPrisarixTemplateComponent : GH_BeautifulComponent
             {
                 using (HttpClient client = new HttpClient())
                 {
-                    var response = client.GetAsync(url).Result;
+                    var response = client.GetAsync(Prisarix.Core.Process.DataServer.Map(url)).Result;
                     response.EnsureSuccessStatusCode();
                     var bytes = response.Content.ReadAsByteArrayAsync().Result;
                     string localTemp = Path.Combine(Path.GetTempPath(), Path.GetFileName(url));
