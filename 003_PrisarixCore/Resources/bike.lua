@@ -1,6 +1,6 @@
 -- Cycling profile (Itinero stand-in format, see stubs/Itinero/Profiles/DynamicVehicle.cs).
 -- edge(tags) returns the speed in km/h (0: no access) and the weight factor of the "prisarix"
--- profile (1).
+-- profile: the street network's "bikefactor" (elevation and cycling biases).
 name = "bike"
 
 profiles = {
@@ -21,5 +21,5 @@ function edge(tags)
   if speed == nil or tags.bicycle == "no" or tags.access == "no" then
     return 0
   end
-  return speed, 1
+  return speed, tonumber(tags.bikefactor) or 1
 end

@@ -1,6 +1,7 @@
 -- Walking profile (Itinero stand-in format, see stubs/Itinero/Profiles/DynamicVehicle.cs).
 -- edge(tags) returns the speed in km/h (0: no access) and the weight factor of the "prisarix"
--- profile: the street network's "pedestrian" tag (1000 on bridges of fast roads).
+-- profile: the street network's "pedestrian" tag (1000 on bridges of fast roads) times its
+-- "pedestrianfactor" (elevation and walking biases).
 name = "walk"
 
 profiles = {
@@ -21,5 +22,5 @@ function edge(tags)
   if speed == nil or tags.foot == "no" or tags.access == "no" then
     return 0
   end
-  return speed, tonumber(tags.pedestrian) or 1
+  return speed, (tonumber(tags.pedestrian) or 1) * (tonumber(tags.pedestrianfactor) or 1)
 end

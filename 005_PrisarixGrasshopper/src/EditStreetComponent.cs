@@ -28,7 +28,7 @@ namespace Prisarix.Grasshopper
             pManager.AddParameter(new MetadataParam(), "Edge Metadata", "Meta", "Existing edge metadata", GH_ParamAccess.item);
             pManager.AddParameter(new GH_DropdownParam(Key.STREET_CHANGE_HIGHWAY_TYPES, "Make street", "Make street",
                                     "Automatically change street permission to link-based or major road",
-                                     this, null, null, null, false, null, null, false, false,
+                                     this, new string[0], null, null, false, null, null, false, false,
                                      GH_ParamAccess.item, false, true, false));
             // The road type is optional; an empty type leaves the highway key and the toggle
             // values untouched.

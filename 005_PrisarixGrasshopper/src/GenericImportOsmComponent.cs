@@ -78,15 +78,10 @@ namespace Prisarix.Grasshopper
             float maxLon = Single.PositiveInfinity;
 
             SRTMData srtm = null;
-            bool downloadElevation = false;
-            // The toggle at input 6 decides whether SRTM tiles are fetched. They are stored in the
-            // folder that holds the OSM file.
-            DA.GetData(6, ref downloadElevation);
-            if (downloadElevation)
-            {
-                var osmFile = new FileInfo(osmPath);
-                srtm = ElevationExtensions.DownloadSrtmData(osmFile.Directory.FullName);
-            }
+            bool filterNotInArea = false;
+            // The toggle at input 6 decides whether features outside the clip box or curve are
+            // left out.
+            DA.GetData(6, ref filterNotInArea);
 
             DA.GetDataList(4, features);
             DA.GetDataList(5, geoTypeStrings);
@@ -144,27 +139,27 @@ namespace Prisarix.Grasshopper
 
                 List<float> minLons = new List<float>();
                 List<float> minLats = new List<float>();
-                List<float> maxLats = new List<float>();
+                List<float> maxLons = new List<float>();
 
                 // The query result is enumerated here and again below, so any lazy source is read
                 // twice.
                 foreach (var item in geometries) {
                     minLons.Add(item.Points.Select(x => x.X).Min());
                     minLats.Add(item.Points.Select(x => x.Y).Min());
-                    maxLats.Add(item.Points.Select(x => x.Y).Max());
+                    maxLons.Add(item.Points.Select(x => x.X).Max());
                 }
 
                 // Min and Max throw when the query returned no features.
                 float minLatt = minLats.Min();
                 float minLonn = minLons.Min();
-                float maxLatt = maxLats.Max();
+                float maxLonn = maxLons.Max();
 
                 WorldOrigin origin = new WorldOrigin();
                 // With no origin supplied, it is built from the feature extent: min lon, min lat,
-                // max lat. For example, features spanning lon 10.1–10.3 and lat 50.0–50.2 give
-                // (10.1, 50.0, 50.2).
+                // max lon. For example, features spanning lon 10.1–10.3 and lat 50.0–50.2 give
+                // (10.1, 50.0, 10.3).
                 if (!DA.GetData(1, ref origin))
-                    origin = new WorldOrigin((double)minLonn, (double)minLatt, (double)maxLatt);
+                    origin = new WorldOrigin((double)minLonn, (double)minLatt, (double)maxLonn);
 
                 var utmVector = PrisarixGhHelpers.GetUtmVector(origin);
                 string zone = utmVector.Item1;
@@ -199,8 +194,8 @@ namespace Prisarix.Grasshopper
                 {
                     // The box test uses strict inequalities. A feature is kept when at least one
                     // of its points lies strictly inside, so it is not trimmed. The test is
-                    // skipped when no box string was given.
-                    if (inString != String.Empty && item.Points.Where(x => x.X > minLon && x.X < maxLon && x.Y > minLat && x.Y < maxLat).Count() == 0)
+                    // skipped when the filter is off or no box string was given.
+                    if (filterNotInArea && inString != String.Empty && item.Points.Where(x => x.X > minLon && x.X < maxLon && x.Y > minLat && x.Y < maxLat).Count() == 0)
                     {
                         continue;
                     }
@@ -216,7 +211,7 @@ namespace Prisarix.Grasshopper
                                 item.Points.Select(x => x.ToPoint3d()))),
                             zone, trans0, srtm);
 
-                        if (!r.IsValid || (clipAsPolyLatLong != null && !PrisarixGhHelpers.CheckInside(clip, r.ToPolyline())))
+                        if (!r.IsValid || (filterNotInArea && clipAsPolyLatLong != null && !PrisarixGhHelpers.CheckInside(clip, r.ToPolyline())))
                             continue;
                         r.UserDictionary.Set(Key.METADATA_GH, m);
 
@@ -242,7 +237,7 @@ namespace Prisarix.Grasshopper
                             pt.Z = elevation;
                         }
                         
-                        if (clipAsPolyLatLong != null && !PrisarixGhHelpers.CheckInside(clip, pt))
+                        if (filterNotInArea && clipAsPolyLatLong != null && !PrisarixGhHelpers.CheckInside(clip, pt))
                             continue;
                         var point = new Rhino.Geometry.Point(pt);
                         point.UserDictionary.Set(Key.METADATA_GH, m);

@@ -27,7 +27,7 @@ namespace Prisarix.Grasshopper
         {
             pManager.AddParameter(new ProjectSettingParam());
             pManager.AddParameter(new GH_DropdownParam(Key.STREET_CHANGE_HIGHWAY_TYPES, "Filter by Street Types to Import",
-                "", "Import Street Network from OSM, with filter", this, null, null, null, false, null, null, true, false, GH_ParamAccess.list, false, true, false));
+                "", "Import Street Network from OSM, with filter", this, null, null, null, true, null, null, true, false, GH_ParamAccess.list, false, true, false));
             // Street-type filter and routing preference are both optional inputs.
             pManager[1].Optional = true;
             pManager.AddParameter(new GH_ToggleParam("Include Elevation", "Include Elevation", "", this, false));
@@ -66,9 +66,13 @@ namespace Prisarix.Grasshopper
                 srtmData = prisarixProject.SrtmData;
             }
 
-            // The street-type filter at input 1 is never read here; only the routing rules shape
-            // the import.
-            var result = Core.Engine.ImportStNetworkFromOsm.Run(osmFilePath, utmZone, srtmData, routingRules);
+            // Street types the filter offers but are not picked are left out.
+            List<string> streetTypes = new List<string>();
+            DA.GetDataList(1, streetTypes);
+            using var fs = System.IO.File.OpenRead(osmFilePath);
+            OsmSharp.Streams.OsmStreamSource source = osmFilePath.EndsWith(".osm.pbf") ? new OsmSharp.Streams.PBFOsmStreamSource(fs) : new OsmSharp.Streams.XmlOsmStreamSource(fs);
+            var result = Core.Engine.ImportStNetworkFromOsm.Run(new OsmSharp.Streams.OsmEnumerableStreamSource(source.Where(g => g.Type != OsmSharp.OsmGeoType.Way || g.Tags == null
+                || !g.Tags.TryGetValue("highway", out var h) || !Key.STREET_CHANGE_HIGHWAY_TYPES.Except(streetTypes).Contains(h))), utmZone, srtmData, routingRules);
             (var polylines, var metaDatas) = result.ExtractRaw(utmZone);
             // Raw polylines are in UTM coordinates. Each one is transformed into the project frame
             // so it lines up with the other imports.

@@ -72,37 +72,12 @@ namespace Prisarix.Grasshopper
             var edgeMeters = new List<Metadata>();
             if (filterTypes.Count > 0)
             {
-                // sort for #no-transfer first
-                var groups = allEdgeCrvs.Select((crv, index) => (crv, meta: allEdgeMeters[index])).OrderBy(x => x.meta[Key.ROUTE_TRANSFER_INT]);
-                edgeMeters = groups.Select(x => x.meta).ToList();
-                edgeCrvs = groups.Select(x => x.crv).ToList();
-
-                // The values are sorted in descending order and then de-duplicated, so
-                // filterTypes[0] is always the largest value left. For example, [1,3,3,0] becomes
-                // [3,1,0].
-                filterTypes.Sort();
-                filterTypes.Reverse();
-                filterTypes = filterTypes.Distinct().ToList();
-                // The loop walks backwards so RemoveAt does not shift entries it has not visited
-                // yet. A kept edge uses up its matching value, so at most one edge is kept per
-                // value. Once the list is empty, every remaining edge is removed.
-                for (int i = edgeMeters.Count - 1; i >= 0; i--)
-                {
-                    if (filterTypes.Count == 0)
-                    {
-                        edgeCrvs.RemoveAt(i);
-                        edgeMeters.RemoveAt(i);
-                    }
-                    else if (Convert.ToInt64(edgeMeters[i][Key.EDGE_ID]) != filterTypes[0])
-                    {
-                        edgeCrvs.RemoveAt(i);
-                        edgeMeters.RemoveAt(i);
-                    }
-                    else
-                    {
-                        filterTypes.RemoveAt(0);
-                    }
-                }
+                // Type codes as the input says: 0 bus, 1 light rail, 2 subway, 3 ferry, 4 links
+                // between stops.
+                var typeNames = filterTypes.Select(t => new[] { TransitMode.Bus, TransitMode.LightRail, TransitMode.Subway, "ferry", "link" }.ElementAtOrDefault(t)).ToList();
+                var kept = Enumerable.Range(0, allEdgeMeters.Count).Where(i => typeNames.Contains(allEdgeMeters[i][Key.PRISARIX_TRANSIT_TYPE].ToString())).ToList();
+                edgeCrvs = kept.Select(i => allEdgeCrvs[i]).ToList();
+                edgeMeters = kept.Select(i => allEdgeMeters[i]).ToList();
                 allEdgeCrvs = edgeCrvs;
                 allEdgeMeters = edgeMeters;
 
@@ -110,7 +85,7 @@ namespace Prisarix.Grasshopper
             else
             {
                 // With no type filter, road-type edges are dropped, so by default only transit
-                // lines are shown. The loop runs backwards for the same reason as above.
+                // lines are shown. The loop runs backwards so RemoveAt does not shift unvisited entries.
                 for (int i = allEdgeCrvs.Count - 1; i >= 0; i--)
                 {
                     if (allEdgeMeters[i][Key.PRISARIX_TRANSIT_TYPE].ToString() == Key.TRANSIT_TYPE_ROAD)

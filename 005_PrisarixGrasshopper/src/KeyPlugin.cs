@@ -105,7 +105,7 @@ namespace Prisarix.Grasshopper
             public static string STREET_HIGHWAY_CYCLEWAY => "cycleway";
             public static string ROUTE_TRANSFER_INT => "route_transfer";
             public static string WalkOption => Keywords.prisarixModeArray[0];
-            public static string TRANSIT_TYPE_ROAD => Keywords.prisarixTransitModeArray[(int)Prisarix.Core.Data.Key.PrisarixTransitMode.Road];
+            public static string TRANSIT_TYPE_ROAD => "road";
             /// <summary>
             /// Equal shares of every traveler cluster.
             /// </summary>

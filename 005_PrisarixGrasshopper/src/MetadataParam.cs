@@ -20,6 +20,19 @@ namespace Prisarix.Grasshopper
         public GH_Metadata() { }
 
         public GH_Metadata(Metadata metadata) : base(metadata) { }
+
+        /// <summary>
+        /// Geometry carrying metadata (a curve, a meta point) gives its embedded metadata.
+        /// </summary>
+        public override bool CastFrom(object source)
+        {
+            if ((source as global::Grasshopper.Kernel.Types.IGH_Goo)?.ScriptVariable() is Rhino.Geometry.GeometryBase geo && geo.UserDictionary.ContainsKey(Prisarix.Core.Data.Key.METADATA_GH))
+            {
+                Value = geo.GetMetadata();
+                return true;
+            }
+            return base.CastFrom(source);
+        }
     }
 
     public class MetadataParam : PrisarixParam<GH_Metadata, MetadataDescription>

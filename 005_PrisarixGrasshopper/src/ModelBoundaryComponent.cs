@@ -153,26 +153,17 @@ namespace Prisarix.Grasshopper
                 }
             }
 
-            // min and max are copies of the box corners, so transforming them here leaves the box
-            // unchanged. The grid above is built from the untransformed values.
-            min.Transform(invTrans);
-            var min_coord = GeoProjector.UTMToLatLong(min.X, min.Y, crs);
-            var minY = min_coord.Item2;
-            var minX = min_coord.Item1;
-
-            max.Transform(invTrans);
-            var max_coord = GeoProjector.UTMToLatLong(max.X, max.Y, crs);
-            var maxY = max_coord.Item2;
-            var maxX = max_coord.Item1;
-
+            // The box centre in model coordinates, then moved to UTM and projected to latitude and
+            // longitude; each is rounded to six decimals.
+            var center = box.Center;
             DA.SetDataList(0, unionEntornos);
             DA.SetDataList(1, puntosButterfly);
-            // The outputs take the projected tuple items in a crossed order (Item2 of min, Item1
-            // of max, Item2 of max, Item1 of min), and each is rounded to six decimals.
-            DA.SetData(2, Math.Round(minY, 6));
-            DA.SetData(3, Math.Round(maxX, 6));
-            DA.SetData(4, Math.Round(maxY, 6));
-            DA.SetData(5, Math.Round(minX, 6));
+            DA.SetData(2, Math.Round(center.X, 6));
+            DA.SetData(3, Math.Round(center.Y, 6));
+            center.Transform(invTrans);
+            var (centerLat, centerLon) = GeoProjector.UTMToLatLong(center.X, center.Y, crs);
+            DA.SetData(4, Math.Round(centerLat, 6));
+            DA.SetData(5, Math.Round(centerLon, 6));
         }
 
         /// <summary>

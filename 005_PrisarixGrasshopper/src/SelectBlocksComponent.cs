@@ -109,7 +109,6 @@ namespace Prisarix.Grasshopper
         private void SelectReverse(object sender, EventArgs e)
         {
             grid.Reverse(blocks);
-            grid.SelectAll();
 
             blocks = grid.GetSelection().ToList();
             searializedBlocks = blocks.Select(x => x.ID).ToArray();

@@ -88,15 +88,9 @@ namespace Prisarix.Grasshopper
                 (streets, List<Metadata> metadatas) = PrisarixGhHelpers.ExtractWaysToRhinoCurves(streetNetwork.RouterDb, utmZone, utmToWorld, streetNetwork.ExtractedMeta);
                 for (int i = 0; i < streets.Count; i++)
                 {
-                    // Clears the dictionary before each curve is rewritten from its own metadata,
-                    // so no earlier key is left behind.
-                    streets[i].UserDictionary.Clear();
-                    foreach (var kvp in metadatas[i])
-                    {
-                        // Values are stored as strings so that name lookups through TryGetString
-                        // and GetString match on Key.Name.
-                        streets[i].UserDictionary.Set(kvp.Key, kvp.Value.ToString());
-                    }
+                    // Clears the dictionary and stores the curve's own metadata under METADATA_GH,
+                    // where GetMetadata and the name lookups read it.
+                    PrisarixGhHelpers.AttachMetadata(streets[i], metadatas[i]);
                 }
             }
 
@@ -147,14 +141,6 @@ namespace Prisarix.Grasshopper
             // steps would yield empty metadata.
             List<Metadata> trimmedMetadatas = trimmedCurves.Select(x => x.GetMetadata()).ToList();
 
-            // Clears the user dictionaries on the shared cached curves themselves. The next
-            // extraction refills them only when the network guid changes.
-            foreach (var c in returnCurves)
-                c.UserDictionary.Clear();
-
-            foreach (var c in trimmedCurves)
-                c.UserDictionary.Clear();
-
             DA.SetDataList(0, returnCurves);
             DA.SetDataList(1, returnMetadatas);
             DA.SetDataList(2, trimmedCurves);
@@ -199,13 +185,11 @@ namespace Prisarix.Grasshopper
         }
 
         /// <summary>
-        /// The selector is cleared and then fully selected again, and selectedStreets is read back
-        /// from the selector afterwards.
+        /// The selector is cleared, and selectedStreets is read back from the selector afterwards.
         /// </summary>
         void DeselectAll(object sender, EventArgs e)
         {
             mouseSelector.SelectNone(selectedStreets);
-            mouseSelector.SelectAll();
             selectedStreets = mouseSelector.GetSelectedEdges().ToList(); 
             selectedStreetNames = selectedStreets.Select(x => x.GetString(Core.Data.Key.Name)).ToArray();
             ExpireSolution(true);

@@ -33,12 +33,13 @@ namespace Prisarix.Grasshopper
         }
 
         /// <summary>
-        /// Flips the state of the given items.
+        /// Selects every item except the given ones (the reverse of that selection).
         /// </summary>
         public void Reverse(IEnumerable<T> items)
         {
-            foreach (var item in items.ToList())
-                if (State.ContainsKey(item)) State[item] = !State[item];
+            var given = new HashSet<T>(items);
+            foreach (var item in State.Keys.ToList())
+                State[item] = !given.Contains(item);
         }
 
         public IEnumerable<T> GetSelection()

@@ -42,7 +42,7 @@ namespace Prisarix.Grasshopper
                                 Key.PROJECTSETTING_DATA_LAYER_NAME_CLIMATE,
                                 Key.PROJECTSETTING_DATA_LAYER_NAME_OVERTURE,
                                 "All"},
-                "Data Layers", "Data Layers", "Data Layers", null, null, "All", "All", true));
+                "Data Layers", "Data Layers", "Data Layers", null, null, "All", "All", true, access: GH_ParamAccess.list));
             pManager.AddParameter(new CoordinateReferenceParam());
             // Only the coordinate reference (index 4) is optional; the other inputs must be
             // supplied.
@@ -74,11 +74,9 @@ namespace Prisarix.Grasshopper
 
             if (DA.GetData(1, ref location))
             {
-                UOG.GeoProcessing.GetBounds(location, out min_lat, out min_lng, out max_lat, out max_lng);
-                // Top takes the minimum latitude and Bottom the maximum, the reverse of the
-                // GeoBoundary input tooltips; any consumer must read them this way.
-                setting.Top = min_lat;
-                setting.Bottom = max_lat;
+                UOG.GeoProcessing.GetBounds(location, out max_lat, out min_lat, out max_lng, out min_lng);
+                setting.Top = max_lat;
+                setting.Bottom = min_lat;
                 setting.Left = min_lng;
                 setting.Right = max_lng;
             }

@@ -14,7 +14,7 @@ namespace Prisarix.Grasshopper
 
         protected override void RegisterInputParams(GH_InputParamManager pManager)
         {
-            pManager.AddParameter(new GH_DropdownParam(Key.STREET_CHANGE_HIGHWAY_TYPES, Key.CSC030, Key.CSC030, Key.CSC030, this));
+            pManager.AddParameter(new GH_DropdownParam(Key.STREET_CHANGE_HIGHWAY_TYPES, Key.CSC030, Key.CSC030, Key.CSC030, this, new string[0]));
             pManager[0].Optional = true;
 
             pManager.AddParameter(new GH_ToggleParam(Key.CSC031, Key.CSC031, Key.CSC031, this, tempAllowFoot));

@@ -400,15 +400,15 @@ namespace Prisarix.Core.Data
         public static double ONE_AMENITY_EQUIVALENT_DISTANCE_CHANGE = 100d; //(all 'amenity' tag) with in 'width,m' meters round
 
         // router key of Itinero DB
-        public static string PEDESTRIAN_ELEVATION_ROUTING_FACTOR = "DotSpatial.NumericRight";//NOT USED IN ITINERO DB
-        public static string BIKE_ELEVATION_ROUTING_FACTOR = "DotSpatial.NumericRight"; //NOT USED IN ITINERO DB
+        public static string PEDESTRIAN_ELEVATION_ROUTING_FACTOR = "pedestrianfactor";//read by the walk profile
+        public static string BIKE_ELEVATION_ROUTING_FACTOR = "bikefactor"; //read by the bike profile
 
         public static string PEDESTRIAN_ROUTING_FACTOR = "pedestrian";
         public static string BIKE_ROUTING_FACTOR = "weight";
         public static string CAR_ROUTING_FACTOR = "concaveminutes";
         public static string TRANSIT_ROUTING_FACTOR = "transreftime";
 
-        public static string[] BIASED_ROUTING_FACTOR_KEYS = new string[] { BIKE_ELEVATION_ROUTING_FACTOR, PEDESTRIAN_ELEVATION_ROUTING_FACTOR };
+        public static string[] BIASED_ROUTING_FACTOR_KEYS = new string[] { PEDESTRIAN_ELEVATION_ROUTING_FACTOR, BIKE_ELEVATION_ROUTING_FACTOR };
 
         // Extension
         public static string PARQUET_EXTENSION = ".parquet";

@@ -499,7 +499,7 @@ namespace Prisarix.Core.Data
                 sourceMatchTargets[p].Add(index);
 
                 // assign
-                for (int i = 0; i < Key.COUNT_OF_JOB_TYPE; i++)
+                for (int i = 0; i < locations[p].UrbanFeatures.JobCounts.Length; i++)
                 {
                     nLocations[index].UrbanFeatures.JobCounts[i] += locations[p].UrbanFeatures.JobCounts[i];
                 }
@@ -660,7 +660,7 @@ namespace Prisarix.Core.Data
                 sourceMatchTargets[p].Add(index);
 
                 // assign
-                for (int i = 0; i < Key.COUNT_OF_JOB_TYPE; i++)
+                for (int i = 0; i < locations[p].UrbanFeatures.JobCounts.Length; i++)
                 {
                     nLocations[index].UrbanFeatures.JobCounts[i] += locations[p].UrbanFeatures.JobCounts[i];
                 }

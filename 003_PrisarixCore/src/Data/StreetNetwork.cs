@@ -123,6 +123,7 @@ namespace Prisarix.Core.Data
         /// <param name="utm"></param>
         public StreetNetwork(List<Polyline> utmPolylines, List<Dictionary<string, string>> metas, string utm)
         {
+            this.Guid = Guid.NewGuid();
             bool useGeoTools = true;
             PrisarixWay[] prisarixWaysUTM = new PrisarixWay[utmPolylines.Count];
             ConcurrentDictionary<long, Dictionary<string, string>> concurrentMetaDict = new ConcurrentDictionary<long, Dictionary<string, string>>();

@@ -82,7 +82,7 @@ namespace Prisarix.Core.Engine
                 (x) => x.ID,
                 (x) => x.UrbanFeatures.JobCounts,
                 (x) => x.UrbanFeatures.ACC,
-                "UrbanFeatures.ACC", Key.MaxResolveSearch, 0, true, false, updateAccValue, true, true, true, false);
+                "UrbanFeatures.ACC", 100, 0, true, false, updateAccValue, true, true, true, false);
         }
     }
 }

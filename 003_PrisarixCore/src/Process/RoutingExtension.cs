@@ -80,12 +80,10 @@ namespace Prisarix.Core.Process
             var polyline = shape.ToPrisarixPolyline(UTM);
 
             Dictionary<string, string> meta = new Dictionary<string, string>();
-            meta.Add(Key.EDGE_ID, routingEdge.Id.ToString());
-            // Way metadata is applied after EDGE_ID, so a wayMeta entry with the same key replaces
-            // the edge id.
             if (wayMeta != null)
                 foreach (var item in wayMeta)
                     meta[item.Key] = item.Value;
+            meta[Key.EDGE_ID] = routingEdge.Id.ToString();
 
             return (polyline, meta);
         }
