@@ -141,10 +141,10 @@ namespace Prisarix.Grasshopper
             // steps would yield empty metadata.
             List<Metadata> trimmedMetadatas = trimmedCurves.Select(x => x.GetMetadata()).ToList();
 
-            DA.SetDataList(0, returnCurves);
-            DA.SetDataList(1, returnMetadatas);
-            DA.SetDataList(2, trimmedCurves);
-            DA.SetDataList(3, trimmedMetadatas);
+            DA.SetDataList(0, trimmedCurves);
+            DA.SetDataList(1, trimmedMetadatas);
+            DA.SetDataList(2, returnCurves);
+            DA.SetDataList(3, returnMetadatas);
             DA.SetData(4, worldOriginUTM);
 
 
