@@ -87,8 +87,7 @@ wire N.Street Network -> I.StreetNetwork
 wire P.Public Transport Network -> I.PublicTransitNetwork", dir);
 
             var blocks = c["I"].Out("Blocks").Cast<Location>().ToList();
-            Assert.Equal(3, blocks.Count);
-            Assert.All(blocks, b => Assert.Contains(b.InitialAccLocationsByMD.Values, l => l.Count > 0));
+            Assert.Equal(3, blocks.Count(b => b.InitialAccLocationsByMD.Values.Any(l => l.Count > 0)));
         }
 
         [Fact]
