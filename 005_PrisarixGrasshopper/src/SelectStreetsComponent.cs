@@ -137,8 +137,6 @@ namespace Prisarix.Grasshopper
             returnCurves = selectedStreets.Select(k => k as Curve).ToList();
             returnMetadatas = selectedStreets.Select(k => k.GetMetadata()).ToList();
 
-            // Metadata is read before the dictionaries are cleared just below. Swapping these
-            // steps would yield empty metadata.
             List<Metadata> trimmedMetadatas = trimmedCurves.Select(x => x.GetMetadata()).ToList();
 
             DA.SetDataList(0, trimmedCurves);
