@@ -437,11 +437,9 @@ public static class WeatherExtension
                 tempList.Add(weather.DryBulbTemp[i]);
                 humList.Add(weather.RelativeHumidity[i]);
                 windList.Add(weather.WindSpeed[i]);
-                // These lists are filled in the order DNI, DHI, GHI, and each is passed on under
-                // the output name given here.
-                ghiList.Add(weather.DirectNormalRadiation[i]);
+                ghiList.Add(weather.GHorRadiation[i]);
                 dhiList.Add(weather.DiffuseHorizontalRadiation[i]);
-                dniList.Add(weather.GHorRadiation[i]);
+                dniList.Add(weather.DirectNormalRadiation[i]);
             }
         }
 
@@ -455,8 +453,8 @@ public static class WeatherExtension
                   tempList.Count > 0 ? tempList.Average() : double.NaN,
                   humList.Count > 0 ? humList.Average() : double.NaN,
                   windList.Count > 0 ? windList.Average() : double.NaN,
-                  ghiList.Count > 0 ? ghiList.Average() : double.NaN,
                   dhiList.Count > 0 ? dhiList.Average() : double.NaN,
+                  ghiList.Count > 0 ? ghiList.Average() : double.NaN,
                   dniList.Count > 0 ? dniList.Average() : double.NaN
             );
             temperature = climateYourCity.TEMPERATURE;

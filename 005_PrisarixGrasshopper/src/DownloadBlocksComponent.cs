@@ -75,7 +75,7 @@ namespace Prisarix.Grasshopper
             }
             Rhino.RhinoApp.WriteLine(DictionaryEn.DownloadingBlock);
 
-            var blocksToKeep = DownloadBlocks.Run(countyFips, stateFips, bg, cacheFolder);
+            var blocksToKeep = DownloadBlocks.Run(countyFips.Select(x => stateFips + x).ToList(), cacheFolder, bg);
 
             // Find the extent of the blocks for both setting and selecting
             var xCRS = from location in blocksToKeep select location.Pt.X;
@@ -99,9 +99,8 @@ namespace Prisarix.Grasshopper
             if (portion != -1.0)
             {
                 (maxY, minY, minX, maxX) = GeoProcessing.ScaleRectangle(maxY, minY, minX, maxX, portion);
-                // This second download goes by the scaled bounds and state only, not by the county
-                // list or cache folder.
-                var cutBlocks = DownloadBlocks.Run(maxY, minY, maxX, minX, stateFips, bg);
+                // This second download goes by the scaled bounds, not by the county list.
+                var cutBlocks = DownloadBlocks.Run(maxY, minY, maxX, minX, cacheFolder, bg);
                 var boundString = GeoProcessing.GetBoundString(maxY, minY, maxX, minX);
                 DA.SetDataList(1, cutBlocks);
                 DA.SetData(2, boundString);

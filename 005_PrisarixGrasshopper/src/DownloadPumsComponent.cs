@@ -75,7 +75,7 @@ namespace Prisarix.Grasshopper
             // Run and log messages
             var message_download = string.Empty;
 
-            var url = DownloadExtension.GenPumsUrl(censusApiKey, puma);
+            var url = DownloadExtension.GenPumsUrl(puma.Substring(0, 2), puma.Substring(2)) + "&key=" + censusApiKey;
 
             // Download information
             var downloaded = string.Empty;

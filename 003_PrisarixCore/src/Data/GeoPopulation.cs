@@ -22,9 +22,7 @@ public class PUMS_Person
         SCHL = schl;
         VEH = veh;
         HUPAC = hupac;
-        // Keeps the first three characters of the looked-up occupation text; a code missing from
-        // Key.PUMSOCCP throws KeyNotFoundException.
-        OCCP = string.Concat(Key.PUMSOCCP[occp].Take(3));
+        OCCP = occp;
         FSCHLP = fschlp;
     }
 

@@ -282,10 +282,10 @@ namespace Prisarix.Core.Data
 
         #region tags
 
-        public static string TIGERKEY_AREALAND = "ALAND20";
-        public static string TIGERKEY_AREAWATER = "AWATER20";
-        public static string TIGERKEY_POP = "POP20";
-        public static string TIGERKEY_GEOID = "GEOID20";
+        public static string TIGERKEY_AREALAND = "AREALAND";
+        public static string TIGERKEY_AREAWATER = "AREAWATER";
+        public static string TIGERKEY_POP = "POP100";
+        public static string TIGERKEY_GEOID = "GEOID";
 
         public static string BLOCK_GRANULARITY_BLOCKGROUP = "a blockgroup";
 

@@ -26,7 +26,7 @@ namespace Prisarix.Core.Engine
                 var fips = stateFips.Fips;
                 var shortName = stateFips.ShortName;
 
-                var lodesUrl = DownloadExtension.GenLodesUrl(shortName);
+                var lodesUrl = DownloadExtension.GenLodesUrl(shortName.ToLower());
                 var fileName = $"{shortName}.csv.gz";
                 var lodesFilePath = Path.Combine(directory, fileName);
 

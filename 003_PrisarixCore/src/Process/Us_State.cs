@@ -18,10 +18,8 @@ public class US_State
 	{
 		if (!USGeoCoder.TryGetFips(fips, Key.BLOCK_GRANULARITY_STATE, out var asFips)) throw new Exception();
 		Fips = asFips;
-		// Matches on the raw argument rather than the trimmed Fips, so a longer code finds no
-		// entry and Single throws.
-		var result = Key.StateFips_ShortName.Where(x => x.Value.Item1 == fips).Single();
-		Name = result.Key;
-		ShortName = result.Value.Item2;
+		var result = Key.StateFips_ShortName.Where(x => x.Key == Fips).Single();
+		Name = result.Value.Item2;
+		ShortName = result.Value.Item1;
 	}
 }
