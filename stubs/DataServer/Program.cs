@@ -41,12 +41,14 @@ namespace DataServer
         /// <summary>Services by "host/path"; every other request is a file (Files.Get).</summary>
         public static readonly Dictionary<string, Func<Request, Answer>> Services = new Dictionary<string, Func<Request, Answer>>
         {
+            ["api.census.gov/data/2023/acs/acs1/pums"] = Census.Pums,
         };
 
         /// <summary>Services whose path holds names (owner/repository): the key is matched as a pattern.</summary>
         public static readonly List<(System.Text.RegularExpressions.Regex Pattern, Func<Request, Answer> Serve)> Patterns =
             new List<(System.Text.RegularExpressions.Regex, Func<Request, Answer>)>
         {
+            (Census.TigerQuery, Census.Tiger),
         };
 
         /// <summary>The data folder: data/ beside the program (copied there by the build).</summary>
