@@ -42,6 +42,10 @@ namespace DataServer
         public static readonly Dictionary<string, Func<Request, Answer>> Services = new Dictionary<string, Func<Request, Answer>>
         {
             ["api.census.gov/data/2023/acs/acs1/pums"] = Census.Pums,
+            ["www.openstreetmap.org/api/0.6/map"] = Osm.Map,
+            ["api.openstreetmap.org/api/0.6/map"] = Osm.Map,
+            ["geocoding.geo.census.gov/geocoder/geographies/coordinates"] = Geocoder.Coordinates,
+            ["elevation.nationalmap.gov/arcgis/rest/services/3DEPElevation/ImageServer/exportImage"] = Elevation.ExportImage,
         };
 
         /// <summary>Services whose path holds names (owner/repository): the key is matched as a pattern.</summary>
@@ -49,6 +53,7 @@ namespace DataServer
             new List<(System.Text.RegularExpressions.Regex, Func<Request, Answer>)>
         {
             (Census.TigerQuery, Census.Tiger),
+            (GitHub.Contents, GitHub.Listing),
         };
 
         /// <summary>The data folder: data/ beside the program (copied there by the build).</summary>
