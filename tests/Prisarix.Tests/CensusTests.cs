@@ -1,5 +1,8 @@
 using System.IO;
+using System.Reflection;
+using Grasshopper.Kernel;
 using Prisarix.Core.Data;
+using Prisarix.Grasshopper;
 using Xunit;
 
 namespace Prisarix.Tests
@@ -45,6 +48,29 @@ namespace Prisarix.Tests
             c = Definition.Run(def + "set P.PUMA Key = \"2509999\"");
             Assert.Empty(c["P"].Out("Age"));
             Assert.NotEmpty(c["P"].Messages());
+        }
+
+        // The Project Setting setup run (begun behind its token check) with the OSM, Climate and
+        // Census layers: the blocks inside the box, with LODES job counts, the OSM file's POIs and
+        // the weather file's radiation.
+        [Fact]
+        public void ProjectSettingCensusLayerWritesBlocksWithJobsAndPois()
+        {
+            var dir = NewDir();
+            var setting = new ProjectSettingComponent();
+            foreach (var (field, value) in new[] { ("inputFolder", dir), ("inputGran", Key.BLOCK_GRANULARITY_BLOCK), ("inputBoundString", "42.361,42.339,-71.059,-71.101"), ("inputLayerString", "OSM,Climate,Census") })
+                typeof(ProjectSettingComponent).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(setting, value);
+            typeof(ProjectSettingComponent).GetMethod("RunSetup", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(setting, null);
+
+            Assert.Empty(setting.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
+            List<Location> blocks;
+            using (var file = File.OpenRead(Path.Combine(dir, "42.361,42.339,-71.059,-71.101_" + Key.BLOCK_GRANULARITY_BLOCK + Key.BLOCK_EXTENSION)))
+                blocks = ProtoBuf.Serializer.Deserialize<List<Location>>(file);
+            Assert.Equal(8, blocks.Count);
+            Assert.Contains(blocks, b => b.UrbanFeatures.TotalJobCount > 0);
+            Assert.Equal(3, blocks.Sum(b => b.UrbanFeatures.TotalPoiCount));
+            // The served weather file has global > direct normal > diffuse radiation every hour.
+            Assert.True(blocks[0].GHI.Max() > blocks[0].DNI.Max() && blocks[0].DNI.Max() > blocks[0].DHI.Max());
         }
     }
 }
