@@ -10,6 +10,7 @@ namespace Prisarix.Tests
     // Census downloads through the data services stand-in (started for the tests by DataServerSetup).
     public class CensusTests
     {
+        public CensusTests() => Assert.NotNull(DataServerSetup.Server);
         static string NewDir() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "prisarix-census-" + Guid.NewGuid())).FullName;
 
         // State and county FIPS give the county's block groups from TIGERweb, cached in the folder;
