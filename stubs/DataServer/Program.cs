@@ -41,6 +41,7 @@ namespace DataServer
         /// <summary>Services by "host/path"; every other request is a file (Files.Get).</summary>
         public static readonly Dictionary<string, Func<Request, Answer>> Services = new Dictionary<string, Func<Request, Answer>>
         {
+            ["api.census.gov/data/2023/acs/acs1/pums"] = Census.Pums,
             ["www.openstreetmap.org/api/0.6/map"] = Osm.Map,
             ["api.openstreetmap.org/api/0.6/map"] = Osm.Map,
             ["geocoding.geo.census.gov/geocoder/geographies/coordinates"] = Geocoder.Coordinates,
@@ -51,6 +52,7 @@ namespace DataServer
         public static readonly List<(System.Text.RegularExpressions.Regex Pattern, Func<Request, Answer> Serve)> Patterns =
             new List<(System.Text.RegularExpressions.Regex, Func<Request, Answer>)>
         {
+            (Census.TigerQuery, Census.Tiger),
             (GitHub.Contents, GitHub.Listing),
         };
 
