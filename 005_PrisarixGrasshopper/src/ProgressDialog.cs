@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using System.Threading.Tasks;
 using Prisarix.Core.Process;
 
 namespace Prisarix.Grasshopper;
@@ -10,7 +11,12 @@ public class ProgressDialog<T> : Eto.Forms.Dialog
     ProgressBar pbar;
     public Eto.Forms.Label StepInfo;
     public Eto.Forms.Spinner Spinner;
-    public T Output;
+    T output;
+    Task<T> task;
+    /// <summary>
+    /// The job's result; where the job failed, reading it throws the job's own exception.
+    /// </summary>
+    public T Output { get => task.IsFaulted ? task.GetAwaiter().GetResult() : output; set => output = value; }
     /// <summary>
     /// Setting Progress repaints the bar immediately.
     /// </summary>
@@ -35,7 +41,7 @@ public class ProgressDialog<T> : Eto.Forms.Dialog
         var cts = new CancellationTokenSource();
 
         // start the work in the background
-        var task = Utility.DoWorkAsync<T>(cts, function);
+        task = Utility.DoWorkAsync<T>(cts, function);
 
         // get the UI synchronization context
         var uiThread = SynchronizationContext.Current;
@@ -112,11 +118,11 @@ public class ProgressDialog<T> : Eto.Forms.Dialog
                 uiThread.Send((state) =>
                 {
                     Spinner.Visible = false;
-                    // The task has already ended here, so reading Result does not block the UI
-                    // thread.
-                    this.Output = run.Result;
                     cancel.Text = "Close";
                     this.Close();
+                    // The task has already ended here, so reading Result does not block the UI
+                    // thread; a failed or cancelled job leaves Output to the getter.
+                    if (run.Status == TaskStatus.RanToCompletion) this.Output = run.Result;
                 }, null);
             }
         });

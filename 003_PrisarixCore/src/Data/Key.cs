@@ -446,7 +446,7 @@ namespace Prisarix.Core.Data
         //activity attributes
         public static int COUNT_OF_ACTIVITY_TYPES = 7;
         public static int COUNT_OF_MODE = Keywords.prisarixModeArray.Length;
-        public static int COUNT_OF_JOB_TYPE = 5;
+        public static int COUNT_OF_JOB_TYPE = 7;
         public static int COUNT_OF_OCCUPATION_TYPE = 9;
 
         //population attributes
@@ -487,7 +487,7 @@ namespace Prisarix.Core.Data
         public static List<string> DurationLevels = new List<string>() { "very short", "short", "medium", "long", "unavailable", "all" };
 
         //weather
-        public static int ACC_LENGTH = COUNT_OF_TIME_PERIOD * COUNT_OF_ACTIVITY_TYPES + COUNT_OF_TIME_PERIOD * COUNT_OF_CLUSTER;
+        public static int ACC_LENGTH = 3 * 2 * (COUNT_OF_JOB_TYPE + 10);
 
         //options
         public static List<string> SeasonOptions = new List<string>() { "spring", "summer", "fall", "winter", "all" };

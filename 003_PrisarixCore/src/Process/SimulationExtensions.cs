@@ -221,7 +221,7 @@ namespace Prisarix.Core.Process
                         // Only walk, car and transit (modes 0, 1, 3) at duration levels 0 and 4 go
                         // into ACC. The array is filled in a fixed order per (mode, level): job
                         // types first, then population, area, leisure and POI counts.
-                        // Key.ACC_LENGTH must match 3 × 2 × (COUNT_OF_JOB_TYPE + 9).
+                        // Key.ACC_LENGTH is 3 × 2 × (COUNT_OF_JOB_TYPE + 10), the mode-duration model's ACC columns.
                         var listModes = new List<int>() { 0, 1, 3 };
                         foreach (int mode in listModes)
                         {
@@ -279,10 +279,10 @@ namespace Prisarix.Core.Process
 
                                 newACC[itemCount] += archetypes.Select(x =>
                                 {
-                                    var shopBase = x.UrbanFeatures.PoiCount_Shop;
+                                    var leisureBase = x.UrbanFeatures.PoiCount_Leisure;
                                     if ((x.ID == idField(sourceTile)) && coverDurationLevelCount > 1)        // count(cond) == 1 then return the base value, otherwise divide by the boundary
-                                        shopBase = shopBase / coverDurationLevelCount;
-                                    return shopBase;
+                                        leisureBase = leisureBase / coverDurationLevelCount;
+                                    return leisureBase;
                                 }).Sum();
                                 itemCount += 1;
 
