@@ -5,6 +5,8 @@
 #   mode_duration.onnx, ModelHumanActivity_mode_choice.onnx
 #                                        mode and duration choice (ModeDurationOnnxInput/Output)
 #   dest_oc.onnx                         destination choice coefficients, read as a CSV table (DestinationModel)
+#   tour_labels.onnx, activity_types.onnx
+#                                        trips per time period and destination activity (PopulationClusters)
 #   X64/acd3060.<seed>00000.csv          survey rows the GibbsSampler component draws from
 # Run with Debian's python3-onnx:  /usr/bin/python3 make_models.py  (in this folder)
 import os
@@ -95,3 +97,9 @@ for seed in range(3):
         f.write(','.join(sizes) + '\n')
         for row in rows:
             f.write(','.join(str(row[c]) for c in sizes) + '\n')
+
+# Trips per time period (0..3) and destination activity (0..6), by cluster, period, season, day type,
+# origin activity and the previous (or current) trip count: PopulationClusters' probability tables.
+day = [(c, TensorProto.INT64) for c in ['label', 'time_period', 'season', 'tdwknd', 'origin']]
+classifier('tour_labels.onnx', day + [('previous_trip_count', TensorProto.INT64)], [1 / 8, 1 / 6, 1 / 4, 1 / 2, 1 / 7, 1 / 4], list(range(4)))
+classifier('activity_types.onnx', day + [('trip_count', TensorProto.INT64)], [1 / 8, 1 / 6, 1 / 4, 1 / 2, 1 / 7, 1 / 4], list(range(7)))

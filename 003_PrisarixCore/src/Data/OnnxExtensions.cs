@@ -132,7 +132,7 @@ public static class OnnxExtensions
 
     /// <summary>
     /// Builds the full grid for the trip-count model: activity types × clusters × 6 time periods ×
-    /// 6 previous counts. The season and weekday arguments are the same for every row.
+    /// COUNT_OF_TRIPCOUNT_OPTIONS previous counts. The season and weekday arguments are the same for every row.
     /// </summary>
     public static List<TripCountOnnxInput> GenerateAllPossibleTripCountInputs(int season1Based, int isWeekday)
     {
@@ -147,8 +147,9 @@ public static class OnnxExtensions
                 // periods 1–6.
                 foreach (int season in new[] { 1, 2, 3, 4, 5, 6 })
                 {
-                    // The previous-trip-count values are 0–5.
-                    foreach (int dayNight in new[] { 0, 1, 2, 3, 4, 5 })
+                    // The previous-trip-count values are 0 to COUNT_OF_TRIPCOUNT_OPTIONS - 1, the
+                    // layout PopulationCluster reads.
+                    foreach (int dayNight in Enumerable.Range(0, Key.COUNT_OF_TRIPCOUNT_OPTIONS))
                     {
                         results.Add(new TripCountOnnxInput(
                             clusterIdx,      // Cluster 0-based
@@ -167,7 +168,7 @@ public static class OnnxExtensions
     }
 
     /// <summary>
-    /// Same grid as the trip-count inputs, with trip count 0–5 in the last position.
+    /// Same grid as the trip-count inputs, with the trip count in the last position.
     /// </summary>
     public static List<ActivityOnnxInput> GenerateAllPossibleActivityInputs(int season1Based, int isWeekday)
     {
@@ -180,7 +181,7 @@ public static class OnnxExtensions
             {
                 foreach (int season in new[] { 1, 2, 3, 4, 5, 6 })
                 {
-                    foreach (int tripCount in new[] { 0, 1, 2, 3, 4, 5 })
+                    foreach (int tripCount in Enumerable.Range(0, Key.COUNT_OF_TRIPCOUNT_OPTIONS))
                     {
                         results.Add(new ActivityOnnxInput(
                             clusterIdx,      // Cluster 0-based

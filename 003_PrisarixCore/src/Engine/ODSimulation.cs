@@ -27,6 +27,8 @@ namespace Prisarix.Core.Engine
             // empty when the run is cancelled.
             rawTrips = new List<Trip>();
             var allTravelers = new List<Traveler>();
+            // The trip-count and activity tables the travelers' daily schedules are drawn from.
+            PopulationClusters.Initiate(Path.Combine(modelFolderPath, Key.PRISARIX_ONNX_MODEL_FILENAME_TRIPCOUNT), Path.Combine(modelFolderPath, Key.PRISARIX_ONNX_MODEL_FILENAME_ACTIVITY), season1based, isWeekday);
 
             foreach (var block in allBlocks)
             {
