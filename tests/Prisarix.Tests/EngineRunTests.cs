@@ -109,6 +109,19 @@ set R.Recalculate = true", dir);
             Assert.Equal(trips.Count, TripExtension.LoadFromFile(Directory.GetFiles(dir, "*.trips").Single(), blocks).Count);
         }
 
+        // A job that fails inside the progress dialog (here for want of its decider model) closes
+        // it at once, before the stand-in's modal timeout; the component reports the error.
+        [Fact]
+        public void RunSimulation_AFailingJobClosesTheDialog()
+        {
+            var (dir, setting, text) = World();
+            var start = DateTime.UtcNow;
+            var c = Definition.Run(text + $"set C.Decider Model = Missing\nplace R = Run Simulation\nset R.Project Setting = {setting}\nwire I.Street Network -> R.Street Network\n" +
+                "wire I.Public Transit Network -> R.Public Transit Network\nwire I.Blocks -> R.Blocks\nwire C.Simulation Config -> R.Simulation Config\nset R.Run = true", dir);
+            Assert.True(DateTime.UtcNow - start < Eto.Stub.StubPlatform.ModalTimeout);
+            Assert.Single(c["R"].Messages());
+        }
+
         // The Planning Engine writes its routed trips to Directory/File Name; a second one with Save
         // Trips off reads them from there.
         [Fact]
@@ -192,6 +205,8 @@ set S.CSC011 = true", dir);
             Assert.True(od.ODMatrix.Values.Sum(d => d.Values.Sum(p => p.GetTotalPopulation())) > 0);
             Assert.Contains(flow.PopulationByModeTime, kv => kv.Key.Item1 == 0 && kv.Value.Sum() > 0);
             Assert.Contains(flow.PopulationByModeTime, kv => kv.Key.Item1 == 3 && kv.Value.Sum() > 0);
+            // The flows of every activity pair add up to the flow of the mode and time.
+            Assert.Equal(flow.PopulationByModeTime[(0, 1)].Sum(), flow.PopulationBy_Mode_Time_From_To.Where(kv => kv.Key.Item1 == 0 && kv.Key.Item2 == 1 && kv.Value != null).Sum(kv => kv.Value.Sum()), 6);
             flow.SaveToFile(Path.Combine(dir, "made.flow"));
             var saved = Definition.Run($@"
 place L = Load Trav. Flow
