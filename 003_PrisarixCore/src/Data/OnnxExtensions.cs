@@ -132,7 +132,8 @@ public static class OnnxExtensions
 
     /// <summary>
     /// Builds the full grid for the trip-count model: activity types × clusters × 6 time periods ×
-    /// COUNT_OF_TRIPCOUNT_OPTIONS previous counts. The season and weekday arguments are the same for every row.
+    /// COUNT_OF_TRIPCOUNT_OPTIONS previous counts. The season and weekday arguments are the same for
+    /// every row.
     /// </summary>
     public static List<TripCountOnnxInput> GenerateAllPossibleTripCountInputs(int season1Based, int isWeekday)
     {

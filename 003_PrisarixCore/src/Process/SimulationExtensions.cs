@@ -221,7 +221,8 @@ namespace Prisarix.Core.Process
                         // Only walk, car and transit (modes 0, 1, 3) at duration levels 0 and 4 go
                         // into ACC. The array is filled in a fixed order per (mode, level): job
                         // types first, then population, area, leisure and POI counts.
-                        // Key.ACC_LENGTH is 3 × 2 × (COUNT_OF_JOB_TYPE + 10), the mode-duration model's ACC columns.
+                        // Key.ACC_LENGTH is 3 × 2 × (COUNT_OF_JOB_TYPE + 10), the mode-duration
+                        // model's ACC columns.
                         var listModes = new List<int>() { 0, 1, 3 };
                         foreach (int mode in listModes)
                         {
