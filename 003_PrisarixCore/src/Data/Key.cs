@@ -328,9 +328,9 @@ namespace Prisarix.Core.Data
         public static string PRISARIX_ONNX_MODEL_FILENAME_MODEDURATION = "mode_duration.onnx";
         public static string PRISARIX_ONNX_MODEL_FILENAME_STARTTIME = "start_time.onnx";
 
-        public static string[] OnnxInputFeatures_TripCount = new string[] { "Containes multiple activities", "Is free day", "Month","Agent Age Group Index", "Available Time Period", "Agent Has Car Access", "Agent Has Transit Access", "Agent Has Bike Access", "Agent Has Walk Access", "Agent Job Type Index", "Agent Occupation Type Index", "Agent Race Type Index", "Agent Income Type Index", "Agent Education Type Index", "Cluster Index", "Season Index" };
+        public static string[] OnnxInputFeatures_TripCount = new string[] { "label", "time_period", "season", "tdwknd", "origin", "previous_trip_count" };
         public static string[] OnnxInputFeatures_TravelerClassification = new string[] { "r_age_imp", "educ", "occat", "hhsize", "hhvehcnt", "hhchild" };
-        public static string[] OnnxInputFeatures_Activity = new string[] { "Average Daily MET Hours", "Agent Travel Desire", "Agent Has Bike Access", "Month", "Season Index", "Has License", "Agent Has Car Access", "Contains Multiple Activities", "Origin Has School", "Origin Has Food", "Origin Has Leisure", "Origin Has Shop", "Origin To Origin Distance", "Origin Connection Distance", "Available Time Period Index", "Agent Has Transit Access", "Agent Has Walk Access", "Is Weekend", "Random Exploration", "Origin School Count", "Origin Food Count", "Origin Leisure Count", "Origin Shop Count", "Origin Activity Index" };
+        public static string[] OnnxInputFeatures_Activity = new string[] { "label", "time_period", "season", "tdwknd", "origin", "trip_count" };
         public static string[] OnnxInputFeatures_StartTime = new string[] { "Month", "Identifies Place", "Season Index", "Activity Index", "Contains Multiple Activities", "Has Vehicle Access", "Mode Index", "Mode Duration", "From Activity Index", "Available Time Period Index", "Is Weekend", "Random Exploration" };
 
         public static string[] OnnxInputFeatures_ModeDuration = new string[] { "pre_mode_duration_level", "label", "time_period", "season", "tdwknd", "origin", "dest", "m0_d0_JobCount_0", "m0_d0_JobCount_1", "m0_d0_JobCount_2", "m0_d0_JobCount_3", "m0_d0_JobCount_4", "m0_d0_JobCount_5", "m0_d0_JobCount_6", "m0_d0_TotalPopulation", "m0_d0_AreaLandSqm", "m0_d0_AreaLeisureParkSqm", "m0_d0_PoiCount_Leisure", "m0_d0_PoiCount_Shop", "m0_d0_PoiCount_Food", "m0_d0_PoiCount_Parking", "m0_d0_PoiCount_Hotel", "m0_d0_PoiCount_School", "m0_d0_TotalPoiCount", "m0_d4_JobCount_0", "m0_d4_JobCount_1", "m0_d4_JobCount_2", "m0_d4_JobCount_3", "m0_d4_JobCount_4", "m0_d4_JobCount_5", "m0_d4_JobCount_6", "m0_d4_TotalPopulation", "m0_d4_AreaLandSqm", "m0_d4_AreaLeisureParkSqm", "m0_d4_PoiCount_Leisure", "m0_d4_PoiCount_Shop", "m0_d4_PoiCount_Food", "m0_d4_PoiCount_Parking", "m0_d4_PoiCount_Hotel", "m0_d4_PoiCount_School", "m0_d4_TotalPoiCount", "m1_d0_JobCount_0", "m1_d0_JobCount_1", "m1_d0_JobCount_2", "m1_d0_JobCount_3", "m1_d0_JobCount_4", "m1_d0_JobCount_5", "m1_d0_JobCount_6", "m1_d0_TotalPopulation", "m1_d0_AreaLandSqm", "m1_d0_AreaLeisureParkSqm", "m1_d0_PoiCount_Leisure", "m1_d0_PoiCount_Shop", "m1_d0_PoiCount_Food", "m1_d0_PoiCount_Parking", "m1_d0_PoiCount_Hotel", "m1_d0_PoiCount_School", "m1_d0_TotalPoiCount", "m1_d4_JobCount_0", "m1_d4_JobCount_1", "m1_d4_JobCount_2", "m1_d4_JobCount_3", "m1_d4_JobCount_4", "m1_d4_JobCount_5", "m1_d4_JobCount_6", "m1_d4_TotalPopulation", "m1_d4_AreaLandSqm", "m1_d4_AreaLeisureParkSqm", "m1_d4_PoiCount_Leisure", "m1_d4_PoiCount_Shop", "m1_d4_PoiCount_Food", "m1_d4_PoiCount_Parking", "m1_d4_PoiCount_Hotel", "m1_d4_PoiCount_School", "m1_d4_TotalPoiCount", "m3_d0_JobCount_0", "m3_d0_JobCount_1", "m3_d0_JobCount_2", "m3_d0_JobCount_3", "m3_d0_JobCount_4", "m3_d0_JobCount_5", "m3_d0_JobCount_6", "m3_d0_TotalPopulation", "m3_d0_AreaLandSqm", "m3_d0_AreaLeisureParkSqm", "m3_d0_PoiCount_Leisure", "m3_d0_PoiCount_Shop", "m3_d0_PoiCount_Food", "m3_d0_PoiCount_Parking", "m3_d0_PoiCount_Hotel", "m3_d0_PoiCount_School", "m3_d0_TotalPoiCount", "m3_d4_JobCount_0", "m3_d4_JobCount_1", "m3_d4_JobCount_2", "m3_d4_JobCount_3", "m3_d4_JobCount_4", "m3_d4_JobCount_5", "m3_d4_JobCount_6", "m3_d4_TotalPopulation", "m3_d4_AreaLandSqm", "m3_d4_AreaLeisureParkSqm", "m3_d4_PoiCount_Leisure", "m3_d4_PoiCount_Shop", "m3_d4_PoiCount_Food", "m3_d4_PoiCount_Parking", "m3_d4_PoiCount_Hotel", "m3_d4_PoiCount_School", "m3_d4_TotalPoiCount", "temperature", "wind_speed", "relative_humidity", "ghi", "dhi", "dni" };
@@ -446,7 +446,7 @@ namespace Prisarix.Core.Data
         //activity attributes
         public static int COUNT_OF_ACTIVITY_TYPES = 7;
         public static int COUNT_OF_MODE = Keywords.prisarixModeArray.Length;
-        public static int COUNT_OF_JOB_TYPE = 5;
+        public static int COUNT_OF_JOB_TYPE = 7;
         public static int COUNT_OF_OCCUPATION_TYPE = 9;
 
         //population attributes
@@ -487,7 +487,7 @@ namespace Prisarix.Core.Data
         public static List<string> DurationLevels = new List<string>() { "very short", "short", "medium", "long", "unavailable", "all" };
 
         //weather
-        public static int ACC_LENGTH = COUNT_OF_TIME_PERIOD * COUNT_OF_ACTIVITY_TYPES + COUNT_OF_TIME_PERIOD * COUNT_OF_CLUSTER;
+        public static int ACC_LENGTH = 3 * 2 * (COUNT_OF_JOB_TYPE + 10);
 
         //options
         public static List<string> SeasonOptions = new List<string>() { "spring", "summer", "fall", "winter", "all" };
