@@ -70,9 +70,10 @@ place RA = Inspect Block Relation
 wire I.Blocks -> RA.Block
 set RA.Mode = walk", TripWorld.Copy());
 
-            var blocks = c["I"].Out("Blocks").Cast<Location>().ToList();
-            Assert.Equal(blocks[0].AccessibleLocationsByMD[(0, 1)].Select(b => b.ID), Branch(c["R"], 0));
-            Assert.NotEqual(Branch(c["R"], 0).Count(), Branch(c["RA"], 0).Count());
+            // Walking from block 0, the other three are "short" (2.4 to 7.8 minutes); all levels
+            // together hold block 0 itself too.
+            Assert.Equal(new[] { "1", "2", "3" }, Branch(c["R"], 0));
+            Assert.Equal(new[] { "0", "1", "2", "3" }, Branch(c["RA"], 0).OrderBy(id => id));
         }
 
         // _0034 (PreProcess Blocks) routes between the blocks by each mode within its cut-off
