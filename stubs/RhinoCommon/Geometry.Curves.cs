@@ -291,7 +291,7 @@ namespace Rhino.Geometry
         public Curve Trim(Interval domain)
         {
             var a = ToIndexParam(domain.Min); var b = ToIndexParam(domain.Max);
-            if (b - a <= 0) return null;
+            if (b - a <= RhinoMath.SqrtEpsilon) return null;
             var r = new List<Point3d> { PointAt(domain.Min) };
             for (int i = (int)Math.Floor(a) + 1; i < b; i++) r.Add(Pts[i]);
             r.Add(PointAt(domain.Max));
