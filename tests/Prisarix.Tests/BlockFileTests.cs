@@ -6,7 +6,7 @@ namespace Prisarix.Tests
 {
     public class BlockFileTests
     {
-        const string Boundary = @"
+        internal const string Boundary = @"
 place G = Geographic Boundary
 set G.Left = -71.10
 set G.Top = 42.37
