@@ -11,9 +11,9 @@ using Prisarix.Core.Engine;
 namespace Prisarix.Core.Data
 {
     /// <summary>
-    /// With SkipConstructor, deserialization runs no constructor and no field initializers, so the
-    /// ProtoIgnore members (the accessibility dictionaries, Travelers, GenerateTraveler, Outside)
-    /// come back at their type defaults, not the values assigned below.
+    /// With SkipConstructor, deserialization runs no constructor and no field initializers;
+    /// Initialize gives the ProtoIgnore members the values assigned below, so a block read from a
+    /// file is like a new one.
     /// </summary>
     [ProtoContract(SkipConstructor = true)]
     public class Location
@@ -188,6 +188,17 @@ namespace Prisarix.Core.Data
         } = new double[Key.COUNT_OF_SEASON * Key.COUNT_OF_TIME_PERIOD];
 
         public Location() { UrbanFeatures = new UrbanFeatures(); }
+
+        [ProtoBeforeDeserialization]
+        private void Initialize()
+        {
+            AccessibleLocationsByMD = new Dictionary<(int, int), List<Location>>();
+            UnAccessibleLocations = new Dictionary<int, List<Location>>();
+            LocationsWithin500m = new List<Location>();
+            InitialLocationsWithin500m = new List<Location>();
+            InitialAccLocationsByMD = new Dictionary<(int, int), List<Location>>();
+            GenerateTraveler = true;
+        }
 
         /// <summary>
         /// Copies only ID, features, point, polygon and index. Transit stop, climate arrays,
