@@ -206,6 +206,9 @@ public class Trip
         IsWeekday = isWeekday;
         TimeOfDay1Based = timeOfDay1based;
         TripCount = tripCount;
+        // The trip starts at the median hour of its period, e.g. 9 for "morning (6-11)".
+        var hours = Key.TimePeriodToHour[Key.TimeOfDayOptions[timeOfDay1based - 1]];
+        StartHour = hours[hours.Length / 2];
     }
     public void UpdateOriginLocation()
     {
