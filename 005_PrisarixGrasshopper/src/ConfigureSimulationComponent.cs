@@ -104,8 +104,7 @@ namespace Prisarix.Grasshopper
             // Season index becomes 1-based; an unknown string gives IndexOf -1, so it becomes 0.
             config.analyzedTimeOfDayIndices = Key.ParseTimeOfDayIndices(timeOfDay);
             config.season1based = Key.SeasonOptions.IndexOf(season) + 1;
-            // isWeekday holds the option's index, not a bool, so it depends on the order of
-            // WeekdayOptions.
+            // isWeekday holds the option's index: WeekdayOptions lists weekend first, so weekday is 1.
             config.isWeekday = Key.WeekdayOptions.IndexOf(weekday);
             var mode = new List<string>();
             // An empty or failed mode read turns routing off and leaves modeIndices unset.

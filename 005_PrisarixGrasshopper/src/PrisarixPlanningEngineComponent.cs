@@ -218,8 +218,8 @@ namespace Prisarix.Grasshopper
             _transitStopFileName = System.IO.Path.Combine(PrisarixPath.Bin, _tsf);
             _transitTagFileName = System.IO.Path.Combine(PrisarixPath.Bin, _ttf);
 
-            // The season index is 1-based, so an unknown season gives 0. The weekday index stays
-            // 0-based, so an unknown weekday gives -1.
+            // The season index is 1-based, so an unknown season gives 0. The weekday index is
+            // isWeekday (weekend 0, weekday 1), so an unknown weekday gives -1.
             dataSeason = Key.SeasonOptions.IndexOf(season) + 1;
             dataWeekday = Key.WeekdayOptions.IndexOf(weekday);
 

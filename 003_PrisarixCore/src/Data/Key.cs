@@ -491,7 +491,8 @@ namespace Prisarix.Core.Data
 
         //options
         public static List<string> SeasonOptions = new List<string>() { "spring", "summer", "fall", "winter", "all" };
-        public static List<string> WeekdayOptions = new List<string>() { "weekday", "weekend", "all" };
+        // weekend first, so an option's position is isWeekday (1 = weekday), as the models read it
+        public static List<string> WeekdayOptions = new List<string>() { "weekend", "weekday", "all" };
         public static List<string> TimeOfDayOptions = Keywords.PrisarixTimeOfDays.ToList();
         public static List<string> ModeOptions = new List<string>() { "walk", "bike", "car", "transit", "all" };
         #endregion
@@ -911,7 +912,7 @@ namespace Prisarix.Core.Data
             if (!weekdayStrings.Contains(Key.WeekdayOptions.Last()))
                 indices = weekdayStrings.Select(x => Key.ParseWeekdayOptionIndex(x)).ToList();
             else
-                indices = Enumerable.Range(0, 2).ToList();//"weekday","weekend"
+                indices = Enumerable.Range(0, 2).ToList();//"weekend","weekday"
 
             return indices;
         }
