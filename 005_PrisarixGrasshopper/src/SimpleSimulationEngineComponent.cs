@@ -94,10 +94,9 @@ namespace Prisarix.Grasshopper
             if (!toggle) return;
 
             bool saveFilely = true;
-            DA.GetData(6, ref saveFilely);
-            // Input 6 (Recalculate) is the save toggle. Saving also forces a recalculation, so the saved files
-            // never come from an earlier load.
-            if (saveFilely) recalculate = true;
+            // Input 6 (Recalculate): on, the trips are simulated anew; off, the trips an earlier run
+            // saved are loaded when their file exists. Simulated trips are always saved.
+            DA.GetData(6, ref recalculate);
 
             PrisarixProjectSetting projectSetting = null;
             DA.GetData(0, ref projectSetting);
@@ -106,27 +105,16 @@ namespace Prisarix.Grasshopper
             string modelFolder = projectSetting.Folder;
             string backBoneName = GeoProcessing.GetBoundString(projectSetting.Top, projectSetting.Bottom, projectSetting.Right, projectSetting.Left);            
 
-            // Reads the config left over from the previous solve, before input 4 is read below, so
-            // a saveAsFileName from the last run names the files.
-            if (simulationConfig != null)
-                if (simulationConfig.saveAsFileName != string.Empty)
-                    backBoneName = simulationConfig.saveAsFileName;
-
-            string tripFilePath = Path.Combine(modelFolder, backBoneName + Key.TRIPS_EXTENSION);
-            string residentFilePath = Path.Combine(modelFolder, backBoneName + Key.BLOCK_EXTENSION);
-
-
-            //IF TOGGLE data from other engines
-            if (toggle)
-            {
-                // This point is reached only with the toggle on, so recalculate is always true
-                // from here, and the file-load branch below is never taken.
-                recalculate = true;
-            }
-
             // Without a config input, the defaults replace any config kept from an earlier solve.
             if (!DA.GetData(4, ref simulationConfig))
                 simulationConfig = SimulationConfig.Default();
+
+            // The config's saveAsFileName, when given, names the files instead of the bounds.
+            if (simulationConfig.saveAsFileName != string.Empty)
+                backBoneName = simulationConfig.saveAsFileName;
+
+            string tripFilePath = Path.Combine(modelFolder, backBoneName + Key.TRIPS_EXTENSION);
+            string residentFilePath = Path.Combine(modelFolder, backBoneName + Key.BLOCK_EXTENSION);
 
             (string utmZone, Rhino.Geometry.Transform utmToWorld, Rhino.Geometry.Transform worldToUTM) = PrisarixGhHelpers.GetUtmVector(projectSetting.CoordinateReference);
 
