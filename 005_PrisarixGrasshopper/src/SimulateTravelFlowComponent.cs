@@ -203,7 +203,7 @@ namespace Prisarix.Grasshopper
 			}
 
 			List<Trip> output = Core.Engine.SimulateTravelFlow.Run(ct, trips, allLocations, streetNetwork, transitNetwork, modeIndices, simulationFlag, timeOfDayIndices, false);
-			// Simulated trips are appended after the input trips, so the output holds both.
+			// The walking legs the input trips did not hold are appended after them, so the output holds both.
 			trips.AddRange(output);
 			return trips;
 		}

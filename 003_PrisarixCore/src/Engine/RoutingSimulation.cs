@@ -26,7 +26,7 @@ namespace Prisarix.Core.Engine
 
         /// <summary>
         /// Routes one mode and one time of day. The returned list holds only the walk-to and
-        /// walk-from transit stop pseudo-trips, and only when modeIndex is 0. Every other routed
+        /// walk-from transit stop legs made here, and only when modeIndex is 0. Every other routed
         /// trip is changed in place, with RouteEdgeIds and TravelTimeMinute set.
         /// </summary>
         public static List<Trip> Run(RouterDb mainRouterDb, List<Trip> trips, int modeIndex, int timeOfDayIndex, Dictionary<(uint, uint), uint> edge_EdgeId, Dictionary<uint, (uint, uint)> edgeId_Edge, bool ConsiderWalkingTripsFromToTransitStops, out Dictionary<uint, Dictionary<(int, int), double>> edgeId_FromTo_Population)
@@ -47,13 +47,15 @@ namespace Prisarix.Core.Engine
             // Create pseudo-trips for SPECIFIC mode:
             var pseudoTrips = new List<Trip>();
             var allRelevantRouterPts = new HashSet<RouterPoint>();
+            // Trips that already have their walking legs (traveler and order of the legs given)
+            var legged = new HashSet<(Traveler, int)>(trips.Where(t => t.From_To_TransitStop).Select(t => (t.Traveler, t.Order)));
 
             foreach (var trip in trips)
             {
                 // A trip whose mode is the last mode index gets walking legs added to the mode 0
                 // run of its own time of day, one to the origin's transit stop and one from the
-                // destination's stop.
-                if (trip.ModeIndex == Key.COUNT_OF_MODE - 1 && modeIndex == 0 && trip.TimeOfDay1Based - 1 == timeOfDayIndex && ConsiderWalkingTripsFromToTransitStops)
+                // destination's stop, unless it has them already.
+                if (trip.ModeIndex == Key.COUNT_OF_MODE - 1 && modeIndex == 0 && trip.TimeOfDay1Based - 1 == timeOfDayIndex && ConsiderWalkingTripsFromToTransitStops && !legged.Contains((trip.Traveler, trip.Order)))
                 {
                     // P1 or P2 to Non-mode
                     if (trip.OriginLocation != null && trip.OriginLocation.StRouterPoint != null && trip.OriginLocation.PtStopOnStNetwork != null) pseudoTrips.Add(new Trip() { Traveler = trip.Traveler, Population = trip.Population, OriginActivity = trip.OriginActivity, OriginLocationIndex = trip.OriginLocationIndex, DestinationActivity = Key.ACTIVITY_TRANSIT, DestinationLocationIndex = trip.DestinationLocationIndex, ModeIndex = modeIndex, OriginLocation = trip.OriginLocation, DestinationLocation = trip.DestinationLocation, Order = trip.Order, Season1Based = trip.Season1Based, IsWeekday = trip.IsWeekday, TimeOfDay1Based = trip.TimeOfDay1Based, DestinationTransitStop = trip.OriginLocation.PtStopOnStNetwork, TripCount = trip.TripCount, StartHour = trip.StartHour });
@@ -63,7 +65,8 @@ namespace Prisarix.Core.Engine
                 }
 
                 // Assuming that: ModeIndex, OriginLocation, DestinationLocation, Population, TimeOfDay1Based and RouteList are loaded
-                if (trip.ModeIndex != modeIndex || trip.TimeOfDay1Based - 1 != timeOfDayIndex) continue;
+                // Walking legs already given keep their routes; only the legs made above are routed.
+                if (trip.From_To_TransitStop || trip.ModeIndex != modeIndex || trip.TimeOfDay1Based - 1 != timeOfDayIndex) continue;
                 // A trip is dropped only when both ends are outside. A trip with one end outside
                 // is still routed.
                 if (trip.OriginLocation?.Outside == true && trip.DestinationLocation?.Outside == true) continue; // It should not be allowed to enter
