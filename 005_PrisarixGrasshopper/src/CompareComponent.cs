@@ -90,11 +90,13 @@ namespace Prisarix.Grasshopper
                 var metadats1 = gs1.Select((t, i) => new Metadata { ["capacity"] = values1[i] }).ToList();
                 // Cleaning runs on both sets with the same document tolerance, so their midpoints
                 // can be compared afterwards.
-                IntersectStreetCurvesComponent.CleanStreetCurves(curves, metadats1, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
+                var cleaned1 = IntersectStreetCurvesComponent.CleanStreetCurves(curves, metadats1, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance).ToList();
+                (curves, metadats1) = (cleaned1.Select(x => x.curve).ToList(), cleaned1.Select(x => x.meta).ToList());
 
                 var crvs = gs2.Select(x => x as GH_Curve).Select(x => x.Value).ToList();
                 var metadats2 = gs2.Select((t, i) => new Metadata { ["capacity"] = values2[i] }).ToList();
-                IntersectStreetCurvesComponent.CleanStreetCurves(crvs, metadats2, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
+                var cleaned2 = IntersectStreetCurvesComponent.CleanStreetCurves(crvs, metadats2, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance).ToList();
+                (crvs, metadats2) = (cleaned2.Select(x => x.curve).ToList(), cleaned2.Select(x => x.meta).ToList());
 
                 // Pairing relies on exact Point3d equality of midpoints, so a curve in set 2
                 // matches only if its midpoint is bit-identical to one in set 1. With duplicate
