@@ -64,6 +64,11 @@ namespace Prisarix.Grasshopper
                 dataLayers.Add(Key.PROJECTSETTING_DATA_LAYER_NAME_CLIMATE);
                 dataFiles.Add(setting.BlockFilePath);
             }
+            if (setting.ElevationFilePath != "null" || setting.ElevationFilePath == "tbd")
+            {
+                dataLayers.Add(Key.PROJECTSETTING_DATA_LAYER_NAME_ELEVATION);
+                dataFiles.Add(setting.ElevationFilePath);
+            }
             if (setting.OvertureFilePath != "null" || setting.OvertureFilePath == "tbd")
             {
                 dataLayers.Add(Key.PROJECTSETTING_DATA_LAYER_NAME_OVERTURE);
