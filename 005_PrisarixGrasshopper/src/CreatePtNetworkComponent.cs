@@ -193,8 +193,12 @@ namespace Prisarix.Grasshopper
 
             // Match stop onto routes
             Console.WriteLine($"Projecting stops onto the routes ...");
-            // Stops are snapped onto the route geometry in UTM, where distances are in metres.
-            List<Prisarix.Core.Data.Point3f> points = Ways.MatchStops(prisarixPtsUtmList);
+            // Stops are snapped onto the route geometry in UTM, where distances are in metres. A
+            // stop too far from every route is dropped together with its metadata.
+            List<Prisarix.Core.Data.Point3f> points = new();
+            List<Dictionary<string, string>> stopMetaDict = new();
+            for (int i = 0; i < prisarixPtsUtmList.Count; i++)
+                foreach (var point in Ways.MatchStops(new[] { prisarixPtsUtmList[i] })) { points.Add(point); stopMetaDict.Add(prisarixStopMetas[i]); }
             Console.WriteLine($"Successfully projected {points.Count} stops"); // this should be the same.
             Utility.UpdateEtoProgressBar(0.7);
 
@@ -210,8 +214,6 @@ namespace Prisarix.Grasshopper
             // Convert to long-lat
             List<Prisarix.Core.Data.Point3f> points2 = GeoProjector.UTMToLatLong(points, utm).ToList();
 
-            // Convert stopMetas
-            List<Dictionary<string, string>> stopMetaDict = prisarixStopMetas.ToList();
             Utility.UpdateEtoProgressBar(1);
 
             // Generate Router
