@@ -87,9 +87,8 @@ namespace Prisarix.Grasshopper
             double maxY = yCRS.Max();
             double minY = yCRS.Min();
 
-            // The returned bound string is discarded here; only the one computed for the scaled
-            // rectangle is output.
-            GeoProcessing.GetBoundString(maxY, minY, maxX, minX);
+            // The bound of the blocks; with a Portion, the scaled rectangle's below replaces it.
+            var boundString = GeoProcessing.GetBoundString(maxY, minY, maxX, minX);
             // The world origin takes the minimum X and Y of the block centres plus the maximum X.
             var wo = new WorldOrigin(minX, minY, maxX);
             
@@ -101,10 +100,10 @@ namespace Prisarix.Grasshopper
                 (maxY, minY, minX, maxX) = GeoProcessing.ScaleRectangle(maxY, minY, minX, maxX, portion);
                 // This second download goes by the scaled bounds, not by the county list.
                 var cutBlocks = DownloadBlocks.Run(maxY, minY, maxX, minX, cacheFolder, bg);
-                var boundString = GeoProcessing.GetBoundString(maxY, minY, maxX, minX);
+                boundString = GeoProcessing.GetBoundString(maxY, minY, maxX, minX);
                 DA.SetDataList(1, cutBlocks);
-                DA.SetData(2, boundString);
             }
+            DA.SetData(2, boundString);
         }
         protected override System.Drawing.Bitmap Icon => DownloadImportIcons.DownloadBlock;
 
