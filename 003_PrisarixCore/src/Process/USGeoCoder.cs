@@ -78,7 +78,7 @@ public static class USGeoCoder
 			// skipped instead of aborting the scan.
 			if (censusReader.DownloadError) continue;
 			var challenge = censusReader.ResultJson["result"]["geographies"]["County Subdivisions"];
-			if (challenge == null) continue;
+			if (challenge == null || !challenge.HasValues) continue;
 			// get the census county fips
 			challenge = challenge.Children().Single();
 			var areaCode = challenge["COUNTY"].ToString();
