@@ -63,7 +63,7 @@ namespace Prisarix.Grasshopper
                Key.MODE,
                Key.MODE,
                this,
-               null,
+               new[] { Key.DEFAULT_MODE },
                null,
                Key.DEFAULT_MODE, false, null, null, true));
             // Mode is optional: with no mode connected, routing is switched off in Solve.

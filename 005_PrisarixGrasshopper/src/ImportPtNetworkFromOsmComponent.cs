@@ -27,9 +27,9 @@ namespace Prisarix.Grasshopper
         {
             pManager.AddParameter(new ProjectSettingParam());
             pManager.AddParameter(new GH_DropdownParam(Key.PublicTransitRouteType, "Filter by Transit Types to Import",
-                "", "Import PT Network from OSM, with filter", this, null, null, null, false, null, null, true, false, GH_ParamAccess.list, false, true, false));
-            // The transit-type filter is optional, so an empty list is passed through when nothing
-            // is connected.
+                "", "Import PT Network from OSM, with filter", this, new string[0], null, null, false, null, null, true, false, GH_ParamAccess.list, false, true, false));
+            // The transit-type filter is optional: with nothing picked or connected an empty list is
+            // passed through, and every transit type is imported.
             pManager[1].Optional = true;
             pManager.AddParameter(new GH_ToggleParam("Include Elevation", "Include Elevation", "", this, false));
             pManager.AddParameter(new GH_ToggleParam("Toggle to Import", "Toggle", "", this, false));
