@@ -365,9 +365,10 @@ namespace Prisarix.Grasshopper
                 textLabelValue = 1;
             else
             {
-                // Labels scale the gradient position by MaxValue: rounded to two decimals when
-                // MaxValue is below 1, otherwise rounded up to a whole number.
-                textLabelValue = MaxValue < 1 ? Math.Round((value * MaxValue), 2) : Math.Ceiling((value * MaxValue));
+                // Labels run from MinValue to MaxValue as the colours do: rounded to two decimals
+                // when MaxValue is below 1, otherwise rounded up to a whole number.
+                textLabelValue = Math.Round(MinValue + value * (MaxValue - MinValue), 2);
+                textLabelValue = MaxValue < 1 ? textLabelValue : Math.Ceiling(textLabelValue);
                 
             }
             // For categorical data the label is the string whose number matches; Single requires
