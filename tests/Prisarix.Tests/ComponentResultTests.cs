@@ -1,0 +1,127 @@
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using Grasshopper.Kernel;
+using Prisarix.Core.Data;
+using Prisarix.Grasshopper;
+using Rhino.Display;
+using Rhino.Geometry;
+using Xunit;
+using Metadata = Prisarix.Core.Metadata;
+
+namespace Prisarix.Tests
+{
+    // Issue 26: results that came out wrong, each job run from the start on the street grid of
+    // NetworkBlockTests (or the data server's census area).
+    public class ComponentResultTests
+    {
+        static object Field(object o, string name) => o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
+
+        // Every street pairs with its pieces cut by Street Clean: each of the 12 pieces is drawn
+        // with 100 less its street's value.
+        [Fact]
+        public void ComparativeGraph_PairsStreetsWithTheirCleanedPieces()
+        {
+            var c = Definition.Run(NetworkBlockTests.Net + "place C = Street Clean\nwire O.Polylines -> C.Street Layout\nplace CG = Comparative value graph\n"
+                + "wire O.Polylines -> CG.Geometry 1\nwire C.Cleaned Streets -> CG.Geometry 2\n" + string.Concat(Enumerable.Range(1, 6).Select(v => $"set CG.Values 1 = {10 * v}\n"))
+                + string.Concat(Enumerable.Repeat("set CG.Values 2 = 100\n", 12)), NetworkBlockTests.Dir());
+
+            var drawn = ((System.Collections.IList)Field(c["CG"], "m_data")).Cast<PathExtensions.PreviewGeometry>();
+            Assert.Equal("90,90,80,80,70,70,60,60,50,50,40,40", string.Join(",", drawn.Select(d => d.Label)));
+        }
+
+        // The layers given to Create Project Setting come back with their files to be fetched.
+        [Fact]
+        public void DeconstructProjectSetting_GivesBackEveryLayerItWasGiven()
+        {
+            var c = Definition.Run("place J = Create Project Setting\nset J.Directory = /tmp/p\nset J.Boundary = 42.353,42.347,-71.077,-71.083\n"
+                + "set J.Data Layers = Elevation\nset J.Data Layers = Overture\nplace D = Deconstruct Project Setting\nwire J.Json -> D.Project Setting");
+
+            Assert.Equal(new object[] { Key.PROJECTSETTING_DATA_LAYER_NAME_ELEVATION, Key.PROJECTSETTING_DATA_LAYER_NAME_OVERTURE }, c["D"].Out("Data Layers"));
+            Assert.Equal(new object[] { "tbd", "tbd" }, c["D"].Out("Data Files"));
+        }
+
+        // One route around the boundary; stop B, 300 m inside it, is dropped, and A and C keep
+        // their own names.
+        [Fact]
+        public void CreatePtNetwork_ADroppedStopLeavesTheOthersTheirNames()
+        {
+            var stops = new[] { ("A", "{100, 0, 0}"), ("B", "{300, 300, 0}"), ("C", "{0, 500, 0}") };
+            var c = Definition.Run(NetworkBlockTests.Net + "place RM = Create Metadata\nset RM.Keys = transittype\nset RM.Values = bus\nset RM.Keys = routeId\nset RM.Values = 1\nplace P = Create Public Transit Network\n"
+                + "wire D.Geometry -> P.Route Polylines\nwire RM.Metadata -> P.Route Meta\nwire G.Coordinate Reference -> P.Coordinate Reference\n"
+                + string.Concat(stops.Select(s => $"set P.Stop Points = {s.Item2}\nplace M{s.Item1} = Create Metadata\nset M{s.Item1}.Keys = name\nset M{s.Item1}.Values = Stop {s.Item1}\nwire M{s.Item1}.Metadata -> P.Stop Meta\n"))
+                + "place I = Inspect Transit Network\nwire P.Public Transit Network -> I.Public Transit Network\nwire G.Coordinate Reference -> I.Coordinate Reference", NetworkBlockTests.Dir());
+
+            var stopMetas = c["I"].Params.Output.Where(o => o.Name == "Metadata").Last().VolatileData.AllData(false).Select(g => (Metadata)g.ScriptVariable());
+            Assert.Equal(new[] { "Stop A", "Stop C" }, stopMetas.Select(m => m["name"].ToString()));
+        }
+
+        // Without a Portion the Bound String is the bound of the county's blocks.
+        [Fact]
+        public void DownloadBlocks_GivesTheBlocksBound()
+        {
+            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "prisarix-census-" + Guid.NewGuid())).FullName;
+            var c = Definition.Run("place B = Download Blocks\nset B.State FIPS = \"25\"\nset B.County FIPS = \"025\"\nset B.Block Granularity = a blockgroup\nset B.Cache Folder = file:.", dir);
+
+            var pts = c["B"].Out("Block To Save").Cast<Location>().Select(b => b.Pt).ToList();
+            Assert.Equal(Core.Process.GeoProcessing.GetBoundString(pts.Max(p => p.Y), pts.Min(p => p.Y), pts.Max(p => p.X), pts.Min(p => p.X)), c["B"].Out("Bound String").Single());
+        }
+
+        // The setup run (behind its token check) on a box whose east corners lie off land, where
+        // the geocoder finds no county subdivision: the blocks of the land part are written.
+        [Fact]
+        public void ProjectSettingCensusLayer_SkipsPointsOffLand()
+        {
+            Assert.NotNull(DataServerSetup.Server);
+            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "prisarix-census-" + Guid.NewGuid())).FullName;
+            var setting = new ProjectSettingComponent();
+            foreach (var (field, value) in new[] { ("inputFolder", dir), ("inputGran", Key.BLOCK_GRANULARITY_BLOCK), ("inputBoundString", "42.361,42.339,-69.85,-71.101"), ("inputLayerString", "Census") })
+                typeof(ProjectSettingComponent).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(setting, value);
+            typeof(ProjectSettingComponent).GetMethod("RunSetup", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(setting, null);
+
+            Assert.Empty(setting.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
+            using var file = File.OpenRead(Path.Combine(dir, "42.361,42.339,-69.85,-71.101_" + Key.BLOCK_GRANULARITY_BLOCK + Key.BLOCK_EXTENSION));
+            Assert.NotEmpty(ProtoBuf.Serializer.Deserialize<List<Location>>(file));
+        }
+
+        // Dropdowns left unpicked: Import PT Network imports every transit type (the grid's bus
+        // route), Configure Simulation simulates every mode.
+        [Fact]
+        public void UnpickedDropdowns_ImportEveryTransitTypeAndSimulateEveryMode()
+        {
+            var dir = NetworkBlockTests.Dir();
+            var c = Definition.Run("place P = Import PT Network\nset P.Toggle to Import = true\nset P.Project Setting = {\"Folder\":\"" + dir + "\",\"OsmFilePath\":\"" + Path.Combine(dir, "small.osm")
+                + "\",\"CoordinateReference\":{\"Utm\":\"19T\",\"BottomLeftUtm\":{\"Item1\":328257.618,\"Item2\":4690187.845},\"BottomRightUtm\":{\"Item1\":329081.533,\"Item2\":4690167.689}}}\n"
+                + "place C = Configure Simulation", dir);
+
+            Assert.NotEmpty(c["P"].Out("Route Curves"));
+            Assert.Equal(Enumerable.Range(0, Key.COUNT_OF_MODE), ((SimulationConfig)c["C"].Out("Simulation Config").Single()).modeIndices);
+        }
+
+        class Preview : IGH_PreviewArgs
+        {
+            public GH_Document Document => null;
+            public RhinoViewport Viewport => Display.Viewport;
+            public DisplayPipeline Display { get; } = new DisplayPipeline();
+            public Color WireColour => Color.Black;
+            public Color WireColour_Selected => Color.Green;
+            public DisplayMaterial ShadeMaterial => null;
+            public DisplayMaterial ShadeMaterial_Selected => null;
+            public int DefaultCurveThickness => 1;
+            public MeshingParameters MeshingParameters => null;
+        }
+
+        // Values 10 to 50: the legend's five rows, coloured at 0, 1/4, ... 1 of the gradient, read
+        // 10, 20, 30, 40, 50.
+        [Fact]
+        public void DrawMap_LegendLabelsRunFromMinToMax()
+        {
+            var c = Definition.Run(NetworkBlockTests.Net + "place M = Draw Map\nwire O.Polylines -> M.Geometries\n"
+                + string.Concat(new[] { 10, 50, 30, 20, 40, 10 }.Select(v => $"set M.Values = {v}\n")), NetworkBlockTests.Dir());
+
+            var preview = new Preview();
+            c["M"].DrawViewportWires(preview);
+            Assert.Equal(new[] { "10", "20", "30", "40", "50", "Legend" }, preview.Display.Texts3d);
+        }
+    }
+}
