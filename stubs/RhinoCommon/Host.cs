@@ -281,7 +281,7 @@ namespace Rhino.Display
         public void Redraw() { }
     }
 
-    /// <summary>The display pipeline: every draw call is accepted and draws nothing; 3D texts are kept.</summary>
+    /// <summary>The display pipeline: every draw call is accepted and draws nothing.</summary>
     public class DisplayPipeline
     {
         public RhinoViewport Viewport { get; } = new RhinoViewport();
@@ -319,10 +319,8 @@ namespace Rhino.Display
         public void DrawArrow(Line line, Color color, double screenSize, double relativeSize) { }
         public void DrawDot(Point3d worldPosition, string text) { }
         public void DrawDot(Point3d worldPosition, string text, Color dotColor, Color textColor) { }
-        /// <summary>The texts drawn with Draw3dText, in order (nothing is shown; they can be read back).</summary>
-        public List<string> Texts3d { get; } = new List<string>();
-        public void Draw3dText(string text, Color color, Plane textPlane, double height, string fontface) => Texts3d.Add(text);
-        public void Draw3dText(string text, Color color, Plane textPlane, double height, string fontface, bool bold, bool italic) => Texts3d.Add(text);
+        public void Draw3dText(string text, Color color, Plane textPlane, double height, string fontface) { }
+        public void Draw3dText(string text, Color color, Plane textPlane, double height, string fontface, bool bold, bool italic) { }
         public void Draw2dText(string text, Color color, Point2d screenCoordinate, bool middleJustified) { }
         public void Draw2dText(string text, Color color, Point2d screenCoordinate, bool middleJustified, int height) { }
         public void Draw2dText(string text, Color color, Point3d worldCoordinate, bool middleJustified) { }

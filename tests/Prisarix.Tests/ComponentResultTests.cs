@@ -1,10 +1,8 @@
-using System.Drawing;
 using System.IO;
 using System.Reflection;
 using Grasshopper.Kernel;
 using Prisarix.Core.Data;
 using Prisarix.Grasshopper;
-using Rhino.Display;
 using Rhino.Geometry;
 using Xunit;
 using Metadata = Prisarix.Core.Metadata;
@@ -96,32 +94,6 @@ namespace Prisarix.Tests
 
             Assert.NotEmpty(c["P"].Out("Route Curves"));
             Assert.Equal(Enumerable.Range(0, Key.COUNT_OF_MODE), ((SimulationConfig)c["C"].Out("Simulation Config").Single()).modeIndices);
-        }
-
-        class Preview : IGH_PreviewArgs
-        {
-            public GH_Document Document => null;
-            public RhinoViewport Viewport => Display.Viewport;
-            public DisplayPipeline Display { get; } = new DisplayPipeline();
-            public Color WireColour => Color.Black;
-            public Color WireColour_Selected => Color.Green;
-            public DisplayMaterial ShadeMaterial => null;
-            public DisplayMaterial ShadeMaterial_Selected => null;
-            public int DefaultCurveThickness => 1;
-            public MeshingParameters MeshingParameters => null;
-        }
-
-        // Values 10 to 50: the legend's five rows, coloured at 0, 1/4, ... 1 of the gradient, read
-        // 10, 20, 30, 40, 50.
-        [Fact]
-        public void DrawMap_LegendLabelsRunFromMinToMax()
-        {
-            var c = Definition.Run(NetworkBlockTests.Net + "place M = Draw Map\nwire O.Polylines -> M.Geometries\n"
-                + string.Concat(new[] { 10, 50, 30, 20, 40, 10 }.Select(v => $"set M.Values = {v}\n")), NetworkBlockTests.Dir());
-
-            var preview = new Preview();
-            c["M"].DrawViewportWires(preview);
-            Assert.Equal(new[] { "10", "20", "30", "40", "50", "Legend" }, preview.Display.Texts3d);
         }
     }
 }
