@@ -54,6 +54,22 @@ namespace Prisarix.Tests
             Assert.Equal(new[] { "Stop A", "Stop C" }, stopMetas.Select(m => m["name"].ToString()));
         }
 
+        // Import PT Network: stop Far, 170 m from the bus route, is dropped; Near keeps its own name.
+        [Fact]
+        public void ImportPtNetwork_ADroppedStopLeavesTheOthersTheirNames()
+        {
+            var dir = NetworkBlockTests.Dir();
+            string Stop(int id, double lat, double lon, string name) => $"<node id=\"{id}\" version=\"1\" lat=\"{lat}\" lon=\"{lon}\"><tag k=\"highway\" v=\"bus_stop\"/><tag k=\"bus\" v=\"yes\"/><tag k=\"name\" v=\"{name}\"/></node>";
+            var osm = Path.Combine(dir, "small.osm");
+            File.WriteAllText(osm, File.ReadAllText(osm).Replace("<node id=\"22\"", Stop(23, 42.3515, -71.0812, "Far") + Stop(24, 42.350, -71.0795, "Near") + "<node id=\"22\""));
+            var c = Definition.Run(NetworkBlockTests.Net + "place P = Import PT Network\nset P.Toggle to Import = true\nset P.Project Setting = {\"Folder\":\"" + dir + "\",\"OsmFilePath\":\"" + osm
+                + "\",\"CoordinateReference\":{\"Utm\":\"19T\",\"BottomLeftUtm\":{\"Item1\":328257.618,\"Item2\":4690187.845},\"BottomRightUtm\":{\"Item1\":329081.533,\"Item2\":4690167.689}}}\n"
+                + "place I = Inspect Transit Network\nwire P.Public Transport Network -> I.Public Transit Network\nwire G.Coordinate Reference -> I.Coordinate Reference", dir);
+
+            var stopMetas = c["I"].Params.Output.Where(o => o.Name == "Metadata").Last().VolatileData.AllData(false).Select(g => (Metadata)g.ScriptVariable());
+            Assert.Equal(new[] { "Near", null }, stopMetas.Select(m => m.TryGetValue("name", out var v) ? v.ToString() : null));
+        }
+
         // Without a Portion the Bound String is the bound of the county's blocks.
         [Fact]
         public void DownloadBlocks_GivesTheBlocksBound()

@@ -139,9 +139,10 @@ namespace Prisarix.Core.Data
                 // ************* public transit matching ***************
                 Console.WriteLine($"Projecting stops onto the routes ...");
                 // Unlike the parallel version, stops farther than the maximum match distance are
-                // dropped. routeMatchedStops can then be shorter than stopsMeta, so indices no
-                // longer line up.
-                var routeRawStops = MatchStops(routes, stops.Select(x => x.Item1));
+                // dropped, each with its tags, so routeMatchedStops and stopsMeta line up.
+                var routeRawStops = new List<Point3f>();
+                foreach (var stop in stops)
+                    foreach (var point in MatchStops(routes, new[] { stop.Item1 })) { routeRawStops.Add(point); stopsMeta.Add(stop.tagDict); }
                 Console.WriteLine($"Successfully projected {routeRawStops.Count} stops");
                 Utility.UpdateEtoProgressBar(0.7);
                 // ************* generate links between nearby matched stops ************
@@ -158,7 +159,6 @@ namespace Prisarix.Core.Data
                         Serializer.Serialize(file, routeMatchedStops);
                     }
                 }
-                stopsMeta = stops.Select(x => x.tagDict).ToList();
                 Utility.UpdateEtoProgressBar(1);
             }
             // ****************** CALCULATE THE ROUTABLE NETWORK FOR PUBLIC TRANSIT ******************
