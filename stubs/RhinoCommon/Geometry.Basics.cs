@@ -56,9 +56,6 @@ namespace Rhino.Geometry
         public static implicit operator Point3d(Point3f p) => new Point3d(p);
         public static explicit operator Point3d(Vector3d v) => new Point3d(v);
         public static implicit operator Vector3d(Point3d p) => new Vector3d(p.X, p.Y, p.Z);
-        public static Point3d Add(Point3d a, Vector3d v) => a + v;
-        public static Vector3d Subtract(Point3d a, Point3d b) => a - b;
-        public static Point3d Multiply(Point3d a, double t) => a * t;
         public bool Equals(Point3d o) => this == o;
         public override bool Equals(object obj) => obj is Point3d p && this == p;
         public override int GetHashCode() => X.GetHashCode() ^ (Y.GetHashCode() * 397) ^ (Z.GetHashCode() * 7919);
@@ -169,37 +166,12 @@ namespace Rhino.Geometry
             if (cos <= -ct) return -1;
             return 0;
         }
-        public bool IsPerpendicularTo(Vector3d other) => IsPerpendicularTo(other, RhinoMath.ToRadians(1.0));
-        public bool IsPerpendicularTo(Vector3d other, double angleTolerance)
-        {
-            var l = Length * other.Length;
-            if (l <= 0) return false;
-            return Math.Abs((this * other) / l) <= Math.Sin(angleTolerance);
-        }
         public static Vector3d CrossProduct(Vector3d a, Vector3d b) => new Vector3d(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
-        public static double Multiply(Vector3d a, Vector3d b) => a * b;
-        public static Vector3d Multiply(Vector3d a, double t) => a * t;
-        public static Vector3d Add(Vector3d a, Vector3d b) => a + b;
-        public static Vector3d Subtract(Vector3d a, Vector3d b) => a - b;
         public static double VectorAngle(Vector3d a, Vector3d b)
         {
             var l = a.Length * b.Length;
             if (l <= 0) return RhinoMath.UnsetValue;
             return Math.Acos(Math.Max(-1.0, Math.Min(1.0, (a * b) / l)));
-        }
-        /// <summary>Signed angle from a to b measured in the given plane, in [0, 2pi).</summary>
-        public static double VectorAngle(Vector3d a, Vector3d b, Plane plane)
-        {
-            var ax = a * plane.XAxis; var ay = a * plane.YAxis;
-            var bx = b * plane.XAxis; var by = b * plane.YAxis;
-            var ang = Math.Atan2(by, bx) - Math.Atan2(ay, ax);
-            while (ang < 0) ang += 2 * Math.PI;
-            while (ang >= 2 * Math.PI) ang -= 2 * Math.PI;
-            return ang;
-        }
-        public static double VectorAngle(Vector3d a, Vector3d b, Vector3d normal)
-        {
-            return VectorAngle(a, b, new Plane(Point3d.Origin, normal));
         }
         public static Vector3d operator +(Vector3d a, Vector3d b) => new Vector3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         public static Vector3d operator -(Vector3d a, Vector3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);

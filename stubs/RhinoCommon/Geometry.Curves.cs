@@ -17,7 +17,6 @@ namespace Rhino.Runtime
         public string ToJSON(Rhino.FileIO.SerializationOptions options) => Rhino.FileIO.GeometryJson.Write(this);
         /// <summary>Reads an object written by ToJSON.</summary>
         public static CommonObject FromJSON(string json) => Rhino.FileIO.GeometryJson.Read(json);
-        public static CommonObject FromJSON(IDictionary<string, string> jsonDictionary) => null;
     }
 
 }
@@ -161,20 +160,6 @@ namespace Rhino.Geometry
             return ClosestPoint(testPoint, out t) && (maximumDistance <= 0 || PointAt(t).DistanceTo(testPoint) <= maximumDistance);
         }
 
-        public double[] DivideByCount(int segmentCount, bool includeEnds)
-        {
-            if (segmentCount < 1) return null;
-            var len = GetLength(); var r = new List<double>();
-            for (int i = includeEnds ? 0 : 1; i <= (includeEnds ? segmentCount : segmentCount - 1); i++)
-                if (!(IsClosed && includeEnds && i == segmentCount)) { LengthParameter(len * i / segmentCount, out var t); r.Add(t); }
-            return r.ToArray();
-        }
-        public double[] DivideByCount(int segmentCount, bool includeEnds, out Point3d[] points)
-        {
-            var ts = DivideByCount(segmentCount, includeEnds);
-            points = ts?.Select(PointAt).ToArray();
-            return ts;
-        }
         public double[] DivideByLength(double segmentLength, bool includeEnds)
         {
             if (segmentLength <= 0) return null;
@@ -345,15 +330,7 @@ namespace Rhino.Geometry
         }
 
         /// <summary>Boolean union is not modelled: returns the closed input curves unchanged.</summary>
-        public static Curve[] CreateBooleanUnion(IEnumerable<Curve> curves) => curves.Where(c => c != null && c.IsClosed).Select(c => c.DuplicateCurve()).ToArray();
-        public static Curve[] CreateBooleanUnion(IEnumerable<Curve> curves, double tolerance) => CreateBooleanUnion(curves);
-        /// <summary>Boolean intersection is not modelled: returns curve A unchanged when B contains any of its points.</summary>
-        public static Curve[] CreateBooleanIntersection(Curve a, Curve b) => CreateBooleanIntersection(a, b, RhinoMath.SqrtEpsilon);
-        public static Curve[] CreateBooleanIntersection(Curve a, Curve b, double tolerance)
-            => a.Pts.Any(p => b.Contains(p, Plane.WorldXY, tolerance) != PointContainment.Outside) ? new[] { a.DuplicateCurve() } : new Curve[0];
-        /// <summary>Boolean difference is not modelled: returns curve A unchanged.</summary>
-        public static Curve[] CreateBooleanDifference(Curve a, Curve b) => new[] { a.DuplicateCurve() };
-        public static Curve[] CreateBooleanDifference(Curve a, Curve b, double tolerance) => new[] { a.DuplicateCurve() };
+        public static Curve[] CreateBooleanUnion(IEnumerable<Curve> curves, double tolerance) => curves.Where(c => c != null && c.IsClosed).Select(c => c.DuplicateCurve()).ToArray();
     }
 
 
@@ -536,8 +513,8 @@ namespace Rhino.Geometry.Intersect
 
     public static class Intersection
     {
-        /// <summary>Closest approach of two infinite lines; false when parallel.</summary>
-        public static bool LineLine(Line a, Line b, out double ta, out double tb)
+        /// <summary>Closest approach of two segments: false when parallel, off either segment or apart beyond tolerance.</summary>
+        static bool LineLine(Line a, Line b, out double ta, out double tb, double tolerance)
         {
             var u = a.Direction; var v = b.Direction; var w = a.From - b.From;
             double aa = u * u, bb = u * v, cc = v * v, dd = u * w, ee = v * w;
@@ -546,12 +523,7 @@ namespace Rhino.Geometry.Intersect
             if (Math.Abs(den) <= 1e-14 * aa * cc) return false;
             ta = (bb * ee - cc * dd) / den;
             tb = (aa * ee - bb * dd) / den;
-            return true;
-        }
-        public static bool LineLine(Line a, Line b, out double ta, out double tb, double tolerance, bool finiteSegments)
-        {
-            if (!LineLine(a, b, out ta, out tb)) return false;
-            if (finiteSegments && (ta < -RhinoMath.ZeroTolerance || ta > 1 + RhinoMath.ZeroTolerance || tb < -RhinoMath.ZeroTolerance || tb > 1 + RhinoMath.ZeroTolerance)) return false;
+            if (ta < -RhinoMath.ZeroTolerance || ta > 1 + RhinoMath.ZeroTolerance || tb < -RhinoMath.ZeroTolerance || tb > 1 + RhinoMath.ZeroTolerance) return false;
             return a.PointAt(ta).DistanceTo(b.PointAt(tb)) <= tolerance;
         }
         /// <summary>Segment-by-segment intersection of two polyline curves (point events only).</summary>
@@ -563,7 +535,7 @@ namespace Rhino.Geometry.Intersect
                 for (int j = 0; j + 1 < b.Count; j++)
                 {
                     var la = new Line(a[i], a[i + 1]); var lb = new Line(b[j], b[j + 1]);
-                    if (!LineLine(la, lb, out var ta, out var tb, tolerance, true)) continue;
+                    if (!LineLine(la, lb, out var ta, out var tb, tolerance)) continue;
                     ta = RhinoMath.Clamp(ta, 0, 1); tb = RhinoMath.Clamp(tb, 0, 1);
                     var pa = curveA.FromIndexParam(i + ta);
                     if (r.Any(e => Math.Abs(e.ParameterA - pa) <= 1e-9)) continue;
@@ -571,38 +543,5 @@ namespace Rhino.Geometry.Intersect
                 }
             return r;
         }
-        public static Point3d[] MeshLine(Mesh mesh, Line line, out int[] faceIds) => MeshLine(mesh, line, out faceIds, true);
-        /// <summary>Line against every triangle of the mesh (Moller-Trumbore), sorted along the line.</summary>
-        public static Point3d[] MeshLine(Mesh mesh, Line line, out int[] faceIds, bool sortAlongLine)
-        {
-            var hits = new List<Tuple<double, int>>();
-            var d = line.Direction;
-            for (int f = 0; f < mesh.Faces.Count; f++)
-            {
-                var face = mesh.Faces[f];
-                foreach (var tri in face.IsQuad ? new[] { new[] { face.A, face.B, face.C }, new[] { face.A, face.C, face.D } } : new[] { new[] { face.A, face.B, face.C } })
-                {
-                    Point3d v0 = mesh.Vertices[tri[0]], v1 = mesh.Vertices[tri[1]], v2 = mesh.Vertices[tri[2]];
-                    var e1 = v1 - v0; var e2 = v2 - v0; var h = Vector3d.CrossProduct(d, e2); var a = e1 * h;
-                    if (Math.Abs(a) < 1e-14) continue;
-                    var s = line.From - v0; var u = (s * h) / a;
-                    if (u < 0 || u > 1) continue;
-                    var q = Vector3d.CrossProduct(s, e1); var v = (d * q) / a;
-                    if (v < 0 || u + v > 1) continue;
-                    var t = (e2 * q) / a;
-                    if (t < 0 || t > 1) continue;
-                    hits.Add(Tuple.Create(t, f));
-                    break;
-                }
-            }
-            if (sortAlongLine) hits.Sort((x, y) => x.Item1.CompareTo(y.Item1));
-            faceIds = hits.Select(x => x.Item2).ToArray();
-            return hits.Select(x => line.PointAt(x.Item1)).ToArray();
-        }
-        public static Point3d[] MeshLine(Mesh mesh, Line line) => MeshLine(mesh, line, out _);
     }
-}
-
-namespace Rhino.Geometry
-{
 }

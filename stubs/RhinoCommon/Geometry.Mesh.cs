@@ -217,7 +217,6 @@ namespace Rhino.Geometry
             { int a = j * (xCount + 1) + i; m.Faces.AddFace(a, a + 1, a + xCount + 2, a + xCount + 1); }
             return m;
         }
-        public static Mesh[] CreateBooleanUnion(IEnumerable<Mesh> meshes) { var m = new Mesh(); m.Append(meshes); return new[] { m }; }
     }
 
     public struct Box
@@ -280,8 +279,6 @@ namespace Rhino.Geometry
         public static Brep[] CreatePlanarBreps(IEnumerable<Curve> inputLoops, double tolerance) => inputLoops.SelectMany(c => CreatePlanarBreps(c, tolerance)).ToArray();
         public static Brep CreateFromBox(IEnumerable<Point3d> corners) => new Brep { RenderMesh = Mesh.CreateFromBox(corners, 1, 1, 1) };
         public static Brep CreateFromBox(BoundingBox box) => CreateFromBox(box.GetCorners());
-        /// <summary>Brep booleans are not modelled: the union returns the inputs unchanged.</summary>
-        public static Brep[] CreateBooleanUnion(IEnumerable<Brep> breps, double tolerance) => breps.Select(b => b.DuplicateBrep()).ToArray();
     }
 
     public abstract class Surface : GeometryBase
