@@ -27,49 +27,28 @@ namespace GH_IO.Serialization
     public interface GH_IWriter : GH_IChunk
     {
         void SetString(string itemName, string itemValue);
-        void SetString(string itemName, int itemIndex, string itemValue);
         void SetInt32(string itemName, int itemValue);
-        void SetInt32(string itemName, int itemIndex, int itemValue);
-        void SetInt64(string itemName, long itemValue);
         void SetDouble(string itemName, double itemValue);
-        void SetDouble(string itemName, int itemIndex, double itemValue);
         void SetBoolean(string itemName, bool itemValue);
-        void SetBoolean(string itemName, int itemIndex, bool itemValue);
         void SetGuid(string itemName, Guid itemValue);
-        void SetGuid(string itemName, int itemIndex, Guid itemValue);
-        void SetByteArray(string itemName, byte[] itemValue);
         void SetDoubleArray(string itemName, double[] itemValue);
         void SetDrawingColor(string itemName, System.Drawing.Color itemValue);
         GH_IWriter CreateChunk(string chunkName);
         GH_IWriter CreateChunk(string chunkName, int chunkIndex);
-        bool RemoveItem(string itemName);
     }
 
     public interface GH_IReader : GH_IChunk
     {
         bool ItemExists(string itemName);
-        bool ItemExists(string itemName, int itemIndex);
         string GetString(string itemName);
-        string GetString(string itemName, int itemIndex);
         int GetInt32(string itemName);
-        int GetInt32(string itemName, int itemIndex);
-        long GetInt64(string itemName);
         double GetDouble(string itemName);
-        double GetDouble(string itemName, int itemIndex);
         bool GetBoolean(string itemName);
-        bool GetBoolean(string itemName, int itemIndex);
         Guid GetGuid(string itemName);
-        Guid GetGuid(string itemName, int itemIndex);
-        byte[] GetByteArray(string itemName);
         double[] GetDoubleArray(string itemName);
         System.Drawing.Color GetDrawingColor(string itemName);
-        bool TryGetString(string itemName, ref string value);
-        bool TryGetInt32(string itemName, ref int value);
-        bool TryGetDouble(string itemName, ref double value);
-        bool TryGetBoolean(string itemName, ref bool value);
         GH_IReader FindChunk(string chunkName);
         GH_IReader FindChunk(string chunkName, int chunkIndex);
-        bool ChunkExists(string chunkName);
         void AddMessage(string message, GH_Message_Type type);
     }
 
@@ -95,51 +74,25 @@ namespace GH_IO.Serialization
         }
 
         public void SetString(string itemName, string itemValue) => Set(itemName, -1, itemValue);
-        public void SetString(string itemName, int itemIndex, string itemValue) => Set(itemName, itemIndex, itemValue);
         public void SetInt32(string itemName, int itemValue) => Set(itemName, -1, itemValue);
-        public void SetInt32(string itemName, int itemIndex, int itemValue) => Set(itemName, itemIndex, itemValue);
-        public void SetInt64(string itemName, long itemValue) => Set(itemName, -1, itemValue);
         public void SetDouble(string itemName, double itemValue) => Set(itemName, -1, itemValue);
-        public void SetDouble(string itemName, int itemIndex, double itemValue) => Set(itemName, itemIndex, itemValue);
         public void SetBoolean(string itemName, bool itemValue) => Set(itemName, -1, itemValue);
-        public void SetBoolean(string itemName, int itemIndex, bool itemValue) => Set(itemName, itemIndex, itemValue);
         public void SetGuid(string itemName, Guid itemValue) => Set(itemName, -1, itemValue);
-        public void SetGuid(string itemName, int itemIndex, Guid itemValue) => Set(itemName, itemIndex, itemValue);
-        public void SetByteArray(string itemName, byte[] itemValue) => Set(itemName, -1, itemValue?.ToArray());
         public void SetDoubleArray(string itemName, double[] itemValue) => Set(itemName, -1, itemValue?.ToArray());
         public void SetDrawingColor(string itemName, System.Drawing.Color itemValue) => Set(itemName, -1, itemValue);
         public GH_IWriter CreateChunk(string chunkName) => CreateChunk(chunkName, -1);
         public GH_IWriter CreateChunk(string chunkName, int chunkIndex) { var c = new GH_Chunk(chunkName, chunkIndex); m_chunks.Add(c); return c; }
-        public bool RemoveItem(string itemName) => m_items.Remove(K(itemName, -1));
 
         public bool ItemExists(string itemName) => m_items.ContainsKey(K(itemName, -1));
-        public bool ItemExists(string itemName, int itemIndex) => m_items.ContainsKey(K(itemName, itemIndex));
         public string GetString(string itemName) => Get<string>(itemName, -1);
-        public string GetString(string itemName, int itemIndex) => Get<string>(itemName, itemIndex);
         public int GetInt32(string itemName) => Get<int>(itemName, -1);
-        public int GetInt32(string itemName, int itemIndex) => Get<int>(itemName, itemIndex);
-        public long GetInt64(string itemName) => Get<long>(itemName, -1);
         public double GetDouble(string itemName) => Get<double>(itemName, -1);
-        public double GetDouble(string itemName, int itemIndex) => Get<double>(itemName, itemIndex);
         public bool GetBoolean(string itemName) => Get<bool>(itemName, -1);
-        public bool GetBoolean(string itemName, int itemIndex) => Get<bool>(itemName, itemIndex);
         public Guid GetGuid(string itemName) => Get<Guid>(itemName, -1);
-        public Guid GetGuid(string itemName, int itemIndex) => Get<Guid>(itemName, itemIndex);
-        public byte[] GetByteArray(string itemName) => Get<byte[]>(itemName, -1);
         public double[] GetDoubleArray(string itemName) => Get<double[]>(itemName, -1);
         public System.Drawing.Color GetDrawingColor(string itemName) => Get<System.Drawing.Color>(itemName, -1);
-        bool TryGet<T>(string itemName, ref T value)
-        {
-            if (m_items.TryGetValue(K(itemName, -1), out var v) && v is T t) { value = t; return true; }
-            return false;
-        }
-        public bool TryGetString(string itemName, ref string value) => TryGet(itemName, ref value);
-        public bool TryGetInt32(string itemName, ref int value) => TryGet(itemName, ref value);
-        public bool TryGetDouble(string itemName, ref double value) => TryGet(itemName, ref value);
-        public bool TryGetBoolean(string itemName, ref bool value) => TryGet(itemName, ref value);
         public GH_IReader FindChunk(string chunkName) => m_chunks.FirstOrDefault(c => c.Name == chunkName);
         public GH_IReader FindChunk(string chunkName, int chunkIndex) => m_chunks.FirstOrDefault(c => c.Name == chunkName && c.Index == chunkIndex);
-        public bool ChunkExists(string chunkName) => m_chunks.Any(c => c.Name == chunkName);
         readonly List<string> m_messages = new List<string>();
         /// <summary>Messages raised while reading (kept, and written to the console).</summary>
         public void AddMessage(string message, GH_Message_Type type) { m_messages.Add(type + ": " + message); Console.WriteLine("GH_IO " + type + ": " + message); }
@@ -166,11 +119,9 @@ namespace GH_IO.Serialization
                 {
                     case string s: type = "string"; text = s; break;
                     case int i: type = "int"; text = i.ToString(System.Globalization.CultureInfo.InvariantCulture); break;
-                    case long l: type = "long"; text = l.ToString(System.Globalization.CultureInfo.InvariantCulture); break;
                     case double d: type = "double"; text = d.ToString("R", System.Globalization.CultureInfo.InvariantCulture); break;
                     case bool b: type = "bool"; text = b ? "true" : "false"; break;
                     case Guid g: type = "guid"; text = g.ToString(); break;
-                    case byte[] ba: type = "bytes"; text = Convert.ToBase64String(ba); break;
                     case double[] da: type = "doubles"; text = string.Join(" ", da.Select(x => x.ToString("R", System.Globalization.CultureInfo.InvariantCulture))); break;
                     case System.Drawing.Color c: type = "color"; text = c.ToArgb().ToString(System.Globalization.CultureInfo.InvariantCulture); break;
                     default: type = "null"; text = ""; break;
@@ -190,11 +141,9 @@ namespace GH_IO.Serialization
                 {
                     case "string": v = text; break;
                     case "int": v = int.Parse(text, inv); break;
-                    case "long": v = long.Parse(text, inv); break;
                     case "double": v = double.Parse(text, inv); break;
                     case "bool": v = text == "true"; break;
                     case "guid": v = Guid.Parse(text); break;
-                    case "bytes": v = Convert.FromBase64String(text); break;
                     case "doubles": v = text.Length == 0 ? new double[0] : text.Split(' ').Select(x => double.Parse(x, inv)).ToArray(); break;
                     case "color": v = System.Drawing.Color.FromArgb(int.Parse(text, inv)); break;
                     default: v = null; break;

@@ -208,8 +208,6 @@ namespace Grasshopper.Kernel
         public int AddIntervalParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Interval(), name, nickname, description, access);
         public int AddIntervalParameter(string name, string nickname, string description, GH_ParamAccess access, Interval @default) { var p = new Param_Interval(); p.SetPersistentData(@default); return Add(p, name, nickname, description, access); }
         public int AddBoxParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Box(), name, nickname, description, access);
-        public int AddPlaneParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Plane(), name, nickname, description, access);
-        public int AddPlaneParameter(string name, string nickname, string description, GH_ParamAccess access, Plane @default) { var p = new Param_Plane(); p.SetPersistentData(@default); return Add(p, name, nickname, description, access); }
 
         /// <summary>Older Register_*Param names for the same parameters.</summary>
         public void Register_StringParam(string name, string nickname, string description, GH_ParamAccess access = GH_ParamAccess.item) => AddTextParameter(name, nickname, description, access);
@@ -236,11 +234,8 @@ namespace Grasshopper.Kernel
         bool SetDataList(string paramName, IEnumerable data);
         bool SetDataTree(int paramIndex, IGH_DataTree tree);
         bool SetDataTree(int paramIndex, IGH_Structure tree);
-        void AbortComponentSolution();
         void IncrementIteration();
         bool BlitData<Q>(int paramIndex, GH_Structure<Q> tree, bool overwrite) where Q : IGH_Goo;
-        void DisableGapLogic();
-        void DisableGapLogic(int paramIndex);
         GH_Path ParameterTargetPath(int paramIndex);
         int ParameterTargetIndex(int paramIndex);
     }
@@ -434,9 +429,6 @@ namespace Grasshopper.Kernel
             return true;
         }
         public bool BlitData<Q>(int paramIndex, GH_Structure<Q> tree, bool overwrite) where Q : IGH_Goo => SetDataTree(paramIndex, tree);
-        public void AbortComponentSolution() { }
         public void IncrementIteration() { }
-        public void DisableGapLogic() { }
-        public void DisableGapLogic(int paramIndex) { }
     }
 }

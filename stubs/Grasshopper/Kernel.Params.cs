@@ -24,7 +24,6 @@ namespace Grasshopper.Kernel
         bool Optional { get; set; }
         GH_DataMapping DataMapping { get; set; }
         bool Reverse { get; set; }
-        bool Simplify { get; set; }
         IList<IGH_Param> Sources { get; }
         IList<IGH_Param> Recipients { get; }
         int SourceCount { get; }
@@ -59,7 +58,6 @@ namespace Grasshopper.Kernel
         public bool Optional { get; set; }
         public GH_DataMapping DataMapping { get; set; }
         public bool Reverse { get; set; }
-        public bool Simplify { get; set; }
         public IList<IGH_Param> Sources => m_sources;
         public IList<IGH_Param> Recipients => m_recipients;
         public int SourceCount => m_sources.Count;
@@ -152,8 +150,6 @@ namespace Grasshopper.Kernel
         protected virtual void PostProcessData()
         {
             if (DataMapping == GH_DataMapping.Flatten) m_data.Flatten();
-            else if (DataMapping == GH_DataMapping.Graft) m_data.Graft(GH_GraftMode.GraftAll);
-            if (Simplify) m_data.Simplify(GH_SimplificationMode.CollapseAllOverlaps);
             if (Reverse) foreach (var b in m_data.Branches) b.Reverse();
         }
         public override void ComputeData() { Phase = GH_SolutionPhase.Computed; }
