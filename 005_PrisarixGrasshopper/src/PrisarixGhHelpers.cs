@@ -4,7 +4,6 @@ using Itinero.Attributes;
 using Itinero.Data;
 using Itinero.Data.Network;
 using Itinero.LocalGeo;
-using Itinero.Osm.Vehicles;
 using Microsoft.VisualBasic;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.Operation.Union;

@@ -26,12 +26,16 @@ namespace Prisarix.Tests
             return Building.FromCurve(curve, null, network.Resolve(p));
         }
 
+        // The vehicles Prisarix.Core ships, as RoutingExtension loads them.
+        private static Itinero.Profiles.Vehicle Shipped(string lua) =>
+            Itinero.Profiles.DynamicVehicle.Load(Prisarix.Core.Process.Utility.ReadResourceFiletoString("Prisarix.Core.Resources." + lua));
+
         [Fact]
         public void PersonaTripEngine_SplitsPeopleOverModesByLogitOfTheirTimes()
         {
             var db = new RouterDb(5000f);
             using (var source = new XmlOsmStreamSource(new MemoryStream(Encoding.UTF8.GetBytes(ItineroRoutingTests.Osm))))
-                db.LoadOsmData(source, Itinero.Osm.Vehicles.Vehicle.Pedestrian, Itinero.Osm.Vehicles.Vehicle.Car);
+                db.LoadOsmData(source, Shipped("walk.lua"), Shipped("car.lua"));
             var network = new Network(db, CoordinateTransformer.FromBounds(4.99, 51.99));
 
             var cafe = new ArchivableDictionary();
@@ -52,7 +56,7 @@ namespace Prisarix.Tests
             var trips = engine.Generate(context, home).ToList();
 
             // Utility is minus the minutes, and five minutes less by car.
-            var walk = trips.Single(trip => trip.Route.Profile.StartsWith("pedestrian"));
+            var walk = trips.Single(trip => trip.Route.Profile.StartsWith("walk"));
             var car = trips.Single(trip => trip.Route.Profile.StartsWith("car"));
             Assert.Equal(222, walk.Distance(), 0);
             Assert.Equal(496, car.Distance(), 0);
