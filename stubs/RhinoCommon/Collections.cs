@@ -13,9 +13,6 @@ namespace Rhino.Collections
         public RhinoList() { }
         public RhinoList(int capacity) : base(capacity) { }
         public RhinoList(IEnumerable<T> collection) : base(collection) { }
-        public T First => Count > 0 ? this[0] : default(T);
-        public T Last => Count > 0 ? this[Count - 1] : default(T);
-        public T[] Duplicate() => ToArray();
     }
 
     public class Point3dList : RhinoList<Point3d>
@@ -24,11 +21,6 @@ namespace Rhino.Collections
         public Point3dList(int capacity) : base(capacity) { }
         public Point3dList(IEnumerable<Point3d> collection) : base(collection) { }
         public Point3dList(params Point3d[] initialPoints) : base(initialPoints) { }
-        public void Add(double x, double y, double z) => Add(new Point3d(x, y, z));
-        public BoundingBox BoundingBox => new BoundingBox(this);
-        public double[] X => this.Select(p => p.X).ToArray();
-        public double[] Y => this.Select(p => p.Y).ToArray();
-        public double[] Z => this.Select(p => p.Z).ToArray();
         public void Transform(Transform xform) { for (int i = 0; i < Count; i++) this[i] = xform * this[i]; }
     }
 
@@ -65,38 +57,12 @@ namespace Rhino.Collections
             return true;
         }
 
-        public bool Set(string key, bool val) => SetValue(key, val);
-        public bool Set(string key, byte val) => SetValue(key, val);
-        public bool Set(string key, sbyte val) => SetValue(key, val);
-        public bool Set(string key, short val) => SetValue(key, val);
-        public bool Set(string key, ushort val) => SetValue(key, val);
         public bool Set(string key, int val) => SetValue(key, val);
-        public bool Set(string key, uint val) => SetValue(key, val);
-        public bool Set(string key, long val) => SetValue(key, val);
-        public bool Set(string key, float val) => SetValue(key, val);
         public bool Set(string key, double val) => SetValue(key, val);
-        public bool Set(string key, decimal val) => SetValue(key, val);
         public bool Set(string key, string val) => SetValue(key, val);
-        public bool Set(string key, Guid val) => SetValue(key, val);
-        public bool Set(string key, System.Drawing.Color val) => SetValue(key, val);
-        public bool Set(string key, Point3d val) => SetValue(key, val);
-        public bool Set(string key, Vector3d val) => SetValue(key, val);
-        public bool Set(string key, Interval val) => SetValue(key, val);
-        public bool Set(string key, BoundingBox val) => SetValue(key, val);
-        public bool Set(string key, Line val) => SetValue(key, val);
-        public bool Set(string key, Plane val) => SetValue(key, val);
         public bool Set(string key, Transform val) => SetValue(key, val);
-        public bool Set(string key, GeometryBase val) => SetValue(key, val);
         public bool Set(string key, ArchivableDictionary val) => SetValue(key, val);
-        public bool Set(string key, IEnumerable<string> val) => SetValue(key, val?.ToArray());
-        public bool Set(string key, IEnumerable<int> val) => SetValue(key, val?.ToArray());
-        public bool Set(string key, IEnumerable<double> val) => SetValue(key, val?.ToArray());
-        public bool Set(string key, IEnumerable<bool> val) => SetValue(key, val?.ToArray());
-        public bool Set(string key, IEnumerable<Guid> val) => SetValue(key, val?.ToArray());
-        public bool Set(string key, IEnumerable<Point3d> val) => SetValue(key, val?.ToArray());
-        public bool Set(string key, IEnumerable<GeometryBase> val) => SetValue(key, val?.ToArray());
 
-        public bool Remove(string key) { if (!ContainsKey(key)) return false; m_items.Remove(key); m_keys.Remove(key); return true; }
         public void Clear() { m_items.Clear(); m_keys.Clear(); }
 
         /// <summary>Copies every entry of source into this dictionary (nested dictionaries are copied too).</summary>
@@ -122,17 +88,10 @@ namespace Rhino.Collections
         public bool TryGetBool(string key, out bool value) => TryGet(key, out value);
         public bool TryGetDictionary(string key, out ArchivableDictionary value) => TryGet(key, out value);
 
-        public string GetString(string key) => (string)m_items[key];
         public string GetString(string key, string defaultValue) => TryGetString(key, out var v) ? v : defaultValue;
         public int GetInteger(string key) => (int)m_items[key];
         public int GetInteger(string key, int defaultValue) => TryGetInteger(key, out var v) ? v : defaultValue;
-        public double GetDouble(string key) => (double)m_items[key];
         public double GetDouble(string key, double defaultValue) => TryGetDouble(key, out var v) ? v : defaultValue;
-        public bool GetBool(string key) => (bool)m_items[key];
-        public bool GetBool(string key, bool defaultValue) => TryGetBool(key, out var v) ? v : defaultValue;
-        public Guid GetGuid(string key) => (Guid)m_items[key];
-        public ArchivableDictionary GetDictionary(string key) => (ArchivableDictionary)m_items[key];
-        public ArchivableDictionary GetDictionary(string key, ArchivableDictionary defaultValue) => TryGetDictionary(key, out var v) ? v : defaultValue;
 
         public IEnumerator<KeyValuePair<string, object>> GetEnumerator()
         {

@@ -13,10 +13,7 @@ namespace Rhino
         public const float UnsetSingle = -1.234321e+38f;
         public static bool IsValidDouble(double x) => x != UnsetValue && !double.IsNaN(x) && !double.IsInfinity(x);
         public static double ToRadians(double degrees) => degrees * Math.PI / 180.0;
-        public static double ToDegrees(double radians) => radians * 180.0 / Math.PI;
         public static double Clamp(double value, double min, double max) => value < min ? min : (value > max ? max : value);
-        public static int Clamp(int value, int min, int max) => value < min ? min : (value > max ? max : value);
-        public static bool EpsilonEquals(double x, double y, double epsilon) => Math.Abs(x - y) <= epsilon;
     }
 }
 
@@ -41,7 +38,6 @@ namespace Rhino.Geometry
         public double DistanceTo(Point3d o) => Math.Sqrt(DistanceToSquared(o));
         public double DistanceToSquared(Point3d o) { var dx = X - o.X; var dy = Y - o.Y; var dz = Z - o.Z; return dx * dx + dy * dy + dz * dz; }
         public void Transform(Transform xform) { this = xform * this; }
-        public bool EpsilonEquals(Point3d o, double epsilon) => Math.Abs(X - o.X) <= epsilon && Math.Abs(Y - o.Y) <= epsilon && Math.Abs(Z - o.Z) <= epsilon;
         public static Point3d operator +(Point3d a, Vector3d v) => new Point3d(a.X + v.X, a.Y + v.Y, a.Z + v.Z);
         public static Point3d operator +(Point3d a, Point3d b) => new Point3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         public static Point3d operator +(Vector3d v, Point3d a) => a + v;
@@ -80,10 +76,6 @@ namespace Rhino.Geometry
     {
         public float X, Y, Z;
         public Point3f(float x, float y, float z) { X = x; Y = y; Z = z; }
-        public static Point3f Origin => new Point3f(0, 0, 0);
-        public static Point3f Unset => new Point3f(RhinoMath.UnsetSingle, RhinoMath.UnsetSingle, RhinoMath.UnsetSingle);
-        public bool IsValid => X != RhinoMath.UnsetSingle && !float.IsNaN(X) && !float.IsNaN(Y) && !float.IsNaN(Z);
-        public double DistanceTo(Point3f o) => ((Point3d)this).DistanceTo(o);
         public static explicit operator Point3f(Point3d p) => new Point3f((float)p.X, (float)p.Y, (float)p.Z);
         public static bool operator ==(Point3f a, Point3f b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z;
         public static bool operator !=(Point3f a, Point3f b) => !(a == b);
@@ -99,7 +91,6 @@ namespace Rhino.Geometry
         public double X, Y;
         public Point2d(double x, double y) { X = x; Y = y; }
         public Point2d(Point3d p) { X = p.X; Y = p.Y; }
-        public double DistanceTo(Point2d o) => Math.Sqrt((X - o.X) * (X - o.X) + (Y - o.Y) * (Y - o.Y));
         public override string ToString() => string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1}", X, Y);
     }
 
@@ -199,11 +190,9 @@ namespace Rhino.Geometry
         public double Mid => (T0 + T1) / 2.0;
         public double Length => T1 - T0;
         public bool IsValid => RhinoMath.IsValidDouble(T0) && RhinoMath.IsValidDouble(T1);
-        public static Interval Unset => new Interval(RhinoMath.UnsetValue, RhinoMath.UnsetValue);
         public double this[int i] { get => i == 0 ? T0 : T1; set { if (i == 0) T0 = value; else T1 = value; } }
         public double ParameterAt(double normalized) => T0 + normalized * (T1 - T0);
         public bool IncludesParameter(double t) => t >= Min && t <= Max;
-        public bool IncludesParameter(double t, bool strict) => strict ? (t > Min && t < Max) : IncludesParameter(t);
         public static bool operator ==(Interval a, Interval b) => a.T0 == b.T0 && a.T1 == b.T1;
         public static bool operator !=(Interval a, Interval b) => !(a == b);
         public bool Equals(Interval o) => this == o;
@@ -225,12 +214,9 @@ namespace Rhino.Geometry
             foreach (var p in points) Union(p);
         }
         public static BoundingBox Empty => new BoundingBox(new Point3d(1, 0, 0), new Point3d(-1, 0, 0));
-        public static BoundingBox Unset => new BoundingBox(Point3d.Unset, Point3d.Unset);
         public bool IsValid => Min.IsValid && Max.IsValid && Min.X <= Max.X && Min.Y <= Max.Y && Min.Z <= Max.Z;
         public Point3d Center => new Point3d((Min.X + Max.X) / 2, (Min.Y + Max.Y) / 2, (Min.Z + Max.Z) / 2);
         public Vector3d Diagonal => Max - Min;
-        public double Area { get { var d = Diagonal; return 2 * (d.X * d.Y + d.Y * d.Z + d.Z * d.X); } }
-        public double Volume { get { var d = Diagonal; return d.X * d.Y * d.Z; } }
         public void Union(Point3d p)
         {
             if (!IsValid) { Min = p; Max = p; return; }
@@ -242,7 +228,6 @@ namespace Rhino.Geometry
             if (!b.IsValid) return;
             Union(b.Min); Union(b.Max);
         }
-        public static BoundingBox Union(BoundingBox a, BoundingBox b) { var r = a; r.Union(b); return r; }
         public static BoundingBox Intersection(BoundingBox a, BoundingBox b)
         {
             if (!a.IsValid || !b.IsValid) return Empty;
@@ -258,7 +243,6 @@ namespace Rhino.Geometry
             if (strict) return p.X > Min.X && p.X < Max.X && p.Y > Min.Y && p.Y < Max.Y && p.Z > Min.Z && p.Z < Max.Z;
             return p.X >= Min.X && p.X <= Max.X && p.Y >= Min.Y && p.Y <= Max.Y && p.Z >= Min.Z && p.Z <= Max.Z;
         }
-        public bool Contains(BoundingBox b) => Contains(b.Min) && Contains(b.Max);
         public Point3d ClosestPoint(Point3d p) => new Point3d(
             RhinoMath.Clamp(p.X, Min.X, Max.X), RhinoMath.Clamp(p.Y, Min.Y, Max.Y), RhinoMath.Clamp(p.Z, Min.Z, Max.Z));
         public Point3d[] GetCorners() => new[]
@@ -266,8 +250,6 @@ namespace Rhino.Geometry
             new Point3d(Min.X, Min.Y, Min.Z), new Point3d(Max.X, Min.Y, Min.Z), new Point3d(Max.X, Max.Y, Min.Z), new Point3d(Min.X, Max.Y, Min.Z),
             new Point3d(Min.X, Min.Y, Max.Z), new Point3d(Max.X, Min.Y, Max.Z), new Point3d(Max.X, Max.Y, Max.Z), new Point3d(Min.X, Max.Y, Max.Z),
         };
-        public Point3d Corner(bool minX, bool minY, bool minZ) => new Point3d(minX ? Min.X : Max.X, minY ? Min.Y : Max.Y, minZ ? Min.Z : Max.Z);
-        public void Inflate(double amount) => Inflate(amount, amount, amount);
         public void Inflate(double x, double y, double z)
         {
             Min = new Point3d(Min.X - x, Min.Y - y, Min.Z - z);
@@ -280,7 +262,6 @@ namespace Rhino.Geometry
             foreach (var c in corners) Union(xform * c);
             return true;
         }
-        public Brep ToBrep() => Brep.CreateFromBox(this);
         public override string ToString() => Min + " - " + Max;
     }
 
@@ -299,9 +280,7 @@ namespace Rhino.Geometry
         public double Length => From.DistanceTo(To);
         public Vector3d Direction => To - From;
         public bool IsValid => From.IsValid && To.IsValid && From != To;
-        public BoundingBox BoundingBox => new BoundingBox(new[] { From, To });
         public Point3d PointAt(double t) => From + (To - From) * t;
-        public Point3d PointAtLength(double length) { var l = Length; return l == 0 ? From : PointAt(length / l); }
         public double ClosestParameter(Point3d p)
         {
             var d = Direction; var dd = d * d;
@@ -315,7 +294,6 @@ namespace Rhino.Geometry
             return PointAt(t);
         }
         public double DistanceTo(Point3d p, bool limitToFiniteSegment) => ClosestPoint(p, limitToFiniteSegment).DistanceTo(p);
-        public void Flip() { var t = From; From = To; To = t; }
         public bool Transform(Transform xform) { From = xform * From; To = xform * To; return true; }
         public LineCurve ToNurbsCurve() => new LineCurve(this);
         public static bool operator ==(Line a, Line b) => a.From == b.From && a.To == b.To;
@@ -348,8 +326,6 @@ namespace Rhino.Geometry
         public Plane(Point3d origin, Point3d xPoint, Point3d yPoint) : this(origin, xPoint - origin, yPoint - origin) { }
         public Plane(Plane other) { this = other; }
         public static Plane WorldXY => new Plane { Origin = Point3d.Origin, XAxis = Vector3d.XAxis, YAxis = Vector3d.YAxis, ZAxis = Vector3d.ZAxis };
-        public static Plane Unset => new Plane { Origin = Point3d.Unset, XAxis = Vector3d.Unset, YAxis = Vector3d.Unset, ZAxis = Vector3d.Unset };
-        public Vector3d Normal => ZAxis;
         public bool IsValid => Origin.IsValid && ZAxis.IsValid && !ZAxis.IsZero;
         public Point3d PointAt(double u, double v) => Origin + XAxis * u + YAxis * v;
         public Point3d PointAt(double u, double v, double w) => Origin + XAxis * u + YAxis * v + ZAxis * w;
@@ -357,7 +333,6 @@ namespace Rhino.Geometry
         {
             var d = p - Origin; s = d * XAxis; t = d * YAxis; return true;
         }
-        public Point3d ClosestPoint(Point3d p) { ClosestParameter(p, out var s, out var t); return PointAt(s, t); }
         public double DistanceTo(Point3d p) => (p - Origin) * ZAxis;
         public bool Transform(Transform xform)
         {
@@ -367,7 +342,6 @@ namespace Rhino.Geometry
             this = new Plane(o, x, y);
             return true;
         }
-        public void Flip() { var t = XAxis; XAxis = YAxis; YAxis = t; ZAxis = -ZAxis; }
         public override string ToString() => "Origin=" + Origin + " XAxis=" + XAxis + " ZAxis=" + ZAxis;
     }
 
@@ -424,7 +398,6 @@ namespace Rhino.Geometry
             t.M20 = a.Z * a.X * k - a.Y * s; t.M21 = a.Z * a.Y * k + a.X * s; t.M22 = c + a.Z * a.Z * k;
             return Translation(center.X, center.Y, center.Z) * t * Translation(-center.X, -center.Y, -center.Z);
         }
-        public static Transform Rotation(double angleRadians, Point3d center) => Rotation(angleRadians, Vector3d.ZAxis, center);
         public static Transform Rotation(Vector3d startDirection, Vector3d endDirection, Point3d center)
         {
             var axis = Vector3d.CrossProduct(startDirection, endDirection);

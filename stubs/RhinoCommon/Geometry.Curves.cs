@@ -46,14 +46,11 @@ namespace Rhino.Geometry
         }
         public abstract bool Transform(Transform xform);
         public bool Translate(Vector3d v) => Transform(Rhino.Geometry.Transform.Translation(v));
-        public bool Translate(double x, double y, double z) => Transform(Rhino.Geometry.Transform.Translation(x, y, z));
         public abstract GeometryBase Duplicate();
         protected void CopyUserData(GeometryBase from)
         {
             if (from.m_user != null) { m_user = new ArchivableDictionary(); m_user.AddContentsFrom(from.m_user); }
         }
-        public string GetUserString(string key) => UserDictionary.TryGetString("__us_" + key, out var s) ? s : null;
-        public bool SetUserString(string key, string value) { UserDictionary.Set("__us_" + key, value); return true; }
     }
 
     public class Point : GeometryBase
@@ -78,9 +75,7 @@ namespace Rhino.Geometry
         public Point3d PointAtStart => Pts.Count > 0 ? Pts[0] : Point3d.Unset;
         public Point3d PointAtEnd => Pts.Count > 0 ? Pts[Pts.Count - 1] : Point3d.Unset;
         public virtual bool IsClosed => Pts.Count > 2 && Pts[0].DistanceTo(Pts[Pts.Count - 1]) <= RhinoMath.SqrtEpsilon;
-        public int Degree => 1;
         public int SpanCount => Math.Max(0, Pts.Count - 1);
-        public int Dimension => 3;
 
         internal double ParamScale { get { var d = Domain; var n = Math.Max(1, Pts.Count - 1); return d.Length == 0 ? 1 : n / d.Length; } }
         internal double ToIndexParam(double t) => (t - Domain.T0) * ParamScale;
@@ -101,11 +96,6 @@ namespace Rhino.Geometry
             double l = 0; var p = Pts;
             for (int i = 1; i < p.Count; i++) l += p[i - 1].DistanceTo(p[i]);
             return l;
-        }
-        public double GetLength(double fractionalTolerance) => GetLength();
-        public double GetLength(Interval subdomain)
-        {
-            return LengthToParam(subdomain.Max) - LengthToParam(subdomain.Min);
         }
         double LengthToParam(double t)
         {
@@ -137,7 +127,6 @@ namespace Rhino.Geometry
             return segmentLength <= acc + RhinoMath.SqrtEpsilon;
         }
         public bool NormalizedLengthParameter(double s, out double t) => LengthParameter(s * GetLength(), out t);
-        public Point3d PointAtLength(double length) => LengthParameter(length, out var t) ? PointAt(t) : Point3d.Unset;
         public Point3d PointAtNormalizedLength(double length) => NormalizedLengthParameter(length, out var t) ? PointAt(t) : Point3d.Unset;
 
         public bool ClosestPoint(Point3d testPoint, out double t)
@@ -177,7 +166,6 @@ namespace Rhino.Geometry
 
         public bool IsPolyline() => true;
         public bool TryGetPolyline(out Polyline polyline) { polyline = new Polyline(Pts); return Pts.Count >= 2; }
-        public bool IsPlanar() => IsPlanar(RhinoMath.SqrtEpsilon);
         public bool IsPlanar(double tolerance) => TryGetPlane(out _, tolerance);
         public bool TryGetPlane(out Plane plane) => TryGetPlane(out plane, RhinoMath.SqrtEpsilon);
         /// <summary>Fits the plane through the first point and the best-spread pair of edge directions.</summary>
@@ -211,8 +199,6 @@ namespace Rhino.Geometry
         }
 
         /// <summary>Point in closed planar curve, by crossing count in the plane's coordinates.</summary>
-        public PointContainment Contains(Point3d testPoint) => Contains(testPoint, Plane.WorldXY, RhinoMath.SqrtEpsilon);
-        public PointContainment Contains(Point3d testPoint, Plane plane) => Contains(testPoint, plane, RhinoMath.SqrtEpsilon);
         public PointContainment Contains(Point3d testPoint, Plane plane, double tolerance)
         {
             var p = Pts;
@@ -242,8 +228,6 @@ namespace Rhino.Geometry
             }
             return a / 2;
         }
-        public CurveOrientation ClosedCurveOrientation() => ClosedCurveOrientation(Plane.WorldXY);
-        public CurveOrientation ClosedCurveOrientation(Vector3d upDirection) => ClosedCurveOrientation(new Plane(Point3d.Origin, upDirection));
         public CurveOrientation ClosedCurveOrientation(Plane plane)
         {
             if (!IsClosed) return CurveOrientation.Undefined;
@@ -259,9 +243,6 @@ namespace Rhino.Geometry
         public override BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(Pts);
         public override GeometryBase Duplicate() => DuplicateCurve();
         public virtual Curve DuplicateCurve() { var c = new PolylineCurve(Pts); c.CopyUserData(this); return c; }
-        public NurbsCurve ToNurbsCurve() { var c = new NurbsCurve(Pts); c.CopyUserData(this); return c; }
-        public PolylineCurve ToPolyline(double tolerance, double angleTolerance, double minimumLength, double maximumLength) => new PolylineCurve(Pts);
-        public PolylineCurve ToPolyline(int mainSegmentCount, int subSegmentCount, double maxAngleRadians, double maxChordLengthRatio, double maxAspectRatio, double tolerance, double minEdgeLength, double maxEdgeLength, bool keepStartPoint) => new PolylineCurve(Pts);
 
         public bool MakeClosed(double tolerance)
         {
@@ -282,7 +263,6 @@ namespace Rhino.Geometry
             r.Add(PointAt(domain.Max));
             return new PolylineCurve(r);
         }
-        public Curve[] Split(double t) => Split(new[] { t });
         public Curve[] Split(IEnumerable<double> t)
         {
             var cuts = t.Where(x => x > Domain.T0 && x < Domain.T1).OrderBy(x => x).ToList();
@@ -342,7 +322,6 @@ namespace Rhino.Geometry
         public PolylineCurve(IEnumerable<Point3d> points) { m_pts = new List<Point3d>(points); }
         public PolylineCurve(PolylineCurve other) { m_pts = new List<Point3d>(other.m_pts); CopyUserData(other); }
         public int PointCount => m_pts.Count;
-        public Point3d Point(int index) => m_pts[index];
         public Polyline ToPolyline() => new Polyline(m_pts);
         public override Curve DuplicateCurve() => new PolylineCurve(this);
     }
@@ -355,7 +334,6 @@ namespace Rhino.Geometry
         public LineCurve(Line line) : this(line.From, line.To) { }
         /// <summary>A line curve is parameterized by length, from 0 to its length.</summary>
         public override Interval Domain { get { var l = m_pts[0].DistanceTo(m_pts[1]); return new Interval(0, l > 0 ? l : 1); } set { } }
-        public Line Line { get => new Line(m_pts[0], m_pts[1]); set { m_pts[0] = value.From; m_pts[1] = value.To; } }
         public override Curve DuplicateCurve() { var c = new LineCurve(m_pts[0], m_pts[1]); c.CopyUserData(this); return c; }
     }
 
@@ -366,8 +344,6 @@ namespace Rhino.Geometry
         internal override List<Point3d> Pts => m_pts;
         public NurbsCurve(IEnumerable<Point3d> points) { m_pts = new List<Point3d>(points); }
         public NurbsCurve(int degree, int pointCount) { m_pts = Enumerable.Repeat(Point3d.Origin, pointCount).ToList(); }
-        public IList<Point3d> Points => m_pts;
-        public static NurbsCurve Create(bool periodic, int degree, IEnumerable<Point3d> points) => new NurbsCurve(points);
         public override Curve DuplicateCurve() { var c = new NurbsCurve(m_pts); c.CopyUserData(this); return c; }
     }
 
@@ -389,10 +365,7 @@ namespace Rhino.Geometry
         public Circle(double radius) { Plane = Plane.WorldXY; Radius = radius; }
         public Circle(Point3d center, double radius) { Plane = Plane.WorldXY; Plane.Origin = center; Radius = radius; }
         public Circle(Plane plane, double radius) { Plane = plane; Radius = radius; }
-        public Point3d Center => Plane.Origin;
-        public bool IsValid => Radius > 0 && Plane.IsValid;
         public Point3d PointAt(double t) => Plane.PointAt(Radius * Math.Cos(t), Radius * Math.Sin(t));
-        public NurbsCurve ToNurbsCurve() => new NurbsCurve(ToPolyline(64));
         internal Polyline ToPolyline(int n)
         {
             var pl = new Polyline();
@@ -409,11 +382,7 @@ namespace Rhino.Geometry
         public Arc(Circle circle, double angleRadians) { Plane = circle.Plane; Radius = circle.Radius; AngleDomain = new Interval(0, angleRadians); }
         public Arc(Circle circle, Interval angleIntervalRadians) { Plane = circle.Plane; Radius = circle.Radius; AngleDomain = angleIntervalRadians; }
         public Arc(Plane plane, double radius, double angleRadians) { Plane = plane; Radius = radius; AngleDomain = new Interval(0, angleRadians); }
-        public Point3d Center => Plane.Origin;
-        public double Length => Math.Abs(AngleDomain.Length) * Radius;
-        public bool IsValid => Radius > 0;
         public Point3d PointAt(double t) => Plane.PointAt(Radius * Math.Cos(t), Radius * Math.Sin(t));
-        public NurbsCurve ToNurbsCurve() => new NurbsCurve(ToPolyline(64));
         internal Polyline ToPolyline(int n)
         {
             var pl = new Polyline();
@@ -437,9 +406,6 @@ namespace Rhino.Geometry
         }
         public double Width => Math.Abs(X.Length);
         public double Height => Math.Abs(Y.Length);
-        public double Area => Width * Height;
-        public bool IsValid => Plane.IsValid && X.IsValid && Y.IsValid;
-        public Point3d Center => Plane.PointAt(X.Mid, Y.Mid);
         public Point3d Corner(int index)
         {
             switch (index)
@@ -450,10 +416,8 @@ namespace Rhino.Geometry
                 default: return Plane.PointAt(X.T0, Y.T1);
             }
         }
-        public BoundingBox BoundingBox => new BoundingBox(new[] { Corner(0), Corner(1), Corner(2), Corner(3) });
         public Polyline ToPolyline() => new Polyline(new[] { Corner(0), Corner(1), Corner(2), Corner(3), Corner(0) });
         public NurbsCurve ToNurbsCurve() => new NurbsCurve(ToPolyline());
-        public bool Contains(Point3d p) { Plane.ClosestParameter(p, out var s, out var t); return X.IncludesParameter(s) && Y.IncludesParameter(t); }
     }
 
     public class Polyline : Rhino.Collections.Point3dList
@@ -461,9 +425,7 @@ namespace Rhino.Geometry
         public Polyline() { }
         public Polyline(int initialCapacity) : base(initialCapacity) { }
         public Polyline(IEnumerable<Point3d> collection) : base(collection) { }
-        public bool IsValid => Count >= 2;
         public bool IsClosed => Count > 2 && this[0].DistanceTo(this[Count - 1]) <= RhinoMath.SqrtEpsilon;
-        public double Length { get { double l = 0; for (int i = 1; i < Count; i++) l += this[i - 1].DistanceTo(this[i]); return l; } }
         public int SegmentCount => Math.Max(0, Count - 1);
         public Line SegmentAt(int index) => new Line(this[index], this[index + 1]);
         public Line[] GetSegments() => Enumerable.Range(0, SegmentCount).Select(SegmentAt).ToArray();
@@ -478,9 +440,7 @@ namespace Rhino.Geometry
             if (l == 0) return Count > 0 ? this[0] : Point3d.Unset;
             return new Point3d(c / l);
         }
-        public Polyline Duplicate() => new Polyline(this);
         public PolylineCurve ToPolylineCurve() => new PolylineCurve(this);
-        public NurbsCurve ToNurbsCurve() => new NurbsCurve(this);
         public int CollapseShortSegments(double tolerance)
         {
             int removed = 0;
@@ -488,7 +448,6 @@ namespace Rhino.Geometry
                 if (this[i].DistanceTo(this[i + 1]) <= tolerance) { RemoveAt(i == Count - 2 ? i : i + 1); removed++; }
             return removed;
         }
-        public Polyline[] Explode() => GetSegments().Select(s => new Polyline(new[] { s.From, s.To })).ToArray();
     }
 }
 
@@ -499,8 +458,6 @@ namespace Rhino.Geometry.Intersect
     {
         public bool IsPoint => true;
         public bool IsOverlap => false;
-        public Point3d PointA { get; internal set; }
-        public Point3d PointB { get; internal set; }
         public double ParameterA { get; internal set; }
         public double ParameterB { get; internal set; }
         public Interval OverlapB => new Interval(ParameterB, ParameterB);
@@ -539,7 +496,7 @@ namespace Rhino.Geometry.Intersect
                     ta = RhinoMath.Clamp(ta, 0, 1); tb = RhinoMath.Clamp(tb, 0, 1);
                     var pa = curveA.FromIndexParam(i + ta);
                     if (r.Any(e => Math.Abs(e.ParameterA - pa) <= 1e-9)) continue;
-                    r.Add(new IntersectionEvent { PointA = la.PointAt(ta), PointB = lb.PointAt(tb), ParameterA = pa, ParameterB = curveB.FromIndexParam(j + tb) });
+                    r.Add(new IntersectionEvent { ParameterA = pa, ParameterB = curveB.FromIndexParam(j + tb) });
                 }
             return r;
         }

@@ -33,20 +33,17 @@ namespace Rhino.Geometry
     {
         public static MeshingParameters Default => new MeshingParameters();
         public static MeshingParameters QualityRenderMesh => new MeshingParameters();
-        public static MeshingParameters Minimal => new MeshingParameters();
     }
 
     public class Mesh : GeometryBase
     {
-        public Mesh() { Vertices = new Collections.MeshVertexList(this); Faces = new Collections.MeshFaceList(this); Normals = new Collections.MeshVertexNormalList(this); VertexColors = new Collections.MeshVertexColorList(); FaceNormals = new Collections.MeshFaceNormalList(this); }
+        public Mesh() { Vertices = new Collections.MeshVertexList(this); Faces = new Collections.MeshFaceList(this); Normals = new Collections.MeshVertexNormalList(this); VertexColors = new Collections.MeshVertexColorList(); }
         public Collections.MeshVertexList Vertices { get; }
         public Collections.MeshFaceList Faces { get; }
         public Collections.MeshVertexNormalList Normals { get; }
-        public Collections.MeshFaceNormalList FaceNormals { get; }
         public Collections.MeshVertexColorList VertexColors { get; }
         protected override ObjectType ObjectTypeOf() => ObjectType.Mesh;
         public override bool IsValid => Vertices.Count > 0 && Faces.Count > 0 && Faces.All(f => f.Indices.All(i => i >= 0 && i < Vertices.Count));
-        public bool IsClosed => TopologyEdges.Count > 0 && Enumerable.Range(0, TopologyEdges.Count).All(e => TopologyEdges.GetConnectedFaces(e).Length == 2);
         public override BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(Vertices.Select(p => (Point3d)p));
         public override bool Transform(Transform xform)
         {
@@ -91,13 +88,6 @@ namespace Rhino.Geometry
             Vertices.Keep(used);
             return true;
         }
-        public Point3d ClosestPoint(Point3d testPoint)
-        {
-            Point3d best = Point3d.Unset; double bd = double.MaxValue;
-            foreach (var v in Vertices) { var d = ((Point3d)v).DistanceTo(testPoint); if (d < bd) { bd = d; best = v; } }
-            return best;
-        }
-        public Mesh Offset(double distance) => Offset(distance, false);
         public Mesh Offset(double distance, bool solidify) => Offset(distance, solidify, Vector3d.Unset);
         /// <summary>Moves every vertex by distance along the given direction (or its vertex normal);
         /// with solidify, the original and the moved copy are joined by walls along the naked edges.</summary>
@@ -199,8 +189,6 @@ namespace Rhino.Geometry
             m.Normals.ComputeNormals();
             return m;
         }
-        public static Mesh CreateFromBox(BoundingBox box, int xCount, int yCount, int zCount) => CreateFromBox(box.GetCorners(), xCount, yCount, zCount);
-        public static Mesh CreateFromBox(Box box, int xCount, int yCount, int zCount) => CreateFromBox(box.GetCorners(), xCount, yCount, zCount);
         /// <summary>Meshes a Brep from its outline curves (a Brep here carries only outlines).</summary>
         public static Mesh[] CreateFromBrep(Brep brep, MeshingParameters meshingParameters)
         {
@@ -228,10 +216,6 @@ namespace Rhino.Geometry
             Plane.PointAt(X.T0, Y.T0, Z.T0), Plane.PointAt(X.T1, Y.T0, Z.T0), Plane.PointAt(X.T1, Y.T1, Z.T0), Plane.PointAt(X.T0, Y.T1, Z.T0),
             Plane.PointAt(X.T0, Y.T0, Z.T1), Plane.PointAt(X.T1, Y.T0, Z.T1), Plane.PointAt(X.T1, Y.T1, Z.T1), Plane.PointAt(X.T0, Y.T1, Z.T1) };
         public BoundingBox BoundingBox => new BoundingBox(GetCorners());
-        public Point3d Center => Plane.PointAt(X.Mid, Y.Mid, Z.Mid);
-        public Brep ToBrep() => Brep.CreateFromBox(GetCorners());
-        public double Volume => Math.Abs(X.Length * Y.Length * Z.Length);
-        public bool IsValid => Plane.IsValid && X.IsValid && Y.IsValid && Z.IsValid;
         /// <summary>Rigid motions move the box frame; other transforms give the world-aligned box of the moved corners.</summary>
         public bool Transform(Transform xform)
         {
@@ -247,9 +231,7 @@ namespace Rhino.Geometry
     {
         public Point3d Center; public double Radius;
         public Sphere(Point3d center, double radius) { Center = center; Radius = radius; }
-        public bool IsValid => Radius > 0;
         public BoundingBox BoundingBox => new BoundingBox(Center - new Vector3d(Radius, Radius, Radius), Center + new Vector3d(Radius, Radius, Radius));
-        public Brep ToBrep() => Brep.CreateFromBox(BoundingBox);
     }
 
     /// <summary>A Brep here carries only its outline curves (and a render mesh when made from a box);
@@ -276,7 +258,6 @@ namespace Rhino.Geometry
             return new Brep { Outlines = joined.ToList() };
         }
         public static Brep[] CreatePlanarBreps(Curve inputLoop, double tolerance) => inputLoop != null && inputLoop.IsClosed ? new[] { new Brep { Outlines = { inputLoop.DuplicateCurve() } } } : new Brep[0];
-        public static Brep[] CreatePlanarBreps(IEnumerable<Curve> inputLoops, double tolerance) => inputLoops.SelectMany(c => CreatePlanarBreps(c, tolerance)).ToArray();
         public static Brep CreateFromBox(IEnumerable<Point3d> corners) => new Brep { RenderMesh = Mesh.CreateFromBox(corners, 1, 1, 1) };
         public static Brep CreateFromBox(BoundingBox box) => CreateFromBox(box.GetCorners());
     }
@@ -302,10 +283,7 @@ namespace Rhino.Geometry
             }
         }
         public PolyCurve() { }
-        public int SegmentCount => m_segments.Count;
         public bool Append(Curve curve) { if (curve == null) return false; m_segments.Add(curve.DuplicateCurve()); return true; }
-        public bool Append(Line line) => Append(new LineCurve(line));
-        public bool Append(Arc arc) => Append(new ArcCurve(arc));
         public Curve[] Explode() => m_segments.Select(s => s.DuplicateCurve()).ToArray();
         public override bool Transform(Transform xform) { foreach (var s in m_segments) s.Transform(xform); return true; }
         public override bool Reverse() { m_segments.Reverse(); foreach (var s in m_segments) s.Reverse(); return true; }
@@ -357,17 +335,6 @@ namespace Rhino.Geometry
             return Compute(m);
         }
         public static AreaMassProperties Compute(Surface surface) => surface == null ? null : Compute(surface.ToBrep());
-        public static AreaMassProperties Compute(GeometryBase geometry)
-        {
-            switch (geometry)
-            {
-                case Curve c: return Compute(c);
-                case Mesh m: return Compute(m);
-                case Brep b: return Compute(b);
-                case Surface s: return Compute(s);
-                default: return null;
-            }
-        }
     }
 
 
@@ -382,19 +349,10 @@ namespace Rhino.Geometry
         readonly List<PointCloudItem> m_items = new List<PointCloudItem>();
         public PointCloud() { }
         public PointCloud(IEnumerable<Point3d> points) { foreach (var p in points) Add(p); }
-        public int Count => m_items.Count;
         public PointCloudItem this[int index] => m_items[index];
         public void Add(Point3d p) => m_items.Add(new PointCloudItem { Location = p });
         public void Add(Point3d p, Color color) => m_items.Add(new PointCloudItem { Location = p, Color = color });
-        public void AddRange(IEnumerable<Point3d> points) { foreach (var p in points) Add(p); }
         public Point3d[] GetPoints() => m_items.Select(i => i.Location).ToArray();
-        /// <summary>Index of the nearest point (linear search), or -1 when empty.</summary>
-        public int ClosestPoint(Point3d testPoint)
-        {
-            int best = -1; double bd = double.MaxValue;
-            for (int i = 0; i < m_items.Count; i++) { var d = m_items[i].Location.DistanceToSquared(testPoint); if (d < bd) { bd = d; best = i; } }
-            return best;
-        }
         protected override ObjectType ObjectTypeOf() => ObjectType.PointSet;
         public override BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(GetPoints());
         public override bool Transform(Transform xform) { foreach (var i in m_items) i.Location = xform * i.Location; return true; }
@@ -408,40 +366,33 @@ namespace Rhino.Geometry
         public int Id { get; internal set; }
         public bool Cancel { get; set; }
         public object Tag { get; set; }
-        public Sphere SearchSphere { get; internal set; }
-        public BoundingBox SearchBoundingBox { get; internal set; }
     }
 
     /// <summary>Spatial index: a flat list of boxes searched linearly.</summary>
     public class RTree : IDisposable
     {
         readonly List<KeyValuePair<int, BoundingBox>> m_items = new List<KeyValuePair<int, BoundingBox>>();
-        public int Count => m_items.Count;
         public bool Insert(Point3d point, int elementId) => Insert(new BoundingBox(point, point), elementId);
         public bool Insert(BoundingBox box, int elementId) { m_items.Add(new KeyValuePair<int, BoundingBox>(elementId, box)); return true; }
-        public bool Insert(Point3d point, IntPtr elementId) => Insert(point, elementId.ToInt32());
-        public bool Insert(BoundingBox box, IntPtr elementId) => Insert(box, elementId.ToInt32());
-        public bool Remove(Point3d point, int elementId) => m_items.RemoveAll(i => i.Key == elementId) > 0;
         public bool Search(Sphere sphere, EventHandler<RTreeEventArgs> callback) => Search(sphere, callback, null);
         public bool Search(Sphere sphere, EventHandler<RTreeEventArgs> callback, object tag)
         {
             foreach (var i in m_items)
             {
                 if (i.Value.ClosestPoint(sphere.Center).DistanceTo(sphere.Center) > sphere.Radius) continue;
-                var e = new RTreeEventArgs { Id = i.Key, Tag = tag, SearchSphere = sphere };
+                var e = new RTreeEventArgs { Id = i.Key, Tag = tag };
                 callback(this, e);
                 if (e.Cancel) break;
             }
             return true;
         }
-        public bool Search(BoundingBox box, EventHandler<RTreeEventArgs> callback) => Search(box, callback, null);
         public bool Search(BoundingBox box, EventHandler<RTreeEventArgs> callback, object tag)
         {
             foreach (var i in m_items)
             {
                 var x = BoundingBox.Intersection(box, i.Value);
                 if (!x.IsValid) continue;
-                var e = new RTreeEventArgs { Id = i.Key, Tag = tag, SearchBoundingBox = box };
+                var e = new RTreeEventArgs { Id = i.Key, Tag = tag };
                 callback(this, e);
                 if (e.Cancel) break;
             }
@@ -462,16 +413,12 @@ namespace Rhino.Geometry.Collections
         public bool UseDoublePrecisionVertices { get; set; }
         public Point3f this[int index] { get => (Point3f)P[index]; set { P[index] = value; m_mesh.Stamp++; } }
         public int Add(Point3d p) { P.Add(p); m_mesh.Stamp++; return P.Count - 1; }
-        public int Add(Point3f p) => Add((Point3d)p);
-        public int Add(double x, double y, double z) => Add(new Point3d(x, y, z));
         public int Add(float x, float y, float z) => Add(new Point3d(x, y, z));
         public void AddVertices(IEnumerable<Point3d> vertices) { P.AddRange(vertices); m_mesh.Stamp++; }
         public void AddVertices(IEnumerable<Point3f> vertices) => AddVertices(vertices.Select(v => (Point3d)v));
         public bool SetVertex(int index, Point3d p) { P[index] = p; m_mesh.Stamp++; return true; }
         public bool SetVertex(int index, double x, double y, double z) => SetVertex(index, new Point3d(x, y, z));
-        public bool SetVertex(int index, Point3f p) => SetVertex(index, (Point3d)p);
         public Point3d Point3dAt(int index) => P[index];
-        public void Clear() { P.Clear(); m_mesh.Stamp++; }
         /// <summary>Merges vertices at the same location and remaps the faces onto the survivors.</summary>
         public bool CombineIdentical(bool ignoreNormals, bool ignoreAdditional)
         {
@@ -512,9 +459,7 @@ namespace Rhino.Geometry.Collections
         public int AddFace(MeshFace face) { F.Add(face); m_mesh.Stamp++; return F.Count - 1; }
         public int AddFace(int a, int b, int c) => AddFace(new MeshFace(a, b, c));
         public int AddFace(int a, int b, int c, int d) => AddFace(new MeshFace(a, b, c, d));
-        public void Clear() { F.Clear(); m_mesh.Stamp++; }
         public int CullDegenerateFaces() { int n = F.RemoveAll(f => !f.IsValid()); m_mesh.Stamp++; return n; }
-        public void RemoveAt(int index) { F.RemoveAt(index); m_mesh.Stamp++; }
         internal void Remap(int[] map)
         {
             for (int i = 0; i < F.Count; i++)
@@ -535,7 +480,6 @@ namespace Rhino.Geometry.Collections
         internal MeshVertexNormalList(Mesh mesh) { m_mesh = mesh; }
         public int Count => N.Count;
         public Vector3f this[int index] => new Vector3f((float)N[index].X, (float)N[index].Y, (float)N[index].Z);
-        public void Clear() => N.Clear();
         /// <summary>Area-weighted average of the face normals around each vertex.</summary>
         public bool ComputeNormals()
         {
@@ -556,27 +500,9 @@ namespace Rhino.Geometry.Collections
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class MeshFaceNormalList
-    {
-        readonly Mesh m_mesh;
-        internal MeshFaceNormalList(Mesh mesh) { m_mesh = mesh; }
-        public int Count => m_mesh.Faces.Count;
-        public Vector3f this[int index]
-        {
-            get
-            {
-                var f = m_mesh.Faces[index];
-                Point3d a = m_mesh.Vertices.Point3dAt(f.A), b = m_mesh.Vertices.Point3dAt(f.B), c = m_mesh.Vertices.Point3dAt(f.C);
-                var n = Vector3d.CrossProduct(b - a, c - a); n.Unitize();
-                return new Vector3f((float)n.X, (float)n.Y, (float)n.Z);
-            }
-        }
-    }
-
     public class MeshVertexColorList : List<Color>
     {
         public new int Add(Color color) { base.Add(color); return Count - 1; }
-        public int Add(int red, int green, int blue) => Add(Color.FromArgb(red, green, blue));
     }
 
     /// <summary>Topological vertices: mesh vertices grouped by location.</summary>
@@ -597,7 +523,6 @@ namespace Rhino.Geometry.Collections
                 m_groups[k].Add(i); VertexToTopo[i] = k;
             }
         }
-        public int Count => m_groups.Count;
         public Point3f this[int index] => m_mesh.Vertices[m_groups[index][0]];
         public int[] MeshVertexIndices(int topologyVertexIndex) => m_groups[topologyVertexIndex].ToArray();
     }
