@@ -93,10 +93,8 @@ namespace GH_IO.Serialization
         public System.Drawing.Color GetDrawingColor(string itemName) => Get<System.Drawing.Color>(itemName, -1);
         public GH_IReader FindChunk(string chunkName) => m_chunks.FirstOrDefault(c => c.Name == chunkName);
         public GH_IReader FindChunk(string chunkName, int chunkIndex) => m_chunks.FirstOrDefault(c => c.Name == chunkName && c.Index == chunkIndex);
-        readonly List<string> m_messages = new List<string>();
-        /// <summary>Messages raised while reading (kept, and written to the console).</summary>
-        public void AddMessage(string message, GH_Message_Type type) { m_messages.Add(type + ": " + message); Console.WriteLine("GH_IO " + type + ": " + message); }
-        public IList<string> Messages => m_messages;
+        /// <summary>Messages raised while reading are written to the console.</summary>
+        public void AddMessage(string message, GH_Message_Type type) { Console.WriteLine("GH_IO " + type + ": " + message); }
 
         /// <summary>Writes the chunk, its items and child chunks as XML.</summary>
         public string Serialize_Xml() => ToXml().ToString();

@@ -196,7 +196,6 @@ namespace Grasshopper.Kernel
         public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Boolean(), name, nickname, description, access);
         public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access, bool @default) { var p = new Param_Boolean(); p.SetPersistentData(@default); return Add(p, name, nickname, description, access); }
         public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Point(), name, nickname, description, access);
-        public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access, Point3d @default) { var p = new Param_Point(); p.SetPersistentData(@default); return Add(p, name, nickname, description, access); }
         public int AddVectorParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Vector(), name, nickname, description, access);
         public int AddVectorParameter(string name, string nickname, string description, GH_ParamAccess access, Vector3d @default) { var p = new Param_Vector(); p.SetPersistentData(@default); return Add(p, name, nickname, description, access); }
         public int AddCurveParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Curve(), name, nickname, description, access);
@@ -204,9 +203,7 @@ namespace Grasshopper.Kernel
         public int AddGeometryParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Geometry(), name, nickname, description, access);
         public int AddGenericParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_GenericObject(), name, nickname, description, access);
         public int AddColourParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Colour(), name, nickname, description, access);
-        public int AddColourParameter(string name, string nickname, string description, GH_ParamAccess access, Color @default) { var p = new Param_Colour(); p.SetPersistentData(@default); return Add(p, name, nickname, description, access); }
         public int AddIntervalParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Interval(), name, nickname, description, access);
-        public int AddIntervalParameter(string name, string nickname, string description, GH_ParamAccess access, Interval @default) { var p = new Param_Interval(); p.SetPersistentData(@default); return Add(p, name, nickname, description, access); }
         public int AddBoxParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Box(), name, nickname, description, access);
 
         /// <summary>Older Register_*Param names for the same parameters.</summary>

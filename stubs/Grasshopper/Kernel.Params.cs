@@ -195,7 +195,6 @@ namespace Grasshopper.Kernel
             if (list is string s) { SetPersistentData((object)s); return; }
             SetPersistentData(list.Cast<object>().ToArray());
         }
-        public void SetPersistentData(GH_Structure<T> tree) { m_persistent = tree.Duplicate(); }
         internal override void CollectPersistent()
         {
             m_data = new GH_Structure<T>();
@@ -285,10 +284,6 @@ namespace Grasshopper.Kernel
         public List<IGH_Param> Output => m_output;
         public int InputWidth { get; set; } = 40;
         public int OutputWidth { get; set; } = 40;
-        public int IndexOfInputParam(string name) => m_input.FindIndex(p => p.Name == name);
-        public int IndexOfOutputParam(string name) => m_output.FindIndex(p => p.Name == name);
-        public int IndexOfInputParam(Guid id) => m_input.FindIndex(p => p.InstanceGuid == id);
-        public int IndexOfOutputParam(Guid id) => m_output.FindIndex(p => p.InstanceGuid == id);
         public bool RegisterInputParam(IGH_Param param) => RegisterInputParam(param, m_input.Count);
         public bool RegisterInputParam(IGH_Param param, int index) { Adopt(param, GH_ParamKind.input); m_input.Insert(Math.Min(index, m_input.Count), param); return true; }
         public bool RegisterOutputParam(IGH_Param param) => RegisterOutputParam(param, m_output.Count);
