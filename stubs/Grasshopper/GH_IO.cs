@@ -1,5 +1,5 @@
-// Stands in for GH_IO (the host's serialization library): chunks that hold named, indexed values
-// and child chunks; what a component writes can be read back.
+// Stands in for GH_IO (the host's serialization library): chunks that hold named values and
+// (indexed) child chunks; what a component writes can be read back.
 using System;
 using System.Collections.Generic;
 using System.Linq;
