@@ -142,8 +142,6 @@ public class ImportBuildings3DComponent : GH_BeautifulComponent
             }
 
 
-            // Polygons smaller than 200 in area are filtered out, and outlines are smoothed with
-            // Chaikin before meshing.
             var geoms = PrisarixGhHelpers.ImportGeometriesFromFeatures(
                 settings,
                 isTerrain,

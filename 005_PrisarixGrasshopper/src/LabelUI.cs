@@ -28,8 +28,8 @@ namespace Prisarix.Grasshopper
         }
 
         public static int HeightPerLine = 15;
-        public static Color BackgroundColor = Color.FromArgb((int)GH_Canvas.ZoomFadeLow, 35, 35, 35);
-        public static Color TextColor = Color.FromArgb((int)GH_Canvas.ZoomFadeLow, 248, 248, 248);
+        public static Color BackgroundColor = Color.FromArgb(GH_Canvas.ZoomFadeLow, 35, 35, 35);
+        public static Color TextColor = Color.FromArgb(GH_Canvas.ZoomFadeLow, 248, 248, 248);
 
         public static void Render(GH_ComponentUIAttributes attributes, Graphics graphics)
         {

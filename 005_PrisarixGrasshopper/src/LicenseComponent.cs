@@ -184,7 +184,7 @@ dialog.ResetPasswordRequested += async (email, otp, newPass) =>
             // Go back to login and keep the email filled
             Eto.Forms.Application.Instance.AsyncInvoke(() =>
             {
-                // prefillTabToo is false here, unlike after registration.
+                // showHint is false here, unlike after registration.
                 dialog.GoToLoginTab(email, false);
             });
         }
