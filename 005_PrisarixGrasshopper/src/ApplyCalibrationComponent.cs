@@ -115,7 +115,9 @@ namespace Prisarix.Grasshopper
                                     pps1[e]
                                         = edgePopulation.Value.Select(x =>
                                         {
-                                            // As in PopulationCalibrationProblem: the origin's coefficient in proportion to the pair's share of the origin, none under 1%.
+                                            // As in PopulationCalibrationProblem: the origin's
+                                            // coefficient in proportion to the pair's share of the
+                                            // origin, none under 1%.
                                             var p = odMatrix.ODMatrix_ByIndex.TryGetValue((x.Item1, x.Item2), out var pair) ? pair.GetTotalPopulation(new List<int> { mode }, new List<int> { timePeriod }) : 0;
                                             var o = odMatrix.ODMatrix_ByIndex.Where(y => y.Key.Item1 == x.Item1).Sum(y => y.Value.GetTotalPopulation(new List<int> { mode }, new List<int> { timePeriod }));
                                             return o == 0 || p / o < 0.01 || !cal.TryGetCoefficient(mode, timePeriod, x.Item1, out var c) ? p : p + c * p / o;
@@ -147,7 +149,9 @@ namespace Prisarix.Grasshopper
                                     pps1[e]
                                         = edgePopulation.Value.Select(x => Enumerable.Range(0, COUNT_OF_ACTIVITY_TYPES * COUNT_OF_ACTIVITY_TYPES).Sum(a =>
                                         {
-                                            // As in ActivityCalibrationProblem: per activity pair, the origin's coefficient in proportion to the pair's share of the origin.
+                                            // As in ActivityCalibrationProblem: per activity pair,
+                                            // the origin's coefficient in proportion to the pair's
+                                            // share of the origin.
                                             var key = (mode, timePeriod, a / COUNT_OF_ACTIVITY_TYPES, a % COUNT_OF_ACTIVITY_TYPES);
                                             var p = odMatrix.ODMatrix_ByIndex.TryGetValue((x.Item1, x.Item2), out var pair) ? pair.PopulationBy_Mode_TimeOfDay_From_To[key] : 0;
                                             var o = odMatrix.ODMatrix_ByIndex.Where(y => y.Key.Item1 == x.Item1).Sum(y => y.Value.PopulationBy_Mode_TimeOfDay_From_To[key]);

@@ -95,7 +95,7 @@ namespace Prisarix.Grasshopper
 
             bool saveFilely = true;
             DA.GetData(6, ref saveFilely);
-            // Input 6 (Recalculate) is the save toggle. Saving also forces a recalculation, so the saved files
+            // Input 6 (Recalculate) is the save toggle. Saving recalculates too, so the saved files
             // never come from an earlier load.
             if (saveFilely) recalculate = true;
 
