@@ -1,7 +1,8 @@
 // Stand-in for GitHub's repository contents listing (api.github.com,
-// /repos/<owner>/<repo>/contents/?ref=<ref>): the files of data/raw.githubusercontent.com/<owner>/<repo>/<ref>/
-// as a JSON array of {name, path, sha, size, type, download_url}, the download_url on this server
-// (served there as plain files); 404 as GitHub's when there is no such ref.
+// /repos/<owner>/<repo>/contents/?ref=<ref>): the files of
+// data/raw.githubusercontent.com/<owner>/<repo>/<ref>/ as a JSON array of
+// {name, path, size, type, download_url}, the download_url on this server (served there as plain
+// files); 404 as GitHub's when there is no such ref.
 using Newtonsoft.Json.Linq;
 
 namespace DataServer
