@@ -51,8 +51,8 @@ namespace Prisarix.Tests
             Vehicle = DynamicVehicle.Load(new StreamReader(typeof(Mode).Assembly.GetManifestResourceStream("Prisarix.Core.Resources." + profile)).ReadToEnd())
         };
 
-        private static readonly Mode Walk = Load("walk.lua");
-        private static readonly Mode Car = Load("car.lua");
+        internal static readonly Mode Walk = Load("walk.lua");
+        internal static readonly Mode Car = Load("car.lua");
 
         // The settings RoutingExtension.LoadRouterDb uses.
         private static RouterDb LoadNetwork()

@@ -26,16 +26,12 @@ namespace Prisarix.Tests
             return Building.FromCurve(curve, null, network.Resolve(p));
         }
 
-        // The vehicles Prisarix.Core ships, as RoutingExtension loads them.
-        private static Itinero.Profiles.Vehicle Shipped(string lua) =>
-            Itinero.Profiles.DynamicVehicle.Load(Prisarix.Core.Process.Utility.ReadResourceFiletoString("Prisarix.Core.Resources." + lua));
-
         [Fact]
         public void PersonaTripEngine_SplitsPeopleOverModesByLogitOfTheirTimes()
         {
             var db = new RouterDb(5000f);
             using (var source = new XmlOsmStreamSource(new MemoryStream(Encoding.UTF8.GetBytes(ItineroRoutingTests.Osm))))
-                db.LoadOsmData(source, Shipped("walk.lua"), Shipped("car.lua"));
+                db.LoadOsmData(source, ItineroRoutingTests.Walk.Vehicle, ItineroRoutingTests.Car.Vehicle);
             var network = new Network(db, CoordinateTransformer.FromBounds(4.99, 51.99));
 
             var cafe = new ArchivableDictionary();
