@@ -196,7 +196,6 @@ namespace Grasshopper.Kernel
         public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Boolean(), name, nickname, description, access);
         public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access, bool @default) { var p = new Param_Boolean(); p.SetPersistentData(@default); return Add(p, name, nickname, description, access); }
         public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Point(), name, nickname, description, access);
-        public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access, Point3d @default) { var p = new Param_Point(); p.SetPersistentData(@default); return Add(p, name, nickname, description, access); }
         public int AddVectorParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Vector(), name, nickname, description, access);
         public int AddVectorParameter(string name, string nickname, string description, GH_ParamAccess access, Vector3d @default) { var p = new Param_Vector(); p.SetPersistentData(@default); return Add(p, name, nickname, description, access); }
         public int AddCurveParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Curve(), name, nickname, description, access);
@@ -204,12 +203,8 @@ namespace Grasshopper.Kernel
         public int AddGeometryParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Geometry(), name, nickname, description, access);
         public int AddGenericParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_GenericObject(), name, nickname, description, access);
         public int AddColourParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Colour(), name, nickname, description, access);
-        public int AddColourParameter(string name, string nickname, string description, GH_ParamAccess access, Color @default) { var p = new Param_Colour(); p.SetPersistentData(@default); return Add(p, name, nickname, description, access); }
         public int AddIntervalParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Interval(), name, nickname, description, access);
-        public int AddIntervalParameter(string name, string nickname, string description, GH_ParamAccess access, Interval @default) { var p = new Param_Interval(); p.SetPersistentData(@default); return Add(p, name, nickname, description, access); }
         public int AddBoxParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Box(), name, nickname, description, access);
-        public int AddPlaneParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Plane(), name, nickname, description, access);
-        public int AddPlaneParameter(string name, string nickname, string description, GH_ParamAccess access, Plane @default) { var p = new Param_Plane(); p.SetPersistentData(@default); return Add(p, name, nickname, description, access); }
 
         /// <summary>Older Register_*Param names for the same parameters.</summary>
         public void Register_StringParam(string name, string nickname, string description, GH_ParamAccess access = GH_ParamAccess.item) => AddTextParameter(name, nickname, description, access);
@@ -236,11 +231,8 @@ namespace Grasshopper.Kernel
         bool SetDataList(string paramName, IEnumerable data);
         bool SetDataTree(int paramIndex, IGH_DataTree tree);
         bool SetDataTree(int paramIndex, IGH_Structure tree);
-        void AbortComponentSolution();
         void IncrementIteration();
         bool BlitData<Q>(int paramIndex, GH_Structure<Q> tree, bool overwrite) where Q : IGH_Goo;
-        void DisableGapLogic();
-        void DisableGapLogic(int paramIndex);
         GH_Path ParameterTargetPath(int paramIndex);
         int ParameterTargetIndex(int paramIndex);
     }
@@ -434,9 +426,6 @@ namespace Grasshopper.Kernel
             return true;
         }
         public bool BlitData<Q>(int paramIndex, GH_Structure<Q> tree, bool overwrite) where Q : IGH_Goo => SetDataTree(paramIndex, tree);
-        public void AbortComponentSolution() { }
         public void IncrementIteration() { }
-        public void DisableGapLogic() { }
-        public void DisableGapLogic(int paramIndex) { }
     }
 }

@@ -24,7 +24,6 @@ namespace Grasshopper.Kernel
         bool Optional { get; set; }
         GH_DataMapping DataMapping { get; set; }
         bool Reverse { get; set; }
-        bool Simplify { get; set; }
         IList<IGH_Param> Sources { get; }
         IList<IGH_Param> Recipients { get; }
         int SourceCount { get; }
@@ -59,7 +58,6 @@ namespace Grasshopper.Kernel
         public bool Optional { get; set; }
         public GH_DataMapping DataMapping { get; set; }
         public bool Reverse { get; set; }
-        public bool Simplify { get; set; }
         public IList<IGH_Param> Sources => m_sources;
         public IList<IGH_Param> Recipients => m_recipients;
         public int SourceCount => m_sources.Count;
@@ -152,8 +150,6 @@ namespace Grasshopper.Kernel
         protected virtual void PostProcessData()
         {
             if (DataMapping == GH_DataMapping.Flatten) m_data.Flatten();
-            else if (DataMapping == GH_DataMapping.Graft) m_data.Graft(GH_GraftMode.GraftAll);
-            if (Simplify) m_data.Simplify(GH_SimplificationMode.CollapseAllOverlaps);
             if (Reverse) foreach (var b in m_data.Branches) b.Reverse();
         }
         public override void ComputeData() { Phase = GH_SolutionPhase.Computed; }
@@ -199,7 +195,6 @@ namespace Grasshopper.Kernel
             if (list is string s) { SetPersistentData((object)s); return; }
             SetPersistentData(list.Cast<object>().ToArray());
         }
-        public void SetPersistentData(GH_Structure<T> tree) { m_persistent = tree.Duplicate(); }
         internal override void CollectPersistent()
         {
             m_data = new GH_Structure<T>();
@@ -289,10 +284,6 @@ namespace Grasshopper.Kernel
         public List<IGH_Param> Output => m_output;
         public int InputWidth { get; set; } = 40;
         public int OutputWidth { get; set; } = 40;
-        public int IndexOfInputParam(string name) => m_input.FindIndex(p => p.Name == name);
-        public int IndexOfOutputParam(string name) => m_output.FindIndex(p => p.Name == name);
-        public int IndexOfInputParam(Guid id) => m_input.FindIndex(p => p.InstanceGuid == id);
-        public int IndexOfOutputParam(Guid id) => m_output.FindIndex(p => p.InstanceGuid == id);
         public bool RegisterInputParam(IGH_Param param) => RegisterInputParam(param, m_input.Count);
         public bool RegisterInputParam(IGH_Param param, int index) { Adopt(param, GH_ParamKind.input); m_input.Insert(Math.Min(index, m_input.Count), param); return true; }
         public bool RegisterOutputParam(IGH_Param param) => RegisterOutputParam(param, m_output.Count);

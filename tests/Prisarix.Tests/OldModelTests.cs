@@ -31,7 +31,7 @@ namespace Prisarix.Tests
         {
             var db = new RouterDb(5000f);
             using (var source = new XmlOsmStreamSource(new MemoryStream(Encoding.UTF8.GetBytes(ItineroRoutingTests.Osm))))
-                db.LoadOsmData(source, Itinero.Osm.Vehicles.Vehicle.Pedestrian, Itinero.Osm.Vehicles.Vehicle.Car);
+                db.LoadOsmData(source, ItineroRoutingTests.Walk.Vehicle, ItineroRoutingTests.Car.Vehicle);
             var network = new Network(db, CoordinateTransformer.FromBounds(4.99, 51.99));
 
             var cafe = new ArchivableDictionary();
@@ -52,7 +52,7 @@ namespace Prisarix.Tests
             var trips = engine.Generate(context, home).ToList();
 
             // Utility is minus the minutes, and five minutes less by car.
-            var walk = trips.Single(trip => trip.Route.Profile.StartsWith("pedestrian"));
+            var walk = trips.Single(trip => trip.Route.Profile.StartsWith("walk"));
             var car = trips.Single(trip => trip.Route.Profile.StartsWith("car"));
             Assert.Equal(222, walk.Distance(), 0);
             Assert.Equal(496, car.Distance(), 0);
