@@ -62,8 +62,8 @@ namespace AccountServer
             using (var server = new RefusingAccountServer(args.Length > 0 ? int.Parse(args[0]) : 0))
             {
                 Console.WriteLine("PRISARIX_ACCOUNT_SERVER=" + server.Address);
-                Console.WriteLine("Refusing every request. Press Enter to stop.");
-                Console.ReadLine();
+                Console.WriteLine("Refusing every request until stopped (Ctrl+C).");
+                Thread.Sleep(Timeout.Infinite); // stdin is left alone, so it serves in the background too
             }
         }
     }

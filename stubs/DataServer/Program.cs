@@ -137,8 +137,8 @@ namespace DataServer
             using (var server = new Program(args.Length > 0 ? int.Parse(args[0]) : 0))
             {
                 Console.WriteLine("export PRISARIX_DATA_SERVER=" + server.Address);
-                Console.WriteLine("Serving " + DataFolder + ". Press Enter to stop.");
-                Console.ReadLine();
+                Console.WriteLine("Serving " + DataFolder + " until stopped (Ctrl+C).");
+                Thread.Sleep(Timeout.Infinite); // stdin is left alone, so it serves in the background too
             }
         }
     }
