@@ -190,7 +190,7 @@ public class ImportPrisarixTemplateComponent : GH_BeautifulComponent
         }
 
         /// <summary>
-        /// Blocking download into the temp folder under the URL's file name, so a repeated name
+        /// Blocking download into the temp folder under the template's file name, so a repeated name
         /// overwrites the earlier copy. On any failure the user sees a message box and the method
         /// returns null.
         /// </summary>
@@ -203,7 +203,7 @@ public class ImportPrisarixTemplateComponent : GH_BeautifulComponent
                     var response = client.GetAsync(Prisarix.Core.Process.DataServer.Map(url)).Result;
                     response.EnsureSuccessStatusCode();
                     var bytes = response.Content.ReadAsByteArrayAsync().Result;
-                    string localTemp = Path.Combine(Path.GetTempPath(), Path.GetFileName(url));
+                    string localTemp = Path.Combine(Path.GetTempPath(), Uri.UnescapeDataString(Path.GetFileName(url)));
                     File.WriteAllBytes(localTemp, bytes);
                     return localTemp;
                 }

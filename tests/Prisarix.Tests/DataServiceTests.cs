@@ -103,7 +103,7 @@ wire C.Json -> T.Project Setting");
         [Fact]
         public void WorkflowTemplateListsTheServedTemplatesAndAClickFetchesOne()
         {
-            var fetched = Path.Combine(Path.GetTempPath(), "Travel%20Flow.gh");
+            var fetched = Path.Combine(Path.GetTempPath(), "Travel Flow.gh");
             File.Delete(fetched);
             var c = Definition.Run("place W = Workflow Template\nmenu W = Travel Flow.gh");
             var folder = DataServerSetup.Server.Address + "raw.githubusercontent.com/Prisarix-io/Prisarix2-GH-Templates/2.2.0.4";
