@@ -2,9 +2,6 @@ using System;
 
 namespace Prisarix.Core
 {
-    /// <summary>
-    /// Progress stays at -1 because Update does nothing.
-    /// </summary>
     public class ProgressBar
     {
         private const int BlockCount = 30;
@@ -26,18 +23,24 @@ namespace Prisarix.Core
         }
 
         /// <summary>
-        /// No-op; Finish reaches here and has no effect.
+        /// Writes the bar, e.g. "[###---] 50%", as a console line; progress is held to 0..1.
         /// </summary>
         public void Update(double progress)
         {
-           
-
+            lock (consoleLock)
+            {
+                lastProgress = Math.Max(0, Math.Min(1, progress));
+                int blocks = (int)(lastProgress * BlockCount);
+                Console.WriteLine("[" + new string(ProgressChar, blocks) + new string(EmptyChar, BlockCount - blocks) + "] " + (int)(lastProgress * 100) + "%");
+            }
         }
 
         public void Log(string message)
         {
-          
-      
+            lock (consoleLock)
+            {
+                Console.WriteLine(message);
+            }
         }
 
         public void Finish()
