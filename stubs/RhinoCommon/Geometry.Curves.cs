@@ -295,7 +295,7 @@ namespace Rhino.Geometry
             var r = new List<Point3d> { PointAt(domain.Min) };
             for (int i = (int)Math.Floor(a) + 1; i < b; i++) r.Add(Pts[i]);
             r.Add(PointAt(domain.Max));
-            return new PolylineCurve(r);
+            var c = new PolylineCurve(r); c.CopyUserData(this); return c; // as in Rhino, the piece keeps the curve's user data
         }
         public Curve[] Split(double t) => Split(new[] { t });
         public Curve[] Split(IEnumerable<double> t)
