@@ -157,7 +157,7 @@ public class MainForm : Dialog
         var mainTable = new TableLayout();
         mainTable.Rows.Add(topToolbar);
         mainTable.Rows.Add(new TableRow(new TableCell(webView, true)) { ScaleHeight = true });
-        mainTable.Rows.Add(new TableRow(new TableCell(progressBar, true)));
+        mainTable.Rows.Add(new TableRow(new TableCell(progressBarLayout, true)));
         mainTable.Rows.Add(toolbar);
 
         Content = mainTable;
