@@ -128,7 +128,8 @@ namespace Prisarix.Example
         }
 
         /// <summary>Opens the component's context menu, as a right click on the canvas does, and
-        /// clicks the item with that text (in a submenu too); the component re-solves as it asks.</summary>
+        /// clicks the item with that text (in a submenu too, or the button's menu, or the button itself by
+        /// its text); the component re-solves as it asks.</summary>
         static void Click(GH_Component c, string text)
         {
             var menu = new System.Windows.Forms.ContextMenuStrip();
@@ -136,9 +137,10 @@ namespace Prisarix.Example
             IEnumerable<System.Windows.Forms.ToolStripMenuItem> All(System.Windows.Forms.ToolStripItemCollection items) =>
                 items.OfType<System.Windows.Forms.ToolStripMenuItem>().SelectMany(i => new[] { i }.Concat(All(i.DropDownItems)));
             var item = All(menu.Items).LastOrDefault(i => i.Text == text) // the last: the first item is the object's name
-                ?? ButtonMenu(c).SelectMany(m => All(m.Items)).LastOrDefault(i => i.Text == text)
-                ?? throw new DefinitionException($"{c.Name} has no menu item '{text}' (it has {string.Join(", ", All(menu.Items).Select(i => i.Text))})");
-            item.PerformClick();
+                ?? ButtonMenu(c).SelectMany(m => All(m.Items)).LastOrDefault(i => i.Text == text);
+            if (item == null && !Equals(c.GetType().GetField("ButtonText")?.GetValue(c), text)) // the button itself was the click
+                throw new DefinitionException($"{c.Name} has no menu item '{text}' (it has {string.Join(", ", All(menu.Items).Select(i => i.Text))})");
+            item?.PerformClick();
         }
 
         /// <summary>The menus the component's button opens: a left click at the foot of its box (where
