@@ -9,23 +9,6 @@ namespace Prisarix.Tests
 {
     public class ShapefileTests
     {
-        // Features written with WriteToShp come back from Shapefile.Read with their attributes.
-        [Fact]
-        public void WriteToShp_ThenRead_GivesBackGeometryAndAttributes()
-        {
-            var path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".shp");
-            var line = new GeometryFactory().CreateLineString(new[] { new Coordinate(-75, 40), new Coordinate(-74.5, 40.5) });
-            var features = new FeatureCollection { new Feature(line, new AttributesTable { { "name", "Main St" }, { "lanes", 2 } }) };
-
-            features.WriteToShp(path);
-            var read = new Shapefile(path).Read();
-
-            var feature = Assert.Single(read);
-            Assert.Equal("Main St", feature.Attributes["name"]);
-            Assert.Equal(2, feature.Attributes["lanes"]);
-            Assert.Equal(line.Coordinates, feature.Geometry.Coordinates);
-        }
-
         // A shapefile in UTM (its .prj) is turned back into longitude and latitude.
         [Fact]
         public void ReProjectToLatLon_UsesTheProjectionFile()

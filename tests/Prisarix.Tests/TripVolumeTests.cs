@@ -6,33 +6,6 @@ using Xunit;
 
 namespace Prisarix.Tests
 {
-    /// <summary>The small world in tests/data/Trip: four blocks on a 3x3 street grid with a bus line
-    /// along its middle row; 20 trips of every mode routed by SimulateTravelFlow, their OD matrix and
-    /// travel flow, saved with Core's own savers. Each test works on its own copy (loading a
-    /// network writes side files next to it).</summary>
-    static class TripWorld
-    {
-        public static string Copy()
-        {
-            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "prisarix-trip-" + Guid.NewGuid())).FullName;
-            foreach (var f in Directory.GetFiles(Path.Combine(Path.GetDirectoryName(typeof(TripWorld).Assembly.Location), "../../../../data/Trip")))
-                File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
-            return dir;
-        }
-        public const string Load = @"
-place B = Load Blocks
-set B.Path = file:world.blocks
-place T = Load Trip from File
-set T.File Path = file:world.trips
-wire B.Blocks -> T.Blocks
-place G = Geographic Boundary
-set G.Left = -71.083
-set G.Top = 42.353
-set G.Right = -71.077
-set G.Bottom = 42.347
-";
-    }
-
     public class TripVolumeTests
     {
         [Fact]
@@ -48,13 +21,7 @@ set G.Bottom = 42.347
         [Fact]
         public void TripVolumeOnStreets_GivesOneVolumePerStreet()
         {
-            var c = Definition.Run(TripWorld.Load + @"
-place S = Load Street Network
-set S.Path = file:world_ST.geojson
-place V = Trip Volume On Streets
-wire T.Trips -> V.Trip
-wire S.Street Network -> V.Street Network
-wire G.Coordinate Reference -> V.Coordinate Reference", TripWorld.Copy());
+            var c = Definition.Run(TripWorld.Volumes, TripWorld.Copy());
 
             // 14 street edges; walk trips 0->3 (twice) and 3->2 (twice) both cross edge 12.
             var volumes = c["V"].Out("Trip Volume On Streets").Cast<double>().ToList();
