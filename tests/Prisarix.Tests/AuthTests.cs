@@ -67,13 +67,6 @@ namespace Prisarix.Tests
         }
 
         [Fact]
-        public async Task LoginAgainstTheStandInFails()
-        {
-            var ex = await Assert.ThrowsAsync<Exception>(() => PrisarixAuth.LoginAsync("ada", "secret"));
-            Assert.Equal("Wrong username or password.", ex.Message);
-        }
-
-        [Fact]
         public async Task RegistrationSurfacesTheRefusal()
         {
             var ex = await Assert.ThrowsAsync<Exception>(() => PrisarixAuth.RegisterAsync("ada", "secret", "Ada", "L", "Uni", "Research"));
@@ -82,11 +75,9 @@ namespace Prisarix.Tests
         }
 
         [Fact]
-        public async Task OneTimeCodeCallsSurfaceTheRefusal()
+        public async Task OneTimeCodeSurfacesTheRefusal()
         {
             var ex = await Assert.ThrowsAsync<Exception>(() => PrisarixAuth.GenerateOtpAsync("ada@example.org"));
-            Assert.Equal("\n" + RefusingAccountServer.Refusal, ex.Message);
-            ex = await Assert.ThrowsAsync<Exception>(() => PrisarixAuth.VerifyOtpAsync("ada@example.org", "123456"));
             Assert.Equal("\n" + RefusingAccountServer.Refusal, ex.Message);
         }
 

@@ -12,26 +12,15 @@ namespace Prisarix.Tests
     // A mode or time picked in a dropdown means that mode or time in every job (issue 17).
     public class ModeChoiceTests
     {
-        // A 3x3 street grid in Boston with a footway diagonal and a bus route along its middle row;
-        // four blocks; six summer weekday trips routed by the engine's own step and saved as the
-        // files the load components read. Mode, origin, destination, population, time of day:
-        // walk b0-b1 2 (1), bike b1-b3 3 (5), car b0-b3 5 (2), car b3-b0 7 (6), transit b0-b1 11 (3),
-        // transit b2-b3 13 (2).
-        static readonly Lazy<string> World = new Lazy<string>(() =>
+        // World's grid with a second stop on the bus line and a footway diagonal from its south-west
+        // to its north-east corner; four blocks; six summer weekday trips routed by the engine's own
+        // step and saved as the files the load components read. Mode, origin, destination,
+        // population, time of day: walk b0-b1 2 (1), bike b1-b3 3 (5), car b0-b3 5 (2), car b3-b0 7
+        // (6), transit b0-b1 11 (3), transit b2-b3 13 (2).
+        static readonly Lazy<string> Files = new Lazy<string>(() =>
         {
-            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "prisarix-modes-" + Guid.NewGuid())).FullName;
-            string m = "version=\"1\" timestamp=\"2020-01-01T00:00:00Z\" changeset=\"1\" uid=\"1\" user=\"u\"";
-            string Node(int id, double lat, double lon, string tags = "") => $"<node id=\"{id}\" {m} lat=\"{lat}\" lon=\"{lon}\">{tags}</node>";
-            string Way(int id, string tags, params int[] nodes) => $"<way id=\"{id}\" {m}>{string.Concat(nodes.Select(n => $"<nd ref=\"{n}\"/>"))}{tags}</way>";
-            double[] lats = { 42.349, 42.350, 42.351 }, lons = { -71.082, -71.080, -71.078 };
-            var street = "<tag k=\"highway\" v=\"residential\"/>";
-            var stop = "<tag k=\"highway\" v=\"bus_stop\"/>";
-            var osm = "<osm version=\"0.6\">" + string.Concat(Enumerable.Range(0, 9).Select(i => Node(i + 1, lats[i / 3], lons[i % 3])))
-                + Node(20, 42.3501, -71.0815, stop) + Node(21, 42.3501, -71.0785, stop) + Node(30, 42.35, -71.081) + Node(31, 42.35, -71.079)
-                + string.Concat(Enumerable.Range(0, 3).Select(i => Way(100 + i, street, 3 * i + 1, 3 * i + 2, 3 * i + 3) + Way(103 + i, street, i + 1, i + 4, i + 7)))
-                + Way(110, "<tag k=\"highway\" v=\"footway\"/>", 1, 5, 9) + Way(120, "", 4, 30, 5, 31, 6)
-                + $"<relation id=\"200\" {m}><member type=\"way\" ref=\"120\" role=\"\"/><tag k=\"type\" v=\"route\"/><tag k=\"route\" v=\"bus\"/></relation></osm>";
-            File.WriteAllText(Path.Combine(dir, "grid.osm"), osm);
+            var dir = World.Grid(World.Stop + "<way id=\"110\" version=\"1\"><nd ref=\"1\"/><nd ref=\"5\"/><nd ref=\"9\"/><tag k=\"highway\" v=\"footway\"/></way>");
+            double[] lats = { 42.348, 42.350, 42.352 }, lons = { -71.082, -71.080, -71.078 };
             var st = ImportStNetworkFromOsm.Run(Path.Combine(dir, "grid.osm"), "19T", null, null);
             var pt = ImportPtNetworkFromOsm.Run(Path.Combine(dir, "grid.osm"), "19T", null, null);
             var blocks = Enumerable.Range(0, 4).Select(i => new Location { ID = "b" + i, Pt = new Point3f((float)(lons[i % 2] + lons[i % 2 + 1]) / 2, (float)lats[i / 2 * 2], 0),
@@ -50,12 +39,7 @@ namespace Prisarix.Tests
             return dir;
         });
 
-        static Dictionary<string, global::Grasshopper.Kernel.GH_Component> Run(string text) => Definition.Run(@"
-place G = Geographic Boundary
-set G.Left = -71.083
-set G.Top = 42.352
-set G.Right = -71.077
-set G.Bottom = 42.348
+        static Dictionary<string, global::Grasshopper.Kernel.GH_Component> Run(string text) => Definition.Run(World.Box + @"
 place B = Load Blocks
 set B.Path = file:grid.blocks
 place T = Load Trip from File
@@ -63,21 +47,21 @@ set T.File Path = file:grid.trips
 wire B.Blocks -> T.Blocks
 place S = Load Street Network
 set S.Path = file:grid_ST.geojson
-" + text, World.Value);
+" + text, Files.Value);
 
-        // Router: "car" drives round the grid on the car profile (the footway diagonal is 398 m);
+        // Router: "car" drives round the grid on the car profile (the footway diagonal is 553 m);
         // "transit" walks to the stop, rides the bus on the transit network and walks on.
         [Fact]
         public void Router_CarTakesTheCarProfileAndTransitTheTransitNetwork()
         {
-            var points = string.Concat(new[] { ("A", "-71.082, 42.349"), ("Z", "-71.078, 42.351"), ("C", "-71.082, 42.350"), ("D", "-71.078, 42.350") }.Select(p =>
+            var points = string.Concat(new[] { ("A", "-71.082, 42.348"), ("Z", "-71.078, 42.352"), ("X", "-71.082, 42.350"), ("Y", "-71.078, 42.350") }.Select(p =>
                 $"place {p.Item1} = Project Geographic Point\nset {p.Item1}.Point = {{{p.Item2}, 0}}\nwire G.Coordinate Reference -> {p.Item1}.Coordinate Reference\n"));
-            var routers = string.Concat(new[] { ("RC", "A", "Z", "car"), ("RT", "C", "D", "transit") }.Select(r =>
+            var routers = string.Concat(new[] { ("RC", "A", "Z", "car"), ("RT", "X", "Y", "transit") }.Select(r =>
                 $"place {r.Item1} = Router\nwire {r.Item2}.Out -> {r.Item1}.Origin\nwire {r.Item3}.Out -> {r.Item1}.Destination\nset {r.Item1}.Mode = {r.Item4}\n" +
                 $"wire S.Street Network -> {r.Item1}.Street Network\nwire P.Public Transit Network -> {r.Item1}.Public Transit Network\nwire G.Coordinate Reference -> {r.Item1}.Coordinate Reference\n"));
             var c = Run("place P = Load PT Network\nset P.Path = file:grid_PT.geojson\n" + points + routers);
 
-            Assert.InRange((double)c["RC"].Out("Travel Distance").Single(), 540, 560);
+            Assert.InRange((double)c["RC"].Out("Travel Distance").Single(), 770, 780);
             Assert.Equal(3, c["RT"].Out("Route").Count);
         }
 
@@ -86,7 +70,7 @@ set S.Path = file:grid_ST.geojson
         public void TripMap_CarShowsTheCarTrips()
         {
             var c = Run("place O = LoadOdMatrix\nset O.Path = file:grid.od\nwire B.Blocks -> O.Blocks\nplace M = Trip Map\nwire O.OD Matrix -> M.OD Matrix\n" +
-                "wire B.Blocks -> M.Block\nset M.Coordinate System = \"-71.083,42.348,-71.077\"\nset M.Mode = car");
+                "wire B.Blocks -> M.Block\nset M.Coordinate System = \"-71.085,42.345,-71.075\"\nset M.Mode = car");
             Assert.Equal(new[] { 5.0, 0, 0, 7 }, c["M"].Out("Done").Cast<double>());
         }
 
@@ -110,14 +94,15 @@ set S.Path = file:grid_ST.geojson
             Assert.Equal(6, c["FA"].Out("Trips").Count);
         }
 
-        // Trip Volume On Streets with "car": the four streets of the car route carry both car trips.
+        // Trip Volume On Streets with "car": the five streets of the car route (by East Ave, not the
+        // service road) carry both car trips.
         [Fact]
         public void TripVolumeOnStreets_CarCountsTheCarTrips()
         {
             var c = Run("place V = Trip Volume On Streets\nwire T.Trips -> V.Trip\nwire S.Street Network -> V.Street Network\nwire G.Coordinate Reference -> V.Coordinate Reference\nset V.Mode = car");
-            var volumes = c["V"].Out("Trip Volume On Streets").Take(14).Cast<double>().ToList();
-            Assert.Equal(4, volumes.Count(v => v == 12));
-            Assert.Equal(48, volumes.Sum());
+            var volumes = c["V"].Out("Trip Volume On Streets").Cast<double>().ToList();
+            Assert.Equal(5, volumes.Count(v => v == 12));
+            Assert.Equal(60, volumes.Sum());
         }
 
         // Configure Simulation: the mode picked from its own dropdown items reaches the config.
@@ -133,7 +118,7 @@ set S.Path = file:grid_ST.geojson
         [Fact]
         public void ExportToPrisarixViewer_CountsCarTripsAsCar()
         {
-            var dir = World.Value.Replace("\\", "/");
+            var dir = Files.Value.Replace("\\", "/");
             var c = Run($"place J = Create Project Setting\nset J.Directory = {dir}\nwire G.Boundary -> J.Boundary\nwire G.Coordinate Reference -> J.Coordinate Reference\n" +
                 "place E = ExportToPrisarixViewerComponent\nwire J.Json -> E.Project Setting\nset E.Layer Name = od\nset E.Type = Mode OD\nwire B.Blocks -> E.Block\nwire T.Trips -> E.Trip\nset E.Run = true");
             var lines = c["E"].Out("Metadata").Cast<Metadata>().ToList();
