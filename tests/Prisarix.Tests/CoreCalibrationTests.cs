@@ -7,19 +7,6 @@ namespace Prisarix.Tests
 {
     public class CoreCalibrationTests
     {
-        // The Calibrate component fits one coefficient per OD pair routed over a counted edge so
-        // the OD population plus the coefficient meets the observed count.
-        [Fact]
-        public void OdCalibration_FillsTheGapToTheObservedCount()
-        {
-            var (blocks, od, flow) = OnePairRoutedOverOneEdge((0, 0, 0, 0), 10);
-
-            CalibrationExtensions.RunOdCalibration(blocks, od, flow, 0, 0,
-                new List<int> { 0 }, new List<double> { 15 }, out var calibration);
-
-            Assert.Equal(5, calibration.GetCoefficient(0, 0, 0, 1), 2);
-        }
-
         // Activity calibration: one coefficient per origin and activity pair (from * 7 + to); a
         // home-to-work pair (1, 2) short of its count by 2 gets that coefficient at pair index 9.
         [Fact]

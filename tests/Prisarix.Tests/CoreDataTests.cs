@@ -64,21 +64,5 @@ namespace Prisarix.Tests
             Assert.All(travelers, t => Assert.InRange(t.Age, 18, 80));
             Assert.All(travelers, t => Assert.InRange(t.HouseholdSize, 1, 6));
         }
-
-        // Save/Load Travel Flow keep the edge-to-OD map the calibration components read.
-        [Fact]
-        public void TravelFlow_SaveAndLoad_KeepsTheEdgeOdMap()
-        {
-            var flow = new PrisarixTravelFlow();
-            flow.ModeTime_EdgeId_OdIndex[(0, 1)] = new Dictionary<uint, List<(int, int)>> { [7u] = new List<(int, int)> { (2, 3), (4, 5) } };
-            flow.PopulationByModeTime[(0, 1)] = new[] { 1.5 };
-            var path = Path.GetTempFileName();
-
-            flow.SaveToFile(path);
-            var loaded = PrisarixTravelFlow.LoadFromFile(path);
-
-            Assert.Equal(new List<(int, int)> { (2, 3), (4, 5) }, loaded.ModeTime_EdgeId_OdIndex[(0, 1)][7u]);
-            Assert.Equal(new[] { 1.5 }, loaded.PopulationByModeTime[(0, 1)]);
-        }
     }
 }

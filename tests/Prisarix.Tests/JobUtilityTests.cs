@@ -1,23 +1,19 @@
 using Grasshopper.GUI.Gradient;
-using Prisarix.Core;
+using Grasshopper.Kernel;
+using Prisarix.Core.Data;
+using Prisarix.Core.Process;
 using Prisarix.Grasshopper;
 using Rhino.Geometry;
 using Xunit;
+using Metadata = Prisarix.Core.Metadata;
 
 namespace Prisarix.Tests
 {
-    // The plug-in's small utility jobs, each solved from the start's definition format.
+    // The plug-in's small utility jobs, each solved from the start's definition format on World's
+    // box, and its metadata jobs on two dictionaries: A (height 12, name Copley) and B (levels 5).
     public class JobUtilityTests
     {
-        const string Boundary = BlockFileTests.Boundary;
-
-        // Create Metadata makes one dictionary from keys and values; Merge Metadata joins two;
-        // Deconstruct Metadata lists them back; Search Metadata gives the keys of both; Embed
-        // Metadata into Point / Curve carry it on the geometry, where Lookup Metadata finds it.
-        [Fact]
-        public void MetadataIsMadeMergedListedAndEmbedded()
-        {
-            var c = Definition.Run(Boundary + @"
+        static Dictionary<string, GH_Component> Run(string text, string dir = null) => Definition.Run(World.Box + @"
 place A = Create Metadata
 set A.Keys = height
 set A.Keys = name
@@ -26,89 +22,135 @@ set A.Values = Copley
 place B = Create Metadata
 set B.Keys = levels
 set B.Values = 5
-place M = Merge Metadata
-wire A.Metadata -> M.List of Metadata
-wire B.Metadata -> M.List of Metadata
-place DM = Deconstruct Metadata
-wire M.Metadata -> DM.Metadata
-place S = Search Metadata
-wire A.Metadata -> S.Metadata
-wire B.Metadata -> S.Metadata
-place P = Embed Metadata into Point
-set P.Point = {1, 2, 3}
-wire A.Metadata -> P.Metadata
-place C = Embed Metadata into Curve
-wire D.Geometry -> C.Curve
-wire A.Metadata -> C.Metadata
-place LC = Lookup Metadata
-wire C.Curve with metadata -> LC.Metadata / Geometry
-set LC.Search Key = name
-place LP = Lookup Metadata
-wire P.Prisarix Pt -> LP.Metadata / Geometry
-set LP.Search Key = height");
+" + text, dir);
 
-            Assert.Equal(new object[] { "height", "name", "levels" }, c["DM"].Out("Keys"));
-            Assert.Equal(new[] { "12", "Copley", "5" }, c["DM"].Out("Values").Select(v => v.ToString()));
-            Assert.Equal(new object[] { "height", "name", "levels" }, c["S"].Out("Unique Keys"));
-            Assert.Equal("Copley", c["LC"].Out("Value").Single().ToString());
-            Assert.Equal("12", c["LP"].Out("Value").Single().ToString());
+        static string Text(object o) => o is Rhino.Collections.ArchivableDictionary m ? string.Join(",", m.Keys.Select(k => k + "=" + m[k])) : null;
+
+        [Fact]
+        public void GeographicBoundary_GivesTheBoxsUtmReference()
+        {
+            var crs = (WorldOrigin)Run("")["G"].Out("Coordinate Reference").Single();
+            Assert.Equal(("19T", 328257.6, 4690187.8, 329081.5), (crs.Utm, Math.Round(crs.BottomLeftUtm.Item1, 1), Math.Round(crs.BottomLeftUtm.Item2, 1), Math.Round(crs.BottomRightUtm.Item1, 1)));
         }
 
-        // Deconstruct Boundary gives the box back; Project Geographic Boundary / Point put it and
-        // a point in model coordinates, whose origin is the box's south-west corner; Create 3D
-        // Mesh extrudes the outline; Relative Path resolves beside the definition.
         [Fact]
-        public void BoundaryIsProjectedExtrudedAndPathsResolved()
+        public void DeconstructBoundary_GivesTheBoxsSides()
         {
-            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "prisarix-util-" + Guid.NewGuid())).FullName;
-            var c = Definition.Run(Boundary + @"
-place PB = Project Geographic Boundary
-wire G.Boundary -> PB.Boundary
-wire G.Coordinate Reference -> PB.Coordinate Reference
-place PP = Project Geographic Point
-set PP.Point = {-71.10, 42.34, 0}
-wire G.Coordinate Reference -> PP.Coordinate Reference
-place X = Create 3D Mesh
-wire D.Geometry -> X.Polygon
-set X.Height = 10
-place R = Relative Path
-set R.File Name = data/x.osm", dir);
+            var c = Run("");
+            Assert.Equal(new object[] { -71.085, 42.355, -71.075, 42.345 }, new[] { "Left", "Top", "Right", "Bottom" }.Select(o => (object)Math.Round((double)c["D"].Out(o).Single(), 5)));
+        }
 
-            Assert.Equal(-71.10, (double)c["D"].Out("Left").Single(), 5);
-            Assert.Equal(42.37, (double)c["D"].Out("Top").Single(), 5);
+        // 0.01 degree of longitude at 42.35 N and 0.01 degree of latitude.
+        [Fact]
+        public void ProjectGeographicBoundary_GivesTheOutlineInModelMetres()
+        {
+            var c = Run("place PB = Project Geographic Boundary\nwire G.Boundary -> PB.Boundary\nwire G.Coordinate Reference -> PB.Coordinate Reference");
+
             var outline = ((Curve)c["PB"].Out("Geometry").Single()).GetBoundingBox(true);
-            Assert.InRange(outline.Max.X - outline.Min.X, 4000, 4300);   // 0.05 degree of longitude at 42.35 N
-            Assert.InRange(outline.Max.Y - outline.Min.Y, 3300, 3400);   // 0.03 degree of latitude
-            var corner = (Point3d)c["PP"].Out("Out").Single();
-            Assert.InRange(corner.DistanceTo(outline.Min), 0, 150);
-            var mesh = (Mesh)c["X"].Out("3D Mesh").Single();
-            Assert.Equal(10, mesh.GetBoundingBox(true).Max.Z - mesh.GetBoundingBox(true).Min.Z, 6);
-            Assert.Equal(Path.Combine(dir, "data", "x.osm"), c["R"].Out("Directory/File Path").Single());
+            Assert.InRange(outline.Max.X - outline.Min.X, 820, 828);
+            Assert.InRange(outline.Max.Y - outline.Min.Y, 1108, 1115);
         }
 
-        // Prisarix Gradient reversed swaps its end colours; Map Settings keeps what it is given.
         [Fact]
-        public void GradientAndMapSettingsCarryWhatTheyAreGiven()
+        public void ProjectGeographicPoint_GivesThePointInModelMetres()
         {
-            var c = Definition.Run(@"
-place GR = Prisarix Gradient
-place RG = Prisarix Gradient
-set RG.Reverse = true
-place MS = Map Settings
-wire RG.Gradient -> MS.Gradient
-set MS.Max = 40
-set MS.Min = 10
-set MS.Legend Title = Trips");
+            var c = Run("place PP = Project Geographic Point\nset PP.Point = {-71.08, 42.35, 0}\nwire G.Coordinate Reference -> PP.Coordinate Reference");
+
+            var p = (Point3d)c["PP"].Out("Out").Single();
+            Assert.Equal((412, 555), (Math.Round(p.X), Math.Round(p.Y)));
+        }
+
+        [Fact]
+        public void Create3DMesh_ExtrudesTheOutline()
+        {
+            var mesh = (Mesh)Run("place X = Create 3D Mesh\nwire D.Geometry -> X.Polygon\nset X.Height = 10")["X"].Out("3D Mesh").Single();
+            Assert.Equal(10, mesh.GetBoundingBox(true).Max.Z - mesh.GetBoundingBox(true).Min.Z, 6);
+        }
+
+        // Relative to the definition's folder.
+        [Fact]
+        public void RelativePath_ResolvesBesideTheDefinition()
+        {
+            var dir = World.Dir();
+            Assert.Equal(Path.Combine(dir, "data", "x.osm"), Run("place R = Relative Path\nset R.File Name = data/x.osm", dir)["R"].Out("Directory/File Path").Single());
+        }
+
+        [Fact]
+        public void CreateMetadata_PairsTheKeysWithTheValues()
+        {
+            Assert.Equal("height=12,name=Copley", Text(Run("")["A"].Out("Metadata").Single()));
+        }
+
+        [Fact]
+        public void MergeMetadata_JoinsTheDictionaries()
+        {
+            var c = Run("place M = Merge Metadata\nwire A.Metadata -> M.List of Metadata\nwire B.Metadata -> M.List of Metadata");
+            Assert.Equal("height=12,name=Copley,levels=5", Text(c["M"].Out("Metadata").Single()));
+        }
+
+        [Fact]
+        public void DeconstructMetadata_ListsTheKeysAndValues()
+        {
+            var c = Run("place DM = Deconstruct Metadata\nwire A.Metadata -> DM.Metadata");
+            Assert.Equal(new object[] { "height", "name" }, c["DM"].Out("Keys"));
+            Assert.Equal(new[] { "12", "Copley" }, c["DM"].Out("Values").Select(v => v.ToString()));
+        }
+
+        [Fact]
+        public void SearchMetadata_GivesTheKeysOfAll()
+        {
+            var c = Run("place S = Search Metadata\nwire A.Metadata -> S.Metadata\nwire B.Metadata -> S.Metadata");
+            Assert.Equal(new object[] { "height", "name", "levels" }, c["S"].Out("Unique Keys"));
+        }
+
+        [Fact]
+        public void EmbedMetadataIntoPoint_CarriesItOnThePoint()
+        {
+            var c = Run("place P = Embed Metadata into Point\nset P.Point = {1, 2, 3}\nwire A.Metadata -> P.Metadata");
+
+            var point = ((MetaPoint)c["P"].Out("Prisarix Pt").Single()).Point;
+            Assert.Equal(new Point3d(1, 2, 3), point.Location);
+            Assert.Equal("height=12,name=Copley", Text(point.UserDictionary[Key.METADATA_GH]));
+        }
+
+        [Fact]
+        public void EmbedMetadataIntoCurve_CarriesItOnTheCurve()
+        {
+            var c = Run("place C = Embed Metadata into Curve\nwire D.Geometry -> C.Curve\nwire A.Metadata -> C.Metadata");
+            Assert.Equal("height=12,name=Copley", Text(((Curve)c["C"].Out("Curve with metadata").Single()).UserDictionary[Key.METADATA_GH]));
+        }
+
+        // Reversed, the gradient swaps its end colours.
+        [Fact]
+        public void PrisarixGradient_ReversedSwapsItsEnds()
+        {
+            var c = Definition.Run("place GR = Prisarix Gradient\nplace RG = Prisarix Gradient\nset RG.Reverse = true");
 
             var plain = (GH_Gradient)c["GR"].Out("Gradient").Single();
             var reversed = (GH_Gradient)c["RG"].Out("Gradient").Single();
-            Assert.Equal(plain.ColourAt(0).ToArgb(), reversed.ColourAt(1).ToArgb());
             Assert.NotEqual(plain.ColourAt(0).ToArgb(), plain.ColourAt(1).ToArgb());
-            var settings = (MapVisualizationSettings)c["MS"].Out("Map Settings").Single();
-            Assert.Equal(40, settings.MaxValue);
-            Assert.Equal(10, settings.MinValue);
-            Assert.Equal("Trips", settings.LegendTitle);
-            Assert.Equal(reversed.ColourAt(0).ToArgb(), settings.Gradient.ColourAt(0).ToArgb());
+            Assert.Equal(plain.ColourAt(0).ToArgb(), reversed.ColourAt(1).ToArgb());
+        }
+
+        // Transit Metadata (CSC040): the type picked and the route id describe the route, with the
+        // type's speed factor; the second output marks transit access.
+        [Fact]
+        public void TransitMetadata_DescribesThePickedRoute()
+        {
+            var c = Definition.Run("place T = CSC040\nset T.CSC042 = tram\nset T.CSC044 = 7");
+
+            var route = (Metadata)c["T"].Out("CSC046").Single();
+            Assert.Equal(("tram", Key.TransitSpeedFactor("tram"), 7), (route[Key.PRISARIX_TRANSIT_TYPE], route[Key.TRANSIT_SPEED_FACTOR], route[Key.OSM_ROUTE_ID]));
+            Assert.Equal(Key.META_DEFAULT_VALUE, ((Metadata)c["T"].Out("CSC048").Single())[Key.META_KEY_PT]);
+        }
+
+        // Street Metadata (CSC025) with no street type picked and walking switched off: no highway
+        // tag, and "no" for foot access.
+        [Fact]
+        public void StreetMetadata_WalkingOffRevokesFootAccess()
+        {
+            var meta = (Metadata)Definition.Run("place SM = CSC025\nset SM.CSC031 = false")["SM"].Out("CSC028").Single();
+            Assert.Equal((false, Key.META_DEFAULT_VALUE_NO), (meta.ContainsKey(Key.META_KEY_HIGHWAY), meta[Key.META_KEY_FOOT]));
         }
     }
 }

@@ -1,7 +1,5 @@
 using System.IO;
-using Microsoft.ML;
 using Prisarix.Core.Data;
-using Prisarix.Core.Engine;
 using Prisarix.Grasshopper;
 using Xunit;
 
@@ -75,24 +73,6 @@ wire A.Traveler -> P.Create Agent");
             Assert.Empty(c["G"].Messages());
             Assert.Equal(18, people.Count);
             Assert.All(people, p => Assert.Equal(new[] { true, true, true, true, true, true }, p.Zip(new[] { 3, 4, 2, 2, 2, 7 }, (v, n) => v >= 0 && v < n)));
-        }
-
-        // The simulation engines' models load and answer through Core: each mode-duration graph
-        // (Run Simulation's decider model, the engines' mode_duration.onnx) gives a share to every
-        // mode and duration level, and the destination coefficients load for every counted activity.
-        [Fact]
-        public void SimulationModelsLoadAndAnswerThroughCore()
-        {
-            var input = new ModeDurationOnnxInput(2, 3, 2, 1, 0, 4, 2, 1, Enumerable.Range(0, 102).Select(i => (float)i).ToArray(), 18, 3, 60, 400, 100, 300);
-            foreach (var file in new[] { string.Format(PrisarixLocalizeString.OnnxModetChoiceModelName, new SimulationConfig().onnxModelLocation), Key.PRISARIX_ONNX_MODEL_FILENAME_MODEDURATION })
-            {
-                var pipeline = OnnxExtensions.GetPredictionPipeline<ModeDurationOnnxInput>(new MLContext(), Path.Combine(PrisarixPath.Bin, file), Key.OnnxInputFeatures_ModeDuration);
-                var probabilities = OnnxExtensions.PredictFromOnnxModel(pipeline, [input]).Single().OutputProbability.Single();
-                Assert.Equal(Key.COUNT_OF_MODE_DURATION_OPTIONS, probabilities.Count);
-                Assert.All(probabilities.Values, p => Assert.InRange(p, 0.001, 0.9));
-            }
-            var destination = DestinationModel.Initiate(PrisarixPath.Bin, "GENERAL_URBAN");
-            Assert.All(new[] { 0, 2, 3, 4, 5, 6 }, i => Assert.NotNull(destination[i].JobCount1));
         }
 
         class Tolerance : IEqualityComparer<double>

@@ -13,11 +13,23 @@ using Xunit;
 namespace Prisarix.Tests
 {
     /// <summary>
-    /// The older trip engine (Prisarix.Core.Model) on the routing tests' small network: home at A,
-    /// a cafe at C, 222 m north along a footway, or 496 m around by a primary road for cars.
+    /// The older trip engine (Prisarix.Core.Model) on a small network: home at A (node 1), a cafe
+    /// at C (3), 222 m north along a footway through B (2), or 496 m around by a primary road A - D
+    /// (4) - E (5) - C for cars.
     /// </summary>
     public class OldModelTests
     {
+        const string Osm = @"<?xml version='1.0' encoding='UTF-8'?>
+<osm version='0.6'>
+  <node id='1' lat='52.000' lon='5.000' version='1'/>
+  <node id='2' lat='52.001' lon='5.000' version='1'/>
+  <node id='3' lat='52.002' lon='5.000' version='1'/>
+  <node id='4' lat='52.000' lon='5.002' version='1'/>
+  <node id='5' lat='52.002' lon='5.002' version='1'/>
+  <way id='10' version='1'><nd ref='1'/><nd ref='2'/><nd ref='3'/><tag k='highway' v='footway'/></way>
+  <way id='11' version='1'><nd ref='1'/><nd ref='4'/><nd ref='5'/><nd ref='3'/><tag k='highway' v='primary'/><tag k='name' v='Ring'/></way>
+</osm>";
+
         private static Building BuildingAt(Network network, double lat, double lon, ArchivableDictionary amenities)
         {
             var p = network.CoordinateTransformer.LatLongToUTM(lat, lon);
@@ -30,7 +42,7 @@ namespace Prisarix.Tests
         public void PersonaTripEngine_SplitsPeopleOverModesByLogitOfTheirTimes()
         {
             var db = new RouterDb(5000f);
-            using (var source = new XmlOsmStreamSource(new MemoryStream(Encoding.UTF8.GetBytes(ItineroRoutingTests.Osm))))
+            using (var source = new XmlOsmStreamSource(new MemoryStream(Encoding.UTF8.GetBytes(Osm))))
                 db.LoadOsmData(source, Itinero.Osm.Vehicles.Vehicle.Pedestrian, Itinero.Osm.Vehicles.Vehicle.Car);
             var network = new Network(db, CoordinateTransformer.FromBounds(4.99, 51.99));
 
