@@ -11,14 +11,13 @@ namespace Prisarix.Tests
     public class CensusTests
     {
         public CensusTests() => Assert.NotNull(DataServerSetup.Server);
-        static string NewDir() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "prisarix-census-" + Guid.NewGuid())).FullName;
 
         // State and county FIPS give the county's block groups from TIGERweb, cached in the folder;
         // a county without data stops where the code takes the blocks' extent.
         [Fact]
         public void DownloadBlocksGivesTheCountysBlockGroups()
         {
-            var dir = NewDir();
+            var dir = World.Dir();
             const string def = "place B = Download Blocks\nset B.State FIPS = \"25\"\nset B.Block Granularity = a blockgroup\nset B.Cache Folder = file:.\n";
             var c = Definition.Run(def + "set B.County FIPS = \"025\"", dir);
 
@@ -57,7 +56,7 @@ namespace Prisarix.Tests
         [Fact]
         public void ProjectSettingCensusLayerWritesBlocksWithJobsAndPois()
         {
-            var dir = NewDir();
+            var dir = World.Dir();
             var setting = new ProjectSettingComponent();
             foreach (var (field, value) in new[] { ("inputFolder", dir), ("inputGran", Key.BLOCK_GRANULARITY_BLOCK), ("inputBoundString", "42.361,42.339,-71.059,-71.101"), ("inputLayerString", "OSM,Climate,Census") })
                 typeof(ProjectSettingComponent).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(setting, value);

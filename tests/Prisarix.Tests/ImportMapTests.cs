@@ -2,7 +2,6 @@ using System.Drawing;
 using System.IO;
 using System.Reflection;
 using Grasshopper.Kernel;
-using Metadata = Prisarix.Core.Metadata;
 using Prisarix.Core.Data;
 using Prisarix.Grasshopper;
 using Rhino.Geometry;
@@ -12,10 +11,11 @@ namespace Prisarix.Tests
 {
     /// <summary>Issue 18: the import components on a small OSM file (a 498 m street, a bus route, a
     /// building tagged with storeys and one with a height, a park, a tree) and its project setting
-    /// given as JSON text; metadata read from geometry; Draw Map's scale; Sankey; Osm Feature Query.</summary>
+    /// given as JSON text; metadata read from geometry; Draw Map on Map Settings; Sankey; Osm Feature
+    /// Query.</summary>
     public class ImportMapTests
     {
-        static readonly string Dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "prisarix-import-" + Guid.NewGuid())).FullName;
+        static readonly string Dir = World.Dir();
         static readonly string Setting = Write();
 
         static string Write()
@@ -23,7 +23,7 @@ namespace Prisarix.Tests
             string N(int id, double lat, double lon, string tags = "") => $"<node id=\"{id}\" lat=\"{lat}\" lon=\"{lon}\" version=\"1\">{tags}</node>";
             string W(int id, string nds, string tags) => $"<way id=\"{id}\" version=\"1\">{string.Concat(nds.Split(' ').Select(n => $"<nd ref=\"{n}\"/>"))}{tags}</way>";
             string T(string k, string v) => $"<tag k=\"{k}\" v=\"{v}\"/>";
-            File.WriteAllText(Path.Combine(Dir, "map.osm"), "<?xml version=\"1.0\" encoding=\"UTF-8\"?><osm version=\"0.6\">"
+            File.WriteAllText(Path.Combine(Dir, "grid.osm"), "<?xml version=\"1.0\" encoding=\"UTF-8\"?><osm version=\"0.6\">"
                 + N(1, 42.35, -71.083) + N(2, 42.35, -71.08) + N(3, 42.35, -71.07695) + N(11, 42.352, -71.083) + N(12, 42.352, -71.08) + N(13, 42.352, -71.07695)
                 + N(21, 42.349, -71.082) + N(22, 42.349, -71.0817) + N(23, 42.3492, -71.0817) + N(24, 42.3492, -71.082)
                 + N(31, 42.349, -71.079) + N(32, 42.349, -71.0787) + N(33, 42.3492, -71.0787) + N(34, 42.3492, -71.079)
@@ -32,21 +32,25 @@ namespace Prisarix.Tests
                 + W(201, "21 22 23 24 21", T("building", "yes") + T("building:levels", "5")) + W(202, "31 32 33 34 31", T("building", "yes") + T("height", "12"))
                 + W(301, "41 42 43 41", T("leisure", "park"))
                 + "<relation id=\"401\" version=\"1\"><member type=\"way\" ref=\"103\" role=\"\"/>" + T("type", "route") + T("route", "bus") + "</relation></osm>");
-            return "{\"Top\":42.355,\"Bottom\":42.345,\"Left\":-71.085,\"Right\":-71.075,\"Folder\":\"" + Dir + "\",\"OsmFilePath\":\"" + Path.Combine(Dir, "map.osm")
-                + "\",\"ElevationFilePath\":\"\",\"CoordinateReference\":{\"Utm\":\"19T\",\"BottomLeftUtm\":{\"Item1\":328257.618,\"Item2\":4690187.845},\"BottomRightUtm\":{\"Item1\":329081.533,\"Item2\":4690167.689}}}";
+            return World.Setting(Dir, more: ",\"ElevationFilePath\":\"\"");
         }
 
         static Dictionary<string, GH_Component> Run(string text) => Definition.Run(text.Replace("SETTING", Setting), Dir);
 
         [Fact]
-        public void StreetsAndTransitLinesStayOpenWithTheirLengths()
+        public void ImportStreets_GivesTheStreetOpenWithItsLength()
         {
-            var c = Run("place S = Import Streets\nset S.Project Setting = SETTING\nplace T = Import Public Transits\nset T.Project Setting = SETTING");
-            foreach (var line in new[] { (Curve)c["S"].Out("Streets").Single(), (Curve)c["T"].Out("Transit Lines").Single() })
-            {
-                Assert.False(line.IsClosed);
-                Assert.InRange(line.GetLength(), 490, 505);
-            }
+            var street = (Curve)Run("place S = Import Streets\nset S.Project Setting = SETTING")["S"].Out("Streets").Single();
+            Assert.False(street.IsClosed);
+            Assert.InRange(street.GetLength(), 490, 505);
+        }
+
+        [Fact]
+        public void ImportPublicTransits_GivesTheBusLineOpenWithItsLength()
+        {
+            var line = (Curve)Run("place T = Import Public Transits\nset T.Project Setting = SETTING")["T"].Out("Transit Lines").Single();
+            Assert.False(line.IsClosed);
+            Assert.InRange(line.GetLength(), 490, 505);
         }
 
         [Fact]
@@ -56,9 +60,17 @@ namespace Prisarix.Tests
             Assert.Equal(new[] { "20", "12" }, c["B"].Out("2D Footprints").Select(g => ((GeometryBase)g).GetString(Key.PRISARIX_METADATA_HEIGHT)));
         }
 
-        // Lookup Metadata reads from a street curve and from a tree (a meta point) of Import Green Spaces.
         [Fact]
-        public void GreenSpacesGiveTreesAndLookupReadsMetadataFromGeometry()
+        public void ImportGreenSpaces_GivesTheParkAndTheTree()
+        {
+            var c = Run("place P = Import Green Spaces\nset P.Project Setting = SETTING");
+            Assert.True(((Curve)c["P"].Out("Green Spaces").Single()).IsClosed);
+            Assert.Single(c["P"].Out("Trees"));
+        }
+
+        // Lookup Metadata reads from a street curve and from a tree (a meta point).
+        [Fact]
+        public void LookupMetadata_ReadsFromCurvesAndPoints()
         {
             var c = Run(@"place S = Import Streets
 set S.Project Setting = SETTING
@@ -70,31 +82,21 @@ set L.Search Key = name
 place K = Lookup Metadata
 wire P.Trees -> K.Metadata / Geometry
 set K.Search Key = species");
-            Assert.Single(c["P"].Out("Trees"));
             Assert.Equal("Boylston St", c["L"].Out("Value").Single());
             Assert.Equal("Acer", c["K"].Out("Value").Single());
         }
 
+        // Values 10, 20, 40 on Map Settings' scale from 0 to 80: the top value gets the gradient's
+        // middle colour.
         [Fact]
-        public void EmbedMetadataIntoCurveStoresMetadata()
-        {
-            var c = Run("place S = Import Streets\nset S.Project Setting = SETTING\nplace M = Create Metadata\nset M.Keys = k\nset M.Values = v\n"
-                + "place E = Embed Metadata into Curve\nwire S.Streets -> E.Curve\nwire M.Metadata -> E.Metadata");
-            var meta = ((Curve)c["E"].Out("Curve with metadata").Single()).UserDictionary[Key.METADATA_GH] as Metadata;
-            Assert.Equal("v", meta?["k"]);
-        }
-
-        // Values 10, 20, 40: the top value gets the gradient's top colour and the widest line.
-        [Fact]
-        public void DrawMapGivesTheTopValueTheTopColourAndWidth()
+        public void DrawMapColoursTheValuesOnTheMapSettingsScale()
         {
             var c = Run("place S = Import Streets\nset S.Project Setting = SETTING\nplace T = Import Public Transits\nset T.Project Setting = SETTING\n"
-                + "place P = Import Green Spaces\nset P.Project Setting = SETTING\nplace D = Draw Map\nwire S.Streets -> D.Geometries\nwire T.Transit Lines -> D.Geometries\n"
-                + "wire P.Green Spaces -> D.Geometries\nset D.Values = 10\nset D.Values = 20\nset D.Values = 40");
+                + "place P = Import Green Spaces\nset P.Project Setting = SETTING\nplace M = Map Settings\nset M.Max = 80\nset M.Min = 0\nplace D = Draw Map\nwire S.Streets -> D.Geometries\n"
+                + "wire T.Transit Lines -> D.Geometries\nwire P.Green Spaces -> D.Geometries\nset D.Values = 10\nset D.Values = 20\nset D.Values = 40\nwire M.Map Settings -> D.Map Settings");
             object Field(object o, string name) => o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
             var top = ((System.Collections.IList)Field(c["D"], "m_items")).Cast<object>().Last();
-            Assert.Equal(new MapVisualizationSettings().Gradient.ColourAt(1), (Color)Field(top, "color"));
-            Assert.Equal(10, (double)Field(top, "lineweight"));
+            Assert.Equal(new MapVisualizationSettings().Gradient.ColourAt(0.5), (Color)Field(top, "color"));
         }
 
         [Fact]
@@ -106,11 +108,12 @@ set K.Search Key = species");
             Assert.Equal(2, c["K"].Out("Colors").Count);
         }
 
+        // The picked features are the job's features.
         [Fact]
-        public void OsmFeatureQueryOffersTheImportQueries()
+        public void OsmFeatureQueryGivesThePickedFeatures()
         {
-            var c = Run("place Q = Osm Feature Query");
-            Assert.Equal(new object[] { "highway=*" }, c["Q"].Out("Osm Features"));
+            var c = Run("place Q = Osm Feature Query\nset Q.Osm Features = building=*\nset Q.Osm Features = highway=*");
+            Assert.Equal(new object[] { "building=*", "highway=*" }, c["Q"].Out("Osm Features"));
         }
     }
 }

@@ -11,14 +11,11 @@ namespace Prisarix.Tests
 {
     public class LasTests
     {
-        // A LAS 1.2 file of three points (format 0, scale 0.01, offset 1000/2000/0): the Load LAS
-        // component gives one cloud per classification, at the scaled and offset coordinates;
-        // Voxel Grid puts them in 1 m voxels (the two near 1000/2000/0 share one), which Voxel to
-        // Box turns into one 8-vertex box each, in one mesh.
-        [Fact]
-        public void LoadLas_GroupsThePointsByClassification()
+        // A LAS 1.2 file of three points (format 0, scale 0.01, offset 1000/2000/0) loaded by Load LAS,
+        // put in voxels by Voxel Grid and turned into boxes by Voxel to Box.
+        static readonly Lazy<Dictionary<string, global::Grasshopper.Kernel.GH_Component>> run = new Lazy<Dictionary<string, global::Grasshopper.Kernel.GH_Component>>(() =>
         {
-            var path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".las");
+            var path = Path.Combine(World.Dir(), "points.las");
             using (var w = new BinaryWriter(File.Create(path)))
             {
                 var header = new byte[227];
@@ -41,18 +38,32 @@ namespace Prisarix.Tests
                     w.Write(record);
                 }
             }
+            return Definition.Run("place L = Load LAS\nset L.File Path = " + path + "\nplace V = Voxel Grid\nwire L.Point Cloud (classified) -> V.Lidar\nplace B = Voxel to Box\nwire V.Voxel Grid -> B.Voxel Grid");
+        });
 
-            var c = Definition.Run("place L = Load LAS\nset L.File Path = " + path + "\nplace V = Voxel Grid\nwire L.Point Cloud (classified) -> V.Lidar\nplace B = Voxel to Box\nwire V.Voxel Grid -> B.Voxel Grid");
-
-            var clouds = c["L"].Params.Output[0].VolatileData;
+        // One cloud per classification, at the scaled and offset coordinates.
+        [Fact]
+        public void LoadLas_GroupsThePointsByClassification()
+        {
+            var clouds = run.Value["L"].Params.Output[0].VolatileData;
             var ground = ((GH_PointCloud)clouds.get_Branch(new GH_Path(2))[0]).Value.GetPoints();
             var building = ((GH_PointCloud)clouds.get_Branch(new GH_Path(6))[0]).Value.GetPoints();
             Assert.Equal(new[] { (1001.0, 2002.0, 3.0), (1000.0, 2000.0, 0.1) }, ground.Select(p => (Math.Round(p.X, 6), Math.Round(p.Y, 6), Math.Round(p.Z, 6))));
             Assert.Equal((1000.5, 2000.6, 0.7), (Math.Round(building.Single().X, 6), Math.Round(building.Single().Y, 6), Math.Round(building.Single().Z, 6)));
-            Assert.Equal(2, c["V"].Out("Lidar").Count);
-            var boxes = (Rhino.Geometry.Mesh)c["B"].Out("Getlob Mesh").Single();
-            Assert.Equal(16, boxes.Vertices.Count);
-            File.Delete(path);
+        }
+
+        // 1 m voxels: the two points near 1000/2000/0 share one.
+        [Fact]
+        public void VoxelGrid_PutsNearPointsInOneVoxel()
+        {
+            Assert.Equal(2, run.Value["V"].Params.Output[1].VolatileData.AllData(true).Sum(g => ((GH_PointCloud)g).Value.GetPoints().Length));
+        }
+
+        // One 8-vertex box a voxel, in one mesh.
+        [Fact]
+        public void VoxelToBox_GivesEachVoxelABox()
+        {
+            Assert.Equal(16, ((Rhino.Geometry.Mesh)run.Value["B"].Out("Getlob Mesh").Single()).Vertices.Count);
         }
     }
 }

@@ -14,12 +14,11 @@ wire G.Boundary -> PS.Boundary
 wire G.Coordinate Reference -> PS.Coordinate Reference
 ";
 
-        static string NewDir() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "prisarix-export-" + Guid.NewGuid())).FullName;
 
         [Fact]
         public void ExportToXml_WritesTheTripsStartHoursAsEndTimes()
         {
-            var dir = NewDir();
+            var dir = World.Dir();
             Definition.Run(Project(dir) + "place X = Export To Xml\nwire PS.Json -> X.Project Setting\nwire T.Trips -> X.Trips\nwire B.Blocks -> X.Block", TripWorld.Copy());
 
             var xml = File.ReadAllText(Directory.GetFiles(dir, "*_daPerson.xml").Single());
@@ -32,7 +31,7 @@ wire G.Coordinate Reference -> PS.Coordinate Reference
         [Fact]
         public void ViewerExport_WritesLonLatEdgesOnceWhenRunIsOn()
         {
-            var dir = NewDir();
+            var dir = World.Dir();
             var edges = Project(dir) + @"
 place S = Load Street Network
 set S.Path = file:world_ST.geojson
@@ -59,7 +58,7 @@ set E.Run = ";
         [Fact]
         public void SaveDataToGeojson_WritesPoints()
         {
-            var file = Path.Combine(NewDir(), "points.geojson");
+            var file = Path.Combine(World.Dir(), "points.geojson");
             Definition.Run(TripWorld.Load + $@"
 place J = Save Data To Geojson
 set J.Geometries = {{0, 0, 0}}
