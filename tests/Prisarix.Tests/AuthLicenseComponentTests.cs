@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using Grasshopper.Kernel;
-using Prisarix.Grasshopper;
 using Xunit;
 
 namespace Prisarix.Tests
@@ -15,11 +14,9 @@ namespace Prisarix.Tests
         public void LicenseWithoutATokenSaysNoTokenFound()
         {
             File.Delete(AuthSetup.TokenFile());
-            var license = new LicenseComponent();
-            license.CollectData();
-            license.ComputeData();
+            var license = Definition.Run("place L = License")["L"];
 
-            Assert.Equal(NoToken, license.Params.Output[0].VolatileData.AllData(true).Single().ToString());
+            Assert.Equal(NoToken, license.Out("LicInfo").Single());
             Assert.Contains(NoToken, license.RuntimeMessages(GH_RuntimeMessageLevel.Remark));
         }
     }

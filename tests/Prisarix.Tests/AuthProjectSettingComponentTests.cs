@@ -1,6 +1,5 @@
 using System.IO;
 using Grasshopper.Kernel;
-using Prisarix.Grasshopper;
 using Xunit;
 
 namespace Prisarix.Tests
@@ -14,9 +13,7 @@ namespace Prisarix.Tests
         public void ProjectSettingWithoutATokenStopsWithAnError()
         {
             File.Delete(AuthSetup.TokenFile());
-            var setting = new ProjectSettingComponent();
-            setting.CollectData();
-            setting.ComputeData();
+            var setting = Definition.Run("place P = Project Setting")["P"];
 
             Assert.Contains(NoToken, setting.RuntimeMessages(GH_RuntimeMessageLevel.Error));
             Assert.Equal(0, setting.Params.Output[0].VolatileDataCount);
