@@ -28,17 +28,6 @@ namespace Prisarix.Tests
             Assert.Equal("90,90,80,80,70,70,60,60,50,50,40,40", string.Join(",", drawn.Select(d => d.Label)));
         }
 
-        // The layers given to Create Project Setting come back with their files to be fetched.
-        [Fact]
-        public void DeconstructProjectSetting_GivesBackEveryLayerItWasGiven()
-        {
-            var c = Definition.Run("place J = Create Project Setting\nset J.Directory = /tmp/p\nset J.Boundary = 42.353,42.347,-71.077,-71.083\n"
-                + "set J.Data Layers = Elevation\nset J.Data Layers = Overture\nplace D = Deconstruct Project Setting\nwire J.Json -> D.Project Setting");
-
-            Assert.Equal(new object[] { Key.PROJECTSETTING_DATA_LAYER_NAME_ELEVATION, Key.PROJECTSETTING_DATA_LAYER_NAME_OVERTURE }, c["D"].Out("Data Layers"));
-            Assert.Equal(new object[] { "tbd", "tbd" }, c["D"].Out("Data Files"));
-        }
-
         // One route around the boundary; stop B, 300 m inside it, is dropped, and A and C keep
         // their own names.
         [Fact]
@@ -72,7 +61,7 @@ namespace Prisarix.Tests
         [Fact]
         public void DownloadBlocks_GivesTheBlocksBound()
         {
-            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "prisarix-census-" + Guid.NewGuid())).FullName;
+            var dir = World.Dir();
             var c = Definition.Run("place B = Download Blocks\nset B.State FIPS = \"25\"\nset B.County FIPS = \"025\"\nset B.Block Granularity = a blockgroup\nset B.Cache Folder = file:.", dir);
 
             var pts = c["B"].Out("Block To Save").Cast<Location>().Select(b => b.Pt).ToList();
@@ -85,7 +74,7 @@ namespace Prisarix.Tests
         public void ProjectSettingCensusLayer_SkipsPointsOffLand()
         {
             Assert.NotNull(DataServerSetup.Server);
-            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "prisarix-census-" + Guid.NewGuid())).FullName;
+            var dir = World.Dir();
             var setting = new ProjectSettingComponent();
             foreach (var (field, value) in new[] { ("inputFolder", dir), ("inputGran", Key.BLOCK_GRANULARITY_BLOCK), ("inputBoundString", "42.361,42.339,-69.85,-71.101"), ("inputLayerString", "Census") })
                 typeof(ProjectSettingComponent).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(setting, value);

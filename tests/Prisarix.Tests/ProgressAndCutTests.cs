@@ -34,7 +34,7 @@ namespace Prisarix.Tests
         [Fact]
         public void DownloadOsmProgressDialogShowsItsSteps()
         {
-            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "prisarix-progress-" + Guid.NewGuid())).FullName;
+            var dir = World.Dir();
             var dialog = Opened<ProgressDialog<string>>(() => Definition.Run(@"
 place G = Geographic Boundary
 set G.Left = -71.5
@@ -53,7 +53,7 @@ wire G.Boundary -> D.Bbox"));
         [Fact]
         public void PiecesCutByTheBoundaryKeepTheirTags()
         {
-            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "prisarix-cut-" + Guid.NewGuid())).FullName;
+            var dir = World.Dir();
             string N(int id, double lat, double lon) => $"<node id=\"{id}\" lat=\"{lat}\" lon=\"{lon}\" version=\"1\"/>";
             string T(string k, string v) => $"<tag k=\"{k}\" v=\"{v}\"/>";
             File.WriteAllText(Path.Combine(dir, "map.osm"), "<osm version=\"0.6\">" + N(1, 42.35, -71.09) + N(2, 42.35, -71.07) + N(3, 42.352, -71.09) + N(4, 42.352, -71.07)
@@ -63,7 +63,7 @@ wire G.Boundary -> D.Bbox"));
                 + "<way id=\"103\" version=\"1\"><nd ref=\"5\"/><nd ref=\"6\"/><nd ref=\"7\"/><nd ref=\"5\"/>" + T("leisure", "park") + "</way>"
                 + "<relation id=\"401\" version=\"1\"><member type=\"way\" ref=\"102\" role=\"\"/>" + T("type", "route") + T("route", "bus") + "</relation></osm>");
             var setting = "{\"Top\":42.355,\"Bottom\":42.345,\"Left\":-71.085,\"Right\":-71.075,\"Folder\":\"" + dir + "\",\"OsmFilePath\":\"" + Path.Combine(dir, "map.osm")
-                + "\",\"ElevationFilePath\":\"\",\"CoordinateReference\":{\"Utm\":\"19T\",\"BottomLeftUtm\":{\"Item1\":328257.618,\"Item2\":4690187.845},\"BottomRightUtm\":{\"Item1\":329081.533,\"Item2\":4690167.689}}}";
+                + "\",\"ElevationFilePath\":\"\",\"CoordinateReference\":" + World.Crs + "}";
             var c = Definition.Run($"place S = Import Streets\nset S.Project Setting = {setting}\nplace T = Import Public Transits\nset T.Project Setting = {setting}\n"
                 + $"place P = Import Green Spaces\nset P.Project Setting = {setting}", dir);
             string Tag(string component, string output, string key) => (((Curve)c[component].Out(output).Single()).UserDictionary[Key.METADATA_GH] as Rhino.Collections.ArchivableDictionary)?[key] as string;
