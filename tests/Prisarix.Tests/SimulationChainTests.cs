@@ -157,28 +157,5 @@ set V.Run = true", dir);
             var total = (double)JObject.Parse(File.ReadAllText(Path.Combine(dir, "Mode OD - l.geojson")))["features"][0]["properties"]["OD Total"];
             Assert.Equal(5 * trips.Where(t => t.OriginLocation.Index != t.DestinationLocation.Index).Sum(t => t.Population), total, 6);
         }
-
-        // Simulate Travel Flow on Run Simulation's trips (and on the trips loaded back) adds only
-        // the walking legs to and from the stops that were not there, and keeps the legs' routes.
-        [Fact]
-        public void SimulateTravelFlow_AddsOnlyTheLegsThatWereNotThere()
-        {
-            var (dir, text) = Chain();
-            var c = Definition.Run(text + Rerun + string.Concat(new[] { "R", "R2" }.Select(r => $@"
-place S{r} = CSC007
-wire {r}.Trips -> S{r}.CSC008
-wire R.Street Network -> S{r}.Street Network
-wire R.Public Transit Network -> S{r}.Public Transit Network
-set S{r}.CSC010 = true
-set S{r}.CSC011 = true")), dir);
-
-            foreach (var r in new[] { "R", "R2" })
-            {
-                var legs = c["S" + r].Out("CSC008").Cast<Trip>().Where(t => t.From_To_TransitStop).ToList();
-                Assert.Contains(Trips(c, r), t => t.From_To_TransitStop);
-                Assert.Equal(legs.Count, legs.Select(t => (t.Traveler, t.Order, t.OriginActivity)).Distinct().Count());
-                Assert.All(Trips(c, r).Where(t => t.From_To_TransitStop), t => Assert.NotEmpty(t.RouteEdgeIds));
-            }
-        }
     }
 }
