@@ -50,27 +50,37 @@ namespace Prisarix.Tests
             Assert.NotEmpty(c["P"].Messages());
         }
 
-        // The Project Setting setup run (begun behind its token check) with the OSM, Climate and
-        // Census layers: the blocks inside the box, with LODES job counts, the OSM file's POIs and
-        // the weather file's radiation.
-        [Fact]
-        public void ProjectSettingCensusLayerWritesBlocksWithJobsAndPois()
+        // The Project Setting setup run (begun behind its token check) on the box with the layers,
+        // with no warning: the blocks it writes.
+        static List<Location> Setup(string bound, string layers)
         {
             var dir = World.Dir();
             var setting = new ProjectSettingComponent();
-            foreach (var (field, value) in new[] { ("inputFolder", dir), ("inputGran", Key.BLOCK_GRANULARITY_BLOCK), ("inputBoundString", "42.361,42.339,-71.059,-71.101"), ("inputLayerString", "OSM,Climate,Census") })
+            foreach (var (field, value) in new[] { ("inputFolder", dir), ("inputGran", Key.BLOCK_GRANULARITY_BLOCK), ("inputBoundString", bound), ("inputLayerString", layers) })
                 typeof(ProjectSettingComponent).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(setting, value);
             typeof(ProjectSettingComponent).GetMethod("RunSetup", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(setting, null);
 
             Assert.Empty(setting.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
-            List<Location> blocks;
-            using (var file = File.OpenRead(Path.Combine(dir, "42.361,42.339,-71.059,-71.101_" + Key.BLOCK_GRANULARITY_BLOCK + Key.BLOCK_EXTENSION)))
-                blocks = ProtoBuf.Serializer.Deserialize<List<Location>>(file);
+            using var file = File.OpenRead(Path.Combine(dir, bound + "_" + Key.BLOCK_GRANULARITY_BLOCK + Key.BLOCK_EXTENSION));
+            return ProtoBuf.Serializer.Deserialize<List<Location>>(file);
+        }
+
+        // With the OSM, Climate and Census layers: the blocks inside the box, with LODES job counts,
+        // the OSM file's POIs and the weather file's radiation.
+        [Fact]
+        public void ProjectSettingCensusLayerWritesBlocksWithJobsAndPois()
+        {
+            var blocks = Setup("42.361,42.339,-71.059,-71.101", "OSM,Climate,Census");
             Assert.Equal(8, blocks.Count);
             Assert.Contains(blocks, b => b.UrbanFeatures.TotalJobCount > 0);
             Assert.Equal(3, blocks.Sum(b => b.UrbanFeatures.TotalPoiCount));
             // The served weather file has global > direct normal > diffuse radiation every hour.
             Assert.True(blocks[0].GHI.Max() > blocks[0].DNI.Max() && blocks[0].DNI.Max() > blocks[0].DHI.Max());
         }
+
+        // On a box whose east corners lie off land, where the geocoder finds no county subdivision,
+        // the blocks of the land part are written (issue 26).
+        [Fact]
+        public void ProjectSettingCensusLayerSkipsPointsOffLand() => Assert.NotEmpty(Setup("42.361,42.339,-69.85,-71.101", "Census"));
     }
 }

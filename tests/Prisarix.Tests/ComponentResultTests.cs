@@ -1,9 +1,6 @@
-using System.IO;
 using System.Reflection;
-using Grasshopper.Kernel;
 using Prisarix.Core.Data;
 using Prisarix.Grasshopper;
-using Rhino.Geometry;
 using Xunit;
 using Metadata = Prisarix.Core.Metadata;
 
@@ -66,23 +63,6 @@ namespace Prisarix.Tests
 
             var pts = c["B"].Out("Block To Save").Cast<Location>().Select(b => b.Pt).ToList();
             Assert.Equal(Core.Process.GeoProcessing.GetBoundString(pts.Max(p => p.Y), pts.Min(p => p.Y), pts.Max(p => p.X), pts.Min(p => p.X)), c["B"].Out("Bound String").Single());
-        }
-
-        // The setup run (behind its token check) on a box whose east corners lie off land, where
-        // the geocoder finds no county subdivision: the blocks of the land part are written.
-        [Fact]
-        public void ProjectSettingCensusLayer_SkipsPointsOffLand()
-        {
-            Assert.NotNull(DataServerSetup.Server);
-            var dir = World.Dir();
-            var setting = new ProjectSettingComponent();
-            foreach (var (field, value) in new[] { ("inputFolder", dir), ("inputGran", Key.BLOCK_GRANULARITY_BLOCK), ("inputBoundString", "42.361,42.339,-69.85,-71.101"), ("inputLayerString", "Census") })
-                typeof(ProjectSettingComponent).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(setting, value);
-            typeof(ProjectSettingComponent).GetMethod("RunSetup", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(setting, null);
-
-            Assert.Empty(setting.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
-            using var file = File.OpenRead(Path.Combine(dir, "42.361,42.339,-69.85,-71.101_" + Key.BLOCK_GRANULARITY_BLOCK + Key.BLOCK_EXTENSION));
-            Assert.NotEmpty(ProtoBuf.Serializer.Deserialize<List<Location>>(file));
         }
 
         // Configure Simulation with no mode picked simulates every mode.
