@@ -12,8 +12,9 @@ namespace Prisarix.Tests
     {
         public CensusTests() => Assert.NotNull(DataServerSetup.Server);
 
-        // State and county FIPS give the county's block groups from TIGERweb, cached in the folder;
-        // a county without data stops where the code takes the blocks' extent.
+        // State and county FIPS give the county's block groups from TIGERweb, cached in the folder,
+        // and their bound (no Portion); a county without data stops where the code takes the
+        // blocks' extent.
         [Fact]
         public void DownloadBlocksGivesTheCountysBlockGroups()
         {
@@ -25,6 +26,8 @@ namespace Prisarix.Tests
             Assert.Equal(14, blocks.Count);
             Assert.All(blocks, b => Assert.True(b.ID.StartsWith("25025") && b.ID.Length == 12 && b.Polygon.IsClosed && b.UrbanFeatures.AreaLandSqm > 0 && b.UrbanFeatures.TotalPopulation > 0));
             Assert.True(File.Exists(Path.Combine(dir, "25025.geojson")));
+            var pts = blocks.Select(b => b.Pt).ToList();
+            Assert.Equal(Core.Process.GeoProcessing.GetBoundString(pts.Max(p => p.Y), pts.Min(p => p.Y), pts.Max(p => p.X), pts.Min(p => p.X)), c["B"].Out("Bound String").Single());
 
             c = Definition.Run(def + "set B.County FIPS = \"021\"", dir);
             Assert.Empty(c["B"].Out("Coordinate Reference"));

@@ -1,5 +1,4 @@
 using System.Reflection;
-using Prisarix.Core.Data;
 using Prisarix.Grasshopper;
 using Xunit;
 using Metadata = Prisarix.Core.Metadata;
@@ -52,26 +51,6 @@ namespace Prisarix.Tests
 
             var stopMetas = c["I"].Params.Output.Where(o => o.Name == "Metadata").Last().VolatileData.AllData(false).Select(g => (Metadata)g.ScriptVariable());
             Assert.Equal(new[] { null, "Near" }, stopMetas.Select(m => m.TryGetValue("name", out var v) ? v.ToString() : null));
-        }
-
-        // Without a Portion the Bound String is the bound of the county's blocks.
-        [Fact]
-        public void DownloadBlocks_GivesTheBlocksBound()
-        {
-            var dir = World.Dir();
-            var c = Definition.Run("place B = Download Blocks\nset B.State FIPS = \"25\"\nset B.County FIPS = \"025\"\nset B.Block Granularity = a blockgroup\nset B.Cache Folder = file:.", dir);
-
-            var pts = c["B"].Out("Block To Save").Cast<Location>().Select(b => b.Pt).ToList();
-            Assert.Equal(Core.Process.GeoProcessing.GetBoundString(pts.Max(p => p.Y), pts.Min(p => p.Y), pts.Max(p => p.X), pts.Min(p => p.X)), c["B"].Out("Bound String").Single());
-        }
-
-        // Configure Simulation with no mode picked simulates every mode.
-        [Fact]
-        public void ConfigureSimulation_UnpickedModeIsEveryMode()
-        {
-            var c = Definition.Run("place C = Configure Simulation");
-
-            Assert.Equal(Enumerable.Range(0, Key.COUNT_OF_MODE), ((SimulationConfig)c["C"].Out("Simulation Config").Single()).modeIndices);
         }
     }
 }

@@ -105,12 +105,14 @@ set S.Path = file:grid_ST.geojson
             Assert.Equal(60, volumes.Sum());
         }
 
-        // Configure Simulation: the mode picked from its own dropdown items reaches the config.
+        // Configure Simulation: the mode picked from its own dropdown items reaches the config; with
+        // no pick, its default, every mode.
         [Fact]
         public void ConfigureSimulation_PickedModeReachesTheConfig()
         {
-            var c = Run($"place C = Configure Simulation\nset C.Mode = {Key.DRIVE}");
+            var c = Run($"place C = Configure Simulation\nset C.Mode = {Key.DRIVE}\nplace U = Configure Simulation");
             Assert.Equal(new[] { Key.ParseModeIndex(Key.MODE_CAR) }, ((SimulationConfig)c["C"].Out("Simulation Config").Single()).modeIndices);
+            Assert.Equal(Enumerable.Range(0, Key.COUNT_OF_MODE), ((SimulationConfig)c["U"].Out("Simulation Config").Single()).modeIndices);
         }
 
         // Export to Prisarix Viewer, Mode OD: only car trips count as "OD Car" (the b0-b3 pair,
