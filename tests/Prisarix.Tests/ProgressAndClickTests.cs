@@ -8,9 +8,9 @@ namespace Prisarix.Tests
 {
     // Issue 26: the progress text of the downloads, the setup dialog's step label and a click on a
     // component's own button.
-    public class ProgressAndCutTests
+    public class ProgressAndClickTests
     {
-        public ProgressAndCutTests()
+        public ProgressAndClickTests()
         {
             Assert.NotNull(DataServerSetup.Server);
             StubPlatform.Start();
