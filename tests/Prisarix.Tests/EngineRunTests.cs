@@ -9,7 +9,7 @@ namespace Prisarix.Tests
     /// <summary>Issue 20: the simulation engines on a small world made as a user makes it: World's
     /// grid with a second stop on its bus line, both networks imported from its project setting,
     /// four blocks from Create Block + Initiate Blocks (their points on South and North St, since
-    /// Key.MaxResolveSearch is 5 m), three agents each.</summary>
+    /// Key.MaxResolveSearch is 5 m), two agents for each of their eight population clusters.</summary>
     public class EngineRunTests
     {
         public EngineRunTests()
@@ -35,7 +35,7 @@ set C.Time of Day = morning (6-11)
 set C.Season = summer
 set C.Include Transit Stop Trips = true
 set C.Residents Per Agent = 10
-set C.Max Agents Per Block = 3
+set C.Max Agents Per Block = 12
 " + string.Concat(new[] { "{330, 333, 0}", "{494, 333, 0}", "{330, 777, 0}", "{494, 777, 0}" }.Select((p, i) => World.Block("B" + i, i, p) + $"wire B{i}.Block -> I.Blocks\n")));
         }
 
@@ -109,7 +109,7 @@ wire I.Public Transit Network -> PE.Public Transit Network
 wire G.Coordinate Reference -> PE.Coordinate Reference
 set PE.Time of Day = morning (6-11)
 set PE.Mode = all
-set PE.Agent Sampling per Block = 3
+set PE.Agent Sampling per Block = 10
 set PE.Save Trips = true
 set PE.Calibration = true
 place PL = Prisarix Planning Engine
