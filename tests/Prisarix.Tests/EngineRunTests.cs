@@ -109,7 +109,8 @@ wire I.Public Transit Network -> PE.Public Transit Network
 wire G.Coordinate Reference -> PE.Coordinate Reference
 set PE.Time of Day = morning (6-11)
 set PE.Mode = all
-set PE.Agent Sampling per Block = 10
+set PE.Represent Population = 5
+set PE.Agent Sampling per Block = 24
 set PE.Save Trips = true
 set PE.Calibration = true
 place PL = Prisarix Planning Engine
