@@ -3,7 +3,6 @@
 // and a JSON body {"message": ...}, the error shape PrisarixAuth reads. PrisarixAuth is pointed at
 // it with the PRISARIX_ACCOUNT_SERVER environment variable.
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 
 namespace AccountServer
@@ -12,50 +11,30 @@ namespace AccountServer
     {
         public const string Refusal = "The account server is not available here; every request is refused.";
 
-        private readonly HttpListener _listener = new HttpListener();
+        private readonly Stubs.LoopbackListener _listener;
 
         /// <summary>The base address to put in PRISARIX_ACCOUNT_SERVER, e.g. http://127.0.0.1:5000/.</summary>
-        public string Address { get; }
+        public string Address => _listener.Address;
 
         /// <summary>Starts listening on the given port, or on a free one when it is 0.</summary>
-        public RefusingAccountServer(int port = 0)
+        public RefusingAccountServer(int port = 0) => _listener = new Stubs.LoopbackListener(port, Refuse);
+
+        private static void Refuse(HttpListenerContext ctx)
         {
-            if (port == 0)
+            try
             {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
+                using (var reader = new StreamReader(ctx.Request.InputStream)) reader.ReadToEnd();
+                var body = Encoding.UTF8.GetBytes("{\"message\":\"" + Refusal + "\"}");
+                ctx.Response.StatusCode = (int)HttpStatusCode.Unauthorized;
+                ctx.Response.ContentType = "application/json";
+                ctx.Response.ContentLength64 = body.Length;
+                ctx.Response.OutputStream.Write(body, 0, body.Length);
+                ctx.Response.Close();
             }
-            Address = $"http://127.0.0.1:{port}/";
-            _listener.Prefixes.Add(Address);
-            _listener.Start();
-            Task.Run(Serve);
+            catch { ctx.Response.Abort(); }
         }
 
-        private async Task Serve()
-        {
-            while (_listener.IsListening)
-            {
-                HttpListenerContext ctx;
-                try { ctx = await _listener.GetContextAsync().ConfigureAwait(false); }
-                catch { return; }
-
-                try
-                {
-                    using (var reader = new StreamReader(ctx.Request.InputStream)) reader.ReadToEnd();
-                    var body = Encoding.UTF8.GetBytes("{\"message\":\"" + Refusal + "\"}");
-                    ctx.Response.StatusCode = (int)HttpStatusCode.Unauthorized;
-                    ctx.Response.ContentType = "application/json";
-                    ctx.Response.ContentLength64 = body.Length;
-                    ctx.Response.OutputStream.Write(body, 0, body.Length);
-                    ctx.Response.Close();
-                }
-                catch { ctx.Response.Abort(); }
-            }
-        }
-
-        public void Dispose() => _listener.Close();
+        public void Dispose() => _listener.Dispose();
 
         private static void Main(string[] args)
         {

@@ -6,7 +6,6 @@
 // plain file under data/<host>/<path> (Files.cs).
 using System.Collections.Specialized;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Web;
 
@@ -59,37 +58,13 @@ namespace DataServer
         /// <summary>The data folder: data/ beside the program (copied there by the build).</summary>
         public static string DataFolder = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");
 
-        private readonly HttpListener _listener = new HttpListener();
+        private readonly Stubs.LoopbackListener _listener;
 
         /// <summary>The base address to put in PRISARIX_DATA_SERVER, e.g. http://127.0.0.1:5000/.</summary>
-        public string Address { get; }
+        public string Address => _listener.Address;
 
         /// <summary>Starts listening on the given port, or on a free one when it is 0.</summary>
-        public Program(int port = 0)
-        {
-            if (port == 0)
-            {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-            }
-            Address = $"http://127.0.0.1:{port}/";
-            _listener.Prefixes.Add(Address);
-            _listener.Start();
-            Task.Run(Serve);
-        }
-
-        private async Task Serve()
-        {
-            while (_listener.IsListening)
-            {
-                HttpListenerContext ctx;
-                try { ctx = await _listener.GetContextAsync().ConfigureAwait(false); }
-                catch { return; }
-                var _ = Task.Run(() => Answer(ctx));
-            }
-        }
+        public Program(int port = 0) => _listener = new Stubs.LoopbackListener(port, Answer);
 
         private void Answer(HttpListenerContext ctx)
         {
@@ -130,7 +105,7 @@ namespace DataServer
             return Files.Get(request);
         }
 
-        public void Dispose() => _listener.Close();
+        public void Dispose() => _listener.Dispose();
 
         private static void Main(string[] args)
         {
