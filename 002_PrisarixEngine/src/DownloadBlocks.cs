@@ -45,7 +45,7 @@ namespace Prisarix.Engine
                 return null;
             }
             var mongo = new PrisarixMongoDB<Tile>();
-            var geoWithin = Builders<Tile>.Filter.GeoWithinBox(TILE_COORDINATE_FIELD, top, bottom, right, left);
+            var geoWithin = Builders<Tile>.Filter.GeoWithinBox(TILE_COORDINATE_FIELD, left, bottom, right, top);
             // The count is taken in a separate query before the find, so the reported total may
             // differ from the number of tiles actually read.
             var total = (int)await mongo.Collection.CountDocumentsAsync(geoWithin);
