@@ -186,10 +186,11 @@ namespace Prisarix.Engine
                     if (fromIndex == -1 || toIndex == -1) continue;
 
                     var weight = many.GetBestWeight(fromIndex, toIndex);
-                    // This is added before any path is looked up, so a trip with no path in either
-                    // direction still counts here. Example: weight 600 and population 3 add 600 /
+                    // This is added before any path is looked up, for every pair with a reachable
+                    // weight. Example: weight 600 and population 3 add 600 /
                     // 60 * 3 = 30.
-                    totalPopulationTravelMinute += (weight / 60f) * trip.Population;
+                    if (weight != float.MaxValue)
+                        totalPopulationTravelMinute += (weight / 60f) * trip.Population;
                     if (!many.TryGetPath(fromIndex, toIndex, out path) || path == null)
                     {
                         // When only the reverse path exists, it is used and the indexes are
