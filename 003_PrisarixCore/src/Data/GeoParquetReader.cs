@@ -217,7 +217,7 @@ public static class GeoParquetReader
         decimal m => (double)m,
         int i => i,
         long l => l,
-        string s when double.TryParse(s, System.Globalization.NumberStyles.Any,
+        string s when double.TryParse(s, System.Globalization.NumberStyles.Float,
                                       System.Globalization.CultureInfo.InvariantCulture, out var x) => x,
         string s when double.TryParse(s.Replace(',', '.'), System.Globalization.NumberStyles.Any,
                                       System.Globalization.CultureInfo.InvariantCulture, out var y) => y,
