@@ -164,7 +164,7 @@ namespace Prisarix.Core.Data
 
         public static List<string> GetAllPredictableCityFull()
         {
-            List<string> cityAbbrs = CountyFIPSDict.Values.Select(v => v.Item2).ToList();
+            List<string> cityAbbrs = CountyFIPSDict.Keys.Select(k => CityDict[k].Item2).ToList();
             cityAbbrs.Add(GENERAL_URBAN);
             cityAbbrs.Add(GENERAL_RURAL);
             return cityAbbrs;
@@ -181,7 +181,7 @@ namespace Prisarix.Core.Data
         public static string GetCityFullName(string cityNameAbbr)
         {
             if (CountyFIPSDict.TryGetValue(cityNameAbbr, out (string, string, string) val))
-                return val.Item2;
+                return CityDict[cityNameAbbr].Item2;
 
             return null;
         }
@@ -189,7 +189,7 @@ namespace Prisarix.Core.Data
         public static string GetCityAbbrName(string fullName)
         {
             return CountyFIPSDict.FirstOrDefault(x =>
-                x.Value.Item2.Equals(fullName, StringComparison.OrdinalIgnoreCase)).Key;
+                CityDict[x.Key].Item2.Equals(fullName, StringComparison.OrdinalIgnoreCase)).Key;
         }
 
         public static string CityToState(string cityNameAbbr)
