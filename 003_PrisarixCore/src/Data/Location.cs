@@ -330,7 +330,7 @@ namespace Prisarix.Core.Data
                 // With no tourists, Travelers is set to the residents alone and the method
                 // returns.
                 var tPopulation = UrbanFeatures.TouristPopulation;
-                double populationToRepresent = 1;
+                double populationToRepresent = Key.AGENT_REPRESENT_POPULATION;
                 if (tPopulation < 0.001)
                 {
                     Travelers = residents;
@@ -570,6 +570,7 @@ namespace Prisarix.Core.Data
             // Polygons are filtered with the same resolve results, so they stay aligned with
             // targetPts.
             var targetPolys = targetPolyInput.Where((x, i) => !resolvedResults[i].IsError).ToList();
+            targetPtsWeight = targetPtsWeight.Where((x, i) => !resolvedResults[i].IsError).ToList();
             var sourcePts = locations.Select(x => x.Pt).ToList();
 
             var nLocations = new Location[targetPts.Count];
