@@ -312,7 +312,8 @@ public static class OnnxExtensions
 
 
         var onnxPredictionPipeline = GetPredictionPipeline<TripCountOnnxInput>(mlContext, onnxFilePath, inputFeatureNames);
-        var onnxPredictionEngine = mlContext.Model.CreatePredictionEngine<TripCountOnnxInput, TripCountActivityOnnxOutput>(onnxPredictionPipeline);
+        using var pipelineResources = onnxPredictionPipeline as IDisposable;
+        using var onnxPredictionEngine = mlContext.Model.CreatePredictionEngine<TripCountOnnxInput, TripCountActivityOnnxOutput>(onnxPredictionPipeline);
 
         return inputList.Select(x => onnxPredictionEngine.Predict(x)).ToList();
     }
@@ -325,8 +326,9 @@ public static class OnnxExtensions
         var mlContext = new MLContext();
 
         var onnxPredictionPipeline = GetPredictionPipeline<TravelerClassificationOnnxInput>(mlContext, onnxFilePath, inputFeatureNames);
+        using var pipelineResources = onnxPredictionPipeline as IDisposable;
 
-        var onnxPredictionEngine = mlContext.Model
+        using var onnxPredictionEngine = mlContext.Model
             .CreatePredictionEngine<TravelerClassificationOnnxInput, TravelerClassificationOnnxOutput>(onnxPredictionPipeline);
 
         return inputList.Select(x => onnxPredictionEngine.Predict(x)).ToList();
@@ -344,7 +346,8 @@ public static class OnnxExtensions
 
 
         var onnxPredictionPipeline = GetPredictionPipeline<ActivityOnnxInput>( mlContext, onnxFilePath, inputFeatureNames);
-        var onnxPredictionEngine = mlContext.Model.CreatePredictionEngine<ActivityOnnxInput, TripCountActivityOnnxOutput>(onnxPredictionPipeline);
+        using var pipelineResources = onnxPredictionPipeline as IDisposable;
+        using var onnxPredictionEngine = mlContext.Model.CreatePredictionEngine<ActivityOnnxInput, TripCountActivityOnnxOutput>(onnxPredictionPipeline);
 
         return inputList.Select(x => onnxPredictionEngine.Predict(x)).ToList();
     }
@@ -358,7 +361,8 @@ public static class OnnxExtensions
     {
         var mlContext = new MLContext();
         var onnxPredictionPipeline = GetPredictionPipeline<StartTimeOnnxInput>(mlContext, onnxFilePath, inputFeatureNames);
-        var onnxPredictionEngine = mlContext.Model.CreatePredictionEngine<StartTimeOnnxInput, TripCountActivityOnnxOutput>(onnxPredictionPipeline);
+        using var pipelineResources = onnxPredictionPipeline as IDisposable;
+        using var onnxPredictionEngine = mlContext.Model.CreatePredictionEngine<StartTimeOnnxInput, TripCountActivityOnnxOutput>(onnxPredictionPipeline);
 
         return inputList.Select(x => onnxPredictionEngine.Predict(x)).ToList();
     }
@@ -371,7 +375,8 @@ public static class OnnxExtensions
     {
         var mlContext = new MLContext();
         var onnxPredictionPipeline = GetPredictionPipeline<ModeDurationOnnxInput>(mlContext, onnxFilePath, inputFeatureNames);
-        var onnxPredictionEngine = mlContext.Model.CreatePredictionEngine<ModeDurationOnnxInput, ModeDurationOnnxOutput>(onnxPredictionPipeline);
+        using var pipelineResources = onnxPredictionPipeline as IDisposable;
+        using var onnxPredictionEngine = mlContext.Model.CreatePredictionEngine<ModeDurationOnnxInput, ModeDurationOnnxOutput>(onnxPredictionPipeline);
 
         return inputList.Select(x => onnxPredictionEngine.Predict(x)).ToList();
     }
