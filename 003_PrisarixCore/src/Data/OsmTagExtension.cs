@@ -227,7 +227,7 @@ public static class OsmTagExtension
         foreach (var (key, values) in keyValues)
         {
             // An entry "*"={"*"} matches every element, including one with no tags.
-            if (key == "*" && values.Single() == "*") return true;
+            if (key == "*" && values.Count == 1 && values.Single() == "*") return true;
             if (key == "@" && tags.HasAnyKeyword(values.First())) return true;
             // Value matching here is by substring, so "bus" matches "bus_stop".
             if (key == "*" && tags.HasAnyValue(values.ToArray())) return true;
