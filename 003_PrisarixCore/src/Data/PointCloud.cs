@@ -26,6 +26,7 @@ public class PointCloud : IEnumerable<Point3f>
 
     public PointCloud()
     {
+        _points = new List<Point3f>();
         
     }
     public PointCloud(IEnumerable<Point3f> points)
@@ -61,8 +62,8 @@ public class PointCloud : IEnumerable<Point3f>
             zs[i] = point0.Z;
         }
         // The tree is centred on the mean of all points, with initial size 150 and minimum node
-        // size 10. An empty cloud makes Average throw here.
-        PointOctree<int> tree = new PointOctree<int>(150, new System.Numerics.Vector3(xs.Average(), ys.Average(), zs.Average()), 10);
+        // size 10. An empty cloud is centred on the origin.
+        PointOctree<int> tree = new PointOctree<int>(150, Count == 0 ? System.Numerics.Vector3.Zero : new System.Numerics.Vector3(xs.Average(), ys.Average(), zs.Average()), 10);
 
         for (int i = 0; i < Count; i++)
         {
