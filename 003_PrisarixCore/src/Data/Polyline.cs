@@ -84,10 +84,9 @@ namespace Prisarix.Core.Data
         {
             get
             {
-                // Reads the cached _polygon directly, so it can throw if IsClosed is true but
-                // Polygon has never been built. Reading Polygon first builds the cache.
+                // Reads through Polygon, which builds the cache when it has not been built yet.
                 if (IsClosed)
-                    return _polygon.Area;
+                    return Polygon.Area;
                 return Double.NaN;
             }
         }
@@ -221,7 +220,7 @@ namespace Prisarix.Core.Data
             // Otherwise it falls back to the mean of the vertices.
             if (IsClosed && _points.Count > 2 && _points.Distinct().Count() > 2)
             {
-                var centroid = _polygon.Centroid;
+                var centroid = Polygon.Centroid;
                 return new Point3f(Convert.ToSingle(centroid.X), Convert.ToSingle(centroid.Y), 0);
             }
             else
@@ -246,9 +245,12 @@ namespace Prisarix.Core.Data
                 Convert.ToSingle(max.X - min.X),
                 Convert.ToSingle(max.Y - min.Y),
                 0);
-            // The box is centered on Center, not on the envelope midpoint, so for uneven shapes it
-            // may not cover the envelope.
-            return new Octree.BoundingBox(this.Center.ToVector3(), size);
+            // The box is centered on the envelope midpoint so that it covers the envelope.
+            var center = new Vector3(
+                Convert.ToSingle((min.X + max.X) / 2),
+                Convert.ToSingle((min.Y + max.Y) / 2),
+                0);
+            return new Octree.BoundingBox(center, size);
 
         }
         /// <summary>
@@ -278,9 +280,9 @@ namespace Prisarix.Core.Data
                 var pointA = _points[i].ToVector3();
                 var pointB = _points[i + 1].ToVector3();
                 var vector3 = new System.Numerics.Vector3(pointB.X - pointA.X, pointB.Y - pointA.Y, pointB.Z - pointA.Z);
-                // A zero-length segment normalizes to NaN components. Its points are emitted only
+                // A zero-length segment gets a zero direction. Its points are emitted only
                 // when leftoverLength is 0.
-                var unitVector3 = System.Numerics.Vector3.Normalize(vector3);
+                var unitVector3 = vector3 == System.Numerics.Vector3.Zero ? System.Numerics.Vector3.Zero : System.Numerics.Vector3.Normalize(vector3);
                 var magnitude = MathExtension.dist(pointA.X, pointA.Y, pointA.Z, pointB.X, pointB.Y, pointB.Z);
                 if (magnitude < leftoverLength)
                 {
