@@ -137,7 +137,7 @@ public class PrisarixODMatrix
         {
             odMatrix_BlockRef[blk] = new List<PrisarixODPair>();
         }
-        foreach (var pair in odMatrix.ODMatrix_ByIndex)
+        foreach (var pair in odMatrix.ODMatrix_ByIndex ?? new Dictionary<(int, int), PrisarixODPair>())
         {
             Location origin = null;
             Location dest = null;
