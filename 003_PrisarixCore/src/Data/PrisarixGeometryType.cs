@@ -249,7 +249,7 @@ namespace Prisarix.Core.Data
                 {
                     case OsmGeoType.Way:
                         var way = completeOsmGeo as CompleteWay;
-                        if (way.Tags.Contains("leisure", "park"))
+                        if (way.Tags != null && way.Tags.Contains("leisure", "park"))
                         {
                             // Select is lazy, so a node without coordinates throws only at ToArray
                             // inside the try, and the way is dropped.
@@ -281,7 +281,14 @@ namespace Prisarix.Core.Data
                             {
                                 case OsmGeoType.Way:
                                     var coordinates = (osmGeo as CompleteWay).Nodes.Select(x => new Coordinate(x.Longitude.Value, x.Latitude.Value));
-                                    lineStrings.Add(geometryFactory.CreateLineString(coordinates.ToArray()));
+                                    try
+                                    {
+                                        lineStrings.Add(geometryFactory.CreateLineString(coordinates.ToArray()));
+                                    }
+                                    catch
+                                    {
+                                        continue;
+                                    }
                                     break;
                                 // Non-way members add nothing to the outline.
                                 default:
