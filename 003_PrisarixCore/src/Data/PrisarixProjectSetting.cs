@@ -110,7 +110,7 @@ namespace Prisarix.Core.Data
             {
                 var fileName = Path.GetFileName(file);
                 var json = File.ReadAllText(Path.Combine(folder, fileName));
-                var setting = JsonSerializer.Deserialize<PrisarixProjectSetting>(json);
+                var setting = JsonSerializer.Deserialize<PrisarixProjectSetting>(json, new JsonSerializerOptions() { NumberHandling = JsonNumberHandling.AllowNamedFloatingPointLiterals });
                 if (setting is null) continue;
 
                 // The stored bounds go through the same formatting as the caller's string, and the
@@ -133,7 +133,7 @@ namespace Prisarix.Core.Data
 
                 // 2) Решаем, каких слоёв не хватает на ФС
                 var reqSet = new HashSet<string>((requestedLayers ?? Array.Empty<string>()).Where(s => !string.IsNullOrWhiteSpace(s)), StringComparer.Ordinal);
-                var setSet = new HashSet<string>((Layers ?? new List<string>()).Where(s => !string.IsNullOrWhiteSpace(s)), StringComparer.Ordinal);
+                var setSet = new HashSet<string>((setting.Layers ?? new List<string>()).Where(s => !string.IsNullOrWhiteSpace(s)), StringComparer.Ordinal);
                 
 
        
