@@ -96,7 +96,7 @@ public class Traveler
             }
         }
         // fill out one day (median hour)
-        if (this.BaseActivity != Key.ACTIVITY_HOME)
+        if (this.BaseActivity != Key.ACTIVITY_HOME && trips.Count > 0)
         {
             var lastTrip = trips.Last();
             int lastTimeOfDay = lastTrip.TimeOfDay1Based;
@@ -139,6 +139,11 @@ public class Trip
     public int DurationLevelIndex { get; set; }
     [ProtoMember(14)]
     public List<uint> RouteEdgeIds { get; set; } = new List<uint>();
+    [ProtoAfterDeserialization]
+    private void EnsureRouteEdgeIds()
+    {
+        RouteEdgeIds ??= new List<uint>();
+    }
     [ProtoMember(13)]
     public double TravelTimeMinute = -1;
     [ProtoIgnore]
