@@ -79,11 +79,27 @@ namespace Prisarix.Core.Data
             return result;
         }
 
+        // Takes the UTM zone from the first node of the first highway way, as ExtractStreets does.
+        private static string DetectUtm(OsmStreamSource source)
+        {
+            var completeSource = source.Where(osmGeo => osmGeo.Type == OsmGeoType.Node || (osmGeo.Type == OsmGeoType.Way
+                                                                                          && osmGeo.Tags != null
+                                                                                          && osmGeo.Tags.ContainsKey("highway"))).ToComplete();
+            foreach (var completeOsmGeo in completeSource)
+            {
+                if (completeOsmGeo.Type != OsmGeoType.Way) continue;
+                var node = ((CompleteWay)completeOsmGeo).Nodes[0];
+                return new WorldOrigin(node.Longitude.Value, node.Latitude.Value, node.Longitude.Value).Utm;
+            }
+            return null;
+        }
+
         public static StreetNetwork ExtractStreetNetwork(OsmStreamSource source, SRTMData srtmData = null, string utm = null, List<BiasedRoutingElement> biases = null)
         {
             var streetNetworkDb = new RouterDb();
             var streetRouteMetaDic = new Dictionary<long, Dictionary<string, string>>();
 
+            if (utm == null && biases != null && biases.Count > 0) utm = DetectUtm(source);
             var result = ExtractStreets(source, srtmData,utm);
             streetNetworkDb = result.routerDb;
             streetRouteMetaDic = result.meta;
@@ -110,6 +126,7 @@ namespace Prisarix.Core.Data
                 // source null before extraction.
                 if(osmFilePath.EndsWith(".osm.pbf")) source = new PBFOsmStreamSource(fs);
                 else if (osmFilePath.EndsWith(".osm")) source = new XmlOsmStreamSource(fs);
+                if (utm == null && biases != null && biases.Count > 0) utm = DetectUtm(source);
                 var result = ExtractStreets(source, srtmData, utm);
                 streetNetworkDb = result.routerDb;
                 streetRouteMetaDic = result.meta;
