@@ -63,9 +63,7 @@ namespace Prisarix.Engine
                 var accSumOld = inOldButNotInNew.Select(x => x.JobOverallByMode[modeIndex][job]).Sum();
                 var accSumNew = inNewButNotInOld.Select(x => x.JobOverallByMode[modeIndex][job]).Sum();
                 var accSumBoth = inBoth.Select(x => x.JobOverallByMode[modeIndex][job]).Sum();
-                // Blocks in both lists count in full along with new ones, so the result is not a
-                // pure difference of old and new.
-                int accChange = accSumNew + accSumBoth - accSumOld;
+                int accChange = accSumNew - accSumOld;
                 SetAccValue(modeIndex, job, durationLevelIndex, accChange);
             }
         }
@@ -83,7 +81,7 @@ namespace Prisarix.Engine
 
             // Divides by the area in square metres of a 500 m radius circle, about 785,398, so a
             // net gain of 1,000 people raises density by about 0.00127 per square metre.
-            PopulationDensityChange = (popNew + popBoth - popOld) / (0.5 * 0.5 * Math.PI * 1000 * 1000);
+            PopulationDensityChange = (popNew - popOld) / (0.5 * 0.5 * Math.PI * 1000 * 1000);
         }
 
         public void ApplyToBlock(Location targetBlock)

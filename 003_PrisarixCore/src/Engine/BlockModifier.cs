@@ -57,9 +57,9 @@ namespace Prisarix.Core.Engine
         }
 
         /// <summary>
-        /// The value stored is the job total over current accessible blocks (common plus new),
-        /// minus the jobs in blocks that dropped out. Example: common 100, new 30, old 20 gives
-        /// 110. This is a total, and ApplyToBlock adds it to the existing ACC value.
+        /// The value stored is the jobs in newly accessible blocks minus the jobs in blocks that
+        /// dropped out. Example: common 100, new 30, old 20 gives
+        /// 10. This is a change, and ApplyToBlock adds it to the existing ACC value.
         /// </summary>
         public void UpdateAccValuesChange(Location block, List<Location> oldAccBlocks, int modeIndex, int durationLevelIndex)
         {
@@ -78,7 +78,7 @@ namespace Prisarix.Core.Engine
                 int countOfJobsInCommonBlocks = common.Select(x => x.UrbanFeatures.ACC[jobKeyIndex]).Sum();
 
                 // final count of jobs
-                var countOfJobs = countOfJobsInCommonBlocks + countOfJobsInNewBlocks - countOfJobsInOldBlocks;
+                var countOfJobs = countOfJobsInNewBlocks - countOfJobsInOldBlocks;
                 SetAccValuesChangeByMD(modeIndex, jobKeyIndex, durationLevelIndex, countOfJobs); // update acc changes in the modeifier
             }
         }
@@ -95,7 +95,7 @@ namespace Prisarix.Core.Engine
             int countOfPopInOldBlocks = onlyInB.Select(x => x.UrbanFeatures.TotalPopulation).Sum();
             int countOfPopInCommonBlocks = common.Select(x => x.UrbanFeatures.TotalPopulation).Sum();
 
-            var pop = countOfPopInCommonBlocks + countOfPopInNewBlocks - countOfPopInOldBlocks;
+            var pop = countOfPopInNewBlocks - countOfPopInOldBlocks;
             var area = Math.PI * 500.0 * 500.0;
             var density = pop / area;
 
