@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using Prisarix.Core.Data;
@@ -197,7 +198,7 @@ namespace Prisarix.Core.Engine
 
                         if (!string.IsNullOrWhiteSpace(parts[1]))
                         {
-                            if (double.TryParse(parts[1], out double coef))
+                            if (double.TryParse(parts[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double coef))
                             {
                                 coefficient = coef;
                             }
