@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Net.Http.Headers;
 using System.Net.Http;
 using System.IO.Compression;
@@ -43,8 +44,8 @@ public static class DownloadClimate
                         continue;
 
                     // 尝试解析纬度和经度为 double
-                    if (double.TryParse(values[5], out double lati) &&
-                        double.TryParse(values[6], out double longi))
+                    if (double.TryParse(values[5], NumberStyles.Float, CultureInfo.InvariantCulture, out double lati) &&
+                        double.TryParse(values[6], NumberStyles.Float, CultureInfo.InvariantCulture, out double longi))
                     {
                         string state = values[0];
                         string stationName = values[1];
