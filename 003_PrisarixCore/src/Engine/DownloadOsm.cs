@@ -39,17 +39,17 @@ public static class DownloadOsm
             (bottom, right),
             ((top + bottom) / 2, (right + left) / 2)
         };
-        try
+        foreach (var p in points)
         {
-            foreach (var p in points)
+            try
             {
                 var region = GeoCoding.GetGeofabrikSlug(p.lat, p.lon);
                 regions.Add(new OsmRegion {RegionName1 = "north-america", RegionName2 = "us", RegionName3 = region});
             }
-        }
-        catch (Exception ex)
-        {
-            pb.Log(ex.ToString());
+            catch (Exception ex)
+            {
+                pb.Log(ex.ToString());
+            }
         }
         
         // An empty list means every slug lookup threw; the message is returned in place of a path.
@@ -74,6 +74,13 @@ public static class DownloadOsm
             else
             {
                 osmDownload.StartDownloadToFile(stateOsmPath);
+                if (osmDownload.DownloadError)
+                {
+                    if (File.Exists(stateOsmPath))
+                        File.Delete(stateOsmPath);
+                    pb.Log($"--------- Failed downloading large-scale osm data to {stateOsmPath}");
+                    return string.Empty;
+                }
                 pb.Log($"--------- Finish downloading large-scale osm data to {stateOsmPath}");
             }
             osmPaths.Add(stateOsmPath);
