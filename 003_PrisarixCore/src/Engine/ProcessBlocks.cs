@@ -218,10 +218,10 @@ namespace Prisarix.Core.Engine
                     var jobCounts = tile.JobCounts.Select(x => x / indices.Count).ToArray();
                     foreach (var index in indices)
                     {
-                        // The first match takes the split array itself. Later matches add into it,
-                        // so blocks that share an ID also share that array.
+                        // The first match takes a copy of the split array. Later matches add into
+                        // it, so each block that shares an ID keeps its own array.
                         if (blocks[index].UrbanFeatures.TotalJobCount == 0)
-                            blocks[index].UrbanFeatures.JobCounts = jobCounts;
+                            blocks[index].UrbanFeatures.JobCounts = jobCounts.ToArray();
                         else
                         {
                             for (int i = 0; i < Key.COUNT_OF_JOB_TYPE; i++)
