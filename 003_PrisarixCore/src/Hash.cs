@@ -43,8 +43,8 @@ namespace Prisarix.Core
         /// </summary>
         /// <param name="crv"></param>
         /// <returns></returns>
-        public static int GetHashCode(Curve crv) => crv.IsClosed
-                ? GetHashCode(AreaMassProperties.Compute(crv))
+        public static int GetHashCode(Curve crv) => crv.IsClosed && AreaMassProperties.Compute(crv) is AreaMassProperties amp
+                ? GetHashCode(amp)
                 : GetHashCode(crv.PointAtStart.ToString() + crv.PointAtEnd.ToString() + crv.GetLength().ToString());
 
         /// <summary>
