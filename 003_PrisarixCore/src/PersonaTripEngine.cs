@@ -61,6 +61,7 @@ namespace Prisarix.Core
                     var notravel = ActivityTrip.NoTripForActivity(origin, activity);
                     notravel.People = people * actWeight;
                     notravel.Persona = context.Persona;
+                    yield return notravel;
                 }
             }
         }
