@@ -32,7 +32,7 @@ namespace Prisarix.Core
             Metadata = metadata ?? new Metadata();
             Name = Metadata.GetString(Key.NAME, activities[0].ToUpper());
             Host = host;
-            Id = (int)Metadata.GetNumber(Key.ID, Prisarix.Core.Hash.GetHashCode(Host.GeoId.ToString() + Name));
+            Id = (int)Metadata.GetNumber(Key.ID, Prisarix.Core.Hash.GetHashCode(Host?.GeoId.ToString() + Name));
         }
 
         public static bool TryParseAmenity(Rhino.Collections.ArchivableDictionary amenityDict, Place host,
