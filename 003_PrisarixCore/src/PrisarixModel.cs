@@ -157,6 +157,7 @@ namespace Prisarix.Core
                 var curveGeometryText = reader.ReadElementContentAsString();
                 var bytes = System.Convert.FromBase64String(curveGeometryText);
                 var formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                formatter.Binder = new CurveBinder();
                 var memStream = new MemoryStream(bytes);
                 Curve curve = (Curve) formatter.Deserialize(memStream);
                 
@@ -178,6 +179,22 @@ namespace Prisarix.Core
             }
 
             return null;
+        }
+
+        private sealed class CurveBinder : System.Runtime.Serialization.SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                var curveAssembly = typeof(Curve).Assembly;
+                if (new System.Reflection.AssemblyName(assemblyName).Name == curveAssembly.GetName().Name)
+                {
+                    var type = curveAssembly.GetType(typeName);
+                    if (type != null && typeof(Curve).IsAssignableFrom(type))
+                        return type;
+                }
+
+                throw new System.Runtime.Serialization.SerializationException("Unexpected type in curve geometry: " + typeName);
+            }
         }
 
         public void WriteXml(System.Xml.XmlWriter writer)
