@@ -61,7 +61,7 @@ namespace Prisarix.Core.Process
             // dropped. Parsing uses the current culture, so a culture with a comma decimal
             // separator can break it.
             var allPopulations = population.VariablesToString().Split(' ');
-            var popCoefs = allPopulations.Take(allPopulations.Length - 1).Select(x => Convert.ToDouble(x)).ToList();
+            var popCoefs = allPopulations.Take(allPopulations.Length - 1).Take(problem.NumberOfVariables).Select(x => Convert.ToDouble(x)).ToList();
 
             popCalibration = new PopulationCalibration();
             {
@@ -119,7 +119,7 @@ namespace Prisarix.Core.Process
 
 
             var allPopulations = population.VariablesToString().Split(' ');
-            var odCoefs = allPopulations.Take(allPopulations.Length - 1).Select(x => Convert.ToDouble(x)).ToList();
+            var odCoefs = allPopulations.Take(allPopulations.Length - 1).Take(problem.NumberOfVariables).Select(x => Convert.ToDouble(x)).ToList();
 
             odCalibration = new ODCalibration();
             {
@@ -174,7 +174,7 @@ namespace Prisarix.Core.Process
             var population = algorithm.Execute();
 
             var allPopulations = population.VariablesToString().Split(' ');
-            var odCoefs = allPopulations.Take(allPopulations.Length - 1).Select(x => Convert.ToDouble(x)).ToList();
+            var odCoefs = allPopulations.Take(allPopulations.Length - 1).Take(problem.NumberOfVariables).Select(x => Convert.ToDouble(x)).ToList();
 
             calibration = new ActivityCalibration();
             {
