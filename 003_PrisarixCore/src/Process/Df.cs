@@ -29,8 +29,8 @@ public class Df {
                 while (!sr.EndOfStream) {
                     // ReadToEnd consumes the whole stream, so the loop body runs at most once.
                     string data = sr.ReadToEnd();
-                    // ASCII encoding turns non-ASCII characters into '?'.
-                    byte[] byteArray = Encoding.ASCII.GetBytes(data);
+                    // UTF-8 encoding keeps non-ASCII characters intact.
+                    byte[] byteArray = Encoding.UTF8.GetBytes(data);
 
                     MemoryStream stream = new MemoryStream(byteArray);
 
