@@ -14,10 +14,10 @@ namespace Prisarix.Core.Process
     {
         public static string CensusGeoCode(double lon, double lat)
         {
-            // The coordinates are interpolated with the current culture; in a culture that uses a
-            // comma as the decimal separator, 42.5 would be written as "42,5".
+            // The coordinates are interpolated with the invariant culture, so 42.5 is always
+            // written as "42.5" whatever the current culture.
             string url = $"https://geocoding.geo.census.gov/geocoder/geographies/coordinates?" +
-                    $"x={lon}&y={lat}&benchmark=2020&vintage=2020&" + $"layers=County+Subdivisions&format=json";
+                    FormattableString.Invariant($"x={lon}&y={lat}&benchmark=2020&vintage=2020&") + $"layers=County+Subdivisions&format=json";
             return url;
         }
         public static string GenLodesUrl(string stateShortName)
@@ -141,7 +141,7 @@ namespace Prisarix.Core.Process
             // The OSM API expects the bbox ordered as left,bottom,right,top, which differs from
             // the parameter order. For example, left=-71.1, right=-71.0, top=42.4, bottom=42.3
             // gives "-71.1,42.3,-71.0,42.4".
-            var bbox = $"{left},{bottom},{right},{top}";
+            var bbox = FormattableString.Invariant($"{left},{bottom},{right},{top}");
             string uri = $"https://www.openstreetmap.org/api/0.6/map?bbox=" + bbox;
             return uri;
         }
