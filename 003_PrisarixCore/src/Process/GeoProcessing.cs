@@ -1,6 +1,7 @@
 using DotSpatial.Projections;
 using Newtonsoft.Json.Linq;
 using System;
+using System.Globalization;
 using Prisarix.Core.Data;
 
 namespace Prisarix.Core.Process;
@@ -31,10 +32,10 @@ public static class GeoProcessing
 
 	public static string GetBoundString(double top, double bottom, double right, double left)
 	{
-		// Uses the current culture's number format, so in a culture with decimal commas the
-		// comma-separated output cannot be split back correctly.
+		// Uses the invariant number format, so the comma-separated output can be split back
+		// correctly in any culture.
 		return string.Join(",", new[]
-			{ Math.Round(top, 4).ToString(), Math.Round(bottom, 4).ToString(), Math.Round(right, 4).ToString(), Math.Round(left, 4).ToString() });
+			{ Math.Round(top, 4).ToString(CultureInfo.InvariantCulture), Math.Round(bottom, 4).ToString(CultureInfo.InvariantCulture), Math.Round(right, 4).ToString(CultureInfo.InvariantCulture), Math.Round(left, 4).ToString(CultureInfo.InvariantCulture) });
 	}
 
 	public static void GetBounds(string boundStr, out double top, out double bottom, out double right,
@@ -43,9 +44,9 @@ public static class GeoProcessing
 		var values = boundStr.Split(',').ToList();
 		// Convert.ToSingle narrows each value to float, which keeps only about 7 significant
 		// digits.
-		top = Convert.ToSingle(values[0]);
-		bottom = Convert.ToSingle(values[1]);
-		right = Convert.ToSingle(values[2]);
-		left = Convert.ToSingle(values[3]);
+		top = Convert.ToSingle(values[0], CultureInfo.InvariantCulture);
+		bottom = Convert.ToSingle(values[1], CultureInfo.InvariantCulture);
+		right = Convert.ToSingle(values[2], CultureInfo.InvariantCulture);
+		left = Convert.ToSingle(values[3], CultureInfo.InvariantCulture);
 	}
 }
