@@ -38,8 +38,9 @@ public class PrisarixDownload {
             wc.DownloadFileCompleted += new System.ComponentModel.AsyncCompletedEventHandler(CompletedHandler);
             wc.DownloadProgressChanged += new System.Net.DownloadProgressChangedEventHandler(ProgressHandler);
             // A synchronous DownloadFile does not raise DownloadFileCompleted, so the flags are
-            // set only in the catch.
+            // set here and in the catch.
             wc.DownloadFile(new Uri(_uri), _localPath); // throws exception if there is an error; we catch it
+            _completed = true;
         } catch {
             _completed = true;
             _error = true;
