@@ -513,15 +513,16 @@ namespace Prisarix.Core.Process
 
             var resPointsFinal = new RouterPoint[targetPtsOnSt.Length];
             Nullable<float>[] timeToStopsInMinute = new Nullable<float> [targetPtsOnSt.Length];
-            // A fresh Nullable<float> array starts with every element null; this also throws when
-            // targetPtsOnSt is empty.
-            NetTopologySuite.Utilities.Assert.IsTrue(timeToStopsInMinute[0] == null, "assertion error");
+            // A fresh Nullable<float> array starts with every element null; an empty array has
+            // nothing to check.
+            NetTopologySuite.Utilities.Assert.IsTrue(timeToStopsInMinute.Length == 0 || timeToStopsInMinute[0] == null, "assertion error");
             Console.WriteLine("Start matching points to stops, number of points = " + targetPtsOnSt.Length);
             for (int i=0;i< targetPtsOnSt.Length; i++)
             {
                 float maxWalkTimeToStop = 15 * 60;
                 var weightsToAllStops = CalculateWeights_OneToMany_Calculate(stRouter, GetProfile((int)Vehicle.Walk), targetPtsOnSt[i], resPointsStStop_filtered, maxWalkTimeToStop).ToList();
-                // Throws if resPointsStStop_filtered is empty, because Min on an empty list fails.
+                // With no stops left there are no weights, and Min would throw on an empty list.
+                if (weightsToAllStops.Count < 1) continue;
                 var minWalkTimeToStop = weightsToAllStops.Min();
                 if (minWalkTimeToStop > maxWalkTimeToStop)
                 {
