@@ -48,6 +48,14 @@ namespace NetTopologySuite.IO
 
         public bool Read() => reader.Read();
 
+        public bool IsClosed { get; private set; }
+
+        public void Close()
+        {
+            reader.Dispose();
+            IsClosed = true;
+        }
+
         public object this[int i] => i == 0 ? reader.Geometry : reader.Fields[i - 1].Value;
 
         public void Dispose() => reader.Dispose();

@@ -74,7 +74,7 @@ namespace Prisarix.Core.Process
             List<string> names = shpHeader.Fields.Select(x => x.Name).ToList();
 
             FeatureCollection features = new FeatureCollection();
-            while (_Reader.Read())
+            while (!_Reader.IsClosed && _Reader.Read())
             {
                 var f = new Feature();
                 var atts = new AttributesTable();
@@ -91,6 +91,7 @@ namespace Prisarix.Core.Process
                 f.Attributes = atts;
                 features.Add(f);
             }
+            if (!_Reader.IsClosed) _Reader.Close();
             return features;
         }
 
@@ -105,7 +106,7 @@ namespace Prisarix.Core.Process
                 Console.WriteLine("feature name does not exist!");
                 return features;
             }
-            while (_Reader.Read())
+            while (!_Reader.IsClosed && _Reader.Read())
             {
                 var f = new Feature();
                 var atts = new AttributesTable();
@@ -123,6 +124,7 @@ namespace Prisarix.Core.Process
                 f.Attributes = atts;
                 features.Add(f);
             }
+            if (!_Reader.IsClosed) _Reader.Close();
             return features;
         }
 
@@ -135,7 +137,7 @@ namespace Prisarix.Core.Process
                 Console.WriteLine("feature name does not exist!");
                 return attCollection;
             }
-            while (_Reader.Read())
+            while (!_Reader.IsClosed && _Reader.Read())
             {
                 var atts = new AttributesTable();
                 Geometry geom = _Reader.Geometry;
@@ -147,6 +149,7 @@ namespace Prisarix.Core.Process
                 }
                 attCollection.Add(atts);
             }
+            if (!_Reader.IsClosed) _Reader.Close();
             return attCollection;
         }
 
