@@ -462,13 +462,7 @@ public static class TiffExtensions
 							if (Math.Abs(dstF32[i] - nd) < 1e-6)
 								dstF32[i] = float.NaN;
 					}
-					if (dstI16 is not null)
-					{
-						// For int types, map NoData to short.MinValue
-						for (int i = 0; i < dstI16.Length; i++)
-							if (Math.Abs(dstI16[i] - nd) < 1e-6)
-								dstI16[i] = short.MinValue;
-					}
+					// Int rows keep NoData at its own value, so TryGetElevation can match it.
 				}
 			}
 
