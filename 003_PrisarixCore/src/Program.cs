@@ -9,12 +9,12 @@ namespace Prisarix.Core
         }
 
         /// <summary>
-        /// Converts an OSM XML stream into PBF at the given path; OpenWrite does not truncate, so a
-        /// shorter output leaves old bytes at the end of an existing file.
+        /// Converts an OSM XML stream into PBF at the given path; an existing file is truncated
+        /// and replaced.
         /// </summary>
         public static void WriteAsPBF(OsmSharp.Streams.XmlOsmStreamSource stream, string filePath)
         {
-            using (var outputStream = System.IO.File.OpenWrite(filePath))
+            using (var outputStream = System.IO.File.Create(filePath))
             {
                 var target = new OsmSharp.Streams.PBFOsmStreamTarget(outputStream);
                 
