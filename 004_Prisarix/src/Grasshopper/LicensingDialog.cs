@@ -243,8 +243,6 @@ namespace Prisarix.Grasshopper
                     new StackLayoutItem(null, true),
 
                     new StackLayoutItem(_registerButton, false),
-                    new StackLayoutItem(_loginButton, false),
-                    new StackLayoutItem(_registerButton, false),
                     new StackLayoutItem(_loginButton,    false),
                     new StackLayoutItem(_forgotSendCodeButton, false),
                     new StackLayoutItem(_forgotResetButton, false),
