@@ -46,9 +46,10 @@ namespace Prisarix.Grasshopper
             pManager.AddIntegerParameter(Key.BLOCK_POI_SCHOOL, Key.BLOCK_POI_SCHOOL, Key.BLOCK_POI_SCHOOL, GH_ParamAccess.item, 1);
             pManager.AddIntegerParameter(Key.BLOCK_POI_HOTEL, Key.BLOCK_POI_HOTEL, Key.BLOCK_POI_HOTEL, GH_ParamAccess.item, 1);
             pManager.AddIntegerParameter(Key.BLOCK_POI_PARKING, Key.BLOCK_POI_PARKING, Key.BLOCK_POI_PARKING, GH_ParamAccess.item, 1);
-            // Rooms and beds (inputs 16 and 17) are registered but never read in Solve, so they
-            // don't reach the metadata; later inputs are indexed by position, so keep this order.
+            // Rooms and beds (inputs 16 and 17) are read in Solve and stored in the metadata;
+            // later inputs are indexed by position, so keep this order.
             pManager.AddIntegerParameter(Key.BLOCK_ROOMS_OFFERED, Key.BLOCK_ROOMS_OFFERED, Key.BLOCK_ROOMS_OFFERED, GH_ParamAccess.item);
+            pManager[16].Optional = true;
             pManager.AddIntegerParameter(Key.BLOCK_BEDS_OFFERED, Key.BLOCK_BEDS_OFFERED, Key.BLOCK_BEDS_OFFERED, GH_ParamAccess.item, 1);
             // Cluster percentages arrive as text, with a default from Key used when nothing is
             // connected.
@@ -85,6 +86,8 @@ namespace Prisarix.Grasshopper
             int poiSchoolInt = -1;
             int poiHotelInt = -1;
             int poiParkingInt = -1;
+            int roomsInt = -1;
+            int bedsInt = -1;
 
 
 
@@ -104,8 +107,9 @@ namespace Prisarix.Grasshopper
             DA.GetData<int>(13, ref poiSchoolInt);
             DA.GetData<int>(14, ref poiHotelInt);
             DA.GetData<int>(15, ref poiParkingInt);
-            // Index 18 is the cluster percent input; 16 and 17 are skipped on purpose by this
-            // read.
+            DA.GetData<int>(16, ref roomsInt);
+            DA.GetData<int>(17, ref bedsInt);
+            // Index 18 is the cluster percent input.
             DA.GetData<string>(18, ref clusterPercent);
             metadata[Key.BLOCK_ID] = idstr;
             metadata[Key.BLOCK_RESIDENTIAL_POPULATION] = popResidentialInt;
@@ -132,6 +136,11 @@ namespace Prisarix.Grasshopper
             metadata[Key.BLOCK_POI_SCHOOL] = poiSchoolInt;
             metadata[Key.BLOCK_POI_HOTEL] = poiHotelInt;
             metadata[Key.BLOCK_POI_PARKING] = poiParkingInt;
+            if (roomsInt != -1)
+            {
+                metadata[Key.BLOCK_ROOMS_OFFERED] = roomsInt;
+            }
+            metadata[Key.BLOCK_BEDS_OFFERED] = bedsInt;
             metadata[Key.BLOCK_CLUSTER_PERCENT] = clusterPercent;
             DA.SetData(0, metadata);
         }
