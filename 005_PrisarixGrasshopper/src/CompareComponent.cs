@@ -128,6 +128,7 @@ namespace Prisarix.Grasshopper
                 var newGs = tmpList.Values.Select(x => x.Item1).ToList();
 
                 var tmpArray = newValues.Where(x => x is double).ToArray();
+                if (tmpArray.Length == 0) { return; }
                 //set quartiles
                 var quantile1 = Percentile(tmpArray, .25);
                 var quantile2 = Percentile(tmpArray, .50);
@@ -143,10 +144,8 @@ namespace Prisarix.Grasshopper
                 }
                 else
                 {
-                    // Without a Max Weight input, the largest signed difference becomes the scale.
-                    // Max() throws when no curves matched, and if every difference is negative the
-                    // scale is negative too.
-                    double maxValue = m_quartiles.Select(x => x).Max();
+                    // Without a Max Weight input, the largest absolute difference becomes the scale.
+                    double maxValue = m_quartiles.Select(x => Math.Abs(x)).Max();
                     m_maximumValue = maxValue;
                 }
 
@@ -236,6 +235,7 @@ namespace Prisarix.Grasshopper
                 // Every element of a double list passes this filter, so the array simply holds all
                 // the differences.
                 var tmpArray = newValues.Where(x => x is double).ToArray();
+                if (tmpArray.Length == 0) { return; }
                 //set quartiles
                 var quantile1 = Percentile(tmpArray, .25);
                 var quantile2 = Percentile(tmpArray, .50);
@@ -249,7 +249,7 @@ namespace Prisarix.Grasshopper
                 }
                 else
                 {
-                    double maxValue = m_quartiles.Select(x => x).Max();
+                    double maxValue = m_quartiles.Select(x => Math.Abs(x)).Max();
                     m_maximumValue = maxValue;
                 }
 
