@@ -64,6 +64,11 @@ public class Create3DMeshComponent : GH_BeautifulComponent
             polyline.CollapseShortSegments(Rhino.RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
             mesh = Mesh.CreateFromClosedPolyline(polyline);
         }
+        if (mesh == null)
+        {
+            DA.SetData(0, mesh);
+            return;
+        }
         // flip the mesh if its normals point upwards
         if(mesh.Normals.Count < 1) mesh.Normals.ComputeNormals();
         // The first normal stands for the whole cap; flipping it to face down lets the positive
@@ -83,7 +88,7 @@ public class Create3DMeshComponent : GH_BeautifulComponent
                 mesh = mesh.Offset(height, true);
         }
 
-        // If the retry also fails, the mesh is still null by this point.
+        // If the retry also fails, null has already been output above.
         DA.SetData(0, mesh);
     }
 
