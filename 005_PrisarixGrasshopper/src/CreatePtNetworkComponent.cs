@@ -139,7 +139,8 @@ namespace Prisarix.Grasshopper
                 concurrentMetaDict[routeId] = tags;
 
                 // routes
-                curves[i].TryGetPolyline(out Rhino.Geometry.Polyline pline);
+                if (!curves[i].TryGetPolyline(out Rhino.Geometry.Polyline pline))
+                    pline = curves[i].ToPolyline(DocumentTolerance(), DocumentAngleTolerance(), 0, 0).ToPolyline();
                 // Point3d is a struct, so Transform acts on the lambda's copy, which is then
                 // returned; the source polyline is untouched.
                 Rhino.Geometry.Polyline pline2 = new Rhino.Geometry.Polyline(pline.Select(x =>

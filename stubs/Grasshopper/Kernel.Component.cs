@@ -45,6 +45,9 @@ namespace Grasshopper.Kernel
         public virtual bool IsPreviewCapable => m_params.Output.Any(p => p is IGH_PreviewObject);
         public virtual bool IsBakeCapable => m_params.Output.Any(p => p is IGH_BakeAwareObject);
         public int RunCount { get; private set; }
+        public static double DocumentTolerance() => Rhino.RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
+        /// <summary>One degree, the angle tolerance of a new Rhino document.</summary>
+        public static double DocumentAngleTolerance() => Math.PI / 180;
         public override void CreateAttributes() { m_attributes = new Grasshopper.Kernel.Attributes.GH_ComponentAttributes(this); }
 
         public class GH_InputParamManager : GH_ParamManager

@@ -166,6 +166,7 @@ namespace Rhino.Geometry
 
         public bool IsPolyline() => true;
         public bool TryGetPolyline(out Polyline polyline) { polyline = new Polyline(Pts); return Pts.Count >= 2; }
+        public PolylineCurve ToPolyline(double tolerance, double angleTolerance, double minimumLength, double maximumLength) => new PolylineCurve(Pts);
         public bool IsPlanar(double tolerance) => TryGetPlane(out _, tolerance);
         public bool TryGetPlane(out Plane plane) => TryGetPlane(out plane, RhinoMath.SqrtEpsilon);
         /// <summary>Fits the plane through the first point and the best-spread pair of edge directions.</summary>
