@@ -113,7 +113,8 @@ namespace Prisarix.Grasshopper
             // Convert the curves to polylines in UTM coordinates
             foreach (var curve in processedCurves)
             {
-                curve.TryGetPolyline(out Rhino.Geometry.Polyline pline);
+                if (!curve.TryGetPolyline(out Rhino.Geometry.Polyline pline))
+                    pline = curve.ToPolyline(DocumentTolerance(), DocumentAngleTolerance(), 0, 0).ToPolyline();
 
                 // Point3d is a value type, so each transformed copy goes into the new polyline and
                 // the input curve stays in model space.
