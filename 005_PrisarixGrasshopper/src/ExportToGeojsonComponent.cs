@@ -76,12 +76,14 @@ public class ExportToGeojsonComponent : GH_BeautifulComponent
         else
         {
             // The table is sized by the geometry count and reads meta[i] by index, so metadata
-            // must pair one-to-one with the geometries in the same order.
+            // pairs with the geometries in the same order; geometries past its end get no
+            // attributes.
             var attributesTable = new NetTopologySuite.Features.AttributesTable[geometriesNTS.Length];
             for (int i = 0; i < attributesTable.Length; i++)
             {
                 var props = new Dictionary<string, dynamic>();
-                PrisarixGhHelpers.TransferMetaToDict(props, meta[i]);
+                if (i < meta.Count)
+                    PrisarixGhHelpers.TransferMetaToDict(props, meta[i]);
                 attributesTable[i] = new NetTopologySuite.Features.AttributesTable(props);
             }
 
