@@ -184,7 +184,7 @@ namespace Prisarix.Grasshopper
                 layerMetaDict = new Dictionary<string, double>();
                 metaArrayDicts = new Dictionary<string, double[]>[geometrys.Length];
                 metaDicts = new Dictionary<string, double>[geometrys.Length];
-                for (int i = 0; i < metas.Length; i++)
+                for (int i = 0; i < geometrys.Length; i++)
                 {
                     var metaArrayDict = new Dictionary<string, double[]>();
                     var metaDict = new Dictionary<string, double>();
@@ -506,7 +506,7 @@ namespace Prisarix.Grasshopper
                 for (int i = 0; i < geometrys.Length; i++)
                 {
                     var d = new Dictionary<string, object>();
-                    PrisarixGhHelpers.TransferMetaToDict(d, metas[i]);
+                    PrisarixGhHelpers.TransferMetaToDict(d, i < metas.Length ? metas[i] : new Metadata());
                     if (metaArrayDicts != null)
                         foreach (var kv in metaArrayDicts[i])
                         {
