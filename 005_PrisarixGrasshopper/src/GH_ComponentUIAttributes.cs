@@ -48,9 +48,9 @@ namespace Prisarix.Grasshopper
         protected override void Render(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel)
         {
             base.Render(canvas, graphics, channel);
-            // Custom parts are drawn only in the Wires pass, after the base component has been
+            // Custom parts are drawn only in the Objects pass, after the base component has been
             // rendered.
-            if (channel != GH_CanvasChannel.Wires)
+            if (channel != GH_CanvasChannel.Objects)
                 return;
 
             if (CentralSettings.CanvasZuiZoomLevel >= GH_Canvas.ZoomFadeLow) // zoomed out enough, don't need to render these
