@@ -177,6 +177,7 @@ namespace Prisarix.Grasshopper
             }
             else if (typeof(T) == typeof(Polyline))
             {
+                if (Value.Curve == null) return false;
                 // The TryGetPolyline result is not checked, so a failed conversion still reports
                 // success with the default polyline.
                 Value.Curve.TryGetPolyline(out Polyline polyline);
