@@ -79,12 +79,15 @@ namespace Prisarix.Grasshopper.GUI
 
         internal void SetExistingSelection(List<T> existing)
         {
-            // Any element in existing that is not in allElements is added as a new key, but it is
-            // never drawn or returned.
+            // Any element in existing that is not in allElements is ignored, so it is never drawn
+            // or returned.
             selectionFlags = allElements.ToDictionary(x => x, x => false);
             foreach (var v in existing)
             {
-                selectionFlags[v] = true;
+                if (selectionFlags.ContainsKey(v))
+                {
+                    selectionFlags[v] = true;
+                }
             }
             picker.selectionFlags = selectionFlags;
             visualizer.selectionFlags = selectionFlags;
