@@ -3,6 +3,7 @@ using Rhino.DocObjects;
 using Rhino.Geometry;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using NetTopologySuite.Features;
@@ -82,15 +83,15 @@ namespace Prisarix.Grasshopper
 
             // The boundary string is read as top, bottom, right, left (north lat, south lat, east
             // lon, west lon), the same order the Boundary output writes, so that output can be fed
-            // back here. Fewer than four parts or non-numeric text throws, and parsing follows the
-            // current culture.
+            // back here. Fewer than four parts or non-numeric text throws, and parsing uses the
+            // invariant culture.
             if (DA.GetData(3, ref cropBoundary))
             {
                 var s = cropBoundary.Split(',').ToList();
-                cropTop = Convert.ToSingle(s[0]);
-                cropBottom = Convert.ToSingle(s[1]);
-                cropRight = Convert.ToSingle(s[2]);
-                cropLeft = Convert.ToSingle(s[3]);
+                cropTop = Convert.ToSingle(s[0], CultureInfo.InvariantCulture);
+                cropBottom = Convert.ToSingle(s[1], CultureInfo.InvariantCulture);
+                cropRight = Convert.ToSingle(s[2], CultureInfo.InvariantCulture);
+                cropLeft = Convert.ToSingle(s[3], CultureInfo.InvariantCulture);
             }
 
 
@@ -179,7 +180,8 @@ namespace Prisarix.Grasshopper
             PolylineCurve cropBoundaryPolylineLatLonPolyCurve = null;
             if (cropBoundaryPolyline != null)
             {
-                cropBoundaryPolylineLatLon = (cropBoundaryPolyline as PolylineCurve).ToPolyline().UTMToLatLon(utmZone, transformOffset, 1000);
+                cropBoundaryPolyline.TryGetPolyline(out Polyline cropPolyline);
+                cropBoundaryPolylineLatLon = cropPolyline.UTMToLatLon(utmZone, transformOffset, 1000);
                 cropBoundaryPolylineLatLon.ToPolylineCurve();
             }
 
@@ -294,15 +296,17 @@ namespace Prisarix.Grasshopper
             DA.SetDataList(2, points);
             DA.SetData(3, defaultBasePoint);
 
-            // The extent covers only geometries that were kept. If every geometry was skipped, Min
-            // throws on the empty list.
+            // The extent covers only geometries that were kept. If every geometry was skipped, no
+            // Boundary is output.
+            if (coordinates.Count == 0)
+                return;
             var minLat = coordinates.Select(x => x.Y).Min();
             var minLon = coordinates.Select(x => x.X).Min();
             var maxLon = coordinates.Select(x => x.X).Max();
             var maxLat = coordinates.Select(x => x.Y).Max();
             // The order maxLat, minLat, maxLon, minLon matches what the Cropping Boundary input
             // parses.
-            var bbox = string.Join(",", new string[] { maxLat.ToString(), minLat.ToString(), maxLon.ToString(), minLon.ToString() });
+            var bbox = string.Join(",", new string[] { maxLat.ToString(CultureInfo.InvariantCulture), minLat.ToString(CultureInfo.InvariantCulture), maxLon.ToString(CultureInfo.InvariantCulture), minLon.ToString(CultureInfo.InvariantCulture) });
             DA.SetData(4, bbox);
         }
         protected override System.Drawing.Bitmap Icon => Resources.prisarix2_icon_ImportGeojsonComponent;
