@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Grasshopper.Kernel;
@@ -96,10 +97,10 @@ namespace Prisarix.Grasshopper
             if(DA.GetData(4, ref boundary))
             {
                 var limits = boundary.Split(',').ToList();
-                cropTop    = Convert.ToSingle(limits[0]);
-                cropBottom = Convert.ToSingle(limits[1]);
-                cropRight  = Convert.ToSingle(limits[2]);
-                cropLeft   = Convert.ToSingle(limits[3]);
+                cropTop    = Convert.ToSingle(limits[0], CultureInfo.InvariantCulture);
+                cropBottom = Convert.ToSingle(limits[1], CultureInfo.InvariantCulture);
+                cropRight  = Convert.ToSingle(limits[2], CultureInfo.InvariantCulture);
+                cropLeft   = Convert.ToSingle(limits[3], CultureInfo.InvariantCulture);
             }
 
             IEnumerable<OsmGeometry> osmGeometries = null;
@@ -189,12 +190,11 @@ namespace Prisarix.Grasshopper
 
                 Rhino.Geometry.Polyline boundaryPoly = null;
 
-                if(croppingGeometry!=null)
+                if(croppingGeometry!=null && croppingGeometry.TryGetPolyline(out Polyline cropPolyline))
                 {
                     // The crop curve is taken to lie in local map coordinates and is converted
-                    // back to latitude/longitude. The as-cast yields null for a polyline-shaped
-                    // curve that is not a PolylineCurve.
-                    boundaryPoly = PrisarixGhHelpers.UTMToLatLon((croppingGeometry as PolylineCurve).ToPolyline(), utmZone, scale, 1000);
+                    // back to latitude/longitude. Any polyline-shaped curve type is accepted.
+                    boundaryPoly = PrisarixGhHelpers.UTMToLatLon(cropPolyline, utmZone, scale, 1000);
                 }
 
                 var allPoints = new List<Point3f>();
@@ -292,7 +292,7 @@ namespace Prisarix.Grasshopper
                 // Written as top,bottom,right,left to match the parsing above: the largest Y is
                 // the top and the smallest Y the bottom, e.g. points at Y 48.1 and 48.3 give
                 // "48.3,48.1,...".
-                var bound = string.Join(",", maxBottom.ToString(), minTop.ToString(), maxRight.ToString(), minLeft.ToString());
+                var bound = string.Join(",", maxBottom.ToString(CultureInfo.InvariantCulture), minTop.ToString(CultureInfo.InvariantCulture), maxRight.ToString(CultureInfo.InvariantCulture), minLeft.ToString(CultureInfo.InvariantCulture));
                 DA.SetData(4, bound);
             }
         }
