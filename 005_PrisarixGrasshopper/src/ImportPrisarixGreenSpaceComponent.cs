@@ -62,6 +62,11 @@ public class ImportPrisarixGreenSpaceComponent : GH_BeautifulComponent
         string dataSource = string.Empty;
         _ = DA.GetData(1, ref dataSource);
         var filePath = settings.OsmFilePath;
+        if (string.IsNullOrEmpty(filePath))
+        {
+            AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "No OSM file is set in the project setting.");
+            return;
+        }
         List<GH_PrisarixGreenSpaceGeo> outGreenSpaces = new List<GH_PrisarixGreenSpaceGeo>();
         List<Curve> outCurves = new List<Curve>();
         List<GH_MetaPoint> outMetaPoints = new List<GH_MetaPoint>();
