@@ -6,6 +6,7 @@ using SRTM;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.Linq;
 using Prisarix.Core;
 using Prisarix.Core.Data;
@@ -77,10 +78,10 @@ namespace Prisarix.Grasshopper
                 // output, so that output can be fed straight back in here. Fewer than four values
                 // throws.
                 var values = intputString.Split(',').ToList();
-                cropTop = Convert.ToSingle(values[0]);
-                cropBottom = Convert.ToSingle(values[1]);
-                cropRight = Convert.ToSingle(values[2]);
-                cropLeft = Convert.ToSingle(values[3]);
+                cropTop = Convert.ToSingle(values[0], CultureInfo.InvariantCulture);
+                cropBottom = Convert.ToSingle(values[1], CultureInfo.InvariantCulture);
+                cropRight = Convert.ToSingle(values[2], CultureInfo.InvariantCulture);
+                cropLeft = Convert.ToSingle(values[3], CultureInfo.InvariantCulture);
             }
 
             // Check File Path
@@ -168,7 +169,8 @@ namespace Prisarix.Grasshopper
             // original cropCurve against model-space vertices.
             if (cropCurve != null)
             {
-                cropPolyline = (cropCurve as PolylineCurve).ToPolyline().UTMToLatLon(utmString, rhinoToLatlon);
+                cropCurve.TryGetPolyline(out Polyline cropSourcePolyline);
+                cropPolyline = cropSourcePolyline.UTMToLatLon(utmString, rhinoToLatlon);
                 cropPolylineCurve = cropPolyline.ToPolylineCurve();
             }
 
@@ -273,7 +275,7 @@ namespace Prisarix.Grasshopper
             var maxLatitude = coordinateList.Select(x => x.Y).Max();
 
             // Same top,bottom,right,left layout that the Cropping Boundary input parses.
-            var inputString = string.Join(",", new string[]{ maxLatitude.ToString(), minLatitude.ToString(), maxLongitude.ToString(), minLongitude.ToString() });
+            var inputString = string.Join(",", new string[]{ maxLatitude.ToString(CultureInfo.InvariantCulture), minLatitude.ToString(CultureInfo.InvariantCulture), maxLongitude.ToString(CultureInfo.InvariantCulture), minLongitude.ToString(CultureInfo.InvariantCulture) });
 
             DA.SetData(4, inputString);
         }
