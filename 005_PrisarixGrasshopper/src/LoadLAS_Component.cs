@@ -82,7 +82,11 @@ namespace Prisarix.Grasshopper
                 var path = paths[i];
                 var f = new laszip.net.laszip_dll();
                 bool deflate = true;
-                _ = f.laszip_open_reader(path, ref deflate);
+                if (f.laszip_open_reader(path, ref deflate) != 0)
+                {
+                    stringError[i] = "Could not open " + path + "\n";
+                    continue;
+                }
                 long point_count11 = (long)f.header.number_of_point_records;
                 long point_count14 = (long)f.header.extended_number_of_point_records;
                 // Older headers store the count in the legacy field. When that field is zero, the
