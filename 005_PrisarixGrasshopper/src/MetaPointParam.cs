@@ -200,7 +200,7 @@ namespace Prisarix.Grasshopper
         protected override GH_GetterResult Prompt_Singular(ref GH_MetaPoint value)
         {
             Rhino.DocObjects.ObjRef value2;
-            Rhino.Commands.Result res = Rhino.Input.RhinoGet.GetOneObject(string.Empty, true, Rhino.DocObjects.ObjectType.None, out value2);
+            Rhino.Commands.Result res = Rhino.Input.RhinoGet.GetOneObject(string.Empty, true, Rhino.DocObjects.ObjectType.Point, out value2);
             // A null pick is a cancel; otherwise the picked object's point is stored before the
             // result code is checked.
             if(value2 == null)
