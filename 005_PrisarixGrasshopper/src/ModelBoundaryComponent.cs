@@ -130,8 +130,13 @@ namespace Prisarix.Grasshopper
             var xm = ((max.X + min.X) - xn) / 2;
             var ym = ((max.Y + min.Y) - yn) / 2;
 
-            // S must be positive and not NaN. With zero or a negative value x never advances and
-            // the loop does not end, and with NaN no point is produced.
+            // S must be positive and not NaN. Zero or a negative value is rejected here, and with
+            // NaN no point is produced.
+            if (S <= 0)
+            {
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Grid size must be greater than zero.");
+                return;
+            }
             for (double x = xm; x <= max.X; x += S)
             {
                 for (double y = ym; y <= max.Y; y += S)
