@@ -111,9 +111,9 @@ namespace Prisarix.Grasshopper
 
             base.Render(canvas, graphics, channel);
 
-            // Drawn on the wires channel, so the plot rectangle is painted after the base
-            // component capsule.
-            if (channel == GH_CanvasChannel.Wires)
+            // Drawn on the objects channel after base.Render, so the plot rectangle is painted
+            // after the base component capsule.
+            if (channel == GH_CanvasChannel.Objects)
             {
                 RectangleF pltReg = PlotterRegion();
 
