@@ -265,9 +265,10 @@ namespace Prisarix.Grasshopper
                 var attributes = att.Duplicate();
                 var MetaPt = (GH_MetaPoint)goo;
                 var point = MetaPt.Value.Point;
-                // Throws if a point has no METADATA_GH entry, as with points that came from casts
-                // and were not picked.
+                // A point with no METADATA_GH entry, as with points that came from casts and were
+                // not picked, is baked without user strings.
                 var dic = (ArchivableDictionary)point.UserDictionary[Prisarix.Core.Data.Key.METADATA_GH];
+                if (dic != null)
                 foreach (var item in dic)
                 {
                     // Values are written as strings, so a non-string value is stored as whatever
