@@ -137,10 +137,10 @@ namespace Prisarix.Grasshopper
                     DisplayOrder = Prisarix.Core.Data.Key.GH_DISPLAY_ORDER_BUILDING
 
                 };
-                // The cast expects every building's curve to carry the metadata entry as a
-                // dictionary; each value is written to the baked objects as its string form.
+                // A building's curve may carry the metadata entry as a dictionary; when present, each
+                // value is written to the baked objects as its string form.
                 var dict = (ArchivableDictionary)geo.Curve.UserDictionary[Prisarix.Core.Data.Key.METADATA_GH];
-                foreach (var entry in dict){ obj_att.SetUserString(entry.Key, entry.Value.ToString()); }
+                if (dict != null) foreach (var entry in dict){ obj_att.SetUserString(entry.Key, entry.Value.ToString()); }
                 obj_ids.Add(doc.Objects.AddCurve(geo.Curve, obj_att));
                 // Curve and mesh share one set of attributes, so both baked objects carry the same
                 // colour, layer, display order and metadata.
