@@ -393,16 +393,16 @@ public static partial class PrisarixGhHelpers
             metadata["block_total_poi"] = block.UrbanFeatures.TotalPoiCount;
 
 
-            metadata[Key.BLOCK_CLUSTER_PERCENT] = string.Join(",", block.UrbanFeatures.ClusterDistribution.Select(x => x.ToString()));
+            metadata[Key.BLOCK_CLUSTER_PERCENT] = string.Join(",", block.UrbanFeatures.ClusterDistribution.Select(x => x.ToString(CultureInfo.InvariantCulture)));
 
 
             // pack climate curves as comma strings
-            metadata[Key.BLOCK_CLIMATE_TEMPERATURE] = string.Join(",", block.Temperature.Select(x => Math.Round(x, 3).ToString()));
-            metadata[Key.BLOCK_CLIMATE_HUMIDITY] = string.Join(",", block.RelativeHumidity.Select(x => Math.Round(x, 3).ToString()));
-            metadata[Key.BLOCK_CLIMATE_WINDSPEED] = string.Join(",", block.WindSpeed.Select(x => Math.Round(x, 3).ToString()));
-            metadata[Key.BLOCK_CLIMATE_GHI] = string.Join(",", block.GHI.Select(x => Math.Round(x, 3).ToString()));
-            metadata[Key.BLOCK_CLIMATE_DHI] = string.Join(",", block.DHI.Select(x => Math.Round(x, 3).ToString()));
-            metadata[Key.BLOCK_CLIMATE_DNI] = string.Join(",", block.DNI.Select(x => Math.Round(x, 3).ToString()));
+            metadata[Key.BLOCK_CLIMATE_TEMPERATURE] = string.Join(",", block.Temperature.Select(x => Math.Round(x, 3).ToString(CultureInfo.InvariantCulture)));
+            metadata[Key.BLOCK_CLIMATE_HUMIDITY] = string.Join(",", block.RelativeHumidity.Select(x => Math.Round(x, 3).ToString(CultureInfo.InvariantCulture)));
+            metadata[Key.BLOCK_CLIMATE_WINDSPEED] = string.Join(",", block.WindSpeed.Select(x => Math.Round(x, 3).ToString(CultureInfo.InvariantCulture)));
+            metadata[Key.BLOCK_CLIMATE_GHI] = string.Join(",", block.GHI.Select(x => Math.Round(x, 3).ToString(CultureInfo.InvariantCulture)));
+            metadata[Key.BLOCK_CLIMATE_DHI] = string.Join(",", block.DHI.Select(x => Math.Round(x, 3).ToString(CultureInfo.InvariantCulture)));
+            metadata[Key.BLOCK_CLIMATE_DNI] = string.Join(",", block.DNI.Select(x => Math.Round(x, 3).ToString(CultureInfo.InvariantCulture)));
 
             // Keep SimpleFeatureLL.Meta type as <string, string>
             foreach (var kvp in metadata)
@@ -439,9 +439,9 @@ public static partial class PrisarixGhHelpers
         double minLat = lats.Min();
         double maxLat = lats.Max();
 
-        // The order returned is minLon, maxLon, minLat, maxLat. This differs from the declared
-        // tuple names, which expect minLat first.
-        return (minLon, maxLon, minLat, maxLat);
+        // The order returned is minLat, maxLat, minLon, maxLon, matching the declared
+        // tuple names.
+        return (minLat, maxLat, minLon, maxLon);
     }
     public static List<GeometryBase> ImportGeometriesFromFeatures(
     PrisarixProjectSetting projectSetting,
@@ -1249,7 +1249,7 @@ public static partial class PrisarixGhHelpers
 
     public static (string, Transform, Transform) GetUtmVector(this string worldOriginText)
     {
-        var list = worldOriginText.Split(',').Select(x => Convert.ToDouble(x)).ToArray();
+        var list = worldOriginText.Split(',').Select(x => Convert.ToDouble(x, CultureInfo.InvariantCulture)).ToArray();
         WorldOrigin origin = new WorldOrigin(list[0], list[1], list[2]);
         return GetUtmVector(origin);
     }
