@@ -245,7 +245,7 @@ namespace Prisarix.Grasshopper
             // Prisarix Mesh to Mesh Goo
             if (typeof(T) == typeof(GH_Mesh))
             {
-                target = (T)(object)Value.Mesh;
+                target = (T)(object)new GH_Mesh(Value.Mesh);
                 return true;
             }
             return false;
