@@ -194,7 +194,7 @@ public class PrisarixPolylineParam : GH_PersistentGeometryParam<GH_PrisarixPolyl
                 // from the user strings.
                 attribute.SetUserString(item.Key, item.Value.ToString());
             }
-            doc.Objects.Add(curve, attribute);
+            obj_ids.Add(doc.Objects.Add(curve, attribute));
         }
     }
 
