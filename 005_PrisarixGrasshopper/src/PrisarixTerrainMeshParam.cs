@@ -258,9 +258,10 @@ namespace Prisarix.Grasshopper
                 if (mesh == null) continue;
 
                 // When vertex colours don't match the vertex count they are replaced by grey for
-                // every vertex; this changes the stored mesh, not a copy.
+                // every vertex; this changes a copy, not the stored mesh.
                 if (mesh.VertexColors.Count != mesh.Vertices.Count)
                 {
+                    mesh = mesh.DuplicateMesh();
                     mesh.VertexColors.Clear();
                     for (int i = 0; i < mesh.Vertices.Count; i++)
                     {
