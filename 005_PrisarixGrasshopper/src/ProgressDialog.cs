@@ -67,6 +67,7 @@ public class ProgressDialog<T> : Eto.Forms.Dialog
         // cancel if dialog closed in other ways (X press)  
         Closing += (s, e) =>
         {
+            if (!task.IsCompleted) Canceled = true;
             cts.Cancel();
             Close();
         };
