@@ -96,13 +96,20 @@ namespace Prisarix.Grasshopper
             }));
 
             // If the dialog threw or was dismissed, the folder and name may still be "null", and
-            // the read below then throws out of this method.
-            string jsonPath = Path.Combine(inputFolder, inputFileNameStr + "_project_setting.json");
+            // the read below then fails; nothing is loaded in that case.
+            try
+            {
+                string jsonPath = Path.Combine(inputFolder, inputFileNameStr + "_project_setting.json");
 
-            string jsonContent = File.ReadAllText(jsonPath);
-            File.Delete(jsonPath);
+                string jsonContent = File.ReadAllText(jsonPath);
+                File.Delete(jsonPath);
 
-            projectSetting = new PrisarixProjectSetting(jsonContent);
+                projectSetting = new PrisarixProjectSetting(jsonContent);
+            }
+            catch (Exception ex)
+            {
+                RhinoApp.WriteLine("Project setting not loaded: " + ex.Message);
+            }
         }
 
         /// <summary>
@@ -218,7 +225,9 @@ namespace Prisarix.Grasshopper
 
                     List<Location> blocks;
 
-                    if (File.Exists(blockFileName))
+                    // A saved file may lack the extra metadata, so with both the OSM and the climate
+                    // files the blocks are downloaded and enriched again.
+                    if (File.Exists(blockFileName) && (String.IsNullOrEmpty(osmFileName) || String.IsNullOrEmpty(climateFileName)))
                     {
                         using (var file = File.OpenRead(blockFileName))
                         {
@@ -229,12 +238,11 @@ namespace Prisarix.Grasshopper
                     {
                         blocks = DownloadBlocks.Run(top, bottom, right, left, folder, granularity);
 
-                        // Without both the OSM and the climate files, the blocks are cached
-                        // without the extra metadata. Later runs then load that cache and never
-                        // enrich it.
+                        // Without both the OSM and the climate files, the blocks are saved without
+                        // the extra metadata.
                         if (!String.IsNullOrEmpty(osmFileName) && !String.IsNullOrEmpty(climateFileName))
                         {
-                            var modelPath = Path.Combine(AppContext.BaseDirectory, "Resources", Key.PRISARIX_ONNX_MODEL_FILENAME_TRAVELER);
+                            var modelPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", Key.PRISARIX_ONNX_MODEL_FILENAME_TRAVELER);
 
                             ProcessBlocks.CompleteBlockMeta(blocks, folder,
                                 osmFileName, modelPath, climateFileName, granularity, wo.Utm);
