@@ -53,7 +53,10 @@ namespace Prisarix.Grasshopper
             Assembly assembly = Assembly.GetExecutingAssembly();
             string fullName = "Prisarix.Grasshopper.Resources." + resourceName;
             using (var stream = assembly.GetManifestResourceStream(fullName)) {
-                return stream != null ? new System.Drawing.Bitmap(stream) : null;
+                if (stream == null) return null;
+                using (var temp = new System.Drawing.Bitmap(stream)) {
+                    return new System.Drawing.Bitmap(temp);
+                }
             }
         }
 
