@@ -66,16 +66,17 @@ namespace Prisarix.Grasshopper
 
             using (var process = Process.Start(start))
             {
+                var outputTask = process.StandardOutput.ReadToEndAsync();
                 using (StreamReader reader = process.StandardError)
                 {
-                    // ReadToEnd returns only when the stream closes. The two streams are read one
-                    // after the other, stderr first.
+                    // ReadToEnd returns only when the stream closes. stdout is read in the
+                    // background while stderr is read here.
                     string result = reader.ReadToEnd();
                     error = result;
                 }
                 using (StreamReader stream = process.StandardOutput)
                 {
-                    string result = stream.ReadToEnd();
+                    string result = outputTask.Result;
                     output = result;
                 }
             }
