@@ -114,6 +114,8 @@ namespace Prisarix.Grasshopper
 
 
             //Colors
+            LeftC = new();
+            RightC = new();
             if (inputColors.Count == 0)
             {
                 ColorCollections = new List<Color>();
