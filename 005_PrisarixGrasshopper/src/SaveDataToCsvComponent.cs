@@ -89,19 +89,19 @@ namespace Prisarix.Grasshopper
                         // the row [0, 12.5, 0, 30] becomes "1_12.5,3_30".
                         if(walks[i] > 0)
                         {
-                            walkTime.Add(String.Join("_", i, walks[i]));
+                            walkTime.Add(String.Join("_", i, walks[i].ToString(CultureInfo.InvariantCulture)));
                         }
                         if (bikes[i] > 0)
                         {
-                            bikeTime.Add(String.Join("_", i, bikes[i]));
+                            bikeTime.Add(String.Join("_", i, bikes[i].ToString(CultureInfo.InvariantCulture)));
                         }
                         if (vehicles[i] > 0)
                         {
-                            vehicleTime.Add(String.Join("_", i, vehicles[i]));
+                            vehicleTime.Add(String.Join("_", i, vehicles[i].ToString(CultureInfo.InvariantCulture)));
                         }
                         if (transits[i] > 0)
                         {
-                            transitTime.Add(String.Join("_", i, transits[i]));
+                            transitTime.Add(String.Join("_", i, transits[i].ToString(CultureInfo.InvariantCulture)));
                         }
                     }
                     record.WalkTimeToOthers = String.Join(",", walkTime);
