@@ -116,10 +116,19 @@ namespace Prisarix.Grasshopper
                 foreach (var item in indexes)
                 {
                     Rhino.Geometry.Polyline polylineItem;
-                    // The return value is ignored. The nearest-road test relies on each road
-                    // converting to a polyline.
-                    roadLines[item].TryGetPolyline(out polylineItem);
-                    Rhino.Geometry.Point3d result = polylineItem.ClosestPoint(testPt);
+                    // Roads that convert to a polyline use it; other curves use their own
+                    // closest point.
+                    Rhino.Geometry.Point3d result;
+                    if (roadLines[item].TryGetPolyline(out polylineItem))
+                    {
+                        result = polylineItem.ClosestPoint(testPt);
+                    }
+                    else
+                    {
+                        double tParam;
+                        roadLines[item].ClosestPoint(testPt, out tParam);
+                        result = roadLines[item].PointAt(tParam);
+                    }
                     double m = testPt.DistanceTo(result);
 
                     if (m < tempDis)
@@ -137,9 +146,10 @@ namespace Prisarix.Grasshopper
                 Rhino.Geometry.Vector3d refVertical = new Rhino.Geometry.Vector3d(refLine.Y, -refLine.X, 0);
                 if (!refVertical.Unitize())
                 {
-                    // A road with a vertical or zero-length chord cannot be unitized. Skipping
-                    // here adds no gate curve and no volume, so later outputs shift out of
-                    // alignment with the gate inputs.
+                    // A road with a vertical or zero-length chord cannot be unitized. A null
+                    // curve and a zero volume keep the outputs aligned with the gate inputs.
+                    testSection.Add(null);
+                    flowVolume.Add(0);
                     continue;
                 }
 
