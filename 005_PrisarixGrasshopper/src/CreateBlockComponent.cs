@@ -109,9 +109,7 @@ namespace Prisarix.Grasshopper
 
 
                 location.UrbanFeatures.AreaLeisureParkSqm = Convert.ToInt32(areaParkString);
-                // Cluster values parse with the current culture, unlike the invariant parsing used
-                // for the boundary.
-                location.UrbanFeatures.ClusterDistribution = clusterLevelString.ToString().Split(',').Select(x => Convert.ToDouble(x)).ToArray();
+                location.UrbanFeatures.ClusterDistribution = clusterLevelString.ToString().Split(',').Select(x => Convert.ToDouble(x, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
 
                 // The job array has seven slots: shop, leisure, food, 0, 0, other, school. Slot 5
                 // takes the total minus the four named counts, e.g. 100-10-5-8-2=75; that value

@@ -65,7 +65,7 @@ namespace Prisarix.Grasshopper
 
             // The box text must be four comma-separated numbers in the order minLat, minLon,
             // maxLon, maxLat; anything else throws.
-            var bboxPointSplit = bboxPoints.Split(',').Select(e => double.Parse(e)).ToArray();
+            var bboxPointSplit = bboxPoints.Split(',').Select(e => double.Parse(e, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
             minLat = bboxPointSplit[0];
             minLon = bboxPointSplit[1];
             maxLon = bboxPointSplit[2];

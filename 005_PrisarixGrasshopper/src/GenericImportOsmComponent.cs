@@ -88,12 +88,12 @@ namespace Prisarix.Grasshopper
             if (DA.GetData(3, ref inString))
             {
                 // The box string must hold at least four comma-separated numbers: min lon, min
-                // lat, max lon, max lat. Convert.ToSingle parses them with the current culture.
+                // lat, max lon, max lat, parsed in the invariant culture.
                 var inBoxStr = inString.Split(',').ToList();
-                minLon = Convert.ToSingle(inBoxStr[0]);
-                minLat = Convert.ToSingle(inBoxStr[1]);
-                maxLon = Convert.ToSingle(inBoxStr[2]);
-                maxLat = Convert.ToSingle(inBoxStr[3]);
+                minLon = Convert.ToSingle(inBoxStr[0], System.Globalization.CultureInfo.InvariantCulture);
+                minLat = Convert.ToSingle(inBoxStr[1], System.Globalization.CultureInfo.InvariantCulture);
+                maxLon = Convert.ToSingle(inBoxStr[2], System.Globalization.CultureInfo.InvariantCulture);
+                maxLat = Convert.ToSingle(inBoxStr[3], System.Globalization.CultureInfo.InvariantCulture);
             }
 
             IEnumerable<OsmGeometry> geometries = null;

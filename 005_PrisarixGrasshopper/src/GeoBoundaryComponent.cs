@@ -81,10 +81,10 @@ namespace Prisarix.Grasshopper
             // Values go through float, so the WorldOrigin loses precision beyond about seven
             // significant digits; the string output keeps full precision.
             List<string> coords = boundStr.Split(',').ToList();
-            max_lat = Convert.ToSingle(coords[0]);
-            min_lat = Convert.ToSingle(coords[1]);
-            max_lng = Convert.ToSingle(coords[2]);
-            min_lng = Convert.ToSingle(coords[3]);
+            max_lat = Convert.ToSingle(coords[0], System.Globalization.CultureInfo.InvariantCulture);
+            min_lat = Convert.ToSingle(coords[1], System.Globalization.CultureInfo.InvariantCulture);
+            max_lng = Convert.ToSingle(coords[2], System.Globalization.CultureInfo.InvariantCulture);
+            min_lng = Convert.ToSingle(coords[3], System.Globalization.CultureInfo.InvariantCulture);
 
             DA.SetData(0, boundStr);
             DA.SetData(1, new UOG.WorldOrigin(min_lng, min_lat, max_lng));

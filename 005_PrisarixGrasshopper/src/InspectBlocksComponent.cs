@@ -87,10 +87,10 @@ namespace Prisarix.Grasshopper
                 Metadata metaDict = new Metadata();
                 // Each cluster share is rounded to two decimals and all shares are joined into one
                 // string. For example, 0.3333 and 0.6667 become "0.33" and "0.67" with the
-                // separator between them. ToString uses the current culture.
+                // separator between them, in the invariant culture.
                 string clusterPercent = string.Join(Key.LIST_SEPERATOR, uf.ClusterDistribution.Select(x =>
                 {
-                    return Math.Round(x, 2).ToString();
+                    return Math.Round(x, 2).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 }).ToArray());
 
                 metaDict[Key.BLOCK_ID] = block.ID;

@@ -62,9 +62,9 @@ namespace Prisarix.Grasshopper
 
             float[] vals;
             // Expects at least four comma-separated numbers in the order top, bottom, right, left;
-            // fewer throw on indexing and non-numeric text throws on conversion. Parsing follows
-            // the current culture.
-            vals = boundary.Split(',').Select(x => Convert.ToSingle(x)).ToArray();
+            // fewer throw on indexing and non-numeric text throws on conversion. Parsing uses the
+            // invariant culture.
+            vals = boundary.Split(',').Select(x => Convert.ToSingle(x, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
 
             float top = vals[0];
             float bottom = vals[1];

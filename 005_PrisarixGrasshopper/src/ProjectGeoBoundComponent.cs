@@ -47,7 +47,7 @@ namespace Prisarix.Grasshopper
             {
                 // The boundary string is read as four comma-separated numbers in the order north,
                 // south, east, west.
-                var minMax = bound.Split(',').Select(x => Convert.ToSingle(x)).ToArray();
+                var minMax = bound.Split(',').Select(x => Convert.ToSingle(x, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
                 var northBound = minMax[0];
                 var southBound = minMax[1];
                 var eastBound = minMax[2];

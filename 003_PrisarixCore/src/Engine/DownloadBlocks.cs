@@ -39,10 +39,10 @@ public static class DownloadBlocks
             var cropValues = cropBound!.Split(',').ToList();
             // Bounds pass through single precision before widening to double, so crop edges carry
             // float rounding.
-            top = System.Convert.ToSingle(cropValues[0]);
-            bottom = System.Convert.ToSingle(cropValues[1]);
-            right = System.Convert.ToSingle(cropValues[2]);
-            left = System.Convert.ToSingle(cropValues[3]);
+            top = System.Convert.ToSingle(cropValues[0], System.Globalization.CultureInfo.InvariantCulture);
+            bottom = System.Convert.ToSingle(cropValues[1], System.Globalization.CultureInfo.InvariantCulture);
+            right = System.Convert.ToSingle(cropValues[2], System.Globalization.CultureInfo.InvariantCulture);
+            left = System.Convert.ToSingle(cropValues[3], System.Globalization.CultureInfo.InvariantCulture);
         }
 
         bool isPartialFips;
