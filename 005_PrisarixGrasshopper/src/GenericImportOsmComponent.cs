@@ -166,8 +166,8 @@ namespace Prisarix.Grasshopper
                 var trans0 = utmVector.Item2;
                 var trans = utmVector.Item3;
 
-                // Only polyline curves are accepted, because the clip is cast to PolylineCurve
-                // below. A curve of any other shape stops the solve with an error.
+                // Only polyline curves are accepted, because the clip is read as a polyline below.
+                // A curve of any other shape stops the solve with an error.
                 if (DA.GetData(2, ref clip))
                 {
                     if (!clip.IsPolyline())
@@ -178,11 +178,11 @@ namespace Prisarix.Grasshopper
                 }
 
                 Polyline clipAsPolyLatLong = null;
-                if (clip != null)
+                if (clip != null && clip.TryGetPolyline(out Polyline clipPolyline))
                 {
                     // In the code shown, only whether this result is non-null is used. The inside
                     // tests below take the original clip curve.
-                    clipAsPolyLatLong = PrisarixGhHelpers.UTMToLatLon((clip as PolylineCurve).ToPolyline(), zone, trans, 1000);
+                    clipAsPolyLatLong = PrisarixGhHelpers.UTMToLatLon(clipPolyline, zone, trans, 1000);
                 }
 
                 Queue<Prisarix.Core.Data.Point3f> vs = new Queue<Prisarix.Core.Data.Point3f>();
