@@ -26,11 +26,23 @@ set B.Values = 5
 
         static string Text(object o) => o is Rhino.Collections.ArchivableDictionary m ? string.Join(",", m.Keys.Select(k => k + "=" + m[k])) : null;
 
-        [Fact]
-        public void GeographicBoundary_GivesTheBoxsUtmReference()
+        // Also under a culture that writes decimal commas, which the boundary text must not carry.
+        [Theory]
+        [InlineData("en-US")]
+        [InlineData("de-DE")]
+        public void GeographicBoundary_GivesTheBoxsUtmReference(string culture)
         {
-            var crs = (WorldOrigin)Run("")["G"].Out("Coordinate Reference").Single();
-            Assert.Equal(("19T", 328257.6, 4690187.8, 329081.5), (crs.Utm, Math.Round(crs.BottomLeftUtm.Item1, 1), Math.Round(crs.BottomLeftUtm.Item2, 1), Math.Round(crs.BottomRightUtm.Item1, 1)));
+            var current = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo(culture);
+            try
+            {
+                var crs = (WorldOrigin)Run("")["G"].Out("Coordinate Reference").Single();
+                Assert.Equal(("19T", 328257.6, 4690187.8, 329081.5), (crs.Utm, Math.Round(crs.BottomLeftUtm.Item1, 1), Math.Round(crs.BottomLeftUtm.Item2, 1), Math.Round(crs.BottomRightUtm.Item1, 1)));
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = current;
+            }
         }
 
         [Fact]

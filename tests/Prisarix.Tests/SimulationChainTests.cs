@@ -117,7 +117,18 @@ set V{type}.Type = {type}
 wire R.Blocks -> V{type}.Block
 wire R.Trips -> V{type}.Trip
 wire R.Street Network -> V{type}.Street Network
-set V{type}.Run = true")), dir);
+set V{type}.Run = true")) + @"
+place MD = Create Metadata
+set MD.Keys = height
+set MD.Values = 12
+place VShort = ExportToPrisarixViewerComponent
+wire R.Project Setting -> VShort.Project Setting
+set VShort.Layer Name = s
+set VShort.Type = Trip
+wire R.Blocks -> VShort.Block
+wire R.Trips -> VShort.Trip
+wire MD.Metadata -> VShort.Metadata
+set VShort.Run = true", dir);
 
             var trips = Trips(c, "R");
             var hours = c["IT"].Out("Start Time [Hour]").Cast<int>().ToList();
@@ -126,7 +137,8 @@ set V{type}.Run = true")), dir);
             Assert.Equal(trips.Where(t => t.StartHour == 9), c["F"].Out("Trips").Cast<Trip>());
             var xml = File.ReadAllText(Directory.GetFiles(dir, "*_daPerson.xml").Single());
             Assert.Contains($"end_time=\"{trips.First().StartHour:00}:00:00\"", xml);
-            Assert.Empty(c["VTrip"].Messages().Concat(c["VEdge"].Messages()));
+            // VShort has one metadata item for its four blocks.
+            Assert.Empty(c["VTrip"].Messages().Concat(c["VEdge"].Messages()).Concat(c["VShort"].Messages()));
         }
 
         // A weekday run gives weekday trips (1, as the models and the viewer read it); Filter
