@@ -82,7 +82,7 @@ namespace Prisarix.Tests
         }
 
         // On a box whose east corners lie off land, where the geocoder finds no county subdivision,
-        // the blocks of the land part are written (issue 26).
+        // the blocks of the land part are written.
         [Fact]
         public void ProjectSettingCensusLayerSkipsPointsOffLand() => Assert.NotEmpty(Setup("42.361,42.339,-69.85,-71.101", "Census"));
     }

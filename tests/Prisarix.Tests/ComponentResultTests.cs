@@ -5,7 +5,7 @@ using Metadata = Prisarix.Core.Metadata;
 
 namespace Prisarix.Tests
 {
-    // Issue 26: results that came out wrong, each job run from the start on World's street grid (or
+    // Results that came out wrong, each job run from the start on World's street grid (or
     // the data server's census area).
     public class ComponentResultTests
     {

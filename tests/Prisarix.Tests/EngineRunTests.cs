@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Prisarix.Tests
 {
-    /// <summary>Issue 20: the simulation engines on a small world made as a user makes it: World's
+    /// <summary>The simulation engines on a small world made as a user makes it: World's
     /// grid with a second stop on its bus line, both networks imported from its project setting,
     /// four blocks from Create Block + Initiate Blocks (their points on South and North St, since
     /// Key.MaxResolveSearch is 5 m), two agents for each of their eight population clusters.</summary>

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Prisarix.Tests
 {
-    /// <summary>Issue 18: the import components on a small OSM file (a street and a bus route that the boundary cuts to 667 m, a
+    /// <summary>The import components on a small OSM file (a street and a bus route that the boundary cuts to 667 m, a
     /// building tagged with storeys and one with a height, a park, a tree) and its project setting
     /// given as JSON text; metadata read from geometry; Draw Map on Map Settings; Sankey; Osm Feature
     /// Query.</summary>

@@ -10,7 +10,7 @@ using Metadata = Prisarix.Core.Metadata;
 
 namespace Prisarix.Tests
 {
-    // Issue 22: one test a job on World's street grid.
+    // One test a job on World's street grid.
     public class JobNetworkTests
     {
         static string Names(IEnumerable<object> metas) => string.Join(",", metas.Cast<Metadata>().Select(m => m["name"]));

@@ -9,7 +9,7 @@ using Metadata = Prisarix.Core.Metadata;
 
 namespace Prisarix.Tests
 {
-    // A mode or time picked in a dropdown means that mode or time in every job (issue 17).
+    // A mode or time picked in a dropdown means that mode or time in every job.
     public class ModeChoiceTests
     {
         // World's grid with a second stop on the bus line and a footway diagonal from its south-west

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Prisarix.Tests
 {
-    // Issue 16, run as a user would on World's street grid, imported with Import OSM File and
+    // Blocks and networks, run as a user would on World's street grid, imported with Import OSM File and
     // Create Street Network.
     public class NetworkBlockTests
     {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Prisarix.Tests
 {
-    // Issue 26: the progress text of the downloads, the setup dialog's step label and a click on a
+    // The progress text of the downloads, the setup dialog's step label and a click on a
     // component's own button.
     public class ProgressAndClickTests
     {

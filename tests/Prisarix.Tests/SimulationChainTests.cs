@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Prisarix.Tests
 {
-    /// <summary>Issue 25: the simulation chain from imported blocks, as a user builds it. Two blocks
+    /// <summary>The simulation chain from imported blocks, as a user builds it. Two blocks
     /// saved by Save Blocks on World's street grid with its bus line;
     /// Import Blocks -> Initiate Blocks (with the imported networks) -> Configure Simulation
     /// (weekday, morning + noon, Save File "mob") -> Run Simulation.</summary>
