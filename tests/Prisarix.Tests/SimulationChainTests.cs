@@ -85,9 +85,12 @@ set R2.Run = true
         public void RunSimulation_WritesTheSaveFileAndLoadsItWithRecalculateOff()
         {
             var (dir, text) = Chain();
-            var c = Definition.Run(text + Rerun, dir);
+            var c = Definition.Run(text + Rerun + "place IT = Inspect Trip\nwire R2.Trips -> IT.Trip\nset IT.Output Routes = true", dir);
 
             Assert.Equal(new[] { "mob.trips" }, Directory.GetFiles(dir, "*.trips").Select(Path.GetFileName));
+            // The loaded trips without a route give an empty route list.
+            Assert.Empty(c["IT"].Messages());
+            Assert.Contains(Trips(c, "R2"), t => t.RouteEdgeIds.Count == 0);
             Assert.NotEmpty(Trips(c, "R"));
             Assert.Equal(Trips(c, "R").Select(t => (t.ModeIndex, t.OriginLocationIndex, t.DestinationLocationIndex, t.Population, t.Order, t.TimeOfDay1Based)),
                 Trips(c, "R2").Select(t => (t.ModeIndex, t.OriginLocationIndex, t.DestinationLocationIndex, t.Population, t.Order, t.TimeOfDay1Based)));
