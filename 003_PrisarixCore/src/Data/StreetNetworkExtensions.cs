@@ -18,7 +18,7 @@ namespace Prisarix.Core.Data
     /// </summary>
     public static class StreetNetworkExtensions
     {
-        private static (RouterDb routerDb, Dictionary<long, Dictionary<string, string>> meta) ExtractStreets(OsmStreamSource source, SRTMData srtmData = null,string utm = null)
+        private static (RouterDb routerDb, Dictionary<long, Dictionary<string, string>> meta, string utm) ExtractStreets(OsmStreamSource source, SRTMData srtmData = null,string utm = null)
         {
             var streetNetworkDb = new RouterDb();
             var streetRouteMetaDic = new Dictionary<long, Dictionary<string, string>>();
@@ -75,23 +75,8 @@ namespace Prisarix.Core.Data
                 streetRouteMetaDic = osmStreamSource.RouteMetaDict;
             }
             
-            var result = (routerDb: streetNetworkDb, meta: streetRouteMetaDic);
+            var result = (routerDb: streetNetworkDb, meta: streetRouteMetaDic, utm);
             return result;
-        }
-
-        // Takes the UTM zone from the first node of the first highway way, as ExtractStreets does.
-        private static string DetectUtm(OsmStreamSource source)
-        {
-            var completeSource = source.Where(osmGeo => osmGeo.Type == OsmGeoType.Node || (osmGeo.Type == OsmGeoType.Way
-                                                                                          && osmGeo.Tags != null
-                                                                                          && osmGeo.Tags.ContainsKey("highway"))).ToComplete();
-            foreach (var completeOsmGeo in completeSource)
-            {
-                if (completeOsmGeo.Type != OsmGeoType.Way) continue;
-                var node = ((CompleteWay)completeOsmGeo).Nodes[0];
-                return new WorldOrigin(node.Longitude.Value, node.Latitude.Value, node.Longitude.Value).Utm;
-            }
-            return null;
         }
 
         public static StreetNetwork ExtractStreetNetwork(OsmStreamSource source, SRTMData srtmData = null, string utm = null, List<BiasedRoutingElement> biases = null)
@@ -99,8 +84,8 @@ namespace Prisarix.Core.Data
             var streetNetworkDb = new RouterDb();
             var streetRouteMetaDic = new Dictionary<long, Dictionary<string, string>>();
 
-            if (utm == null && biases != null && biases.Count > 0) utm = DetectUtm(source);
             var result = ExtractStreets(source, srtmData,utm);
+            utm = result.utm;
             streetNetworkDb = result.routerDb;
             streetRouteMetaDic = result.meta;
            
@@ -126,8 +111,8 @@ namespace Prisarix.Core.Data
                 // source null before extraction.
                 if(osmFilePath.EndsWith(".osm.pbf")) source = new PBFOsmStreamSource(fs);
                 else if (osmFilePath.EndsWith(".osm")) source = new XmlOsmStreamSource(fs);
-                if (utm == null && biases != null && biases.Count > 0) utm = DetectUtm(source);
                 var result = ExtractStreets(source, srtmData, utm);
+                utm = result.utm;
                 streetNetworkDb = result.routerDb;
                 streetRouteMetaDic = result.meta;
                 Utility.UpdateEtoProgressBar(0.9);
