@@ -112,26 +112,19 @@ place X = Export To Xml
 wire R.Project Setting -> X.Project Setting
 wire R.Trips -> X.Trips
 wire R.Blocks -> X.Block
-" + string.Concat(new[] { "Trip", "Edge" }.Select(type => $@"
-place V{type} = ExportToPrisarixViewerComponent
-wire R.Project Setting -> V{type}.Project Setting
-set V{type}.Layer Name = l
-set V{type}.Type = {type}
-wire R.Blocks -> V{type}.Block
-wire R.Trips -> V{type}.Trip
-wire R.Street Network -> V{type}.Street Network
-set V{type}.Run = true")) + @"
+" + string.Concat(new[] { ("Trip", "Trip"), ("Edge", "Edge"), ("Short", "Trip") }.Select(v => $@"
+place V{v.Item1} = ExportToPrisarixViewerComponent
+wire R.Project Setting -> V{v.Item1}.Project Setting
+set V{v.Item1}.Layer Name = {v.Item1}
+set V{v.Item1}.Type = {v.Item2}
+wire R.Blocks -> V{v.Item1}.Block
+wire R.Trips -> V{v.Item1}.Trip
+wire R.Street Network -> V{v.Item1}.Street Network
+set V{v.Item1}.Run = true")) + @"
 place MD = Create Metadata
 set MD.Keys = height
 set MD.Values = 12
-place VShort = ExportToPrisarixViewerComponent
-wire R.Project Setting -> VShort.Project Setting
-set VShort.Layer Name = s
-set VShort.Type = Trip
-wire R.Blocks -> VShort.Block
-wire R.Trips -> VShort.Trip
-wire MD.Metadata -> VShort.Metadata
-set VShort.Run = true", dir);
+wire MD.Metadata -> VShort.Metadata", dir);
 
             var trips = Trips(c, "R");
             var hours = c["IT"].Out("Start Time [Hour]").Cast<int>().ToList();
