@@ -67,8 +67,9 @@ namespace Prisarix.Grasshopper
             if (DA.GetData(1, ref interval)) isIntervalNew = true;
             #endregion
 
-            // The result is assigned back to Gradient, so each solve with Reverse true flips the
-            // stored gradient again rather than deriving from an unchanged original.
+            // The result is built from the stored gradient into a local one, leaving the stored
+            // gradient unchanged between solves.
+            GH_Gradient gradient = Gradient;
             if (reverse)
             {
                 GH_Gradient inverseGradient = new GH_Gradient();
@@ -91,7 +92,7 @@ namespace Prisarix.Grasshopper
                     parameters.RemoveAt(0);
                 }
 
-                Gradient = inverseGradient;
+                gradient = inverseGradient;
             }
 
             if (isIntervalNew)
@@ -100,23 +101,21 @@ namespace Prisarix.Grasshopper
                 // Spreads alpha evenly over the grips by index, not by parameter. Example: range 0
                 // to 255 with 4 grips gives a step of 85, so alphas are 0, 85, 170, 255. With a
                 // single grip the divisor is zero and the step becomes infinity or NaN.
-                double interpolation = interval.Length / (Gradient.GripCount - 1);
+                double interpolation = interval.Length / (gradient.GripCount - 1);
 
-                for (int i = 0; i < Gradient.GripCount; i++)
+                for (int i = 0; i < gradient.GripCount; i++)
                 {
-                    GH_Grip grip = Gradient.Grip(i);
+                    GH_Grip grip = gradient.Grip(i);
                     // The truncated value goes into Color.FromArgb as alpha, which accepts only 0
                     // to 255; a range reaching outside that throws.
                     int transp_value = (int)(interval.Min + i * interpolation);
                     newGradient.AddGrip(grip.Parameter, Color.FromArgb(transp_value, grip.ColourLeft), Color.FromArgb(transp_value, grip.ColourRight));
                 }
 
-                // Replaces the stored gradient too, so the alpha ramp stays on it after the input
-                // is removed.
-                Gradient = newGradient;
+                gradient = newGradient;
             }
 
-            DA.SetData(0, Gradient);
+            DA.SetData(0, gradient);
         }
 
         public override void CreateAttributes()
