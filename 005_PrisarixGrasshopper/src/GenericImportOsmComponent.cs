@@ -254,15 +254,17 @@ namespace Prisarix.Grasshopper
                 DA.SetDataList(2, points);
                 DA.SetData(3, origin);
                 // The extent covers every feature that passed the box and clip tests, including
-                // closed curves that matched neither output list. If nothing passed, Min throws on
-                // the empty queue.
+                // closed curves that matched neither output list. If nothing passed, no Clip Box is
+                // output.
+                if (vs.Count == 0)
+                    return;
                 float clipMinLon = vs.Select(x => x.X).Min();
                 float clipMinLat = vs.Select(x => x.Y).Min();
                 float clipMaxLon = vs.Select(x => x.X).Max();
                 float clipMaxLat = vs.Select(x => x.Y).Max();
-                // The output order is max lat, min lon, max lon, min lat, which differs from the
-                // input box order (min lon, min lat, max lon, max lat).
-                string clipOut = string.Join(",", new[] { clipMaxLat.ToString(), clipMinLon.ToString(), clipMaxLon.ToString(), clipMinLat.ToString() });
+                // The output order is the input box order (min lon, min lat, max lon, max lat), in
+                // the invariant culture, so the output can be fed back as the box string.
+                string clipOut = string.Join(",", new[] { clipMinLon.ToString(System.Globalization.CultureInfo.InvariantCulture), clipMinLat.ToString(System.Globalization.CultureInfo.InvariantCulture), clipMaxLon.ToString(System.Globalization.CultureInfo.InvariantCulture), clipMaxLat.ToString(System.Globalization.CultureInfo.InvariantCulture) });
                 DA.SetData(4, clipOut);
             }
         }
