@@ -284,7 +284,9 @@ namespace Prisarix.Grasshopper
 
                 DA.SetData(3, worldOrigin);
                 // allPoints only holds features that passed every filter, so this extent describes
-                // the output, not the whole file; Min throws if nothing passed.
+                // the output, not the whole file; if nothing passed, no Boundary is output.
+                if (allPoints.Count == 0)
+                    return;
                 var minTop = allPoints.Min(x => x.Y);
                 var minLeft = allPoints.Min(x => x.X);
                 var maxRight = allPoints.Max(x => x.X);
