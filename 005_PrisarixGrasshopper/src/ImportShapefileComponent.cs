@@ -267,8 +267,9 @@ namespace Prisarix.Grasshopper
             DA.SetDataList(2, points);
             DA.SetData(3, worldOrigin);
 
-            // Construuct bounds string
-
+            // Construuct bounds string; if nothing survived cropping, no Boundary is output.
+            if (coordinateList.Count == 0)
+                return;
             var minLatitude = coordinateList.Select(x => x.Y).Min();
             var minLongitude = coordinateList.Select(x => x.X).Min();
             var maxLongitude = coordinateList.Select(x => x.X).Max();
