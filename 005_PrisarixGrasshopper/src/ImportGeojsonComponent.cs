@@ -139,7 +139,7 @@ namespace Prisarix.Grasshopper
             foreach (var feature in features)
             {
                 // Empty geometries are skipped because Min and Max throw on an empty sequence. If
-                // every feature is empty, minY.Min() below still throws.
+                // every feature is empty, the outputs stay empty and no Boundary is output.
                 if (feature.Geometry.Coordinates.Count() == 0)
                     continue;
 
@@ -149,6 +149,8 @@ namespace Prisarix.Grasshopper
                 maxY.Add(feature.Geometry.Coordinates.Select(x => x.Y).Max());
             }
 
+            if (minY.Count == 0)
+                return;
             var latMin = minY.Min();
             var lonMin = minX.Min();
             var lonMax = maxX.Max();
