@@ -209,8 +209,8 @@ namespace Prisarix.Grasshopper
             for (var i = 0; i < population; i++)
             {
                 bool break_ = false;
-                // The variables are resampled in the dictionary's order, but each draw is
-                // conditioned on the previous state, not on values already drawn for this person.
+                // The variables are resampled in the dictionary's order, each draw conditioned on
+                // the values already drawn for this person and the previous state for the rest.
                 var targetVars = categoriesByVariable.Keys.ToList();
                 var person = new PersonData();
                 for (var vi = 0; vi < targetVars.Count; vi++)
@@ -232,6 +232,7 @@ namespace Prisarix.Grasshopper
                     {
                         var choice = RandomChoice(categoriesByVariable[targetVar], probs);
                         SetPropertyValue(person, targetVar, choice);
+                        state[targetVar] = choice;
                     }
 
 
