@@ -64,8 +64,9 @@ namespace Prisarix.Grasshopper
             var poiPt = pt.ToPoint3f();
             location.Pt = GeoProjector.UTMToLatLong(poiPt, utm);
 
-            // The cast requires a PolylineCurve; any other curve type throws here.
-            var polylineCurve = (PolylineCurve)polygon;
+            // Any polyline-shaped curve is read as its polyline.
+            polygon.TryGetPolyline(out Rhino.Geometry.Polyline polygonPolyline);
+            var polylineCurve = polygonPolyline.ToPolylineCurve();
 
             location.Polygon = new Rhino.Geometry.Polyline(polylineCurve.ToPolyline().Select(x => {
                 x.Transform(fromOrigin);
