@@ -289,8 +289,9 @@ namespace Prisarix.Grasshopper
             var givenLocPt = new List<Prisarix.Core.Data.Point3f>();
             for (int i = 0; i < locGiven.Count; ++i)
             {
-                // ID and Index are overwritten here so that the output blocks and the trip indices
-                // agree with the input order.
+                // ID and Index are overwritten on copies so that the output blocks and the trip
+                // indices agree with the input order; the caller's blocks keep theirs.
+                locGiven[i] = ProtoBuf.Serializer.DeepClone(locGiven[i]);
                 locGiven[i].ID = $"LocatedBlock_{i}"; locGiven[i].Index = i;
                 var pt = GeoProjector.LatLongToUTM(locGiven[i].Pt, utm_epsg).ToPoint3d();
                 pt.Transform(toOriginRotation);
@@ -356,13 +357,13 @@ namespace Prisarix.Grasshopper
                 if (oriWeights.Sum() == 0) { oriWeights = Enumerable.Repeat(1.0, oriWeights.Count).ToList(); }
 
                 var oriRdm = new Weighted_Randomizer.StaticWeightedRandomizer<int>();
+                var oriMax = oriWeights.Max();
                 for (int j = 0; j < oriLoc.Count; j++)
                 {
-                    // Weights are scaled to integers for the randomizer. A weight of 1.0 maps to
-                    // Int32.MaxValue. Larger weights overflow to a negative number and are clamped
-                    // back to the maximum, so every weight of 1.0 or more carries the same odds. A
-                    // weight below about 4.7e-10 truncates to 0.
-                    var weight = (int)(oriWeights[j] * Int32.MaxValue);
+                    // Weights are scaled to integers for the randomizer relative to the largest,
+                    // which maps to Int32.MaxValue, so the odds follow the weights. A weight below
+                    // about 4.7e-10 of the largest truncates to 0.
+                    var weight = (int)(oriWeights[j] / oriMax * Int32.MaxValue);
                     if (weight < 0) { weight = Int32.MaxValue; };
                     oriRdm.Add(oriLoc[j], weight);
                 }
@@ -374,9 +375,10 @@ namespace Prisarix.Grasshopper
                 if (desWeights.Sum() == 0) { desWeights = Enumerable.Repeat(1.0, desWeights.Count).ToList(); }
 
                 var desRdm = new Weighted_Randomizer.StaticWeightedRandomizer<int>();
+                var desMax = desWeights.Max();
                 for (int j = 0; j < desLoc.Count; j++)
                 {
-                    var weight = (int)(desWeights[j] * Int32.MaxValue);
+                    var weight = (int)(desWeights[j] / desMax * Int32.MaxValue);
                     if (weight < 0) { weight = Int32.MaxValue; };
                     desRdm.Add(desLoc[j], weight);
                 }
