@@ -45,7 +45,7 @@ namespace Prisarix.Grasshopper
         private void UpdatePreviewPoints()
         {
             var num = this.m_data.DataCount;
-            // With no data the existing preview list is left unchanged rather than cleared.
+            // With no data the preview list is left as ClearData reset it.
             if(num == 0)
             {
                 return;
@@ -75,9 +75,10 @@ namespace Prisarix.Grasshopper
             previewPoints.TrimExcess();
         }
 
+        public override void ClearData() { base.ClearData(); previewPoints = null; }
+
         /// <summary>
-        /// Builds the preview points lazily on first draw; once built they are not rebuilt here
-        /// when the data changes.
+        /// Builds the preview points lazily on the first draw after ClearData.
         /// </summary>
         public void DrawViewportWires(IGH_PreviewArgs args)
         {
@@ -144,12 +145,11 @@ namespace Prisarix.Grasshopper
         /// <param name="obj_ids">The obj_ids<see cref="List{Guid}"/>.</param>
         public void BakeGeometry(Rhino.RhinoDoc doc, List<Guid> obj_ids)
         {
-            // Adds each point without attributes; obj_ids is never filled, so the caller gets no
-            // ids back.
+            // Adds each point without attributes and returns its id in obj_ids.
             foreach (IGH_Goo geoGoo in base.VolatileData.AllData(true))
             {
                 Rhino.Geometry.Point point = ((GH_MetaPoint)geoGoo).Value.Point;
-                doc.Objects.Add(point);
+                obj_ids.Add(doc.Objects.Add(point));
             }
         }
 
@@ -165,15 +165,15 @@ namespace Prisarix.Grasshopper
             foreach (IGH_Goo geoGoo in base.VolatileData.AllData(true))
             {
                 var point = ((GH_MetaPoint)geoGoo).Value.Point;
-                doc.Objects.Add(point, att);
+                obj_ids.Add(doc.Objects.Add(point, att));
             }
         }
 
         protected override GH_GetterResult Prompt_Plural(ref List<GH_MetaPoint> values)
         {
             Rhino.DocObjects.ObjRef[] value;
-            // ObjectType.None is passed as the filter for the pick.
-            Rhino.Commands.Result res = Rhino.Input.RhinoGet.GetMultipleObjects(string.Empty, true, Rhino.DocObjects.ObjectType.None, out value);
+            // Only points can be picked.
+            Rhino.Commands.Result res = Rhino.Input.RhinoGet.GetMultipleObjects(string.Empty, true, Rhino.DocObjects.ObjectType.Point, out value);
             // No picked objects counts as a cancel even when the result code says success.
             if (value == null || value.Length == 0)
             {
