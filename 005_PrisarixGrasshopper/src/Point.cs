@@ -275,7 +275,7 @@ namespace Prisarix.Grasshopper
                     // its ToString returns.
                     attributes.SetUserString(item.Key, item.Value.ToString());
                 }
-                doc.Objects.Add(point, attributes);
+                obj_ids.Add(doc.Objects.Add(point, attributes));
             }
         }
 
