@@ -185,9 +185,10 @@ public class PrisarixPolylineParam : GH_PersistentGeometryParam<GH_PrisarixPolyl
             // Each curve gets its own copy so user strings from one item never leak onto the next.
             ObjectAttributes attribute = att.Duplicate();
             PolylineCurve curve = ((GH_PrisarixPolyline)goo).Value.Curve;
-            // Every item must carry METADATA_GH; both prompt methods set it, and the cast requires
-            // the entry to be an ArchivableDictionary.
+            // An item with no METADATA_GH entry, as with polylines that came from a Curve, is baked
+            // without user strings.
             var ud = (ArchivableDictionary)curve.UserDictionary[Prisarix.Core.Data.Key.METADATA_GH];
+            if (ud != null)
             foreach (var item in ud)
             {
                 // Values are written back as strings, the same form in which the prompts read them
