@@ -201,8 +201,8 @@ namespace Prisarix.Core.Data
         }
 
         /// <summary>
-        /// Copies only ID, features, point, polygon and index. Transit stop, climate arrays,
-        /// travelers and accessibility data keep their defaults on the new instance.
+        /// Copies ID, features, point, polygon, index and climate arrays. Transit stop, travelers
+        /// and accessibility data keep their defaults on the new instance.
         /// </summary>
         public Location(Location location)
         {
@@ -211,6 +211,12 @@ namespace Prisarix.Core.Data
             Pt = new Point3f(location.Pt.X, location.Pt.Y, location.Pt.Z);
             Polygon = new Polyline(location.Polygon.Points);
             Index = location.Index;
+            Temperature = (double[])location.Temperature.Clone();
+            WindSpeed = (double[])location.WindSpeed.Clone();
+            RelativeHumidity = (double[])location.RelativeHumidity.Clone();
+            GHI = (double[])location.GHI.Clone();
+            DHI = (double[])location.DHI.Clone();
+            DNI = (double[])location.DNI.Clone();
         }
 
         public Location(Tile tile)
@@ -265,17 +271,10 @@ namespace Prisarix.Core.Data
             PopulationProfile populationProfile = new PopulationProfile(Convert.ToInt32(Math.Round(UrbanFeatures.TotalPopulation * 1.0)), UrbanFeatures.ClusterDistribution);
             List<Traveler> residents = new List<Traveler>();
             int residentId = 0;
-            if (GenerateTraveler & includeResidents)
+            if (GenerateTraveler & includeResidents & populationProfile.TotalPopulation >= 0.001)
             {
                 double populationToRepresent = Key.AGENT_REPRESENT_POPULATION;
                 bool onlyOneAgent = false;
-                // A zero-population area returns here before the tourist step, so it never gets
-                // tourist agents.
-                if (populationProfile.TotalPopulation < 0.001)
-                {
-                    Travelers = residents;
-                    return;
-                }
 
                 // At or below one agent's worth, a single agent carries the whole population.
                 if (populationProfile.TotalPopulation <= Key.AGENT_REPRESENT_POPULATION)
@@ -492,6 +491,7 @@ namespace Prisarix.Core.Data
                         nLoc.UrbanFeatures.PoiCount_Food = restaurantCount;
                         nLoc.UrbanFeatures.PoiCount_Parking = parkingCount;
                         nLoc.UrbanFeatures.PoiCount_Hotel = hotelCount;
+                        nLoc.UrbanFeatures.TouristPopulation = Convert.ToInt32(Math.Round(nLoc.UrbanFeatures.TouristPopulation / (count * 1.0)));
 
                         nLocations[tId] = nLoc;
                     }
@@ -524,18 +524,14 @@ namespace Prisarix.Core.Data
                 nLocations[index].UrbanFeatures.PoiCount_Food += locations[p].UrbanFeatures.PoiCount_Food;
                 nLocations[index].UrbanFeatures.PoiCount_Parking += locations[p].UrbanFeatures.PoiCount_Parking;
                 nLocations[index].UrbanFeatures.PoiCount_Hotel += locations[p].UrbanFeatures.PoiCount_Hotel;
+                nLocations[index].UrbanFeatures.TouristPopulation += locations[p].UrbanFeatures.TouristPopulation;
 
                 for (int i = 0; i < Key.COUNT_OF_CLUSTER; i++)
                 {
                     nLocations[index].UrbanFeatures.ClusterDistribution[i] += locations[p].UrbanFeatures.ClusterDistribution[i];
-                    // A pairwise average, not weighted by population. When two sources merge into
-                    // the same target in turn, the earlier one ends up with weight 0.25 and the
-                    // later with 0.5.
-                    nLocations[index].UrbanFeatures.ClusterDistribution[i] *= 0.5;
                 }
 
                 nLocations[index].UrbanFeatures.PopulationDensity += locations[p].UrbanFeatures.PopulationDensity;
-                nLocations[index].UrbanFeatures.PopulationDensity *= 0.5;
 
                 // ACC
                 if (locations[p].UrbanFeatures.ACC != null)
@@ -543,10 +539,17 @@ namespace Prisarix.Core.Data
                     for (int j = 0; j < locations[p].UrbanFeatures.ACC.Length; j++)
                     {
                         nLocations[index].UrbanFeatures.ACC[j] += locations[p].UrbanFeatures.ACC[j];
-                        // Averaged values are truncated to int.
-                        nLocations[index].UrbanFeatures.ACC[j] = (int)(nLocations[index].UrbanFeatures.ACC[j] * 0.5);
                     }
                 }
+            }
+
+            // Shares and densities were summed over each target's sources; the mean divides them by
+            // the count of sources, truncated to int for ACC.
+            foreach (var t in targetMatchSources.Where(x => x.Value.Count > 1))
+            {
+                for (int i = 0; i < Key.COUNT_OF_CLUSTER; i++) nLocations[t.Key].UrbanFeatures.ClusterDistribution[i] /= t.Value.Count;
+                nLocations[t.Key].UrbanFeatures.PopulationDensity /= t.Value.Count;
+                for (int j = 0; j < nLocations[t.Key].UrbanFeatures.ACC.Length; j++) nLocations[t.Key].UrbanFeatures.ACC[j] /= t.Value.Count;
             }
 
             // Old IDs are discarded. New IDs follow the filtered target order as "new_0", "new_1"
@@ -642,10 +645,10 @@ namespace Prisarix.Core.Data
                         int parkingCount = pTSTotal == 0 ? 0 : Convert.ToInt32(Math.Round((double)nLoc.UrbanFeatures.PoiCount_Parking * targetPtsWeight[tId][9] / pTSTotal));
                         int totalPoiCount = pSumTotal == 0 ? 0 : Convert.ToInt32(Math.Round((double)nLoc.UrbanFeatures.TotalPoiCount * targetPtsWeight[tId][10] / pSumTotal));
 
-                        // Slot 5 takes the rest of the job total after j1 to j3, so the slots add
+                        // Slot 5 takes the rest of the job total after j1 to j4, so the slots add
                         // up to jAll. Slots 3 and 4 are always zero. Rounding can make slot 5
                         // negative.
-                        nLoc.UrbanFeatures.JobCounts = [j1, j2, j3, 0, 0, jAll - j1 - j2 - j3, j4];
+                        nLoc.UrbanFeatures.JobCounts = [j1, j2, j3, 0, 0, jAll - j1 - j2 - j3 - j4, j4];
                         nLoc.UrbanFeatures.TotalPopulation = pop;
                         nLoc.UrbanFeatures.AreaLandSqm = landArea;
                         nLoc.UrbanFeatures.PoiCount_School = educationCount;
@@ -655,6 +658,7 @@ namespace Prisarix.Core.Data
                         nLoc.UrbanFeatures.PoiCount_Food = restaurantCount;
                         nLoc.UrbanFeatures.PoiCount_Parking = parkingCount;
                         nLoc.UrbanFeatures.PoiCount_Hotel = hotelCount;
+                        nLoc.UrbanFeatures.TouristPopulation = pSTotal == 0 ? 0 : Convert.ToInt32(Math.Round((double)nLoc.UrbanFeatures.TouristPopulation * targetPtsWeight[tId][8] / pSTotal));
                         nLoc.UrbanFeatures.TotalPoiCount = totalPoiCount;
 
                         nLocations[tId] = nLoc;
@@ -687,16 +691,15 @@ namespace Prisarix.Core.Data
                 nLocations[index].UrbanFeatures.PoiCount_Food += locations[p].UrbanFeatures.PoiCount_Food;
                 nLocations[index].UrbanFeatures.PoiCount_Parking += locations[p].UrbanFeatures.PoiCount_Parking;
                 nLocations[index].UrbanFeatures.PoiCount_Hotel += locations[p].UrbanFeatures.PoiCount_Hotel;
+                nLocations[index].UrbanFeatures.TouristPopulation += locations[p].UrbanFeatures.TouristPopulation;
                 nLocations[index].UrbanFeatures.TotalPoiCount += locations[p].UrbanFeatures.TotalPoiCount;
 
                 for (int i = 0; i < Key.COUNT_OF_CLUSTER; i++)
                 {
                     nLocations[index].UrbanFeatures.ClusterDistribution[i] += locations[p].UrbanFeatures.ClusterDistribution[i];
-                    nLocations[index].UrbanFeatures.ClusterDistribution[i] *= 0.5;
                 }
 
                 nLocations[index].UrbanFeatures.PopulationDensity += locations[p].UrbanFeatures.PopulationDensity;
-                nLocations[index].UrbanFeatures.PopulationDensity *= 0.5;
 
                 // ACC
                 if (locations[p].UrbanFeatures.ACC != null)
@@ -704,9 +707,17 @@ namespace Prisarix.Core.Data
                     for (int j = 0; j < locations[p].UrbanFeatures.ACC.Length; j++)
                     {
                         nLocations[index].UrbanFeatures.ACC[j] += locations[p].UrbanFeatures.ACC[j];
-                        nLocations[index].UrbanFeatures.ACC[j] = (int)(nLocations[index].UrbanFeatures.ACC[j] * 0.5);
                     }
                 }
+            }
+
+            // Shares and densities were summed over each target's sources; the mean divides them by
+            // the count of sources, truncated to int for ACC.
+            foreach (var t in targetMatchSources.Where(x => x.Value.Count > 1))
+            {
+                for (int i = 0; i < Key.COUNT_OF_CLUSTER; i++) nLocations[t.Key].UrbanFeatures.ClusterDistribution[i] /= t.Value.Count;
+                nLocations[t.Key].UrbanFeatures.PopulationDensity /= t.Value.Count;
+                for (int j = 0; j < nLocations[t.Key].UrbanFeatures.ACC.Length; j++) nLocations[t.Key].UrbanFeatures.ACC[j] /= t.Value.Count;
             }
 
             for (int i = 0; i < nLocations.Length; i++) nLocations[i].ID = string.Format("new_{0}", i);
