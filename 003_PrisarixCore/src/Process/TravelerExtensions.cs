@@ -145,14 +145,13 @@ namespace Prisarix.Core.Process
                     }
                 }
                 Random rng = new Random();
-                // Orders the rows by random keys and takes as many rows as the cluster has
-                // travelers. If the table has fewer rows, only that many travelers receive values.
-                var shuffledPersonList = personDataList.OrderBy(_ => rng.Next()).Take(sampleCount).ToList();
-                for (int i = 0; i < shuffledPersonList.Count(); i++)
+                // Orders the rows by random keys. If the table has fewer rows than the cluster has
+                // travelers, the rows are taken again in the same order, so every traveler
+                // receives values.
+                var shuffledPersonList = personDataList.OrderBy(_ => rng.Next()).ToList();
+                for (int i = 0; i < sampleCount; i++)
                 {
-                    // The shuffled list may be shorter than clusterTravelers, so the loop is
-                    // bounded by the sampled rows.
-                    shuffledPersonList[i].EnrichTraveler(clusterTravelers[i]);
+                    shuffledPersonList[i % shuffledPersonList.Count].EnrichTraveler(clusterTravelers[i]);
                 }
             }
         }
