@@ -104,9 +104,6 @@ public class Traveler
             // looked up by that period's position, e.g. 5 uses the count sampled for period 5.
             if (lastTimeOfDay < 5 && lastTimeOfDay != 1)
                 lastTimeOfDay = 5;
-            // order already points past the last trip, so this increment leaves a gap of one in
-            // the sequence.
-            order++;
             Trip tripHomeEnd = new Trip(this, null, order, season1based, isWeekday, lastTimeOfDay, tripCounts[Array.IndexOf(Key.ONE_DAY_TIME_PERIODS, lastTimeOfDay)]);
             tripHomeEnd.DestinationActivity = Key.ACTIVITY_HOME;
             trips.Add(tripHomeEnd);
