@@ -151,9 +151,7 @@ namespace Prisarix.Core.Engine
 
                     if (!string.IsNullOrWhiteSpace(parts[1]))
                     {
-                        // TryParse uses the current culture, so decimal separators in the file
-                        // must match it.
-                        if (double.TryParse(parts[1], out double coef))
+                        if (double.TryParse(parts[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double coef))
                         {
                             coefficient = coef;
                         }
