@@ -85,8 +85,7 @@ public class PrisarixDownload {
     }
 
     /// <summary>
-    /// The result arrives on the completion event; poll DownloadCompleted, which stays false on
-    /// error.
+    /// The result arrives on the completion event; poll DownloadCompleted, then read DownloadError.
     /// </summary>
     public void StartDownloadToStringAsync() {
         System.Net.WebClient wc = new System.Net.WebClient();
@@ -132,6 +131,7 @@ public class PrisarixDownload {
         } else {
             Console.WriteLine(e.Error.Message);
             _error = true;
+            _completed = true;
         }
     }
 }
