@@ -132,7 +132,7 @@ public static class DownloadOsm
     }
     
     /// <summary>
-    /// Always fetches one fixed state file whatever the box is.
+    /// Fetches the state file of the region at the box's centre.
     /// </summary>
     public static async Task<string?> RunAsync(CancellationToken ct, string osmFilePath, double top, double bottom, double right, double left, bool overwrite = false)
     {
@@ -152,7 +152,7 @@ public static class DownloadOsm
             return string.Empty;
         }
         
-        string stateFullName = "new-york";
+        string stateFullName = GeoCoding.GetGeofabrikSlug((top + bottom) / 2, (right + left) / 2);
         string stateOsmPath = Path.Combine(Directory.GetParent(osmFilePath).FullName, "state.osm.pbf");
         
         string osmUrl = DownloadExtension.GenOsmUrl(stateFullName);
