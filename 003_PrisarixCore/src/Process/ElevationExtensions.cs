@@ -523,12 +523,10 @@ namespace Prisarix.Core.Process
             var (xMinUTM, yMinUTM) = GeoProjector.LatLongToUTM(latLonBounds.minLat, latLonBounds.minLon, utm);
             var (xMaxUTM, yMaxUTM) = GeoProjector.LatLongToUTM(latLonBounds.maxLat, latLonBounds.maxLon, utm);
 
-            // The padding here is always TerrainDefaults.PadMeters. The padMeters parameter is not
-            // used on this path.
-            Point3f blUtm = new Point3f((float)xMinUTM - (float)TerrainDefaults.PadMeters,
-                (float)yMinUTM - (float)TerrainDefaults.PadMeters, 0);
-            Point3f trUtm = new Point3f((float)xMaxUTM + (float)TerrainDefaults.PadMeters,
-                (float)yMaxUTM + (float)TerrainDefaults.PadMeters, 0);
+            Point3f blUtm = new Point3f((float)xMinUTM - (float)padMeters,
+                (float)yMinUTM - (float)padMeters, 0);
+            Point3f trUtm = new Point3f((float)xMaxUTM + (float)padMeters,
+                (float)yMaxUTM + (float)padMeters, 0);
 
 
             //Var Dem from USGS SRTM Zip files
