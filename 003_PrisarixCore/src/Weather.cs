@@ -240,10 +240,9 @@ public class Weather
 
 
     /// <summary>
-    /// DayOfYear is 1-based, so 1 Jan 00:00 maps to 24 rather than 0, which is out of step with
-    /// GetDOY below.
+    /// Returns a 0-based hour; 1 Jan 00:00 gives 0, in step with GetDOY below.
     /// </summary>
-    public static int GetHOY(DateTime date) => date.DayOfYear * 24 + date.Hour;
+    public static int GetHOY(DateTime date) => (date.DayOfYear - 1) * 24 + date.Hour;
 
     /// <summary>
     /// Returns a 0-based day; hour 8759 gives day 364.
