@@ -6,10 +6,9 @@ namespace Prisarix.Core.Engine {
 	/// </summary>
 	public class UTCI {
 		/// <summary>
-		/// The computed array stays local and is never returned or stored, so callers receive
-		/// nothing from this method.
+		/// Returns the 8760 hourly values.
 		/// </summary>
-		public static void Run(Weather w){
+		public static double[] Run(Weather w){
 
 			// While true, the polynomial sees zero wind speed for every hour, whatever the weather
 			// file holds.
@@ -42,6 +41,7 @@ namespace Prisarix.Core.Engine {
 				// Rounded to one decimal place.
 				result[i]=Math.Round(GetUTCI2(Tair,Rh,Wsp,D,I,Sh,W,H,ab,Gr,mrt),1);
 			}
+			return result;
 		}
 
 		/// <summary>
