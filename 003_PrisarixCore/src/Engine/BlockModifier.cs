@@ -41,9 +41,8 @@ namespace Prisarix.Core.Engine
             }
 
 
-            // Writes to the block only when some change is non-zero. Positive and negative ACC
-            // changes that sum to zero skip the write entirely.
-            if (modifier.PopulationDensityChange != 0 || modifier.AccValuesChange.Sum() != 0)
+            // Writes to the block only when some change is non-zero.
+            if (modifier.PopulationDensityChange != 0 || modifier.AccValuesChange.Any(x => x != 0))
             {
                 modifier.ApplyToBlock(targetBlock);
             }
@@ -53,6 +52,7 @@ namespace Prisarix.Core.Engine
         private void SetAccValuesChangeByMD(int modeIndex, int jobKeyIndex, int durationKeyIndex, int valueToBeSet)
         {
             var ACC_Index = Key.ParseACCIndex(modeIndex, jobKeyIndex, durationKeyIndex);
+            if (ACC_Index < 0 || ACC_Index >= AccValuesChange.Length) return; // no ACC slot
             AccValuesChange[ACC_Index] = valueToBeSet;  
         }
 
@@ -66,7 +66,7 @@ namespace Prisarix.Core.Engine
 
             // based on newly arrived block which is the drifting block into block within specified mode1 time segment
             var newAccBlocks = block.AccessibleLocationsByMD[(modeIndex, durationLevelIndex)];
-            (List<Location> common, List<Location> onlyInB, List<Location> onlyInA) = Utility.CompareList(oldAccBlocks, newAccBlocks);
+            (List<Location> onlyInA, List<Location> onlyInB, List<Location> common) = Utility.CompareList(oldAccBlocks, newAccBlocks);
             // newBlocks = onlyInA
             // oldBlocks = onlyInB
 
@@ -89,7 +89,7 @@ namespace Prisarix.Core.Engine
         public void UpdatePopulationDensityChange(Location block, List<Location> oldAccBlocksWithin500m)
         {
             var lastInitialLocationsWithin500m = block.LocationsWithin500m;
-            (List<Location> common, List<Location> onlyInB, List<Location> onlyInA) = Utility.CompareList(oldAccBlocksWithin500m, block.LocationsWithin500m);
+            (List<Location> onlyInA, List<Location> onlyInB, List<Location> common) = Utility.CompareList(oldAccBlocksWithin500m, block.LocationsWithin500m);
             // newBlocks = onlyInA
             int countOfPopInNewBlocks = onlyInA.Select(x => x.UrbanFeatures.TotalPopulation).Sum();
             int countOfPopInOldBlocks = onlyInB.Select(x => x.UrbanFeatures.TotalPopulation).Sum();
