@@ -37,9 +37,8 @@ namespace Prisarix.Engine
                 }
             }
             
-            // Applies only when something changed; a sum of zero can also come from gains and
-            // losses that cancel, which then skips the update.
-            if (modifier.PopulationDensityChange != 0 || modifier.AccValuesChange.Sum() != 0)
+            // Applies only when something changed.
+            if (modifier.PopulationDensityChange != 0 || modifier.AccValuesChange.Any(x => x != 0))
             {
                 modifier.ApplyToBlock(targetBlock);
             }
@@ -48,6 +47,7 @@ namespace Prisarix.Engine
         void SetAccValue(int mode, int job, int durationLevelIndex, int value)
         {
             int accIndex = Key.ParseACCIndex(mode, job, durationLevelIndex);
+            if (accIndex < 0 || accIndex >= AccValuesChange.Length) return; // no ACC slot
             AccValuesChange[accIndex] = value;
         }
 
@@ -55,7 +55,7 @@ namespace Prisarix.Engine
         {
             var newBlocks = block.AccessibleLocationsByMD[(modeIndex, durationLevelIndex)];
 
-            var (inBoth, inOldButNotInNew, inNewButNotInOld) =
+            var (inNewButNotInOld, inOldButNotInNew, inBoth) =
                 Utility.CompareList(oldAccBlocks, newBlocks);
 
             for (int job = 0; job < Key.COUNT_OF_JOB_TYPE; job++)
@@ -72,7 +72,7 @@ namespace Prisarix.Engine
         {
             var newBlocksWithin500m = block.LocationsWithin500m;
 
-            var (inBoth, inOldButNotInNew, inNewButNotInOld) =
+            var (inNewButNotInOld, inOldButNotInNew, inBoth) =
                 Utility.CompareList(oldAccBlocksWithin500m, block.LocationsWithin500m);
 
             double popBoth = inBoth.Select(x => x.TotalPopulation).Sum();
