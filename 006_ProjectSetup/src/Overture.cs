@@ -185,8 +185,6 @@ public static class Overture
         }
         else // GPQ binary is not found in root. Ask user to manually run command in terminal.
         {
-            // Even on this path the bar advances twice, once here and once after the stopwatch,
-            // just as on the success path.
             pb.Log($"--------- gpq binary not found in solution root. Run this manually when ready:\ngpq convert \"{parquetFilePath}\" \"{geojsonFilePath}\"\n");
 
             pb.Update(pb.Progress + progress);
@@ -198,10 +196,6 @@ public static class Overture
         var elapsed = sw.Elapsed;
 
         pb.Log($@"--------- Converted in: {elapsed.TotalSeconds.ToString("F2")} s");
-
-        // This second increment means every call adds 2 × progress in total; a step of 5 moves the
-        // bar by 10.
-        pb.Update(pb.Progress + progress);
     }
 }
 #endregion
