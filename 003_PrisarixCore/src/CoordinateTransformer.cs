@@ -17,11 +17,10 @@ namespace Prisarix.Core
         public Vector3d VectorToOrigin;
 
         /// <summary>
-        /// Translations are built only in the parameterised constructor; an instance made with the
-        /// empty constructor has default transforms.
+        /// Translations follow VectorToOrigin, so an instance made by serialization has them too.
         /// </summary>
-        Transform TranslationToOrigin;
-        Transform _reverseTransformation;
+        Transform TranslationToOrigin => Transform.Translation(VectorToOrigin);
+        Transform _reverseTransformation => Transform.Translation(-VectorToOrigin);
 
         public CoordinateTransformer() { }
 
@@ -29,11 +28,6 @@ namespace Prisarix.Core
         {
             UTMZone = utmZone;
             VectorToOrigin = vectorToOrigin;
-
-            TranslationToOrigin = Transform.Translation(vectorToOrigin);
-            var v = new Vector3d(vectorToOrigin);
-            v.Reverse();
-            _reverseTransformation = Transform.Translation(v);
         }
 
         public Point3d UTMToLatLong(Point3d utm)
@@ -61,9 +55,9 @@ namespace Prisarix.Core
 
         public Point3d LatLongToUTM(double lat, double lon)
         {
-            // The zone is recomputed per point and discarded; every point is placed relative to
-            // the stored origin whatever zone it falls in.
+            // A point past the origin's zone line is projected in the origin's zone.
             var (x, y, zone) = CoordinateConverter.LatLongToUTM(lat, lon);
+            if (zone != UTMZone) (x, y) = Process.GeoProjector.LatLongToUTM(lat, lon, UTMZone);
 
             Point3d point = new Point3d(x, y, 0);
             point.Transform(TranslationToOrigin);
