@@ -77,5 +77,19 @@ namespace Prisarix.Tests
             Assert.Equal(100 * carOverWalk / (1 + carOverWalk), car.People, 6);
             Assert.Equal("cafe", ((Amenity)walk.Destination).Activities.Single());
         }
+
+        // The transformer goes through the XmlSerializer that PrisarixModel's WriteXml and ReadXml
+        // use, and keeps its origin; a point just past the origin's zone line (-72) is placed in
+        // the origin's zone, about 8.2 km east of it.
+        [Fact]
+        public void CoordinateTransformer_SurvivesXmlAndProjectsPastTheZoneLine()
+        {
+            var serializer = new System.Xml.Serialization.XmlSerializer(typeof(CoordinateTransformer));
+            var xml = new StringWriter();
+            serializer.Serialize(xml, CoordinateTransformer.FromBounds(-72.05, 42.30));
+            var read = (CoordinateTransformer)serializer.Deserialize(new StringReader(xml.ToString()));
+
+            Assert.InRange(read.LatLongToUTM(42.30, -71.95).X, 8200, 8260);
+        }
     }
 }
