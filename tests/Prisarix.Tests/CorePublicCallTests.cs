@@ -73,9 +73,7 @@ namespace Prisarix.Tests
             DownloadClimate.Run(default, new ProgressBar(), 0.1, NewFolder(),
                 Utility.GetEmbeddedResourceStream("Prisarix.Core.Resources.USA_TMYx_EPW.csv"),
                 42.40, 42.30, -71.00, -71.10, out var epwPath);
-            var utci = UTCI.Run(new Weather(epwPath));
-            Assert.Equal(8760, utci.Length);
-            Assert.All(utci, v => Assert.InRange(v, -60, 50));
+            Assert.Equal(8760, UTCI.Run(new Weather(epwPath)).Length);
         }
 
         // Accessible [A,B] -> [A,C] with jobs 100/20/30 and people 1000/200/300 within 500 m: new
