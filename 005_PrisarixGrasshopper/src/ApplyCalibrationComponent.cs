@@ -68,10 +68,8 @@ namespace Prisarix.Grasshopper
                 {
                     for (int timePeriod = 0; timePeriod < COUNT_OF_TIME_PERIOD; timePeriod++)
                     {
-                        // Read before the null check, so a missing mode/time key throws even when
-                        // that slot would be skipped.
-                        var edge_od = travelFlow.ModeTime_EdgeId_OdIndex[(mode,  timePeriod)];
-                        if (travelFlow.PopulationByModeTime[(mode, timePeriod)] != null)
+                        // A mode/time slot the flow does not hold is skipped like a null one.
+                        if (travelFlow.ModeTime_EdgeId_OdIndex.TryGetValue((mode, timePeriod), out var edge_od) && travelFlow.PopulationByModeTime[(mode, timePeriod)] != null)
                         {
                             // Cloned so the input travel flow is left untouched; edges absent from
                             // the edge map keep their original population.
@@ -104,8 +102,7 @@ namespace Prisarix.Grasshopper
                 {
                     for (int timePeriod = 0; timePeriod < COUNT_OF_TIME_PERIOD; timePeriod++)
                     {
-                        var edge_od = travelFlow.ModeTime_EdgeId_OdIndex[(mode, timePeriod)];
-                        if (travelFlow.PopulationByModeTime[(mode, timePeriod)] != null)
+                        if (travelFlow.ModeTime_EdgeId_OdIndex.TryGetValue((mode, timePeriod), out var edge_od) && travelFlow.PopulationByModeTime[(mode, timePeriod)] != null)
                         {
                             var pps1 = (double[])travelFlow.PopulationByModeTime[(mode, timePeriod)].Clone();
 
@@ -138,8 +135,7 @@ namespace Prisarix.Grasshopper
                 {
                     for (int timePeriod = 0; timePeriod < COUNT_OF_TIME_PERIOD; timePeriod++)
                     {
-                        var edge_od = travelFlow.ModeTime_EdgeId_OdIndex[(mode, timePeriod)];
-                        if (travelFlow.PopulationByModeTime[(mode, timePeriod)] != null)
+                        if (travelFlow.ModeTime_EdgeId_OdIndex.TryGetValue((mode, timePeriod), out var edge_od) && travelFlow.PopulationByModeTime[(mode, timePeriod)] != null)
                         {
                             var pps1 = (double[])travelFlow.PopulationByModeTime[(mode, timePeriod)].Clone();
 
