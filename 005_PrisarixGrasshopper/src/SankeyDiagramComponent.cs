@@ -155,7 +155,7 @@ namespace Prisarix.Grasshopper
             //Initial Calculation
             var UniqueSourceCats = new Dictionary<string, double>();
             var UniqueTargetCats = new Dictionary<string, double>();
-            var SourceTargetRel = new Dictionary<string, double>();
+            var SourceTargetRel = new Dictionary<(string, string), double>();
 
 
             for (var i = 0; i < sourceCategories.Count; i++)
@@ -168,10 +168,8 @@ namespace Prisarix.Grasshopper
                 else { UniqueSourceCats[s] += val; }
                 if (!UniqueTargetCats.ContainsKey(t)) { UniqueTargetCats.Add(t, val); }
                 else { UniqueTargetCats[t] += val; }
-                // The pair key is a plain concatenation, so pairs like "ab"+"c" and "a"+"bc" share
-                // one entry and their values merge.
-                if (!SourceTargetRel.ContainsKey(s + t)) { SourceTargetRel.Add(s + t, val); }
-                else { SourceTargetRel[s + t] += val; }
+                if (!SourceTargetRel.ContainsKey((s, t))) { SourceTargetRel.Add((s, t), val); }
+                else { SourceTargetRel[(s, t)] += val; }
             }
             var SourceCats = UniqueSourceCats.Keys.ToList();
             var TargetCats = UniqueTargetCats.Keys.ToList();
@@ -287,7 +285,7 @@ namespace Prisarix.Grasshopper
                 {
                     var source = SourceCats[i];
                     var target = TargetCats[j];
-                    var rel = source + target;
+                    var rel = (source, target);
                     if (SourceTargetRel.ContainsKey(rel))
                     {
                         var current = SourceTargetRel[rel];
@@ -458,10 +456,8 @@ namespace Prisarix.Grasshopper
         public override void ClearData()
         {
             base.ClearData();
-            // These helpers return newly built lists, so clearing them leaves LeftC and RightC
-            // unchanged.
-            LeftBreps().Clear();
-            RightBreps().Clear();
+            LeftC.Clear();
+            RightC.Clear();
         }
 
         protected override System.Drawing.Bitmap Icon { get { return Bitmaps.Network; } }
