@@ -213,19 +213,18 @@ namespace Prisarix.Grasshopper
 
         public override bool Write(GH_IWriter writer)
         {
-            // Saved as doubles built from each name's GetHashCode value, one per selected name.
+            // Saved as text, one JSON array of the selected names.
             if (selectedStreetNames != null)
-                writer.SetDoubleArray("NameOfSelectedStreets", selectedStreetNames.Select(x => (double)x.GetHashCode()).ToArray());
+                writer.SetString("NamesOfSelectedStreets", Newtonsoft.Json.JsonConvert.SerializeObject(selectedStreetNames));
             return base.Write(writer);
         }
 
         public override bool Read(GH_IReader reader)
         {
-            if (reader.ItemExists("NameOfSelectedStreets"))
+            if (reader.ItemExists("NamesOfSelectedStreets"))
             {
-                // Each stored double is turned back into its string form, and the result becomes
-                // the names matched against Key.Name in SolveInstance.
-                selectedStreetNames = reader.GetDoubleArray("NameOfSelectedStreets").Select(x => x.ToString()).ToArray();
+                // The stored names are matched against Key.Name in SolveInstance.
+                selectedStreetNames = Newtonsoft.Json.JsonConvert.DeserializeObject<string[]>(reader.GetString("NamesOfSelectedStreets"));
             }
             menuSelectionActive = true;
             return base.Read(reader);
