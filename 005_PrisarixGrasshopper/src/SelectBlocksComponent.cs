@@ -121,24 +121,21 @@ namespace Prisarix.Grasshopper
             ExpireSolution(true);
         }
         /// <summary>
-        /// IDs are stored as a double array, so every ID must parse as a number or double.Parse
-        /// throws while saving.
+        /// IDs are stored as text, one JSON array of the selected IDs.
         /// </summary>
         public override bool Write(GH_IO.Serialization.GH_IWriter writer)
         {
             if (searializedBlocks != null)
             {
-                writer.SetDoubleArray("idDoubleArray", searializedBlocks.Select(x => double.Parse(x)).ToArray()); // convert string into distinct double number
+                writer.SetString("idArray", Newtonsoft.Json.JsonConvert.SerializeObject(searializedBlocks));
             }
             return base.Write(writer);
         }
         public override bool Read(GH_IO.Serialization.GH_IReader reader)
         {
-            if (reader.ItemExists("idDoubleArray"))
+            if (reader.ItemExists("idArray"))
             {
-                // Stored numbers are turned back into strings with ToString, so an ID only matches
-                // again if that text equals the original ID.
-                searializedBlocks = reader.GetDoubleArray("idDoubleArray").Select(x => x.ToString()).ToArray();
+                searializedBlocks = Newtonsoft.Json.JsonConvert.DeserializeObject<string[]>(reader.GetString("idArray"));
             }
             // The flag is set even when no IDs were stored, and the next solve then leaves the
             // selection as it is.
