@@ -64,18 +64,11 @@ namespace Prisarix.Grasshopper
             // point.
             DA.GetData(3, ref xxx);
 
-            // create rTree of road midpoints, data orgnize in list
-            List<Rhino.Geometry.Point3d> stopPoints = roadLines.Select((x) =>
-              {
-                  // Roads are indexed by their midpoints only, so a long road whose midpoint is
-                  // over 300 units from a gate is never considered, even if it passes through the
-                  // gate.
-                  return x.PointAtNormalizedLength(0.5);
-              }).ToList();
+            // create rTree of road bounding boxes, data orgnize in list
             Rhino.Geometry.RTree tree = new Rhino.Geometry.RTree();
             for (int i = 0; i < roadLines.Count; i++)
             {
-                tree.Insert(stopPoints[i], i);
+                tree.Insert(roadLines[i].GetBoundingBox(true), i);
             }
 
             List<Rhino.Geometry.Curve> testSection = new List<Rhino.Geometry.Curve>();
@@ -88,8 +81,7 @@ namespace Prisarix.Grasshopper
 
                 Rhino.Geometry.Point3d testPt = testSectionPoints[i];
                 Rhino.Geometry.Vector3d thisVector;
-                // The 300-unit search radius is measured against road midpoints, not against the
-                // roads themselves.
+                // The 300-unit search radius is measured against the roads' bounding boxes.
                 Rhino.Geometry.Sphere BSphere = new Rhino.Geometry.Sphere(testPt, 300);
 
                 tree.Search(BSphere, (sender, args) =>
