@@ -374,12 +374,12 @@ namespace Prisarix.Grasshopper
 
             // Modes are always listed individually, with no "all" shortcut.
             var modeText = string.Join(Localization.OrSpace, modeIndices.Select(x => Key.ModeOptions[x]));
-            // The activity indices are 1-based and are shifted down for ActivityTypes1Based. When
-            // every type is selected, the legend shows "all" instead of the list.
-            var spaceText = fromActivityIndices.Count == Key.COUNT_OF_ACTIVITY_TYPES ?
-                Localization.all : string.Join(Localization.OrSpace, fromActivityIndices.Select(x => Key.ActivityTypes1Based[x - 1]));
-            var afterSpaceText = toActivityIndices.Count == Key.COUNT_OF_ACTIVITY_TYPES ? 
-                Localization.all : string.Join(Localization.OrSpace, toActivityIndices.Select(x => Key.ActivityTypes1Based[x - 1]));
+            // The activity indices run from 0 ("other") and index ActivityTypes. When every type
+            // is selected, the legend shows "all" instead of the list.
+            var spaceText = fromActivityIndices.Count == Key.COUNT_OF_ACTIVITY_TYPES + 1 ?
+                Localization.all : string.Join(Localization.OrSpace, fromActivityIndices.Select(x => Key.ActivityTypes[x]));
+            var afterSpaceText = toActivityIndices.Count == Key.COUNT_OF_ACTIVITY_TYPES + 1 ? 
+                Localization.all : string.Join(Localization.OrSpace, toActivityIndices.Select(x => Key.ActivityTypes[x]));
             var timeOfDayText = timeIndices.Count == Key.COUNT_OF_TIME_PERIOD ? Localization.all : string.Join(Localization.OrSpace, timeIndices.Select(x => Key.TimeOfDayOptions[x]));
             var descriptions = new List<string>()
             {
