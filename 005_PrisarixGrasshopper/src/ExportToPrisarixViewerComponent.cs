@@ -106,8 +106,8 @@ namespace Prisarix.Grasshopper
 
                 // Metadata supplied on the input takes priority over features derived from each
                 // location. Each entry is wrapped in a new Metadata, so the input objects are not
-                // modified.
-                metas = metadatas.Count > 0 ? metadatas.Select(l => new Metadata(l)).ToArray() : locations.Select(l => l.UrbanFeatures.ToMeta()).ToArray();
+                // modified; locations past the supplied metadata get an empty one.
+                metas = metadatas.Count > 0 ? locations.Select((l, i) => i < metadatas.Count ? new Metadata(metadatas[i]) : new Metadata()).ToArray() : locations.Select(l => l.UrbanFeatures.ToMeta()).ToArray();
 
                 layerMetaDict = new Dictionary<string, double>();
                 #region Output average value
@@ -116,8 +116,6 @@ namespace Prisarix.Grasshopper
                 double shopCountAvg = 0;
                 double leisureCountAvg = 0;
                 double foodCountAvg = 0;
-                // The loop runs over metas but indexes locations. When metadata is supplied, its
-                // count must be no greater than the location count.
                 for (int i = 0; i < metas.Length; i++)
                 {
                     var pt = locations[i];
