@@ -65,7 +65,7 @@ namespace Prisarix.Grasshopper
                     PoiCount_School = b.UrbanFeatures.PoiCount_School,
                     PoiCount_Shop = b.UrbanFeatures.PoiCount_Shop,
                     TotalPoiCount = b.UrbanFeatures.TotalPoiCount,
-                    TravelerDistribution = String.Join(",", b.UrbanFeatures.ClusterDistribution)
+                    TravelerDistribution = String.Join(",", b.UrbanFeatures.ClusterDistribution.Select(x => x.ToString(CultureInfo.InvariantCulture)))
                 };
                 // Without a travel-time matrix the four travel-time columns keep their defaults
                 // and the row is still written.
