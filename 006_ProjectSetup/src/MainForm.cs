@@ -671,9 +671,9 @@ public class MainForm : Dialog
                 blocksFilePath = filePath + Key.BLOCK_EXTENSION;
                 List<Location> blocks;
 
-                // A cached block file is used as it is and skips metadata completion, so blocks
-                // saved without OSM or climate data stay incomplete.
-                if (File.Exists(blocksFilePath))
+                // A saved block file may lack the extra metadata, so with both the OSM and the
+                // climate files the blocks are downloaded and enriched again.
+                if (File.Exists(blocksFilePath) && (string.IsNullOrEmpty(osmFilePath) || string.IsNullOrEmpty(climateFilePath)))
                 {
                     Application.Instance.Invoke(() =>
                     {
