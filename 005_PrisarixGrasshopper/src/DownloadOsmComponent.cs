@@ -63,8 +63,9 @@ namespace Prisarix.Grasshopper
             DA.GetData(4, ref _redownload);
             DA.GetData(5, ref run);
 
-            // The box text must be four comma-separated numbers in the order minLat, minLon,
-            // maxLon, maxLat; anything else throws.
+            // The box text is four comma-separated numbers read as top, bottom, right, left, as
+            // Geographic Boundary writes it; minLat, minLon, maxLon and maxLat hold them in that
+            // order. Text that is not a number throws.
             var bboxPointSplit = bboxPoints.Split(',').Select(e => double.Parse(e, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
             minLat = bboxPointSplit[0];
             minLon = bboxPointSplit[1];
