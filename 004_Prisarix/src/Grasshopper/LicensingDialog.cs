@@ -648,8 +648,8 @@ namespace Prisarix.Grasshopper
                 _regPassword.ToolTip = pwIssue ?? string.Empty;
             }
 
-            // An ordinal comparison means the confirm box must match character for character, with
-            // case and culture ignored.
+            // An ordinal comparison means the confirm box must match character for character, case
+            // included, with culture ignored.
             if (!string.Equals(pwd, confirm, StringComparison.Ordinal))
             {
                 issues.Add("Passwords do not match.");
