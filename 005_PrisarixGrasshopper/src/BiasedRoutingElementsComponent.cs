@@ -86,8 +86,8 @@ namespace Prisarix.Grasshopper
 
                 DA.SetData(0, new BiasedRoutingElement(point, deltaDistance, mode));
 
-                // The point is already shifted by fromOrigin, so the point output is the absolute
-                // UTM position scaled by toMeter.
+                // The point was taken to UTM by fromOrigin and toMeter takes it back, so the point
+                // output is the model point.
                 pt.Transform(toMeter);
                 DA.SetData(1, pt);
             }
