@@ -35,5 +35,23 @@ wire B.Blocks -> A.Blocks", TripWorld.Copy());
             Assert.Equal(5, flow.PopulationByModeTime[(0, 1)][0], 1);
             Assert.Equal(8, flow.PopulationByModeTime[(0, 1)][2], 1);
         }
+
+        // A flow of a walk-only run holds only the walking slots; the others are skipped.
+        [Fact]
+        public void ApplyCalibration_TakesAWalkOnlyFlow()
+        {
+            var dir = TripWorld.Copy();
+            var walk = PrisarixTravelFlow.LoadFromFile(Path.Combine(dir, "world.flow"));
+            foreach (var slot in walk.PopulationByModeTime.Keys.Where(k => k.Item1 != 0).ToList())
+            {
+                walk.PopulationByModeTime.Remove(slot);
+                walk.ModeTime_EdgeId_OdIndex.Remove(slot);
+            }
+            walk.SaveToFile(Path.Combine(dir, "world.flow"));
+            var c = Definition.Run(TripWorld.Calibrate + "place A = Prisarix: Apply Calibration\nwire C.Calibration -> A.Calibration\nwire O.OD Matrix -> A.OD Matrix\nwire F.Travel Flow -> A.Travel Flow\nwire B.Blocks -> A.Blocks", dir);
+
+            Assert.Empty(c["A"].Messages());
+            Assert.Equal(5, ((PrisarixTravelFlow)c["A"].Out("Travel Flow").Single()).PopulationByModeTime[(0, 1)][0], 1);
+        }
     }
 }
