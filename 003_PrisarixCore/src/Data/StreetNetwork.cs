@@ -2,6 +2,7 @@ using Itinero;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO.Compression;
 using System.Linq;
 using Prisarix.Core.Process;
@@ -168,8 +169,8 @@ namespace Prisarix.Core.Data
                 if (elevationDiff > 0)
                 {
                     double dist = polyline.Length;
-                    newMeta[Key.PEDESTRIAN_ELEVATION_ROUTING_FACTOR] = Key.ApplyElevationBias(dist, elevationDiff, (int)RoutingAccesibilityType.Walkability).ToString();
-                    newMeta[Key.BIKE_ELEVATION_ROUTING_FACTOR] = Key.ApplyElevationBias(dist, elevationDiff, (int)RoutingAccesibilityType.Bikeability).ToString();
+                    newMeta[Key.PEDESTRIAN_ELEVATION_ROUTING_FACTOR] = Key.ApplyElevationBias(dist, elevationDiff, (int)RoutingAccesibilityType.Walkability).ToString(CultureInfo.InvariantCulture);
+                    newMeta[Key.BIKE_ELEVATION_ROUTING_FACTOR] = Key.ApplyElevationBias(dist, elevationDiff, (int)RoutingAccesibilityType.Bikeability).ToString(CultureInfo.InvariantCulture);
                 }
 
                 concurrentMetaDict[Convert.ToInt64(id)] = newMeta;
@@ -242,8 +243,8 @@ namespace Prisarix.Core.Data
 
         /// <summary>
         /// Resolves each element to its nearest walkable edge within 500 and scales that edge's way
-        /// factor by (distance + summed EquivalentDistanceChange) / distance. Example: a 100 m edge
-        /// with changes totalling -30 gives 0.7, and an existing 0.9 becomes 0.63.
+        /// factor by (way length + the way's summed EquivalentDistanceChange) / way length. Example:
+        /// a 100 m way with changes totalling -30 gives 0.7, and an existing 0.9 becomes 0.63.
         /// </summary>
         public void AddBiasedRouingFactorsToMeta(List<BiasedRoutingElement> elements, int modeIndex, bool overwriteBiasedFactor = false, string elementCountKey = null, bool overwriteElementCount = false)
         {
@@ -278,11 +279,15 @@ namespace Prisarix.Core.Data
 
             // Pre-filled so the increments below never miss a key.
             Dictionary<uint, int> weights = new Dictionary<uint, int>();
-            Dictionary<uint, double> elementEquivalencyChanges = new Dictionary<uint, double>();
+            Dictionary<long, double> elementEquivalencyChanges = new Dictionary<long, double>();
+            Dictionary<long, double> wayDistances = new Dictionary<long, double>();
             for (uint e = 0; e < network.EdgeCount; e++)
             {
                 weights[e] = 0;
-                elementEquivalencyChanges[e] = 0;
+                long osmWaId = (long)metaCol.GetRaw(e);
+                elementEquivalencyChanges[osmWaId] = 0;
+                wayDistances.TryGetValue(osmWaId, out double wayDistance);
+                wayDistances[osmWaId] = wayDistance + network.GetEdge(e).Data.Distance;
             }
 
 
@@ -290,7 +295,7 @@ namespace Prisarix.Core.Data
             {
                 var result = points[i];
                 weights[result.EdgeId] += 1;
-                elementEquivalencyChanges[result.EdgeId] += elements[i].EquivalentDistanceChange;
+                elementEquivalencyChanges[(long)metaCol.GetRaw(result.EdgeId)] += elements[i].EquivalentDistanceChange;
             }
 
             for (uint e = 0; e < network.EdgeCount; e++)
@@ -314,26 +319,27 @@ namespace Prisarix.Core.Data
                         ExtractedMeta[osmWaId][elementCountKey] = weights[e].ToString();
                     }
                 }
-                var edge = network.GetEdge(e);
-                var distance = (double)edge.Data.Distance;
-                var offsetDistance = distance + elementEquivalencyChanges[e];
+                // One factor per way, written at its first edge with an element.
+                if (!wayDistances.TryGetValue(osmWaId, out double distance)) continue;
+                wayDistances.Remove(osmWaId);
+                var offsetDistance = distance + elementEquivalencyChanges[osmWaId];
                 // A change at or beyond the whole length is clamped to 0.01 m so the factor stays
                 // positive: -150 on 100 m gives 0.0001.
                 offsetDistance = offsetDistance > 0 ? offsetDistance : 0.01;//metres
                 double factor = offsetDistance / distance;
 
-                // Factors are stored per way id and multiply, so repeated calls, or several edges
-                // of one way, compound unless overwriteBiasedFactor first resets them to 1.
+                // Factors are stored per way id and multiply, so repeated calls compound unless
+                // overwriteBiasedFactor first resets them to 1. Written invariant for the profiles.
                 if (ExtractedMeta[osmWaId].ContainsKey(biasFactorKey))
                 {
 
-                    var existingFactor = Convert.ToDouble(ExtractedMeta[osmWaId][biasFactorKey]);
+                    var existingFactor = Convert.ToDouble(ExtractedMeta[osmWaId][biasFactorKey], CultureInfo.InvariantCulture);
                     factor *= existingFactor;
-                    ExtractedMeta[osmWaId][biasFactorKey] = factor.ToString();
+                    ExtractedMeta[osmWaId][biasFactorKey] = factor.ToString(CultureInfo.InvariantCulture);
                 }
                 else
                 {
-                    ExtractedMeta[osmWaId][biasFactorKey] = factor.ToString();
+                    ExtractedMeta[osmWaId][biasFactorKey] = factor.ToString(CultureInfo.InvariantCulture);
                 }
 
             }
