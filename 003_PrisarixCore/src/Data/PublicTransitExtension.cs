@@ -327,9 +327,8 @@ namespace Prisarix.Core.Data
                     foreach (var line in mergedLines)
                     {
                         var utmPoints = line.Coordinates.Select(x => GeoProjector.LatLongToUTM(new Point3f(x), utmZone)).ToList();
-                        // Merged lines with three or fewer points are dropped. Short route
-                        // segments therefore get no way and cannot receive stops.
-                        if (utmPoints.Count > 3)
+                        // A merged line of two or more points is a route way.
+                        if (utmPoints.Count > 1)
                             prisarixWays.Add(
                                 new PrisarixWay(
                                     new Polyline(utmPoints),
