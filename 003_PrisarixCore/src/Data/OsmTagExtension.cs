@@ -226,9 +226,10 @@ public static class OsmTagExtension
     {
         foreach (var (key, values) in keyValues)
         {
-            // An entry "*"={"*"} matches every element, including one with no tags.
-            if (key == "*" && values.Count == 1 && values.Single() == "*") return true;
-            if (key == "@" && tags.HasAnyKeyword(values.First())) return true;
+            // An entry "*" with "*" among its values matches every element, including one with no
+            // tags.
+            if (key == "*" && values.Contains("*")) return true;
+            if (key == "@" && values.Any(tags.HasAnyKeyword)) return true;
             // Value matching here is by substring, so "bus" matches "bus_stop".
             if (key == "*" && tags.HasAnyValue(values.ToArray())) return true;
             // With several values and no wildcard, the value must equal one of them exactly.
@@ -255,9 +256,9 @@ public static class OsmTagExtension
 
             if (keyword != string.Empty)
             {
-                // Only one keyword fits under "@", so a second keyword string makes Add throw
-                // ArgumentException.
-                tags.Add("@", [keyword]);
+                // Keywords gather under "@", and any of them matches.
+                if (!tags.ContainsKey("@")) tags.Add("@", []);
+                tags["@"].Add(keyword);
             }
             else
             {
