@@ -50,6 +50,8 @@ namespace Prisarix.Core.Data
                     utm = worldOrigin.Utm;
                     break;
                 }
+                // The loop leaves the stream part-way; the passes below read it from the start.
+                completeSource.Reset();
             }
             
             // Reads the original source again, not the filtered one, to collect per-way metadata.
