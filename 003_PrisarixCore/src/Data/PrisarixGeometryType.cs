@@ -297,24 +297,25 @@ namespace Prisarix.Core.Data
 
                         }
 
-                        // Member ways are joined end to end. Only the first merged line becomes
-                        // the shell, so inner rings and any disconnected pieces are lost.
+                        // Member ways are joined end to end, and every closed merged line becomes
+                        // a polygon; a line that is not a ring is dropped.
                         var lineMerger = new LineMerger();
                         lineMerger.Add(lineStrings);
 
                         var mergedLineStrings = lineMerger.GetMergedLineStrings();
 
-                        try
+                        foreach (var mergedLineString in mergedLineStrings)
                         {
-                            // An empty merge makes First() throw, which drops the relation the
-                            // same way as an unclosed ring.
-                            polygons.Add(geometryFactory.CreatePolygon(mergedLineStrings.First().Coordinates));
+                            try
+                            {
+                                polygons.Add(geometryFactory.CreatePolygon(mergedLineString.Coordinates));
 
-                        }
-                        catch
-                        {
+                            }
+                            catch
+                            {
 
-                            continue;
+                                continue;
+                            }
                         }
 
                         break;
