@@ -88,14 +88,19 @@ wire G.Coordinate Reference -> R.Coordinate Reference", World.Grid());
             Assert.Equal(new[] { "South St", "South St", "Middle St" }, metas.Take(3).Select(m => m["name"].ToString()));
         }
 
-        // A tile rising 10 m per sample northwards under the grid.
+        // A tile rising 10 m per sample northwards under the grid, under a decimal-comma culture:
+        // the elevation factors are written as the profiles read them.
         [Fact]
         public void ImportStreetNetwork_KeepsThePickedStreetTypesAndImportsWithElevation()
         {
             var dir = World.Grid();
             var elev = Directory.CreateDirectory(Path.Combine(dir, "elev")).FullName;
             World.Tile(elev, 10);
-            var c = Definition.Run($@"
+            var current = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                var c = Definition.Run($@"
 place S = Import Street Network
 set S.Project Setting = {World.Setting(dir, elev)}
 set S.Include Elevation = true
@@ -106,11 +111,17 @@ set F.Filter by Street Types to Import = residential
 set F.Filter by Street Types to Import = primary
 set F.Toggle to Import = true", dir);
 
-            var steep = ((StreetNetwork)c["S"].Out("Street Network").Single()).ExtractedMeta.Values.ToList();
-            Assert.Equal(6, steep.Count);
-            Assert.Contains(steep, m => m.ContainsKey(Key.PEDESTRIAN_ELEVATION_ROUTING_FACTOR) && m.ContainsKey(Key.BIKE_ELEVATION_ROUTING_FACTOR));
-            var picked = ((StreetNetwork)c["F"].Out("Street Network").Single()).ExtractedMeta.Values.Select(m => m["highway"]).OrderBy(x => x);
-            Assert.Equal(new[] { "primary", "residential", "residential", "residential" }, picked);
+                var steep = ((StreetNetwork)c["S"].Out("Street Network").Single()).ExtractedMeta.Values.ToList();
+                Assert.Equal(6, steep.Count);
+                Assert.Contains(steep, m => m.ContainsKey(Key.PEDESTRIAN_ELEVATION_ROUTING_FACTOR) && m.ContainsKey(Key.BIKE_ELEVATION_ROUTING_FACTOR));
+                Assert.All(steep.Where(m => m.ContainsKey(Key.BIKE_ELEVATION_ROUTING_FACTOR)), m => Assert.DoesNotContain(",", m[Key.BIKE_ELEVATION_ROUTING_FACTOR].ToString()));
+                var picked = ((StreetNetwork)c["F"].Out("Street Network").Single()).ExtractedMeta.Values.Select(m => m["highway"]).OrderBy(x => x);
+                Assert.Equal(new[] { "primary", "residential", "residential", "residential" }, picked);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = current;
+            }
         }
 
         [Fact]

@@ -507,8 +507,8 @@ namespace Prisarix.Core.Data
 
                         // Index 0 selects the pedestrian bias and index 1 the bike bias inside
                         // Key.ApplyElevationBias.
-                        metadatas.Add(Key.PEDESTRIAN_ELEVATION_ROUTING_FACTOR, Key.ApplyElevationBias(lengthMeter, elevationDelta, modeIndex: 0).ToString());
-                        metadatas.Add(Key.BIKE_ELEVATION_ROUTING_FACTOR, Key.ApplyElevationBias(lengthMeter, elevationDelta, modeIndex: 1).ToString());
+                        metadatas.Add(Key.PEDESTRIAN_ELEVATION_ROUTING_FACTOR, Key.ApplyElevationBias(lengthMeter, elevationDelta, modeIndex: 0).ToString(System.Globalization.CultureInfo.InvariantCulture));
+                        metadatas.Add(Key.BIKE_ELEVATION_ROUTING_FACTOR, Key.ApplyElevationBias(lengthMeter, elevationDelta, modeIndex: 1).ToString(System.Globalization.CultureInfo.InvariantCulture));
                     }
                     
                 }
