@@ -57,16 +57,15 @@ public class WorldOrigin
 	}
 
 	/// <summary>
-	/// Both corners are projected in their own zones and the right corner's zone wins. If left and
-	/// right straddle a zone boundary, BottomLeftUtm is in a different zone from Utm.
+	/// The right corner's zone wins and both corners are projected in it, also when left and right
+	/// straddle a zone boundary.
 	/// </summary>
 	public WorldOrigin(double left, double bottom, double right)
 	{
-		var (leftE, leftN, utmZone) = GeoProjector.LatLongToUTM(bottom, left);
+		var (rightE, rightN, utmZone) = GeoProjector.LatLongToUTM(bottom, right);
 		Utm = utmZone;
+		BottomRightUtm = new(rightE, rightN);
+		var (leftE, leftN) = GeoProjector.LatLongToUTM(bottom, left, utmZone);
 		BottomLeftUtm = new(leftE, leftN);
-		(leftE, leftN, utmZone) = GeoProjector.LatLongToUTM(bottom, right);
-		Utm = utmZone;
-		BottomRightUtm = new(leftE, leftN);
 	}
 }
