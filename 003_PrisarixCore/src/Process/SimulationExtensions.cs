@@ -442,14 +442,15 @@ namespace Prisarix.Core.Process
                         allResolved_Pt_NoNull.ToArray(),
                         maxRoutingTimeSearch[3]).ToList();
 
+                    // The source tile's index among the resolved points.
+                    var sourceResolvedIndex = sourceTileIndex - invalidIndices_Pt.Count(v => v < sourceTileIndex);
                     for (var i = 0; i < fromToArray_St_Drive.Count; i++)
                     {
-                        // Index 0 is always the first resolved origin's access time, not
-                        // necessarily this source tile's. Index i is the access time of the i-th
-                        // resolved destination, so the list must be the same length and order as
-                        // allResolved_Pt_NoNull.
-                        fromToArray_St_Drive[i] += addTimeToStops_SameLengthAs_NoNull[0];       // From centriod to the closest stop, specific to origin tile.
-                        fromToArray_St_Drive[i] += addTimeToStops_SameLengthAs_NoNull[i];       // Destination tile to the closest stop
+                        // Index i is the access time of the i-th resolved destination, so the list
+                        // must be the same length and order as allResolved_Pt_NoNull. The access
+                        // times are in minutes and the weights in seconds.
+                        fromToArray_St_Drive[i] += addTimeToStops_SameLengthAs_NoNull[sourceResolvedIndex] * 60;       // From centriod to the closest stop, specific to origin tile.
+                        fromToArray_St_Drive[i] += addTimeToStops_SameLengthAs_NoNull[i] * 60;       // Destination tile to the closest stop
                     }
 
                     // The nulls are reinserted only after the access times are added, because the
@@ -727,7 +728,8 @@ namespace Prisarix.Core.Process
                         // If carType mode are unavailable (due to time of day, already used before), then we need to let the person back home within a valid locatoin.
                         if (candidateLocations_home_md_fromHome.Count() > 0)    // Yeah, the mode itself must be a carType mode, because we never track unfeasible trip (only one trip available)
                         {
-                            (selectedModeIndex, selectedDurIndex) = candidateLocations_home_md_fromHome.Single().Key;
+                            // A trip from the home block itself can find home at several levels; the first is taken.
+                            (selectedModeIndex, selectedDurIndex) = candidateLocations_home_md_fromHome.First().Key;
                         }
                         else
                         {
@@ -782,9 +784,9 @@ namespace Prisarix.Core.Process
                         if (adjustedUnavailableModeIndices.Contains(selectedModeIndex))
                             success = false;
 
-                        // On the last try, the mode and level are overwritten with the traveler's
-                        // from-home mode and -1 even when that try succeeded.
-                        if (cnt == candidateCount - 1)     // All failed + enriched by car = person cannot finish this trip
+                        // If the last try fails too, the mode and level are overwritten with the
+                        // traveler's from-home mode and -1.
+                        if (cnt == candidateCount - 1 && !success)     // All failed + enriched by car = person cannot finish this trip
                         {
                             selectedModeIndex = trip.Traveler.FromHomeModeIndex;      // Take the previous mode no matter what it is
                             selectedDurIndex = -1;
@@ -824,10 +826,9 @@ namespace Prisarix.Core.Process
             Parallel.For(0, allTilePointsUTM.Count, i =>
             {
                 var point = allTilePointsUTM[i];
+                // The search returns the tile itself as well, so it counts once toward its own
+                // density.
                 var foundIndices = tilePtsOctree.FindNearbyIndices(point, maxDistance).ToList();
-                // The tile itself is added so that it always counts toward its own density. If
-                // FindNearbyIndices also returns the query point, that tile is counted twice.
-                foundIndices.Add(i);
 
                 double TotalPopulation = 0;
                 double TotalLandArea = 0;
@@ -858,7 +859,6 @@ namespace Prisarix.Core.Process
             {
                 var point = allTilePointsUTM[i];
                 var foundIndices = tilePtsOctree.FindNearbyIndices(point, maxDistance).ToList();
-                foundIndices.Add(i);
 
                 double TotalPopulation = 0;
                 double TotalLandArea = 0;
