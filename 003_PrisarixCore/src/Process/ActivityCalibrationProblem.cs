@@ -205,12 +205,6 @@ namespace Prisarix.Core.Process
                     {
                         double odPopulation = this.odMatrix.ODMatrix[this.allBlocks[odPair.Item1]][this.allBlocks[odPair.Item2]].PopulationBy_Mode_TimeOfDay_From_To[key];
                         double portion = odPopulation / originPopulation;
-                        // Pairs with a share under 0.01 get their OD population counted a second
-                        // time, on top of the line below.
-                        if (portion < 0.01)
-                        {
-                            population += odPopulation;
-                        }
                         double adjustment = calibration.GetCoefficient(this.modeIndex, this.timeIndex, odPair.Item1, activityType) * portion;
                         population += odPopulation + adjustment;
                     }
