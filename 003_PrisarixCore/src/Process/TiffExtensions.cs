@@ -145,7 +145,8 @@ public static class TiffExtensions
 			var noDataField = t.GetField((TiffTag)42113); // GDAL_NODATA
 			if (noDataField != null && noDataField.Length > 0)
 			{
-				var s = noDataField[0].ToString();
+				// LibTiff.NET gives a tag it doesn't know as its count, then its text.
+				var s = noDataField[1].ToString();
 				if (double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out var v))
 					return v;
 			}
@@ -157,7 +158,7 @@ public static class TiffExtensions
 			var md = t.GetField((TiffTag)42112); // GDAL_METADATA
 			if (md == null || md.Length == 0) return null;
 
-			var xml = md[0].ToString();
+			var xml = md[1].ToString();
 			// extremely light parser: find <SRS> ... </SRS>
 			int i0 = xml.IndexOf("<SRS>", StringComparison.OrdinalIgnoreCase);
 			int i1 = xml.IndexOf("</SRS>", StringComparison.OrdinalIgnoreCase);
