@@ -31,7 +31,7 @@ namespace Prisarix.Tests
 
             var way = network.ExtractedMeta.Values.Single(m => m.ContainsKey(Key.BIAS_ELEMENT_KEYS[0]));
             Assert.Equal("1", way[Key.BIAS_ELEMENT_KEYS[0]]);
-            Assert.InRange(double.Parse(way[Key.BIASED_ROUTING_FACTOR_KEYS[0]]), 0.5, 0.9);
+            Assert.InRange(double.Parse(way[Key.BIASED_ROUTING_FACTOR_KEYS[0]], System.Globalization.CultureInfo.InvariantCulture), 0.5, 0.9);
         }
     }
 }

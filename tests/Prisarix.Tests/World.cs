@@ -21,7 +21,7 @@ namespace Prisarix.Tests
             string m = "version=\"1\" timestamp=\"2020-01-01T00:00:00Z\" changeset=\"1\" uid=\"1\" user=\"u\"";
             string Way(int id, string tags, params int[] nodes) => $"<way id=\"{id}\" {m}>" + string.Concat(nodes.Select(n => $"<nd ref=\"{n}\"/>")) + tags + "</way>";
             string Tags(string highway, string name) => $"<tag k=\"highway\" v=\"{highway}\"/><tag k=\"name\" v=\"{name}\"/>";
-            var nodes = Enumerable.Range(0, 9).Select(i => $"<node id=\"{i + 1}\" {m} lat=\"{42.348 + 0.002 * (i / 3)}\" lon=\"{-71.082 + 0.002 * (i % 3)}\"/>");
+            var nodes = Enumerable.Range(0, 9).Select(i => FormattableString.Invariant($"<node id=\"{i + 1}\" {m} lat=\"{42.348 + 0.002 * (i / 3)}\" lon=\"{-71.082 + 0.002 * (i % 3)}\"/>"));
             File.WriteAllText(Path.Combine(dir, "grid.osm"), "<osm version=\"0.6\">" + string.Concat(nodes) +
                 $"<node id=\"22\" {m} lat=\"42.350\" lon=\"-71.081\"><tag k=\"highway\" v=\"bus_stop\"/><tag k=\"public_transport\" v=\"stop_position\"/><tag k=\"bus\" v=\"yes\"/></node>" + extra +
                 Way(101, Tags("residential", "South St"), 1, 2, 3) + Way(102, Tags("tertiary", "Middle St"), 4, 22, 5, 6) + Way(103, Tags("residential", "North St"), 7, 8, 9) +
