@@ -18,12 +18,12 @@ namespace Prisarix.Engine
         /// Index must match list position before relations are built, because later lookups go by
         /// position.
         /// </summary>
-        public static void Run(CancellationToken ct, List<UrbCore.Location> allBlocks, RouterDb stRouterDb, RouterDb ptRouterDb, List<Point3f> stopLonLatPoints, bool runRoutingSimulation)
+        public static void Run(CancellationToken ct, List<UrbCore.Location> allBlocks, RouterDb stRouterDb, RouterDb ptRouterDb, List<Point3f> stopLonLatPoints, bool runRoutingSimulation, bool updateAccValue)
         {
             for (var i = 0; i < allBlocks.Count; i++)
                 allBlocks[i].Index = i;
             
-            ProcessRelation(ct, allBlocks, stRouterDb, ptRouterDb, stopLonLatPoints, runRoutingSimulation, false);
+            ProcessRelation(ct, allBlocks, stRouterDb, ptRouterDb, stopLonLatPoints, runRoutingSimulation, updateAccValue);
 
             // The flag only reports whether any block has a population or job change; it does not
             // limit which blocks are modified below.
