@@ -72,10 +72,9 @@ namespace Prisarix.Core.Engine
 
             for (int jobKeyIndex = 0; jobKeyIndex < Key.COUNT_OF_JOB_TYPE; jobKeyIndex++)
             {
-                // Only the first COUNT_OF_JOB_TYPE ACC slots of each neighbour are read.
-                int countOfJobsInNewBlocks = onlyInA.Select(x => x.UrbanFeatures.ACC[jobKeyIndex]).Sum();
-                int countOfJobsInOldBlocks = onlyInB.Select(x => x.UrbanFeatures.ACC[jobKeyIndex]).Sum();
-                int countOfJobsInCommonBlocks = common.Select(x => x.UrbanFeatures.ACC[jobKeyIndex]).Sum();
+                int countOfJobsInNewBlocks = onlyInA.Select(x => x.UrbanFeatures.JobCounts[jobKeyIndex]).Sum();
+                int countOfJobsInOldBlocks = onlyInB.Select(x => x.UrbanFeatures.JobCounts[jobKeyIndex]).Sum();
+                int countOfJobsInCommonBlocks = common.Select(x => x.UrbanFeatures.JobCounts[jobKeyIndex]).Sum();
 
                 // final count of jobs
                 var countOfJobs = countOfJobsInNewBlocks - countOfJobsInOldBlocks;
