@@ -1359,7 +1359,7 @@ namespace Prisarix.Core.Data
 
         public static int ParseODActivityIndex(int originActivityIndex, int destActivityIndex)
         {
-            return originActivityIndex * COUNT_OF_ACTIVITY_TYPES + destActivityIndex;
+            return originActivityIndex * (COUNT_OF_ACTIVITY_TYPES + 1) + destActivityIndex;
         }
 
         public static int MapActivityToJobCountIndex(string activityType)
