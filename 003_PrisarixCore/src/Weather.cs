@@ -1,5 +1,6 @@
 using Prisarix.Core.Data;
 using System.Collections.Concurrent;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using System;
 using System.Linq;
@@ -8,7 +9,7 @@ using Prisarix.Core;
 
 /// <summary>
 /// Holds one year of hourly EPW data as parallel arrays; index i in every hourly array is the same
-/// record, and arrays stay null if the constructor fails.
+/// record; the constructor throws on a file it cannot read.
 /// </summary>
 public class Weather
 {
@@ -49,8 +50,7 @@ public class Weather
 
     public Weather(string filePath)
     {
-        // Any parse or IO failure is only printed, so a partly filled object can come back with
-        // later arrays still null.
+        // Any parse or IO failure is printed and thrown on, so no partly filled object comes back.
         try {
             var lines = File.ReadAllLines(filePath);
 
@@ -61,9 +61,9 @@ public class Weather
             // Header fields are read by position: 1 is the place name, 6 to 8 are latitude,
             // longitude and time zone.
             Location = Regex.Replace(locationData[1], @"\s+", ""); // removes the white space in location string
-            Latitude = Double.Parse(locationData[6]);
-            Longitude = Double.Parse(locationData[7]);
-            TimeZone = Double.Parse(locationData[8]);
+            Latitude = Double.Parse(locationData[6], CultureInfo.InvariantCulture);
+            Longitude = Double.Parse(locationData[7], CultureInfo.InvariantCulture);
+            TimeZone = Double.Parse(locationData[8], CultureInfo.InvariantCulture);
 
 
             // Ground temperature line: field 1 is the count, then 16 fields per depth, with the
@@ -76,20 +76,20 @@ public class Weather
 
             for (int i = 0; i < numgroundtemps; i++) { 
                 // For depth block i = 1 the depth is field 18 and its months are fields 22 to 33.
-                var depthofsoiltemp = double.Parse(groundTempline[2+i*16]);
+                var depthofsoiltemp = double.Parse(groundTempline[2+i*16], CultureInfo.InvariantCulture);
                 // Exact double matches on depth; a value written as 0.50 still parses to 0.5.
                 switch (depthofsoiltemp) {
                     case 0.5:
                         // Dictionary.Add throws on a repeated depth, which ends up in the outer
                         // catch.
-                        GroundTemp.Add(DepthBelowGround.Half, groundTempline.Skip(i * 16 + 6).Take(12).Select(x => double.Parse(x)).ToArray()); // monthly avg ground temp at 0.5 m
+                        GroundTemp.Add(DepthBelowGround.Half, groundTempline.Skip(i * 16 + 6).Take(12).Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToArray()); // monthly avg ground temp at 0.5 m
                         break;
                     case 2:
-                        GroundTemp.Add(DepthBelowGround.Two, groundTempline.Skip(i * 16 + 6).Take(12).Select(x => double.Parse(x)).ToArray()); // monthly avg ground temp at 2 m
+                        GroundTemp.Add(DepthBelowGround.Two, groundTempline.Skip(i * 16 + 6).Take(12).Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToArray()); // monthly avg ground temp at 2 m
 
                         break;
                     case 4:
-                        GroundTemp.Add(DepthBelowGround.Four, groundTempline.Skip(i * 16 + 6).Take(12).Select(x => double.Parse(x)).ToArray()); // monthly avg ground temp at 4 m
+                        GroundTemp.Add(DepthBelowGround.Four, groundTempline.Skip(i * 16 + 6).Take(12).Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToArray()); // monthly avg ground temp at 4 m
                         break;
                     default:
                         break;
@@ -108,33 +108,33 @@ public class Weather
 
 
             epwFilePath = filePath;
-            DryBulbTemp = weather.Select(o => double.Parse(o.Split(separator: ',')[6])).ToArray();
+            DryBulbTemp = weather.Select(o => double.Parse(o.Split(separator: ',')[6], CultureInfo.InvariantCulture)).ToArray();
 
-            DewPointTemp = weather.Select(o => double.Parse(o.Split(separator: ',')[7])).ToArray();
-            RelativeHumidity = weather.Select(o => double.Parse(o.Split(separator: ',')[8])).ToArray();
+            DewPointTemp = weather.Select(o => double.Parse(o.Split(separator: ',')[7], CultureInfo.InvariantCulture)).ToArray();
+            RelativeHumidity = weather.Select(o => double.Parse(o.Split(separator: ',')[8], CultureInfo.InvariantCulture)).ToArray();
 
-            Pressure = weather.Select(o => double.Parse(o.Split(separator: ',')[9])).ToArray();
-            WindSpeed = weather.Select(o => double.Parse(o.Split(separator: ',')[21])).ToArray();
+            Pressure = weather.Select(o => double.Parse(o.Split(separator: ',')[9], CultureInfo.InvariantCulture)).ToArray();
+            WindSpeed = weather.Select(o => double.Parse(o.Split(separator: ',')[21], CultureInfo.InvariantCulture)).ToArray();
             // Direction is parsed as double and then truncated to int, so 359.9 becomes 359.
-            WindDirection = Array.ConvertAll(weather.Select(o => double.Parse(o.Split(separator: ',')[20])).ToArray(), x => (int)x);
+            WindDirection = Array.ConvertAll(weather.Select(o => double.Parse(o.Split(separator: ',')[20], CultureInfo.InvariantCulture)).ToArray(), x => (int)x);
 
 
-            DirectNormalRadiation = weather.Select(o => double.Parse(o.Split(separator: ',')[14])).ToArray();
-            DiffuseHorizontalRadiation = weather.Select(o => double.Parse(o.Split(separator: ',')[15])).ToArray();
+            DirectNormalRadiation = weather.Select(o => double.Parse(o.Split(separator: ',')[14], CultureInfo.InvariantCulture)).ToArray();
+            DiffuseHorizontalRadiation = weather.Select(o => double.Parse(o.Split(separator: ',')[15], CultureInfo.InvariantCulture)).ToArray();
 
-            HorRadiation = weather.Select(o => double.Parse(o.Split(separator: ',')[10])).ToArray();
-            NormalRadiation = weather.Select(o => double.Parse(o.Split(separator: ',')[11])).ToArray();
-            SkyRadiation = weather.Select(o => double.Parse(o.Split(separator: ',')[12])).ToArray();
-            GHorRadiation = weather.Select(o => double.Parse(o.Split(separator: ',')[13])).ToArray();
-            DirectNormalIllum = weather.Select(o => double.Parse(o.Split(separator: ',')[17])).ToArray(); // direct normal illumination
-            DiffuseHorizontalIllum = weather.Select(o => double.Parse(o.Split(separator: ',')[18])).ToArray(); // diffuse horizontal illumination
-            TotalSkyCover = weather.Select(o => double.Parse(o.Split(separator: ',')[22])).ToArray();
-            OpaqSkyCover = weather.Select(o => double.Parse(o.Split(separator: ',')[23])).ToArray();
+            HorRadiation = weather.Select(o => double.Parse(o.Split(separator: ',')[10], CultureInfo.InvariantCulture)).ToArray();
+            NormalRadiation = weather.Select(o => double.Parse(o.Split(separator: ',')[11], CultureInfo.InvariantCulture)).ToArray();
+            SkyRadiation = weather.Select(o => double.Parse(o.Split(separator: ',')[12], CultureInfo.InvariantCulture)).ToArray();
+            GHorRadiation = weather.Select(o => double.Parse(o.Split(separator: ',')[13], CultureInfo.InvariantCulture)).ToArray();
+            DirectNormalIllum = weather.Select(o => double.Parse(o.Split(separator: ',')[17], CultureInfo.InvariantCulture)).ToArray(); // direct normal illumination
+            DiffuseHorizontalIllum = weather.Select(o => double.Parse(o.Split(separator: ',')[18], CultureInfo.InvariantCulture)).ToArray(); // diffuse horizontal illumination
+            TotalSkyCover = weather.Select(o => double.Parse(o.Split(separator: ',')[22], CultureInfo.InvariantCulture)).ToArray();
+            OpaqSkyCover = weather.Select(o => double.Parse(o.Split(separator: ',')[23], CultureInfo.InvariantCulture)).ToArray();
 
-            var year = weather.Select(o => double.Parse(o.Split(separator: ',')[0])).ToArray();
-            var month = weather.Select(o => double.Parse(o.Split(separator: ',')[1])).ToArray();
-            var day = weather.Select(o => double.Parse(o.Split(separator: ',')[2])).ToArray();
-            var hour = weather.Select(o => double.Parse(o.Split(separator: ',')[3])).ToArray();
+            var year = weather.Select(o => double.Parse(o.Split(separator: ',')[0], CultureInfo.InvariantCulture)).ToArray();
+            var month = weather.Select(o => double.Parse(o.Split(separator: ',')[1], CultureInfo.InvariantCulture)).ToArray();
+            var day = weather.Select(o => double.Parse(o.Split(separator: ',')[2], CultureInfo.InvariantCulture)).ToArray();
+            var hour = weather.Select(o => double.Parse(o.Split(separator: ',')[3], CultureInfo.InvariantCulture)).ToArray();
 
 
             // Built but not read anywhere in this method.
@@ -165,6 +165,7 @@ public class Weather
         } catch (Exception e)
         {
             Console.WriteLine("Bad weather data: " + e.Message);
+            throw;
         }
     }
 
