@@ -53,7 +53,7 @@ namespace Prisarix.Core.Data
             // ************* public transit matching ***************
             Console.WriteLine($"Projecting stops onto the routes ...");
             // Each stop is snapped to the way with the smallest squared distance however far away
-            // it is. If there are no routes, Min() throws on the empty array.
+            // it is. If there are no routes, no stop is matched.
             var routeRawStops = routes.MatchStopsParallel(stops.Select(x => x.Item1).ToList());
             Console.WriteLine($"Successfully projected {routeRawStops.Count} stops");
 
@@ -203,11 +203,11 @@ namespace Prisarix.Core.Data
             if (ptTypeKeys == null || ptTypeKeys.Count() == 0) ptTypeKeys = Key.PublicTransitRouteType;
             var fs = File.OpenRead(osmFilePath);
             OsmSharp.Streams.OsmStreamSource osmStreamSource = null;
-            // Only ".osm.pbf" and ".osm" are recognised. Any other extension leaves the source
-            // null, and the Where calls below then throw.
-            if (osmFilePath.EndsWith(".osm.pbf"))
+            // Only ".osm.pbf" and ".osm", in any case, are recognised. Any other extension leaves
+            // the source null, and the Where calls below then throw.
+            if (osmFilePath.EndsWith(".osm.pbf", StringComparison.OrdinalIgnoreCase))
                 osmStreamSource = new OsmSharp.Streams.PBFOsmStreamSource(fs);
-            else if (osmFilePath.EndsWith(".osm"))
+            else if (osmFilePath.EndsWith(".osm", StringComparison.OrdinalIgnoreCase))
                 osmStreamSource = new OsmSharp.Streams.XmlOsmStreamSource(fs);
 
             IEnumerable<OsmSharp.OsmGeo> stopOsmgeo = osmStreamSource.Where(osmGeo => osmGeo.Type == OsmSharp.OsmGeoType.Node
@@ -346,6 +346,8 @@ namespace Prisarix.Core.Data
         public static List<Point3f> MatchStopsParallel(this List<PrisarixWay> PrisarixWays, List<Point3f> stops)
         {
             var routeRawStops = new List<Point3f>();
+            // With no ways there is nothing to snap to, so no stop is matched.
+            if (PrisarixWays.Count == 0) return routeRawStops;
             foreach (var stop in stops)
             {
 
