@@ -109,10 +109,10 @@ namespace Prisarix.Core.Data
             using (var fs = new FileInfo(osmFilePath).OpenRead())
             {
                 OsmStreamSource source = null;
-                // Only ".osm.pbf" and ".osm" names are recognised; any other extension leaves the
-                // source null before extraction.
-                if(osmFilePath.EndsWith(".osm.pbf")) source = new PBFOsmStreamSource(fs);
-                else if (osmFilePath.EndsWith(".osm")) source = new XmlOsmStreamSource(fs);
+                // Only ".osm.pbf" and ".osm" names, in any case, are recognised; any other
+                // extension leaves the source null before extraction.
+                if(osmFilePath.EndsWith(".osm.pbf", StringComparison.OrdinalIgnoreCase)) source = new PBFOsmStreamSource(fs);
+                else if (osmFilePath.EndsWith(".osm", StringComparison.OrdinalIgnoreCase)) source = new XmlOsmStreamSource(fs);
                 var result = ExtractStreets(source, srtmData, utm);
                 utm = result.utm;
                 streetNetworkDb = result.routerDb;
