@@ -84,7 +84,7 @@ namespace Prisarix.Core.Data
         }
 
         /// <summary>
-        /// Chooses the reader by file suffix. Any other suffix leaves the source null. ToList
+        /// Chooses the reader by file suffix, in any case. Any other suffix leaves the source null. ToList
         /// forces the read before the using block closes the file.
         /// </summary>
         private static List<OsmGeometry> ExtractPoi(string osmFilePath, string[] tagQueries, string[]? excludedTagQueries = null, GeometryType[]? allowedGeoTypes = null)
@@ -92,12 +92,12 @@ namespace Prisarix.Core.Data
             using (var fileStream = new FileInfo(osmFilePath).OpenRead())
             {
                 OsmStreamSource source = null;
-                if (osmFilePath.EndsWith(".osm.pbf"))
+                if (osmFilePath.EndsWith(".osm.pbf", StringComparison.OrdinalIgnoreCase))
                 {
                     source = new PBFOsmStreamSource(fileStream);
                 }
 
-                else if (osmFilePath.EndsWith(".osm"))
+                else if (osmFilePath.EndsWith(".osm", StringComparison.OrdinalIgnoreCase))
                 {
                     source = new XmlOsmStreamSource(fileStream);
                 }
@@ -287,11 +287,11 @@ namespace Prisarix.Core.Data
             using (var fileStream = new FileInfo(osmFilePath).OpenRead())
             {
                 OsmSharp.Streams.OsmStreamSource source = null;
-                if (osmFilePath.EndsWith(".osm.pbf"))
+                if (osmFilePath.EndsWith(".osm.pbf", StringComparison.OrdinalIgnoreCase))
                 {
                     source = new OsmSharp.Streams.PBFOsmStreamSource(fileStream);
                 }
-                else if (osmFilePath.EndsWith(".osm"))
+                else if (osmFilePath.EndsWith(".osm", StringComparison.OrdinalIgnoreCase))
                 {
                     source = new OsmSharp.Streams.XmlOsmStreamSource(fileStream);
                 }
@@ -366,11 +366,11 @@ namespace Prisarix.Core.Data
             using (var fileStream = new FileInfo(osmFilePath).OpenRead())
             {
                 OsmSharp.Streams.OsmStreamSource source = null;
-                if (osmFilePath.EndsWith(".osm.pbf"))
+                if (osmFilePath.EndsWith(".osm.pbf", StringComparison.OrdinalIgnoreCase))
                 {
                     source = new OsmSharp.Streams.PBFOsmStreamSource(fileStream);
                 }
-                else if (osmFilePath.EndsWith(".osm"))
+                else if (osmFilePath.EndsWith(".osm", StringComparison.OrdinalIgnoreCase))
                 {
                     source = new OsmSharp.Streams.XmlOsmStreamSource(fileStream);
                 }
