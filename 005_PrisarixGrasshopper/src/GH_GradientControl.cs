@@ -72,7 +72,7 @@ namespace Prisarix.Grasshopper
             GH_Gradient gradient = Gradient;
             if (reverse)
             {
-                GH_Gradient inverseGradient = new GH_Gradient();
+                GH_Gradient inverseGradient = new GH_Gradient { Linear = gradient.Linear, Locked = gradient.Locked };
                 List<double> parameters = new List<double>();
                 // Collects every grip parameter so the colours can be reassigned to them in the
                 // opposite order.
@@ -97,7 +97,7 @@ namespace Prisarix.Grasshopper
 
             if (isIntervalNew)
             {
-                GH_Gradient newGradient = new GH_Gradient();
+                GH_Gradient newGradient = new GH_Gradient { Linear = gradient.Linear, Locked = gradient.Locked };
                 // Spreads alpha evenly over the grips by index, not by parameter. Example: range 0
                 // to 255 with 4 grips gives a step of 85, so alphas are 0, 85, 170, 255. With a
                 // single grip the divisor is zero and the step becomes infinity or NaN.
@@ -262,10 +262,9 @@ namespace Prisarix.Grasshopper
             if (chunk == null)
             {
                 reader.AddMessage("Gradient chunk is missing, archive is corrupt", GH_Message_Type.error);
-                // Setting null and reading Gradient back leaves m_gradient null after a missing
-                // chunk.
+                // After a missing chunk the component takes the default gradient.
                 m_gradient = null;
-                m_gradient = Gradient;
+                Gradient = DefaultGradient;
             }
             else Gradient.Read(chunk);
             return base.Read(reader);
