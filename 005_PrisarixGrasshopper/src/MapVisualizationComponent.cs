@@ -171,16 +171,17 @@ namespace Prisarix.Grasshopper
             MinValue = MapSettings.MinValue == int.MinValue ? valueArray.Min(): MapSettings.MinValue;
             double W1 = LineWidethRange.Max;
             double W0 = LineWidethRange.Min;
-            for (int i = 0; i < geomList.Count; i++)
+            // A geometry past the last value has no value to draw.
+            for (int i = 0; i < Math.Min(geomList.Count, valueList.Count); i++)
             {
                 GeometryBase geom = geomList[i];
                 if (geom == null || !geom.IsValid) continue;
                 double? value = valueList[i];
                 Color color = MinValue!=MaxValue ? gradient.ColourAt((double)(value - MinValue) / (MaxValue - MinValue)) : gradient.ColourAt(1);
-                // With a legend bound given, the clipping box comes only from the geometry here
-                // and does not grow with it otherwise.
-                if (MapSettings.LegendBound==null)
-                    m_clipbox.Union(geom.GetBoundingBox(true));
+                // The clipping box holds the geometry and, when given, the legend bound.
+                m_clipbox.Union(geom.GetBoundingBox(true));
+                if (InputLegendBound)
+                    m_clipbox.Union(legendBound);
                 if (isCurve)
                 {
                     Curve crv = (Curve)geom;
