@@ -1,4 +1,5 @@
 using Grasshopper.Kernel;
+using Grasshopper.Kernel.Types;
 using System;
 using Rhino;
 using Rhino.Geometry;
@@ -13,8 +14,7 @@ namespace Prisarix.Grasshopper
     {
         #region Fields
         /// <summary>
-        /// Kept as fields because baking runs after Solve and reads the last solved curve and
-        /// metadata.
+        /// The last solved curve and metadata.
         /// </summary>
         Curve curve = null;
         Metadata metadata = null;
@@ -72,14 +72,19 @@ namespace Prisarix.Grasshopper
 
         public override void BakeGeometry(RhinoDoc doc, Rhino.DocObjects.ObjectAttributes att, List<Guid> obj_ids)
         {
-            // Every value is flattened to a string because object user strings hold text only.
-            foreach (var item in metadata)
+            // Every solved curve is baked with its own metadata; every value is flattened to a
+            // string because object user strings hold text only.
+            foreach (GH_Curve item in Params.Output[0].VolatileData.AllData(true))
             {
-                att.SetUserString(item.Key, item.Value.ToString());
-            }
+                var curveAtt = att.Duplicate();
+                foreach (var entry in (Metadata)item.Value.UserDictionary[Core.Data.Key.METADATA_GH])
+                {
+                    curveAtt.SetUserString(entry.Key, entry.Value.ToString());
+                }
 
-            Guid id = doc.Objects.AddCurve(curve, att);
-            obj_ids.Add(id);
+                Guid id = doc.Objects.AddCurve(item.Value, curveAtt);
+                obj_ids.Add(id);
+            }
         }
 
         public override void ClearData()
