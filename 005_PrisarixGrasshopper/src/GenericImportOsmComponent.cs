@@ -100,11 +100,11 @@ namespace Prisarix.Grasshopper
             using (var fs = new FileInfo(osmPath).OpenRead())
             {
                 OsmStreamSource strOsm = null;
-                // Only the .pbf and .osm endings, which are case-sensitive, pick a reader. Any
-                // other path leaves strOsm null.
-                if (osmPath.EndsWith(".pbf"))
+                // Only the .pbf and .osm endings, in any case, pick a reader. Any other path leaves
+                // strOsm null.
+                if (osmPath.EndsWith(".pbf", StringComparison.OrdinalIgnoreCase))
                     strOsm = new PBFOsmStreamSource(fs);
-                else if (osmPath.EndsWith(".osm"))
+                else if (osmPath.EndsWith(".osm", StringComparison.OrdinalIgnoreCase))
                     strOsm = new XmlOsmStreamSource(fs);
 
                 List<GeometryType> targetGeoTypes = null;
@@ -149,7 +149,9 @@ namespace Prisarix.Grasshopper
                     maxLons.Add(item.Points.Select(x => x.X).Max());
                 }
 
-                // Min and Max throw when the query returned no features.
+                // No feature matched: the outputs stay empty.
+                if (minLats.Count == 0)
+                    return;
                 float minLatt = minLats.Min();
                 float minLonn = minLons.Min();
                 float maxLonn = maxLons.Max();
