@@ -381,6 +381,8 @@ namespace Prisarix.Grasshopper
         {
             Array.Sort(sequence);
             int N = sequence.Length;
+            // An empty sequence gives 1, as PrisarixGhHelpers.Percentile does.
+            if (N == 0) return 1;
             double n = (N - 1) * excelPercentile + 1;
             if (n == 1d) return sequence[0];
             else if (n == N) return sequence[N - 1];
@@ -492,7 +494,7 @@ namespace Prisarix.Grasshopper
             var TimeText = this.SelectedTime.Count == Key.COUNT_OF_TIME_PERIOD ? "All Time" : string.Join(", ", this.SelectedTime.Select(Key.time_dut));
             var proptitle = new List<string>
             {
-                "Mode: ","From: ", "Time: ","Count:"
+                "To: ","From: ", "Time: ","Mode: "
             };
             var propText = new List<string>
             {
