@@ -65,13 +65,17 @@ set S.Path = file:grid_ST.geojson
             Assert.Equal(3, c["RT"].Out("Route").Count);
         }
 
-        // Trip Map with "car": each block's car trips out (b0 5, b3 7).
+        // Trip Map with "car": each block's car trips out (b0 5, b3 7); from "work", none.
         [Fact]
         public void TripMap_CarShowsTheCarTrips()
         {
             var c = Run("place O = LoadOdMatrix\nset O.Path = file:grid.od\nwire B.Blocks -> O.Blocks\nplace M = Trip Map\nwire O.OD Matrix -> M.OD Matrix\n" +
-                "wire B.Blocks -> M.Block\nset M.Coordinate System = \"-71.085,42.345,-71.075\"\nset M.Mode = car");
+                "wire B.Blocks -> M.Block\nset M.Coordinate System = \"-71.085,42.345,-71.075\"\nset M.Mode = car\n" +
+                "place MW = Trip Map\nwire O.OD Matrix -> MW.OD Matrix\nwire B.Blocks -> MW.Block\nset MW.Coordinate System = \"-71.085,42.345,-71.075\"\nset MW.From Activity = work");
             Assert.Equal(new[] { 5.0, 0, 0, 7 }, c["M"].Out("Done").Cast<double>());
+            // No trip comes from work: every block shows none.
+            Assert.Empty(c["MW"].Messages());
+            Assert.Equal(new[] { 0.0, 0, 0, 0 }, c["MW"].Out("Done").Cast<double>());
         }
 
         // Trips To Blocks with "car": the car trips by origin block.
