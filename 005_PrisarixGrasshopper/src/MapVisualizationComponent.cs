@@ -171,6 +171,9 @@ namespace Prisarix.Grasshopper
             MinValue = MapSettings.MinValue == int.MinValue ? valueArray.Min(): MapSettings.MinValue;
             double W1 = LineWidethRange.Max;
             double W0 = LineWidethRange.Min;
+            // The clipping box holds the geometry and, when given, the legend bound.
+            if (InputLegendBound)
+                m_clipbox.Union(legendBound);
             // A geometry past the last value has no value to draw.
             for (int i = 0; i < Math.Min(geomList.Count, valueList.Count); i++)
             {
@@ -178,10 +181,7 @@ namespace Prisarix.Grasshopper
                 if (geom == null || !geom.IsValid) continue;
                 double? value = valueList[i];
                 Color color = MinValue!=MaxValue ? gradient.ColourAt((double)(value - MinValue) / (MaxValue - MinValue)) : gradient.ColourAt(1);
-                // The clipping box holds the geometry and, when given, the legend bound.
                 m_clipbox.Union(geom.GetBoundingBox(true));
-                if (InputLegendBound)
-                    m_clipbox.Union(legendBound);
                 if (isCurve)
                 {
                     Curve crv = (Curve)geom;
