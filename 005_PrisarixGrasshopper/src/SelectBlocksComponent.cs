@@ -101,6 +101,7 @@ namespace Prisarix.Grasshopper
         }
         private void SelectAll(object sender, EventArgs e)
         {
+            if (grid == null) return;
             grid.SelectAll();
             blocks = grid.GetSelection().ToList();
             searializedBlocks = blocks.Select(x => x.ID).ToArray();
@@ -108,6 +109,7 @@ namespace Prisarix.Grasshopper
         }
         private void SelectReverse(object sender, EventArgs e)
         {
+            if (grid == null) return;
             grid.Reverse(blocks);
 
             blocks = grid.GetSelection().ToList();
