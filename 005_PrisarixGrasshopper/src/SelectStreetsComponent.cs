@@ -176,6 +176,7 @@ namespace Prisarix.Grasshopper
         /// </summary>
         void SelectAll(object sender, EventArgs e)
         {
+            if (mouseSelector == null) return;
             mouseSelector.SelectAll();
             selectedStreets = mouseSelector.GetSelectedEdges().ToList();
             selectedStreetNames = selectedStreets.Select(x => x.GetString(Core.Data.Key.Name)).ToArray();
@@ -187,6 +188,7 @@ namespace Prisarix.Grasshopper
         /// </summary>
         void DeselectAll(object sender, EventArgs e)
         {
+            if (mouseSelector == null) return;
             mouseSelector.SelectNone(selectedStreets);
             selectedStreets = mouseSelector.GetSelectedEdges().ToList(); 
             selectedStreetNames = selectedStreets.Select(x => x.GetString(Core.Data.Key.Name)).ToArray();
