@@ -171,12 +171,16 @@ place SD = Select Streets
 wire N.Street Network -> SD.Street Network
 wire G.Coordinate Reference -> SD.Coordinate Reference
 menu SD = Select All
-menu SD = Deselect All", World.Grid());
+menu SD = Deselect All
+place SU = Select Streets
+menu SU = Select All
+menu SU = Deselect All", World.Grid());
 
             Assert.Equal(13, Values(c, "SS", "Selected Street Metadata", "name").Count(n => n != null));
             Assert.Empty(c["SS"].Out("Trimmed Street Curves"));
             Assert.Empty(c["SD"].Out("Selected Street Curves"));
             Assert.Equal(13, c["SD"].Out("Trimmed Street Curves").Count);
+            Assert.Empty(c["SU"].Out("Selected Street Curves"));
         }
 
         [Fact]
@@ -189,10 +193,12 @@ wire B.Block -> {s}.Locations
 wire G.Coordinate Reference -> {s}.Coordinate Reference
 menu {s} = {first}
 menu {s} = Select Reverse";
-            var c = Definition.Run(World.Net + Blocks("A", "B") + Select("S1", "Select Blocks") + Select("S2", "Select None"), World.Grid());
+            // S3 has no blocks wired, so its menu is used before any solve with input.
+            var c = Definition.Run(World.Net + Blocks("A", "B") + Select("S1", "Select Blocks") + Select("S2", "Select None") + "\nplace S3 = Select Blocks\nmenu S3 = Select Blocks\nmenu S3 = Select Reverse", World.Grid());
 
             Assert.Empty(c["S1"].Out("Selection"));
             Assert.Equal(2, c["S2"].Out("Selection").Count);
+            Assert.Empty(c["S3"].Out("Selection"));
         }
 
         [Fact]
